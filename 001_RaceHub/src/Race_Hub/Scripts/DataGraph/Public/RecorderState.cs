@@ -1,0 +1,7 @@
+namespace Race_Hub_Scripts.DataGraph {
+    public enum RecorderState {
+        Stopped,
+        Recording,
+        Paused,
+    }
+}

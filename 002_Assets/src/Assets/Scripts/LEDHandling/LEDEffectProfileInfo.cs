@@ -1,0 +1,10 @@
+using System;
+
+namespace LEDHandling
+{
+    [Serializable]
+    public class LEDEffectProfileInfo
+    {
+        public Guid defaultProfileID = Guid.Empty;
+    }
+}

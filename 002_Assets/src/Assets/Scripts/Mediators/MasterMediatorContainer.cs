@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Mediators
+{
+    [Serializable]
+    public class MasterMediatorContainer : MonoBehaviour
+    {
+        public IMasterMediator masterMediator;
+    }
+    
+}

@@ -1,0 +1,4 @@
+namespace Race_Hub_Scripts.Services.SimData {
+
+internal class Enums {}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public enum ColorStyleNamesDisplay{
+    NORMAL_OFFWHITE,            //R229 R229 R229
+    HIGHLIGHT_WHITE,            //R255 R255 R255
+    SUBTLE_GREY,                //R230 R230 R230
+    BOXBACKGROUND_DARKGREY,     //R32  R32  R32
+    WARNING_YELLOW,             //R242 R227 R25
+    POSITIVE_GREEN,             //R0   R255 R84
+    NEGATIVE_RED,               //R255 R32  R32
+    BESTOFALL_PURPLE,           //R214 R0   R255
+//Colorpops:
+    COLORPOP1_LIGHTBLUE,        //R106 R208 R255
+    COLORPOP2_CYAN,             //R0   R211 R232
+    COLORPOP3_ORANGE,           //R237 R128 R59
+    COLORPOP4_BRIGHTGREEN,      //R174 R242 R45
+    PITLIMITER_BLUE,            //R33  R133 R245
+    SUBTLEDARK_MIDGREY,         //R184 R184 R184
+    SUBTLE_WARNING_YELLOW,      //R246 R238 R202
+    COLORPOP5_BLUE_MAGENTA,     //R85  R71  R242
+    TRANSPARENT,                //RXX  RXX  RXX
+    PURE_BLACK,                 //R0   R0   R0
+    SUBTLE_BESTOFALL_PURPLE,    //R245 R234 R250
+    SUBTLE_COLORPOP2_CYAN,      //R212 R242 R248
+    NONE = 999
+}

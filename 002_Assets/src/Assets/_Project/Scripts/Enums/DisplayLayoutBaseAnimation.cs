@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum DisplayLayoutBaseAnimation{
+    None,
+    InstantOut,
+    InstantIn,
+    SlideIn,
+    SlideOut,
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum DisplayLayoutMediatorState{
+    IDLE,
+    READY,
+    GAME,
+    OVERRIDE,
+    EDITOR,
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum DisplayLayoutTouchGestureCooldownGroup{
+    None,
+    Swipe,
+    Press,
+    Release,
+}

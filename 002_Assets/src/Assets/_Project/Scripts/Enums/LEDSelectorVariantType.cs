@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum LEDSelectorVariantType {
+    LEFT,
+    CENTER,
+    RIGHT,
+    OFF
+}

@@ -1,0 +1,3 @@
+public static class MaterialUIVersion{
+    public const string currentVersion = "0.2.61";
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum PedalPanels{
+    SHOWROOM,
+    CALIBRATION,
+    PEDAL_MAPS,
+    DEBUG,
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum PedalPin{
+    Throttle,
+    Brake,
+    Clutch
+}

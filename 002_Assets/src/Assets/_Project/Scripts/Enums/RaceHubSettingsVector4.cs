@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public enum RaceHubSettingsVector4{
+    UserColor1,
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum RadioButtonTextPosition{
+    LEFT,
+    RIGHT,
+    OFF,
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public enum SWVersionType{
+    DEVTEST,
+    USERTEST,
+    PREALPHA,
+    ALPHA,
+    BETA,
+    RELEASECANDIDATE,
+    RELEASE,
+    REVIEWERRELEASE
+}

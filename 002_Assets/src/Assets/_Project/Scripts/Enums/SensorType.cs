@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum SensorType {
+    Hall,
+    Pressure,
+    Potentiometer,
+}

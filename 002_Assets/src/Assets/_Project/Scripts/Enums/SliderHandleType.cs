@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum SliderHandleType{
+    STANDARD,
+    SQUARE,
+    ARROWUPORLEFT,
+    ARROWDOWNORRIGHT,
+    ARROWBOTH
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum SteeringWheelClutchSetupVariations{
+    None,
+    Both,
+    Right,
+    Left,
+}

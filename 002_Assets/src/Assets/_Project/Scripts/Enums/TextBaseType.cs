@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum TextBaseType{
+    XXL,
+    XL,
+    L,
+    M,
+    S,
+    XS,
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum TextTitleType{
+    BIG,
+    XXL,
+    XL,
+    L,
+    M,
+    S,
+    XS,
+}

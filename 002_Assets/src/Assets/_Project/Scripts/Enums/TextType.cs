@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum TextType{
+    Small,
+    Normal,
+    Large,
+    H1,
+    H2
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public enum TweenType{
+    NONE,
+    LINEAR,
+    EXPONENTIAL,
+    LOGARITHMIC,
+    SIGMOID,
+    EASEINEASEOUT,
+    BLINK,
+    EXPONENTIALSPLIT,
+    ROTATIONAL,
+    ROTATIONALSPLIT,
+}

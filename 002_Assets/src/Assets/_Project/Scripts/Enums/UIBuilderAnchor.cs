@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public struct UIBuilderAnchor{
+    public float minX;
+    public float minY;
+    public float maxX;
+    public float maxY;
+}

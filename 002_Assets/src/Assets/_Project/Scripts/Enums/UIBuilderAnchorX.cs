@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum UIBuilderAnchorX{
+    Center,
+    Left,
+    Right,
+    Stretch
+}

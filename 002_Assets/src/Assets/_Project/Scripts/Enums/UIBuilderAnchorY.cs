@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum UIBuilderAnchorY{
+    Center,
+    Top,
+    Bottom,
+    Stretch
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum UIBuilderLayoutGroup{
+    Horizontal,
+    Vertical,
+    Grid,
+    None
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum UIBuilderPivotX{
+    Center,
+    Left,
+    Right
+}

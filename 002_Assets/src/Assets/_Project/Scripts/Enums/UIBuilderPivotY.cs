@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum UIBuilderPivotY{
+    Center,
+    Top,
+    Bottom
+}

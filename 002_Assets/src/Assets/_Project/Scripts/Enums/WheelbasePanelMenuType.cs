@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum WheelbasePanelMenuType {
+    CenterCalibration,
+    Torque,
+    LED,
+    Safety,
+    Notifications,
+    Debug,
+}

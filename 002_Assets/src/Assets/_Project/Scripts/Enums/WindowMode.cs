@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum WindowMode {
+    MINIMIZED,//NOT IMPLEMENTED
+    NORMAL,
+    MAXIMIZED,//NOT IMPLEMENTED
+    NONE,
+}

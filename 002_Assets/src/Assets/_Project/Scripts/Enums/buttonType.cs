@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public enum buttonType{
+    active,
+    text
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PanelPedalDebugHandler : MonoBehaviour
+{
+    [SerializeField] private ModelHandlerPedals pedalModelHandler;
+
+    private void OnEnable()
+    {
+        pedalModelHandler.PedalModelSetActive(false);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using TMPro;
+
+public class SliderHandlerVertical : MonoBehaviour
+{
+    public SliderHandler slider;
+    public TextMeshProUGUI text;
+}

@@ -1,0 +1,41 @@
+using System;
+using TMPro;
+
+/// <summary>
+/// This class takes in an TMPro Text and a required color which HAS to be specified in the colorpalette csv file.
+/// It applies those colors onto the text.
+/// It performs a maximum of 1 series of reflection calls per IColor Interface implementing class
+/// </summary>
+
+[Serializable]
+public class ColorTextMesh : ColorResource
+{
+    public ColorStyleNames color;
+    public TextMeshProUGUI text;
+
+    public override bool ApplyColor()
+    {
+        tempColorR = (int)(ColorStyleUtil.GetColorFromStyle(color).r * 255);
+        tempColorG = (int)(ColorStyleUtil.GetColorFromStyle(color).g * 255);
+        tempColorB = (int)(ColorStyleUtil.GetColorFromStyle(color).b * 255);
+        tempColorA = (int)(ColorStyleUtil.GetColorFromStyle(color).a * 255);
+
+        text.color = new UnityEngine.Color32((byte)tempColorR, (byte)tempColorG, (byte)tempColorB, (byte)tempColorA);
+        return true;
+    }
+
+    public void SetColorStyleName(ColorStyleNames colorStyleName)
+    {
+        color = colorStyleName;
+    }
+
+    public void SetResource(TextMeshProUGUI textToSet)
+    {
+        text = textToSet;
+    }
+
+    private int tempColorR;
+    private int tempColorG;
+    private int tempColorB;
+    private int tempColorA;
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace Mediators.LedRendering {
+    [Serializable]
+    public class GameObjectAndName {
+        public GameObject gameObject;
+        public string displayName;
+    }
+}

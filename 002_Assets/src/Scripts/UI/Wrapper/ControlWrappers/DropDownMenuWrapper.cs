@@ -1,0 +1,27 @@
+using MyBox;
+using UI;
+using UI.WrapperFactory;
+using UnityEngine;
+
+public class DropDownMenuWrapper : ControlWrapper
+{
+    [SerializeField] public LabelWrapper dropdownMenuTitle;
+    [SerializeField] public ImageWrapper dropdownMenuAddIcon;
+    [SerializeField] public ButtonWrapper dropdownMenuOpenDropdownButton;
+    [SerializeField] public ButtonWrapper dropdownMenuAddButton;
+    [SerializeField] public GameObject dropdownMenuSelector;
+
+    private DropDownMenuWrapper()
+    {
+        SubscribeToDataStateChange<bool>(UpdateControlWithBoolInternal);
+    }
+    private void UpdateControlWithBoolInternal(bool value)
+    {
+        dropdownMenuSelector.SetActive(value);
+    }
+
+    protected override bool SelfTest()
+    {
+        return true;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DisplayLayoutRendererSceneObject : MonoBehaviour
+{
+    public DisplayLayoutRenderer displayLayoutRenderer;
+}

@@ -1,0 +1,8 @@
+namespace UtilsGeneric
+{
+    public class ItemAndDirtyState<T>
+    {
+        public T dataItem;
+        public bool dirty;
+    }
+}
