@@ -1,6 +1,6 @@
 using System;
 
-namespace ValdaVo_Scripts.DataGraph
+namespace Race_Hub_Scripts.DataGraph
 {
     /// <summary>
     /// Routes DataGraph's own logging through whatever sink the host

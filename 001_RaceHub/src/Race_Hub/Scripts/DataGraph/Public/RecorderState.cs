@@ -1,6 +1,6 @@
 namespace Race_Hub_Scripts.DataGraph {
     public enum RecorderState {
-        Stopped,
+        Idle,
         Recording,
         Paused,
     }

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
-namespace ValdaVo_Scripts.DataGraph
+namespace Race_Hub_Scripts.DataGraph
 {
     /// <summary>
     /// Writes a recording as CSV on a shared, gap-free time axis.

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace ValdaVo_Scripts.DataGraph
+namespace Race_Hub_Scripts.DataGraph
 {
     /// <summary>
     /// The settings that differ between the two CSV conventions in use:
