@@ -1,0 +1,8 @@
+namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+{
+	public enum ANALOG_CONNECTION : byte
+	{
+		NOT_CONNECTED = 0,
+		CONNECTED = 1
+	}
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+{
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	public struct USB_SET_LED_OVERALL_STATE_TYPE
+	{
+		public byte UsbCollection;
+		public byte UsbGroupCommand;
+		public byte UsbLedCommand;
+		public LED_OVERALL_STATE_TYPE UsbOverallState;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Race_Hub_Scripts.MelteNo.Enums
+{
+	public enum PlatformType
+	{
+		PC,
+		Xbox,
+		Playstation
+	}
+}

@@ -1,0 +1,13 @@
+namespace Race_Hub_Scripts.MelteNo
+{
+	/// <summary>
+	/// Maker a device is sold under.
+	/// </summary>
+	public enum SimDeviceManufacturer
+	{
+		Calvelin,
+		TonyLorvetor,
+		Tellaza,
+		IXNENOR
+	}
+}
