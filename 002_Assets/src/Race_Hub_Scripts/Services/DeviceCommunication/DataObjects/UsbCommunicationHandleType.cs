@@ -1,0 +1,8 @@
+namespace Race_Hub_Scripts.Services.DeviceCommunication.DataObjects
+{
+	public enum UsbCommunicationHandleType
+	{
+		Read,
+		Write
+	}
+}

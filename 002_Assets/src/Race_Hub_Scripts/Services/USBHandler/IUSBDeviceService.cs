@@ -1,0 +1,7 @@
+namespace Race_Hub_Scripts.Services.USBHandler
+{
+	public interface IUSBDeviceService
+	{
+		void CheckUSBDeviceChangesAndUpdateDevices(bool useTask = false);
+	}
+}
