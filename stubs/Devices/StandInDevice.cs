@@ -1,0 +1,119 @@
+// Stand-in for one of the maker's USB devices: its interfaces as the program finds them, and the state it
+// keeps between commands.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Race_Hub_Scripts.Services.USBHandler;
+
+namespace RaceHub.Stubs.Devices
+{
+    public abstract class StandInDevice
+    {
+        private static int _lastInstance;
+
+        public static readonly Guid HidInterfaceClass = Win32Native.InterfaceClassGuid;
+        public static readonly Guid UsbDeviceInterfaceClass = new Guid("A5DCBF10-6530-11D2-901F-00C04FB951ED");
+
+        public readonly List<DeviceInterface> Interfaces = new List<DeviceInterface>();
+        public DeviceFolder Folder { get; internal set; }
+        public int Vid { get; }
+        public int Pid { get; }
+
+        /// <summary>Every report the program wrote to the device, in order.</summary>
+        public readonly List<byte[]> ReceivedReports = new List<byte[]>();
+
+        protected StandInDevice(int vid, int pid)
+        {
+            Vid = vid;
+            Pid = pid;
+        }
+
+        /// <summary>Adds a HID interface of the device: its top-level collection (0 for none).</summary>
+        protected DeviceInterface AddHidInterface(int collection)
+        {
+            int instance = System.Threading.Interlocked.Increment(ref _lastInstance);
+            string ids = $"vid_{Vid:x4}&pid_{Pid:x4}" + (collection > 0 ? $"&col{collection:x2}" : string.Empty);
+            var deviceInterface = new DeviceInterface(
+                $"HID\\{ids.ToUpperInvariant()}&REV_0100",
+                $"\\\\?\\hid#{ids}#7&{instance:x6}&0&{collection:x4}#{{{HidInterfaceClass}}}",
+                HidInterfaceClass);
+            deviceInterface.ReportReceived = OnReport;
+            Interfaces.Add(deviceInterface);
+            return deviceInterface;
+        }
+
+        /// <summary>Adds a WinUSB interface of the device.</summary>
+        protected DeviceInterface AddWinUsbInterface()
+        {
+            int instance = System.Threading.Interlocked.Increment(ref _lastInstance);
+            var deviceInterface = new DeviceInterface(
+                $"USB\\VID_{Vid:X4}&PID_{Pid:X4}&REV_0100",
+                $"\\\\?\\usb#vid_{Vid:x4}&pid_{Pid:x4}#{instance:x8}#{{{UsbDeviceInterfaceClass}}}",
+                UsbDeviceInterfaceClass);
+            Interfaces.Add(deviceInterface);
+            return deviceInterface;
+        }
+
+        private void OnReport(DeviceInterface deviceInterface, byte[] report)
+        {
+            lock (ReceivedReports) ReceivedReports.Add(report);
+            HandleReport(deviceInterface, report);
+        }
+
+        /// <summary>Answers a report the program wrote.</summary>
+        protected abstract void HandleReport(DeviceInterface deviceInterface, byte[] report);
+
+        internal void Close()
+        {
+            foreach (DeviceInterface deviceInterface in Interfaces)
+            {
+                deviceInterface.Close();
+            }
+        }
+
+        /// <summary>Reads a struct of the program's from a report at an offset.</summary>
+        protected static T Read<T>(byte[] report, int offset = 0) where T : struct
+        {
+            byte[] bytes = new byte[Math.Max(Marshal.SizeOf<T>(), report.Length - offset)];
+            Array.Copy(report, offset, bytes, 0, Math.Min(report.Length - offset, bytes.Length));
+            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                return Marshal.PtrToStructure<T>(handle.AddrOfPinnedObject());
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        /// <summary>An input report: the report id followed by a struct of the program's.</summary>
+        protected static byte[] Reply<T>(byte reportId, T payload, int reportSize = 64) where T : struct
+        {
+            byte[] report = new byte[reportSize];
+            report[0] = reportId;
+            byte[] bytes = new byte[Marshal.SizeOf<T>()];
+            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                Marshal.StructureToPtr(payload, handle.AddrOfPinnedObject(), false);
+            }
+            finally
+            {
+                handle.Free();
+            }
+
+            Array.Copy(bytes, 0, report, 1, Math.Min(bytes.Length, reportSize - 1));
+            return report;
+        }
+
+        /// <summary>An input report: the report id followed by bytes.</summary>
+        protected static byte[] Reply(byte reportId, params byte[] payload)
+        {
+            byte[] report = new byte[64];
+            report[0] = reportId;
+            Array.Copy(payload, 0, report, 1, Math.Min(payload.Length, 63));
+            return report;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// The stand-in devices plugged in together: one of each kind the stand-in plays.
+namespace RaceHub.Stubs.Devices
+{
+    public static class StandInSet
+    {
+        public static DeviceFolder PlugAll(DeviceFolder folder)
+        {
+            folder.Plug(new StandInSteeringWheel());
+            return folder;
+        }
+    }
+}
