@@ -1,0 +1,13 @@
+namespace Race_Hub_Scripts.MelteNo.DataObjects.Pedals
+{
+	/// <summary>
+	/// Mechanical properties of a pedal set the user may override.
+	/// </summary>
+	public enum MechOverridePropertyType
+	{
+		AbsCapableOverride,
+		LedLayoutOverride,
+		PedalBrakeTypeOverride,
+		PedalBrakeVariantOverride
+	}
+}

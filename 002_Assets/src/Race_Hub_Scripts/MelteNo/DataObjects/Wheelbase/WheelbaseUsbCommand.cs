@@ -1,0 +1,30 @@
+namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
+{
+	/// <summary>
+	/// Commands of the outgoing report of a wheelbase.
+	/// </summary>
+	public enum WheelbaseUsbCommand
+	{
+		status = 1,
+		reply_status = 2,
+		save = 3,
+		reload_from_flash = 4,
+		restart_drive = 5,
+		bootloader = 6,
+		set_settings = 7,
+		activeprofile = 8,
+		defaultprofile = 9,
+		numberofprofiles = 10,
+		get_profile_header = 11,
+		requestprofileheaderdata = 12,
+		set_wheel_center_here = 13,
+		goto_test_mode = 14,
+		set_all_leds = 15,
+		set_led_sequence = 16,
+		set_360_state = 17,
+		get_calvelin_status = 18,
+		reply_calvelin_status = 19,
+		can_device_comm = 20,
+		can_device_comm_reply = 21
+	}
+}

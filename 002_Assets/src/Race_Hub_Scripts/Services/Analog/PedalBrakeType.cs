@@ -1,0 +1,12 @@
+namespace Race_Hub_Scripts.Services.Analog
+{
+	/// <summary>
+	/// Brake sensing of a pedal set.
+	/// </summary>
+	public enum PedalBrakeType
+	{
+		BrakeTypeUndefined = 0,
+		BrakeTypeLoadCell = 1,
+		BrakeTypeHydraulic = 2
+	}
+}
