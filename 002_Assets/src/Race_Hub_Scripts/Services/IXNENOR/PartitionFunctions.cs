@@ -82,7 +82,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         string Test = System.Text.Encoding.ASCII.GetString(TestBuffer, 1, 23);
 
-                        if (Test == "IXNENOR_RAW_PARTITION_TABLE")
+                        if (Test == "IXN_RAW_PARTITION_TABLE")
                         {
                             System.Version foundVersion = new System.Version(TestBuffer[24], TestBuffer[25], TestBuffer[26]);
 
@@ -141,7 +141,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 PartInfo.Sect_1.PartIdentifier = System.Text.Encoding.ASCII.GetString(raw_Buffer_1, 1, 23);
 
 
-                if (PartInfo.Sect_1.PartIdentifier == "IXNENOR_RAW_PARTITION_TABLE")
+                if (PartInfo.Sect_1.PartIdentifier == "IXN_RAW_PARTITION_TABLE")
                 {
                     SectionIdx = 1;
                     if ((raw_Buffer_1[0] == raw_Buffer_1[511]) && raw_Buffer_1[0] >= 5 && raw_Buffer_1[0] <= 250)
@@ -176,7 +176,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 PartInfo.Sect_1.TOC_Max_Entries = BitConverter.ToUInt16(raw_Buffer_1, 27 + SectionIdx);
                 PartInfo.Sect_1.Original_DateTime = DateFunctions.Reconstruct_Date(raw_Buffer_1[29 + SectionIdx], raw_Buffer_1[30 + SectionIdx], raw_Buffer_1[31 + SectionIdx], raw_Buffer_1[32 + SectionIdx]);
                 PartInfo.Sect_1.Original_First_Address = BitConverter.ToUInt32(raw_Buffer_1, 33 + SectionIdx);
-                PartInfo.Sect_1.Last_Modified = DateFunctions.Reconstruct_Date(raw_Buffer_1[37], raw_Buffer_1[38 + SectionIdx], raw_Buffer_1[39 + SectionIdx], raw_Buffer_1[40 + SectionIdx]);
+                PartInfo.Sect_1.Last_Modified = DateFunctions.Reconstruct_Date(raw_Buffer_1[37 + SectionIdx], raw_Buffer_1[38 + SectionIdx], raw_Buffer_1[39 + SectionIdx], raw_Buffer_1[40 + SectionIdx]);
                 
                 byte[] guidBytes = new byte[16];
                 Array.Copy(raw_Buffer_1, 42 + SectionIdx, guidBytes, 0, 16);

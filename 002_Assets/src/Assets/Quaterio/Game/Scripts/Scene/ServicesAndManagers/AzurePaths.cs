@@ -1,0 +1,8 @@
+namespace ServicesAndManagers
+{
+    public enum AzurePaths
+    {
+        racehub,
+        firmware
+    }
+}

@@ -1,0 +1,7 @@
+namespace RaceHub.Scripts.Patterns.ObjectPools
+{
+    public interface IResettableObject
+    {
+        void Reset();
+    }
+}

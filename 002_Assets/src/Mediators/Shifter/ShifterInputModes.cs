@@ -1,0 +1,8 @@
+namespace Mediators.Shifter
+{
+    public enum ShifterInputModes : byte
+    {
+        HPattern,
+        Sequential
+    }
+}

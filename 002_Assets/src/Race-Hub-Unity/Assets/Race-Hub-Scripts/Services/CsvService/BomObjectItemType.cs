@@ -1,0 +1,7 @@
+namespace Race_Hub_Scripts.Services.CsvService
+{
+    public enum BomObjectItemType
+    {
+        LED,
+    }
+}

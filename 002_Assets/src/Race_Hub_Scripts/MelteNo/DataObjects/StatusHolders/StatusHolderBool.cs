@@ -1,0 +1,12 @@
+namespace Race_Hub_Scripts.MelteNo.DataObjects.StatusHolders
+{
+    public class StatusHolderBool
+    {
+        public bool Status { get; }
+
+        public StatusHolderBool(bool status)
+        {
+            Status = status;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace UI.Localization
+{
+    public enum LSIdentifier
+    {
+        VirtualButtonBoxHelpDialogTitle,
+        VirtualButtonBoxHelpDialogText
+    }
+}

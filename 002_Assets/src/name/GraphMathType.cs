@@ -1,0 +1,9 @@
+namespace UtilsGeneric
+{
+    public enum GraphMathType
+    {
+        Linear,
+        Exponential,
+        ExponentialInverse
+    }
+}
