@@ -1,5 +1,4 @@
 using System;
-using Race_Hub_Scripts.Services.Controls.ErrorHandling;
 using System.Runtime.InteropServices;
 using System.Linq;
 
