@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 using LED_Event = Race_Hub_Scripts.Services.SimData.LED_EventNew;
 using KeyShort = Race_Hub_Scripts.Services.SimData.KeyShort;
 using FIA_Flags = Race_Hub_Scripts.Services.SimData.FIA_Flags;

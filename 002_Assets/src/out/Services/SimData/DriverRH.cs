@@ -200,7 +200,7 @@ namespace Race_Hub_Scripts.Services.SimData
         }
     }
 
-    public class TemporaryObjects
+    namespace TemporaryObjects
     {
         public class Col16Bit
         {
@@ -230,7 +230,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
         public enum availableNew
         {
-            Off = 0, CarDepending, TrackDepending, SessionDepending, On
+            Off = 0, CarDepending, TrackDepending, SessionDepending, On, notavailable = Off, No = Off, Unavailable = Off
         }
     }
 }

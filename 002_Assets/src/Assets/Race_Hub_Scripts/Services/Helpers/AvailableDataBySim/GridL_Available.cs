@@ -1,5 +1,6 @@
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using TemporaryObjects = Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 using System.Collections.Generic;
 using static Race_Hub_Scripts.Services.SimData.TemporaryObjects.availableNew;
 

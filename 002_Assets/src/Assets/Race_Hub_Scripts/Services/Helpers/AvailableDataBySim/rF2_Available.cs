@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using mpSetups.SimServices;
 using Race_Hub_Scripts.Services.SimData;
 using static Race_Hub_Scripts.Services.SimData.KeyShort;
-using static Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 
 namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
 {

@@ -1,6 +1,6 @@
 using Race_Hub_Scripts.Services.SimData;
 using System.Collections.Generic;
-using static Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 
 namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
 {

@@ -1,4 +1,5 @@
 using Race_Hub_Scripts.Services.SimData;
+using TemporaryObjects = Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 using System.Collections.Generic;
 
 namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim

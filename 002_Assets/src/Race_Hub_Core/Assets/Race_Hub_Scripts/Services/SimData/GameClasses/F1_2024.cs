@@ -9,6 +9,7 @@ using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
+using TemporaryObjects = Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 using Race_Hub_Scripts.Services.SimData.UDP;
 using UnityEngine;
 
