@@ -1,0 +1,10 @@
+namespace Display.Profile
+{
+    //Unit shown on the display, chosen by index in the display settings dropdown
+    public enum DisplaySettingFuelUnits
+    {
+        Liters,
+        Gallons,
+        Kilograms,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Display.Profile
+{
+    //Unit shown on the display, chosen by index in the display settings dropdown
+    public enum DisplaySettingPressureUnits
+    {
+        Bar,
+        Psi,
+        KiloPascal,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Display.Profile
+{
+    //Unit shown on the display, chosen by index in the display settings dropdown
+    public enum DisplaySettingTimeUnits
+    {
+        Hours24,
+        Hours12,
+    }
+}

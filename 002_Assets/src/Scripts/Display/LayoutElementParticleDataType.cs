@@ -1,0 +1,9 @@
+namespace Display
+{
+    //The game data type that starts a particle element
+    public enum LayoutElementParticleDataType
+    {
+        BOOL,
+        FLOAT,
+    }
+}
