@@ -122,7 +122,26 @@ namespace MadWizard.WinUSBNet
 
         public static USBDeviceInfo[] GetDevices(Guid guid)
         {
-            lock (Registered) return Registered.Where(r => r.guid == guid).Select(r => r.info).ToArray();
+            lock (Registered) return Registered.Where(r => r.guid == guid).Select(r => r.info).Concat(GetFolderDevices(guid)).ToArray();
+        }
+
+        /// <summary>
+        /// Devices of the device stand-in's folder (setting RACEHUB_USB_DEVICES, index devices.txt: socket file,
+        /// hardware id "USB\VID_xxxx&amp;PID_xxxx...", device path, interface class guid) under the interface guid.
+        /// </summary>
+        private static IEnumerable<USBDeviceInfo> GetFolderDevices(Guid guid)
+        {
+            var folder = Environment.GetEnvironmentVariable("RACEHUB_USB_DEVICES");
+            var index = string.IsNullOrEmpty(folder) ? null : System.IO.Path.Combine(folder, "devices.txt");
+            if (index == null || !System.IO.File.Exists(index)) yield break;
+            foreach (var parts in System.IO.File.ReadAllLines(index).Select(l => l.Split('\t')))
+            {
+                if (parts.Length < 4 || !Guid.TryParse(parts[3], out var interfaceGuid) || interfaceGuid != guid) continue;
+                var id = parts[1].ToUpperInvariant();
+                int vid = id.IndexOf("VID_", StringComparison.Ordinal), pid = id.IndexOf("PID_", StringComparison.Ordinal);
+                if (vid < 0 || pid < 0) continue;
+                yield return new USBDeviceInfo(Convert.ToInt32(id.Substring(vid + 4, 4), 16), Convert.ToInt32(id.Substring(pid + 4, 4), 16), parts[2]);
+            }
         }
 
         public USBDevice(USBDeviceInfo info)

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 {

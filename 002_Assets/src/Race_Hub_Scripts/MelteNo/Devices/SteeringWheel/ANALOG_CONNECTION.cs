@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	public enum ANALOG_CONNECTION : byte
 	{
