@@ -151,13 +151,9 @@ namespace UnityEngine
         }
         static void RunStarts()
         {
-            for (bool any = true; any;)
-            {
-                any = false;
-                foreach (var mb in Behaviours.ToList())
-                    if (!mb._started && mb._awoken && !mb._destroyed && mb.isActiveAndEnabled)
-                    { mb._started = any = true; Call(mb, "Start"); }
-            }
+            foreach (var mb in Behaviours.ToList())
+                if (!mb._started && mb._awoken && !mb._destroyed && mb.isActiveAndEnabled)
+                { mb._started = true; Call(mb, "Start"); }
         }
         internal static void CallAll(string name)
         {
