@@ -120,14 +120,14 @@ namespace RaceHub.Tests.DataGraph
             using var rec = new DataRecorder(null, 3600);
             rec.StartRecording();
             StreamHandle s = rec.AddStream("s");
-            for (int i = 0; i < 4000; i++) s.Push(i - 5000d, (float)i); // t -5000 .. -1001
-            rec.BufferSeconds = 3000;                                      // keeps t >= -3000 + Now: i 2001..3999
-            for (int i = 0; i < 3000; i++) s.Push(-1000d + i * 0.1, 10000f + i);
+            for (int i = 0; i < 4000; i++) s.Push(2d * i - 9000d, (float)i); // t -9000 .. -1002
+            rec.BufferSeconds = 3000;                                          // keeps t >= -3000 + Now: i 3001..3999
+            for (int i = 0; i < 3500; i++) s.Push(-1000d + i * 0.1, 10000f + i);
 
             List<Sample> all = Kit.All(s);
-            Assert.Equal(1999 + 3000, all.Count);
-            Assert.Equal(2001f, all[0].V);
-            Assert.Equal(12999f, all[all.Count - 1].V);
+            Assert.Equal(999 + 3500, all.Count);
+            Assert.Equal(3001f, all[0].V);
+            Assert.Equal(13499f, all[all.Count - 1].V);
             for (int i = 1; i < all.Count; i++) Assert.True(all[i].T > all[i - 1].T);
         }
     }
