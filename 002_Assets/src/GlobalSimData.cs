@@ -1,6 +1,5 @@
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimInterface;
 using System;
 using System.Collections.Concurrent;
 using UnityEngine;

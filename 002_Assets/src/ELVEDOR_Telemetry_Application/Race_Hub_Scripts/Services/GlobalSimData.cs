@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.Logging;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

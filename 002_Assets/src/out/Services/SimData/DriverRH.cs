@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Race_Hub_Scripts.Services.Enums;
 using Race_Hub_Scripts.Services.Helpers;
-using static Race_Hub_Scripts.Services.Enums.Colors;
-using static Race_Hub_Scripts.Services.Enums.Key;
 using static Race_Hub_Scripts.Services.Helpers.PersonalBestData;
 
 namespace Race_Hub_Scripts.Services.SimData

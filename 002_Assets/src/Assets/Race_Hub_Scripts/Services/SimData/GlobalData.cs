@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using GameDebugLog;
 using Task = System.Threading.Tasks.Task;
 using UI;
-using Ookii.Dialogs;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData.UDP;
 

@@ -5,9 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Enums;
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.SimData.GameClasses;
 using Race_Hub_Scripts.Services.SimData.Tools;
 
 namespace Race_Hub_Scripts.Services.SimData.UDP

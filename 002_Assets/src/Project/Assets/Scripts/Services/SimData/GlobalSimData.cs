@@ -1,6 +1,5 @@
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
-using Race_Hub_Scripts.Services.SimData.Translation_Objects.Rules;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
