@@ -5,7 +5,6 @@ using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.Devices.Bootloader;
 using Race_Hub_Scripts.MelteNo.Manager;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices

@@ -6,7 +6,6 @@ using MadWizard.WinUSBNet;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.Devices.Bootloader;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices
 {

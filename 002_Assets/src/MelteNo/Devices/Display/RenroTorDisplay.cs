@@ -9,7 +9,6 @@ using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.Display;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Display;
-using Race_Hub_Scripts.MelteNo.DataObjects.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Manager;
 using MadWizard.WinUSBNet;

@@ -2,7 +2,6 @@ using System;
 using Race_Hub_Scripts.Services.DeviceCommunication.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
-using Race_Hub_Scripts.MelteNo.FFB.EffectVariants;
 using Race_Hub_Scripts.Utils;
 using RaceHub.ScriptsBackend.Services.DeviceCommunication.DataObjects;
 

@@ -6,7 +6,6 @@ using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Services.DeviceCommunication.DataObjects;
 using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.MelteNo.Devices;
-using Race_Hub_Scripts.MelteNo.FFB.EffectVariants;
 using Race_Hub_Scripts.Utils;
 using RaceHub.ScriptsBackend.Services.DeviceCommunication.DataObjects;
 

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Race_Hub_Scripts.Enums.RenroTor;
-using Race_Hub_Scripts.Enums.RenroTor.Firmware;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.ServicesAndManagers;
 using Race_Hub_Scripts.Services;

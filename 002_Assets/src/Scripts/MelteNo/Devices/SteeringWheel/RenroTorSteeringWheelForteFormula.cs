@@ -1,7 +1,6 @@
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.Devices.Firmwares;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.Enums;
 using System;

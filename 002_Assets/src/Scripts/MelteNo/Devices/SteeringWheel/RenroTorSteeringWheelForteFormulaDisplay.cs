@@ -1,6 +1,5 @@
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.Devices.Firmwares;
 using Race_Hub_Scripts.MelteNo.Enums;
 using System;
 using System.Collections.Generic;

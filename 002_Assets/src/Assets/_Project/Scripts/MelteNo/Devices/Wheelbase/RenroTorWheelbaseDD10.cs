@@ -5,10 +5,8 @@ using Microsoft.Win32.SafeHandles;
 using Mediators.LedRendering;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
-using Race_Hub_Scripts.MelteNo.RenroTorDeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
-using Race_Hub_Scripts.MelteNo.DataObjects.WheelbaseCommands;
 using Race_Hub_Scripts.MelteNo.Enums;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase {

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
-using Race_Hub_Scripts.MelteNo.RenroTorDeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
-using Race_Hub_Scripts.MelteNo.DataObjects.WheelbaseCommands;
 using Race_Hub_Scripts.MelteNo.Enums;
 using System.Collections.ObjectModel;
 using Mediators.LedRendering;
 using Mediators.WheelbaseControls;
-using Race_Hub_Scripts.MelteNo.Controls;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase {
     /// <summary>

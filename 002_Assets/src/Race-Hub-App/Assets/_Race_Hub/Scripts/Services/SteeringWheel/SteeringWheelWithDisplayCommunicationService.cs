@@ -2,7 +2,6 @@ using System;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.DataObjects.DevicePropertyValues;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Display;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;

@@ -6,7 +6,6 @@ using Race_Hub_Scripts.MenuHandling.DialogBoxes;
 using Race_Hub_Scripts.ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
-using Race_Hub_Scripts.Util;
 
 namespace Race_Hub_Scripts.Services.Wheelbase
 {

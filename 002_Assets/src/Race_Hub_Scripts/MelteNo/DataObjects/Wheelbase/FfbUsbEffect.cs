@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.MelteNo.FFB
+namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 {
 	/// <summary>
 	/// Force feedback effects of the USB PID class.
