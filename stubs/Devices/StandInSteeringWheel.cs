@@ -19,6 +19,7 @@ namespace RaceHub.Stubs.Devices
         public BL_VERSION_STRUCT BootloaderVersion = new BL_VERSION_STRUCT { MAJOR = 1, MINOR = 2 };
         public string Serial = "RW00012345";
         public LED_OVERALL_STATE_TYPE LedOverallState = LED_OVERALL_STATE_TYPE.LED_STANDALONE_STATE;
+        public byte LedTimerCount = 10;
         public readonly Dictionary<int, byte> RotaryModes = new Dictionary<int, byte>();
         public readonly Dictionary<int, byte> PushButtonModes = new Dictionary<int, byte>();
         public readonly List<byte[]> LedSequences = new List<byte[]>();
@@ -61,9 +62,10 @@ namespace RaceHub.Stubs.Devices
                     deviceInterface.Send(Reply(General, serialReply));
                     break;
                 case GeneralGroupCommands.StatusCommand:
-                    deviceInterface.Send(Reply(General, new USB_SET_LED_OVERALL_STATE_TYPE
+                    deviceInterface.Send(Reply(General, new USB_STEERING_WHEEL_STATUS_TYPE
                     {
-                        UsbCollection = General, UsbGroupCommand = header.UsbGroupCommand, UsbOverallState = LedOverallState
+                        UsbCollection = General, UsbGroupCommand = header.UsbGroupCommand, LedOverallState = LedOverallState,
+                        GlobalLedTimerCount = LedTimerCount
                     }));
                     break;
                 case GeneralGroupCommands.LedCommands:
