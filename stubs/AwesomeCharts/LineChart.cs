@@ -17,6 +17,8 @@ namespace AwesomeCharts
         public float Position { get => position; set => position = value; }
         public float Value { get => value; set => this.value = value; }
 
+        public LineEntry() { }
+
         public LineEntry(float position, float value)
         {
             this.position = position;

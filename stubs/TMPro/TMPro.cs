@@ -24,14 +24,12 @@ namespace TMPro
 
     public struct TMP_LineInfo
     {
-        public int characterCount;
         public int visibleCharacterCount;
+        public int lastVisibleCharacterIndex;
     }
 
     public class TMP_TextInfo
     {
-        public int characterCount;
-        public int lineCount;
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[1];
     }
 
@@ -44,21 +42,32 @@ namespace TMPro
         public float fontSize { get; set; } = 36;
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
+        public float lineSpacing { get; set; }
+        public TMP_TextInfo textInfo { get; private set; } = new TMP_TextInfo();
 
         public void SetText(string sourceText) => text = sourceText;
 
-        /// <summary>Counts characters and lines of the text as TMP's mesh update does (visible = not white space).</summary>
-        public void ForceMeshUpdate()
+        public void ForceMeshUpdate() => textInfo = GetTextInfo(m_text);
+
+        /// <summary>Lays the text out in lines as TMP does with no wrapping (visible = not white space).</summary>
+        public TMP_TextInfo GetTextInfo(string text)
         {
-            var lines = m_text.Split('\n');
-            textInfo.characterCount = m_text.Length;
-            textInfo.lineCount = lines.Length;
-            textInfo.lineInfo = lines.Select(l => new TMP_LineInfo
+            text ??= string.Empty;
+            var lines = new List<TMP_LineInfo>();
+            var start = 0;
+            foreach (var line in text.Split('\n'))
             {
-                characterCount = l.Length,
-                visibleCharacterCount = l.Count(c => !char.IsWhiteSpace(c))
-            }).ToArray();
+                var lastVisible = start;
+                for (var i = 0; i < line.Length; i++)
+                    if (!char.IsWhiteSpace(line[i])) lastVisible = start + i;
+                lines.Add(new TMP_LineInfo
+                {
+                    visibleCharacterCount = line.Count(c => !char.IsWhiteSpace(c)),
+                    lastVisibleCharacterIndex = lastVisible
+                });
+                start += line.Length + 1;
+            }
+            return new TMP_TextInfo { lineInfo = lines.ToArray() };
         }
     }
 

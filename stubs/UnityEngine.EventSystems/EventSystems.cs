@@ -12,6 +12,11 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+    }
+
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
@@ -46,6 +51,8 @@ namespace UnityEngine.EventSystems
         public int clickCount { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public bool dragging { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
     }
 
@@ -98,6 +105,14 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable()
         {
             if (current == this) current = null;
+        }
+
+        /// <summary>Asks every active raycaster of the scene what is under the pointer.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var raycaster in FindObjectsOfType<BaseRaycaster>())
+                if (raycaster.isActiveAndEnabled) raycaster.Raycast(eventData, raycastResults);
         }
 
         public void SetSelectedGameObject(GameObject selected)

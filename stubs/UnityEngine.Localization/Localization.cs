@@ -66,6 +66,9 @@ namespace UnityEngine.Localization
             remove => _stringChanged -= value;
         }
 
+        /// <summary>Removes the string's local variables; this stand-in keeps none (smart-string variables are not used).</summary>
+        public void Clear() { }
+
         public bool RefreshString()
         {
             if (_stringChanged == null) return false;

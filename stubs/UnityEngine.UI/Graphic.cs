@@ -49,6 +49,7 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get => m_OverrideSprite ?? m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
     }

@@ -1,7 +1,9 @@
 // Stand-in for Unity's uGUI layout and canvas parts (UnityEngine.UI: LayoutElement, LayoutGroup and its
 // Horizontal/Vertical/Grid kinds, ContentSizeFitter, LayoutRebuilder, ScrollRect, CanvasScaler, GraphicRaycaster).
 // They keep their settings; there is no layout pass and no screen, so rebuilding changes nothing.
+using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -64,11 +66,20 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Content;
         private Vector2 m_NormalizedPosition = new Vector2(0, 1);
 
+        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public Vector2 normalizedPosition
         {
             get => m_NormalizedPosition;
-            set => m_NormalizedPosition = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
+            set
+            {
+                var clamped = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
+                if (clamped == m_NormalizedPosition) return;
+                m_NormalizedPosition = clamped;
+                onValueChanged.Invoke(clamped);
+            }
         }
         public float horizontalNormalizedPosition
         {
@@ -92,9 +103,9 @@ namespace UnityEngine.UI
         public float scaleFactor { get; set; } = 1f;
     }
 
-    public class GraphicRaycaster : UIBehaviour
+    public class GraphicRaycaster : BaseRaycaster
     {
         /// <summary>There is no screen to hit: finds nothing.</summary>
-        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 }

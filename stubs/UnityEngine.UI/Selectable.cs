@@ -213,6 +213,8 @@ namespace UnityEngine.UI
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public RectTransform fillRect { get; set; }
+        public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
