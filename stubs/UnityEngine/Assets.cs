@@ -111,6 +111,8 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
+        public Vector2 mainTextureOffset { get; set; }
         public void SetColor(string name, Color value) => _values[name] = value;
         public Color GetColor(string name) => _values.TryGetValue(name, out var v) ? (Color)v : default;
         public void SetFloat(string name, float value) => _values[name] = value;
@@ -134,6 +136,10 @@ namespace UnityEngine
         public static Action<Camera> onPostRender;
         public RenderTexture targetTexture { get; set; }
         public Color backgroundColor { get; set; }
+        public Rect pixelRect { get; set; } = new Rect(0, 0, Screen.width, Screen.height);
+        // Nothing is projected here: world and screen points are the same.
+        public Vector3 WorldToScreenPoint(Vector3 position) => position;
+        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
         public void Render() => onPostRender?.Invoke(this);
     }
 
@@ -145,6 +151,7 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public Camera worldCamera { get; set; }
+        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public static void ForceUpdateCanvases() { }
     }
 

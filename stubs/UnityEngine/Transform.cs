@@ -83,6 +83,7 @@ namespace UnityEngine
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Translate(Vector3 v) => position += rotation * v;
+        public void LookAt(Transform target) { var d = target.position - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, Vector3.up); }
     }
 
     public class RectTransform : Transform
