@@ -87,12 +87,10 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public OnValidateInput onValidateInput { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public TMP_Text textComponent { get; set; }
         public bool isFocused { get; private set; }
 
         public string text
@@ -109,7 +107,6 @@ namespace TMPro
             if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             if (m_Text == value) return;
             m_Text = value;
-            if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', value.Length) : value;
             if (sendCallback) onValueChanged.Invoke(m_Text);
         }
 
@@ -139,7 +136,6 @@ namespace TMPro
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            onSelect.Invoke(m_Text);
             ActivateInputField();
         }
 
@@ -157,8 +153,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
@@ -167,10 +161,9 @@ namespace TMPro
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
 
-        public TMP_Text captionText { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => m_Options; set => m_Options = value; }
 
         public int value { get => m_Value; set => Set(value, true); }
 
@@ -181,33 +174,18 @@ namespace TMPro
             var v = Mathf.Clamp(input, 0, m_Options.Count - 1);
             if (m_Value == v) return;
             m_Value = v;
-            RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText != null)
-                captionText.text = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text : string.Empty;
         }
 
         public void AddOptions(List<string> options)
         {
             m_Options.AddRange(options.Select(o => new OptionData(o)));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
     }
 }

@@ -27,11 +27,6 @@ namespace Unity.Collections
             _length = length;
         }
 
-        public NativeArray(T[] array, Allocator allocator) : this(array.Length, allocator)
-        {
-            Array.Copy(array, _array, array.Length);
-        }
-
         public NativeArray(NativeArray<T> array, Allocator allocator) : this(array.Length, allocator)
         {
             Array.Copy(array._array, array._offset, _array, 0, array._length);
@@ -63,12 +58,6 @@ namespace Unity.Collections
         {
             if (array._length != _length) throw new ArgumentException("source and destination length must be the same");
             Array.Copy(array._array, array._offset, _array, _offset, _length);
-        }
-
-        public void CopyFrom(T[] array)
-        {
-            if (array.Length != _length) throw new ArgumentException("source and destination length must be the same");
-            Array.Copy(array, 0, _array, _offset, _length);
         }
 
         public void CopyTo(T[] array)

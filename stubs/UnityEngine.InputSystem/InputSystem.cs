@@ -37,8 +37,6 @@ namespace UnityEngine.InputSystem
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 
-        public static IReadOnlyList<InputDevice> devices => Devices;
-
         public static void RegisterLayout<T>(string name = null, InputDeviceMatcher? matches = null) where T : InputControl =>
             Layouts.Add((typeof(T), matches));
 
@@ -157,7 +155,6 @@ namespace UnityEngine.InputSystem.Layouts
     public struct InputDeviceMatcher
     {
         private List<KeyValuePair<string, object>> _patterns;
-        public IReadOnlyList<KeyValuePair<string, object>> patterns => _patterns;
 
         private InputDeviceMatcher With(string key, object value)
         {

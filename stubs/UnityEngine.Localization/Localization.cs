@@ -24,7 +24,6 @@ namespace UnityEngine.Localization
         public override int GetHashCode() => Code.ToLowerInvariant().GetHashCode();
         public static bool operator ==(LocaleIdentifier a, LocaleIdentifier b) => a.Equals(b);
         public static bool operator !=(LocaleIdentifier a, LocaleIdentifier b) => !a.Equals(b);
-        public static implicit operator LocaleIdentifier(string code) => new LocaleIdentifier(code);
         public override string ToString() => Code;
     }
 
@@ -118,25 +117,21 @@ namespace UnityEngine.Localization.Tables
         public enum Type { Empty, Name, Id }
 
         [SerializeField] private string m_Key;
-        [SerializeField] private long m_KeyId;
         public string Key => m_Key;
-        public long KeyId => m_KeyId;
-        public Type ReferenceType => !string.IsNullOrEmpty(m_Key) ? Type.Name : m_KeyId != 0 ? Type.Id : Type.Empty;
+        public Type ReferenceType => string.IsNullOrEmpty(m_Key) ? Type.Empty : Type.Name;
 
         public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { m_KeyId = keyId };
-        public override string ToString() => ReferenceType == Type.Id ? m_KeyId.ToString() : m_Key ?? string.Empty;
+        public override string ToString() => m_Key ?? string.Empty;
     }
 
     public class StringTableEntry
     {
-        public long KeyId { get; }
         public string Key { get; }
         public string Value { get; set; }
 
-        internal StringTableEntry(long keyId, string key, string value)
+        internal StringTableEntry(string key, string value)
         {
-            KeyId = keyId; Key = key; Value = value;
+            Key = key; Value = value;
         }
     }
 
@@ -150,13 +145,12 @@ namespace UnityEngine.Localization.Tables
 
         public StringTableEntry AddEntry(string key, string localized)
         {
-            var entry = new StringTableEntry(_entries.Count + 1, key, localized);
+            var entry = new StringTableEntry(key, localized);
             _entries[key] = entry;
             return entry;
         }
 
         public StringTableEntry GetEntry(string key) => _entries.TryGetValue(key, out var e) ? e : null;
-        public StringTableEntry GetEntry(long keyId) => _entries.Values.FirstOrDefault(e => e.KeyId == keyId);
     }
 }
 
@@ -178,7 +172,7 @@ namespace UnityEngine.Localization.Settings
             var st = StringTables.FirstOrDefault(t => t.TableCollectionName == table.TableCollectionName &&
                                                       (_selectedLocale == null || t.LocaleIdentifier == _selectedLocale.Identifier));
             if (st == null) return null;
-            return entry.ReferenceType == TableEntryReference.Type.Name ? st.GetEntry(entry.Key) : st.GetEntry(entry.KeyId);
+            return st.GetEntry(entry.Key);
         }
     }
 }

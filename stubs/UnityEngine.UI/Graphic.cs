@@ -17,9 +17,6 @@ namespace UnityEngine.UI
         public Canvas canvas => GetComponentInParent<Canvas>();
         public RectTransform rectTransform => transform as RectTransform;
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-
         /// <summary>No tween here: the alpha is set at once.</summary>
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
@@ -32,10 +29,7 @@ namespace UnityEngine.UI
             color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -48,7 +42,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Sprite overrideSprite { get => m_OverrideSprite ?? m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
         public float minHeight { get; set; } = -1;
         public float preferredWidth { get; set; } = -1;
         public float preferredHeight { get; set; } = -1;
-        public float flexibleWidth { get; set; } = -1;
-        public float flexibleHeight { get; set; } = -1;
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -28,9 +26,6 @@ namespace UnityEngine.UI
     {
         public float spacing { get; set; }
         public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -39,11 +34,7 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-        public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
         public int constraintCount { get; set; } = 2;
     }
 
@@ -58,7 +49,6 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public class ScrollRect : UIBehaviour
@@ -81,11 +71,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(clamped);
             }
         }
-        public float horizontalNormalizedPosition
-        {
-            get => m_NormalizedPosition.x;
-            set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y);
-        }
         public float verticalNormalizedPosition
         {
             get => m_NormalizedPosition.y;
@@ -95,12 +80,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-
-        public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 
     public class GraphicRaycaster : BaseRaycaster

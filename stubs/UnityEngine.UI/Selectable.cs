@@ -48,7 +48,17 @@ namespace UnityEngine.UI
         public Image image { get => m_TargetGraphic as Image; set => targetGraphic = value; }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; DoStateTransition(); } }
 
-        public virtual bool IsInteractable() => m_Interactable;
+        /// <summary>Interactable unless switched off here or by a CanvasGroup above it, as in Unity.</summary>
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            foreach (var group in GetComponentsInParent<CanvasGroup>())
+            {
+                if (group.enabled && !group.interactable) return false;
+                if (group.ignoreParentGroups) break;
+            }
+            return true;
+        }
 
         /// <summary>Tints the target graphic with the color of the current state.</summary>
         protected void DoStateTransition()
@@ -136,6 +146,18 @@ namespace UnityEngine.UI
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
 
+        protected virtual void OnEnable()
+        {
+            if (m_Group == null) return;
+            m_Group.RegisterToggle(this);
+            if (m_IsOn) m_Group.NotifyToggleOn(this);
+        }
+
+        protected virtual void OnDisable()
+        {
+            if (m_Group != null) m_Group.UnregisterToggle(this);
+        }
+
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         private void Set(bool value, bool sendCallback)
@@ -186,23 +208,10 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
-
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
@@ -215,19 +224,12 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; }
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 

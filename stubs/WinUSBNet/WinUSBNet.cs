@@ -22,20 +22,16 @@ namespace MadWizard.WinUSBNet
         public string Manufacturer { get; }
         public string DeviceDescription { get; }
 
-        public USBDeviceInfo(int vid, int pid, string devicePath, string manufacturer = "", string description = "")
+        public USBDeviceInfo(int vid, int pid, string devicePath, string manufacturer, string deviceDescription)
         {
-            VID = vid; PID = pid; DevicePath = devicePath; Manufacturer = manufacturer; DeviceDescription = description;
+            VID = vid; PID = pid; DevicePath = devicePath; Manufacturer = manufacturer; DeviceDescription = deviceDescription;
         }
     }
 
     public class USBDeviceDescriptor
     {
-        public string PathName { get; internal set; }
-        public int VID { get; internal set; }
-        public int PID { get; internal set; }
         public string Manufacturer { get; internal set; }
         public string Product { get; internal set; }
-        public string SerialNumber { get; internal set; }
     }
 
     /// <summary>The device side of a registered device: gets what is written to the OUT pipe, gives back what the IN pipe reads.</summary>
@@ -48,13 +44,10 @@ namespace MadWizard.WinUSBNet
     {
         private readonly Queue<byte> _pending;
         private readonly USBDevice _device;
-        public bool IsIn { get; }
-        public bool IsOut => !IsIn;
-        public byte Address { get; }
 
-        internal USBPipe(USBDevice device, byte address, Queue<byte> pending)
+        internal USBPipe(USBDevice device, Queue<byte> pending)
         {
-            _device = device; Address = address; IsIn = (address & 0x80) != 0; _pending = pending;
+            _device = device; _pending = pending;
         }
 
         public void Write(byte[] buffer, int offset, int length)
@@ -98,20 +91,15 @@ namespace MadWizard.WinUSBNet
     {
         private static readonly List<(Guid guid, USBDeviceInfo info, USBDeviceDescriptor descriptor, IUSBDeviceResponder responder)> Registered = new();
 
-        public USBDeviceInfo Info { get; }
         public USBDeviceDescriptor Descriptor { get; }
         public USBInterfaceCollection Interfaces { get; } = new();
         internal IUSBDeviceResponder Responder { get; }
         internal bool Disposed { get; private set; }
 
         /// <summary>Makes a device present to GetDevices under the interface guid.</summary>
-        public static void Register(Guid guid, USBDeviceInfo info, string product, string serialNumber, IUSBDeviceResponder responder)
+        public static void Register(Guid guid, USBDeviceInfo info, string product, IUSBDeviceResponder responder)
         {
-            var descriptor = new USBDeviceDescriptor
-            {
-                PathName = info.DevicePath, VID = info.VID, PID = info.PID, Manufacturer = info.Manufacturer,
-                Product = product, SerialNumber = serialNumber
-            };
+            var descriptor = new USBDeviceDescriptor { Manufacturer = info.Manufacturer, Product = product };
             lock (Registered) Registered.Add((guid, info, descriptor, responder));
         }
 
@@ -130,11 +118,10 @@ namespace MadWizard.WinUSBNet
             (Guid guid, USBDeviceInfo info, USBDeviceDescriptor descriptor, IUSBDeviceResponder responder) entry;
             lock (Registered) entry = Registered.FirstOrDefault(r => r.info.DevicePath == info.DevicePath);
             if (entry.info == null) throw new USBException("Failed to open device " + info.DevicePath);
-            Info = info;
             Descriptor = entry.descriptor;
             Responder = entry.responder;
             var pending = new Queue<byte>();
-            Interfaces.Add(new USBInterface(USBBaseClass.VendorSpecific, new USBPipe(this, 0x81, pending), new USBPipe(this, 0x01, pending)));
+            Interfaces.Add(new USBInterface(USBBaseClass.VendorSpecific, new USBPipe(this, pending), new USBPipe(this, pending)));
         }
 
         public void Dispose() => Disposed = true;
