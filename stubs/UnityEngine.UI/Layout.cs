@@ -1,6 +1,7 @@
 // Stand-in for Unity's uGUI layout and canvas parts (UnityEngine.UI: LayoutElement, LayoutGroup and its
 // Horizontal/Vertical/Grid kinds, ContentSizeFitter, LayoutRebuilder, ScrollRect, CanvasScaler, GraphicRaycaster).
-// They keep their settings; there is no layout pass and no screen, so rebuilding changes nothing.
+// They keep their settings; there is no layout pass, so rebuilding changes nothing; the raycaster hit-tests the
+// graphics' rectangles.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -85,7 +86,17 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        /// <summary>There is no screen to hit: finds nothing.</summary>
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        /// <summary>The raycast-target graphics of its canvas whose rectangle holds the pointer, topmost (drawn last) first.</summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var graphics = GetComponentsInChildren<Graphic>();
+            for (var i = graphics.Length - 1; i >= 0; i--)
+            {
+                var g = graphics[i];
+                if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform == null) continue;
+                if (RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position))
+                    resultAppendList.Add(new RaycastResult { gameObject = g.gameObject });
+            }
+        }
     }
 }
