@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Race_Hub_Scripts.Services.Enums;
 using Race_Hub_Scripts.Services.Helpers;
-using static Race_Hub_Scripts.Services.Enums.Colors;
-using static Race_Hub_Scripts.Services.Enums.Key;
 using static Race_Hub_Scripts.Services.Helpers.PersonalBestData;
 
 namespace Race_Hub_Scripts.Services.SimData
@@ -200,7 +197,7 @@ namespace Race_Hub_Scripts.Services.SimData
         }
     }
 
-    public class TemporaryObjects
+    namespace TemporaryObjects
     {
         public class Col16Bit
         {
@@ -230,7 +227,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
         public enum availableNew
         {
-            Off = 0, CarDepending, TrackDepending, SessionDepending, On
+            Off = 0, CarDepending, TrackDepending, SessionDepending, On, notavailable = Off, No = Off, Unavailable = Off
         }
     }
 }
