@@ -22,7 +22,7 @@ namespace MadWizard.WinUSBNet
         public string Manufacturer { get; }
         public string DeviceDescription { get; }
 
-        public USBDeviceInfo(int vid, int pid, string devicePath, string manufacturer, string deviceDescription)
+        public USBDeviceInfo(int vid, int pid, string devicePath, string manufacturer = "", string deviceDescription = "")
         {
             VID = vid; PID = pid; DevicePath = devicePath; Manufacturer = manufacturer; DeviceDescription = deviceDescription;
         }
