@@ -11,7 +11,7 @@ namespace ServicesAndManagers
     {
         public const string CALVELIN_BLOB_URI = "https://blob.storagehub.example/";
         public const string DOWNLOAD_URL_BASE = "https://downloads.storagehub.example/";
-        public static readonly string AzureConnectionString =
+        public static readonly string AzureConnectionString = Environment.GetEnvironmentVariable("RACEHUB_AZURE_CONNECTION_STRING") ??
             "BlobEndpoint=https://blob.storagehub.example/" + ";" +
             "QueueEndpoint=https://queue.storagehub.example/" + ";" +
             "FileEndpoint=https://file.storagehub.example/" + ";" +

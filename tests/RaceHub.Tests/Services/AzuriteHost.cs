@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace RaceHub.Tests.Services
+{
+    /// <summary>
+    /// The Azure blob container on this machine: azurite (tests/.tools, `npm ci --prefix tests/.tools`)
+    /// on 127.0.0.1 with a free port and a temp folder, stopped on Dispose.
+    /// </summary>
+    public sealed class AzuriteHost : IDisposable
+    {
+        // The emulator's published development account.
+        public const string Account = "devstoreaccount1";
+        private const string Key = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
+
+        private readonly Process _process;
+        private readonly string _folder;
+        public int Port { get; }
+        public string ConnectionString =>
+            $"DefaultEndpointsProtocol=http;AccountName={Account};AccountKey={Key};BlobEndpoint=http://127.0.0.1:{Port}/{Account};";
+
+        public AzuriteHost()
+        {
+            var tools = Path.Combine(TestPaths.RepoRoot, "tests", ".tools", "node_modules", "azurite", "dist", "src", "blob", "main.js");
+            if (!File.Exists(tools))
+                throw new InvalidOperationException("azurite is not installed: npm ci --prefix tests/.tools");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _folder = Directory.CreateTempSubdirectory("racehub-azurite-").FullName;
+            var start = new ProcessStartInfo("node")
+            {
+                ArgumentList = { tools, "--blobHost", "127.0.0.1", "--blobPort", Port.ToString(), "--location", _folder, "--silent", "--skipApiVersionCheck", "--loose" },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (_, _) => { };
+            _process.ErrorDataReceived += (_, _) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                try
+                {
+                    using var client = new TcpClient();
+                    client.Connect(IPAddress.Loopback, Port);
+                    return;
+                }
+                catch (SocketException) when (DateTime.UtcNow < until && !_process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            try { if (!_process.HasExited) _process.Kill(true); _process.WaitForExit(5000); } catch (InvalidOperationException) { }
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+    }
+
+    public static class TestPaths
+    {
+        public static string RepoRoot
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (dir != null && !File.Exists(Path.Combine(dir.FullName, "RaceHub.csproj")))
+                    dir = dir.Parent;
+                return dir?.FullName ?? throw new InvalidOperationException("repo root not found");
+            }
+        }
+    }
+}
