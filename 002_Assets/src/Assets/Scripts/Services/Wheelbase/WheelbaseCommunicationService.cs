@@ -706,14 +706,14 @@ namespace Race_Hub_Scripts.Services.Wheelbase
             data.values.FixedElementField = (int)response;
 
             // resend the challenge response until the device reports high torque mode as active
-            var status = _wheelbase[WheelbaseValravoStatusBits.HIGH_TORQUE_MODE_BIT].Status;
+            var status = _wheelbase[WheelbaseSimucubeStatusBits.HIGH_TORQUE_MODE_BIT].Status;
             while (!status)
             {
                 sendDataSuccessful = DAO.SendDataNoRead(data.Serialize(bufferSize), 5);
                 Thread.Sleep(100);
                 RequestStatusUpdate(5, 100);
 
-                status = _wheelbase[WheelbaseValravoStatusBits.HIGH_TORQUE_MODE_BIT].Status;
+                status = _wheelbase[WheelbaseSimucubeStatusBits.HIGH_TORQUE_MODE_BIT].Status;
                 if (!sendDataSuccessful) ErrorInformer.AddErrorWithTrace("WheelbaseCommunicationService.ActivateHighTorque - Sending Challenge response failed");
             }
         }
@@ -860,7 +860,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
 
             // Verify new state
             RequestStatusUpdate();
-            if (_wheelbase[WheelbaseValravoStatusBits2.COMPATIBLE_360].Status != state)
+            if (_wheelbase[WheelbaseSimucubeStatusBits2.COMPATIBLE_360].Status != state)
             {
                 DialogBoxHandler.AddToNotificationQueueError("360hz mode not saved correctly. Please restart wheelbase. Contact support if error persists.");
                 ErrorInformer.AddErrorWithTrace("360hz mode not saved correctly.");

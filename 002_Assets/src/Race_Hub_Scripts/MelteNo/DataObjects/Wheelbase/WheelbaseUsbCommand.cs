@@ -3,7 +3,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 	/// <summary>
 	/// Commands of the outgoing report of a wheelbase.
 	/// </summary>
-	public enum WheelbaseUsbCommand
+	public enum WheelbaseUsbCommand : byte
 	{
 		status = 1,
 		reply_status = 2,
@@ -25,6 +25,6 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 		get_calvelin_status = 18,
 		reply_calvelin_status = 19,
 		can_device_comm = 20,
-		can_device_comm_reply = 21
+		can_device_comm_reply = 51
 	}
 }

@@ -397,7 +397,7 @@ namespace Mediators.LedRendering
                 return;
             }
 
-            if (renroTorWheelbase.SaveCommandInQueue && renroTorWheelbase[WheelbaseValravoStatusBits.UNSAVED_SETTINGS_BIT].Status)
+            if (renroTorWheelbase.SaveCommandInQueue && renroTorWheelbase[WheelbaseSimucubeStatusBits.UNSAVED_SETTINGS_BIT].Status)
             {
                 return;
             }
