@@ -5,7 +5,7 @@ using UnityEngine;
 using System.Linq;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Task = System.Threading.Tasks.Task;
-using UI;
+using GameSettingItem = UI.GameSettingItem;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData.UDP;
 

@@ -5,9 +5,9 @@ using System.Net.Sockets;
 using System.Net;
 using System.Threading;
 using System.Text;
-using Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12021UDPFormat;
-using Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
-using Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12024UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12021UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12024UDPFormat;
 using Race_Hub_Scripts.Services.Helpers;
 
 namespace Race_Hub_Scripts.Services.SimData.UDP

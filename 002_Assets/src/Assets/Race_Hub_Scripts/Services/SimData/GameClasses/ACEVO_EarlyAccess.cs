@@ -1,6 +1,6 @@
-using Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Grafic;
-using Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Physic;
-using Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Static;
+using static Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Grafic;
+using static Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Physic;
+using static Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ACEVO.ACEVO_Static;
 using Race_Hub_Scripts.Services.SimData;
 using static Race_Hub_Scripts.Services.Helpers.CoordinateSystem;
 using System;

@@ -2,7 +2,7 @@ using Race_Hub_Scripts.Services.Helpers;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
-    using static Structs;
+    using static F12018UDPFormat;
     public static partial class F12022LegacyCast
     {
         static byte[] To_2018_PacketParticipantData()

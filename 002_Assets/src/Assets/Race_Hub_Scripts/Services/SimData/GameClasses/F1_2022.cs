@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using static F12021UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12021UDPFormat;
 using static Race_Hub_Scripts.Services.Helpers.CoordinateSystem;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses

@@ -1,6 +1,5 @@
 using System;
 using MyBox;
-using Race_Hub_Scripts.Services.SimData.Objects.RenroTor;
 
 namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 {

@@ -1,13 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.Helpers.Debug;
-using Race_Hub_Scripts.Services.Helpers.MyBox;
 using Race_Hub_Scripts.Services.SimData.Tools;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
-using Race_Hub_Scripts.UI;
-using Race_Hub_Scripts.Classes;
-using Race_Hub_Scripts.Services.Helpers.RLMUtils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,7 +14,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using UnityEngine;
-using static Race_Hub_Scripts.UI.GameSettingItem;
+using UI.GameSettingItem;
 
 namespace Race_Hub_Scripts.Services.SimData.Tools
 {

@@ -1,5 +1,5 @@
-using F12020UDPFormat;
-using F12021UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12020UDPFormat;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12021UDPFormat;
 using Race_Hub_Scripts.Services.Helpers;
 using System.Text;
 

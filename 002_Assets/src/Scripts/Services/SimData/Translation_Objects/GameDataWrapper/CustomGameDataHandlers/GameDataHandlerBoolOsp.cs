@@ -1,7 +1,5 @@
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.SimData.Objects.RenroTor;
 using Race_Hub_Scripts.Services.SteeringWheel;
-using Race_Hub_Scripts.Services.SteeringWheel.LedDisplay;
 using ServicesAndManagers;
 
 namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.CustomGameDataHandlers

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Runtime.InteropServices; 
-using Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ETS_2_ATS;
+using static Assets.Race_Hub_Scripts.Services.SimData.SharedMemoryFile.ETS_2_ATS;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.Helpers;
 
