@@ -1,6 +1,4 @@
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.SimData.Converters;
-using Race_Hub_Scripts.Services.SimData.DataObjects.Enums;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.MelteNo.DataObjects.StatusHolders;
 using Race_Hub_Scripts.MelteNo.XML;

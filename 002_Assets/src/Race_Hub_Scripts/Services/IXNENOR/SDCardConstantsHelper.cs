@@ -2,7 +2,6 @@ using Race_Hub_Scripts.Services.SimData;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using static UnityEngine.GraphicsBuffer;
 
 
 namespace Race_Hub_Scripts.Services.IXNENOR

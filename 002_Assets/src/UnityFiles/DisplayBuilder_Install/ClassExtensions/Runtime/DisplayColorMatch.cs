@@ -3,7 +3,6 @@ using Race_Hub_Scripts.MelteNo.XML;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Styles;
 
 namespace Display
 {
