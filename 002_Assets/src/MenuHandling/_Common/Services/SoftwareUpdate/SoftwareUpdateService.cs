@@ -41,6 +41,8 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		private const string FIRMWARE_NAME_BASE = "Calvelin RenroTor Firmware";
 		private const string BOOTLOADER_UPDATER_NAME_BASE = "Calvelin RenroTor Bootloader Updater";
 		private const string FIRMWARE_NAME_SEPARATOR = " - ";
+		private static readonly string DownloadServer = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_SERVER") ?? "https://download.asetekrenrotor.com/";
+		private static readonly string LcdUpdateServer = Environment.GetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER") ?? "http://upd.lorsanix.com/";
 
 		public static event EventHandler EventHandlerSoftwareVersionChecked;
 
@@ -373,7 +375,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 				return;
 			}
 
-			var hostServer = "https://download.asetekrenrotor.com/";
+			var hostServer = DownloadServer;
 
 			var urlBuildNumber = string.Empty;
 			var url4Online = string.Empty;
@@ -560,12 +562,12 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 			var newFWfilePath = "";
 			string filename = "RenroTor_" + fwType + ".hex";
 			string localPath = DownloadFolder + filename;
-			string fwPath = "http://upd.lorsanix.com/ice/";
+			string fwPath = LcdUpdateServer + "ice/";
 			if (deviceType == MelteNo.SimDeviceType.Display)
             {
 				filename = "UGTLCDV2-" + fwType + ".hex";
 				localPath = DownloadFolder + filename;
-				fwPath = "http://upd.lorsanix.com/lcd/";
+				fwPath = LcdUpdateServer + "lcd/";
 			}
 			try
 			{
@@ -632,7 +634,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 			AzureConnectionManager.GetPathWithAction(AzurePaths.firmware, (string s) => firmwareUrlBase = s);
 
 			var webRequestString =
-				$"https://download.asetekrenrotor.com/{firmwareUrlBase}{fileName}{FIRMWARE_NAME_SEPARATOR}{dictionary[stringFromEnums]}.bin";
+				$"{DownloadServer}{firmwareUrlBase}{fileName}{FIRMWARE_NAME_SEPARATOR}{dictionary[stringFromEnums]}.bin";
 
 			try
 			{
@@ -1220,7 +1222,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 	        AzureConnectionManager.GetPathWithAction(AzurePaths.firmware,
 		        (string s) => firmwareUrlBase = s);
 
-	        DownloadAndParseTypeAndVersionFile("https://download.asetekrenrotor.com/" + firmwareUrlBase + "NewestFirmwareVersions - RaceHub " + CurrentVersion.ToString(3) + ".txt",
+	        DownloadAndParseTypeAndVersionFile(DownloadServer + firmwareUrlBase + "NewestFirmwareVersions - RaceHub " + CurrentVersion.ToString(3) + ".txt",
                 _firmwareVersionsNewest);
         }
         
@@ -1238,7 +1240,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 	        AzureConnectionManager.GetPathWithAction(AzurePaths.firmware,
 		        (string s) => firmwareUrlBase = s);
 
-	        DownloadAndParseTypeAndVersionFile("https://download.asetekrenrotor.com/" + firmwareUrlBase + "NewestBootloaderVersions.txt",
+	        DownloadAndParseTypeAndVersionFile(DownloadServer + firmwareUrlBase + "NewestBootloaderVersions.txt",
 		        _bootloaderVersionsNewest);
         }
 
@@ -1379,11 +1381,11 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		        var swVersion = GetSWVersion.GetVersionType();
 		        if (swVersion == SWVersionType.RELEASE || swVersion == SWVersionType.RELEASECANDIDATE || DebugManager.IsDebugging || DebugManager.IsEditor)
 		        {
-			        remoteAddress = "https://download.asetekrenrotor.com/" + AzureConnectionManager.RACEHUB_URL_BASE + fileName;
+			        remoteAddress = DownloadServer + AzureConnectionManager.RACEHUB_URL_BASE + fileName;
 		        }
 		        else
 		        {
-			        remoteAddress = "https://download.asetekrenrotor.com/racehubdev/" + fileName;
+			        remoteAddress = DownloadServer + "racehubdev/" + fileName;
 		        }
 
 		        pathToDownload = remoteAddress;
