@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI graphics (UnityEngine.UI: Graphic, MaskableGraphic, Image, RawImage, Text).
+// Stand-in for Unity's uGUI graphics (UnityEngine.UI: Graphic, MaskableGraphic, Image, Text).
 // Nothing is drawn: each graphic keeps what it shows (color, sprite, fill, text) for the program to read back.
 using UnityEngine.EventSystems;
 
@@ -47,19 +47,10 @@ namespace UnityEngine.UI
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-        public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public override Texture mainTexture => m_Texture;
-    }
-
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = string.Empty;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
-        public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
     }
 }
