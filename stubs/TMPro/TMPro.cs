@@ -24,14 +24,12 @@ namespace TMPro
 
     public struct TMP_LineInfo
     {
-        public int characterCount;
         public int visibleCharacterCount;
+        public int lastVisibleCharacterIndex;
     }
 
     public class TMP_TextInfo
     {
-        public int characterCount;
-        public int lineCount;
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[1];
     }
 
@@ -44,21 +42,32 @@ namespace TMPro
         public float fontSize { get; set; } = 36;
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
+        public float lineSpacing { get; set; }
+        public TMP_TextInfo textInfo { get; private set; } = new TMP_TextInfo();
 
         public void SetText(string sourceText) => text = sourceText;
 
-        /// <summary>Counts characters and lines of the text as TMP's mesh update does (visible = not white space).</summary>
-        public void ForceMeshUpdate()
+        public void ForceMeshUpdate() => textInfo = GetTextInfo(m_text);
+
+        /// <summary>Lays the text out in lines as TMP does with no wrapping (visible = not white space).</summary>
+        public TMP_TextInfo GetTextInfo(string text)
         {
-            var lines = m_text.Split('\n');
-            textInfo.characterCount = m_text.Length;
-            textInfo.lineCount = lines.Length;
-            textInfo.lineInfo = lines.Select(l => new TMP_LineInfo
+            text ??= string.Empty;
+            var lines = new List<TMP_LineInfo>();
+            var start = 0;
+            foreach (var line in text.Split('\n'))
             {
-                characterCount = l.Length,
-                visibleCharacterCount = l.Count(c => !char.IsWhiteSpace(c))
-            }).ToArray();
+                var lastVisible = start;
+                for (var i = 0; i < line.Length; i++)
+                    if (!char.IsWhiteSpace(line[i])) lastVisible = start + i;
+                lines.Add(new TMP_LineInfo
+                {
+                    visibleCharacterCount = line.Count(c => !char.IsWhiteSpace(c)),
+                    lastVisibleCharacterIndex = lastVisible
+                });
+                start += line.Length + 1;
+            }
+            return new TMP_TextInfo { lineInfo = lines.ToArray() };
         }
     }
 
@@ -78,12 +87,10 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public OnValidateInput onValidateInput { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public TMP_Text textComponent { get; set; }
         public bool isFocused { get; private set; }
 
         public string text
@@ -100,7 +107,6 @@ namespace TMPro
             if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             if (m_Text == value) return;
             m_Text = value;
-            if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', value.Length) : value;
             if (sendCallback) onValueChanged.Invoke(m_Text);
         }
 
@@ -130,7 +136,6 @@ namespace TMPro
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            onSelect.Invoke(m_Text);
             ActivateInputField();
         }
 
@@ -148,8 +153,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
@@ -158,10 +161,9 @@ namespace TMPro
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
 
-        public TMP_Text captionText { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => m_Options; set => m_Options = value; }
 
         public int value { get => m_Value; set => Set(value, true); }
 
@@ -172,33 +174,18 @@ namespace TMPro
             var v = Mathf.Clamp(input, 0, m_Options.Count - 1);
             if (m_Value == v) return;
             m_Value = v;
-            RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText != null)
-                captionText.text = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text : string.Empty;
         }
 
         public void AddOptions(List<string> options)
         {
             m_Options.AddRange(options.Select(o => new OptionData(o)));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
     }
 }
