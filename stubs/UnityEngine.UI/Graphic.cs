@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI graphics (UnityEngine.UI: Graphic, MaskableGraphic, Image, RawImage, Text).
+// Stand-in for Unity's uGUI graphics (UnityEngine.UI: Graphic, MaskableGraphic, Image, Text).
 // Nothing is drawn: each graphic keeps what it shows (color, sprite, fill, text) for the program to read back.
 using UnityEngine.EventSystems;
 
@@ -17,9 +17,6 @@ namespace UnityEngine.UI
         public Canvas canvas => GetComponentInParent<Canvas>();
         public RectTransform rectTransform => transform as RectTransform;
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-
         /// <summary>No tween here: the alpha is set at once.</summary>
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
@@ -32,10 +29,7 @@ namespace UnityEngine.UI
             color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -48,16 +42,9 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Sprite overrideSprite { get => m_OverrideSprite ?? m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-        public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public override Texture mainTexture => m_Texture;
     }
 
     public class Text : MaskableGraphic
@@ -65,7 +52,5 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
-        public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
     }
 }
