@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using MenuHandling.DialogBoxes;
 using Newtonsoft.Json;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.MenuHandling.Mono_Behaviours;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Utils;

@@ -3,9 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Race_Hub_Scripts.Legacy;
-using Race_Hub_Scripts.ServicesAndManagers;
-using Race_Hub_Scripts.ServicesAndManagers.BindingsPopup;
+using ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo.DataObjects.StatusHolders;
 
 namespace Race_Hub_Scripts.Services {
