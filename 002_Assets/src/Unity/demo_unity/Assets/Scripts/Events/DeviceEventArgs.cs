@@ -4,6 +4,7 @@ using System;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.Utils;
+using FirmwareVersions = Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 
 namespace Race_Hub_Scripts.Events
 {
