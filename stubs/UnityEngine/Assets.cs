@@ -76,7 +76,7 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
         public Color32[] GetPixels32() => Array.ConvertAll(_pixels, c => (Color32)c);
         public void SetPixels32(Color32[] colors) => _pixels = Array.ConvertAll(colors, c => (Color)c);
-        public void Apply() { }
+        public void Apply(bool updateMipmaps = true) { }
         public bool Reinitialize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; return true; }
     }
 

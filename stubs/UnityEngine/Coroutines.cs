@@ -39,9 +39,8 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        internal readonly float seconds;
         readonly float _until;
-        public WaitForSecondsRealtime(float time) { seconds = time; _until = Time.realtimeSinceStartup + time; }
+        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < _until;
     }
 

@@ -199,7 +199,7 @@ namespace UnityEngine
                 var y = top.Current;
                 if (y is IEnumerator e) { co.stack.Push(e); continue; }
                 co.wait = y;
-                co.until = y is WaitForSeconds w ? Time.time + w.seconds : y is WaitForSecondsRealtime r ? Time.realtimeSinceStartup + r.seconds : 0;
+                co.until = y is WaitForSeconds w ? Time.time + w.seconds : 0;
                 return;
             }
             Coroutines.Remove(co);
@@ -212,7 +212,6 @@ namespace UnityEngine
                 bool ready = co.wait switch
                 {
                     WaitForSeconds _ => Time.time >= co.until,
-                    WaitForSecondsRealtime _ => Time.realtimeSinceStartup >= co.until,
                     Coroutine c => c.done,
                     AsyncOperation a => a.isDone,
                     _ => co.frame < Time.frameCount || endOfFrame,
