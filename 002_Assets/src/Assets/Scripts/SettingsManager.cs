@@ -25,7 +25,7 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
     public bool saveTest;
     #endregion
 
-    private static readonly string defaultDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\Calvelin RenroTor\\RaceHub\\Settings\\";
+    private static readonly string defaultDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "Calvelin RenroTor", "RaceHub", "Settings") + Path.DirectorySeparatorChar;
     private static readonly string fileNameRaceHubSettings = "RaceHub Settings.xml";
     private static readonly string fileNameRaceHubSettingsJson = "RaceHub Settings.json";
     private const string SettingsXMLRootName = "RaceHubSettings";
