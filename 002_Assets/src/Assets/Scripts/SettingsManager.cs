@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using MenuHandling.DialogBoxes;
 using Newtonsoft.Json;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.MenuHandling.Mono_Behaviours;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Utils;
@@ -26,7 +25,7 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
     public bool saveTest;
     #endregion
 
-    private static readonly string defaultDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\Calvelin RenroTor\\RaceHub\\Settings\\";
+    private static readonly string defaultDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "Calvelin RenroTor", "RaceHub", "Settings") + Path.DirectorySeparatorChar;
     private static readonly string fileNameRaceHubSettings = "RaceHub Settings.xml";
     private static readonly string fileNameRaceHubSettingsJson = "RaceHub Settings.json";
     private const string SettingsXMLRootName = "RaceHubSettings";
