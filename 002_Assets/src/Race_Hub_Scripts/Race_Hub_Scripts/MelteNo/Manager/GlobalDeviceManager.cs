@@ -425,9 +425,9 @@ namespace Race_Hub_Scripts.MelteNo.Manager
 				PropertyInfo simDeviceIdsInfo = type.GetProperty(nameof(IRenroTorDevice.DeviceIds));
 				PropertyInfo simDeviceGamepadCollectionsInfo =
 					type.GetProperty(nameof(IRenroTorDevice.GamepadCollectionNumbers),
-						BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 				PropertyInfo simDeviceNameInfo =
-					type.GetProperty(nameof(IRenroTorDevice.Name), BindingFlags.Public | BindingFlags.Static);
+					type.GetProperty(nameof(IRenroTorDevice.Name), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 
 				if (simDeviceIdsInfo == null)
 				{
@@ -462,14 +462,14 @@ namespace Race_Hub_Scripts.MelteNo.Manager
 			{
 				PropertyInfo deviceIdsInfo = type.GetProperty(nameof(RenroTorBootloaderDevice.BootloaderIds));
 				PropertyInfo deviceIdentifierInfo =
-					type.GetProperty(nameof(RenroTorBootloaderDevice.FirmwareIdentifiers),
-						BindingFlags.Public | BindingFlags.Static);
+					type.GetProperty("FirmwareIdentifiers",
+						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 				PropertyInfo deviceAddressFirmwareStartInfo =
-					type.GetProperty(nameof(RenroTorBootloaderDevice.AddressFirmwareStart),
-						BindingFlags.Public | BindingFlags.Static);
+					type.GetProperty("AddressFirmwareStart",
+						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 				PropertyInfo incompatiblePathIdentifierStrings =
-					type.GetProperty(nameof(RenroTorBootloaderDevice.IncompatiblePathIdentifierStrings),
-						BindingFlags.Public | BindingFlags.Static);
+					type.GetProperty("IncompatiblePathIdentifierStrings",
+						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 
 
 				if (deviceIdsInfo == null)
@@ -518,9 +518,9 @@ namespace Race_Hub_Scripts.MelteNo.Manager
 				PropertyInfo simDeviceIdsInfo = type.GetProperty(nameof(IRenroTorWinUsbDevice.PidVidHolders));
 				PropertyInfo simDeviceGamepadCollectionsInfo =
 					type.GetProperty(nameof(IRenroTorWinUsbDevice.GamepadCollectionNumbers),
-						BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 				PropertyInfo simDeviceNameInfo =
-					type.GetProperty(nameof(IRenroTorWinUsbDevice.Name), BindingFlags.Public | BindingFlags.Static);
+					type.GetProperty(nameof(IRenroTorWinUsbDevice.Name), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
 
 				if (simDeviceIdsInfo == null)
 				{
