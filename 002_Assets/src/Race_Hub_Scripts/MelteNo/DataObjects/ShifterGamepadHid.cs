@@ -1,12 +1,12 @@
 using System.Runtime.InteropServices;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.DataObjects
 {
 	/// <summary>
-	/// Buttons-only gamepad report of a wheel with the three-gamepad descriptor.
+	/// Gamepad report of a shifter: one button a gear.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct SteeringWheelGamepadHid2
+	public struct ShifterGamepadHid
 	{
 		public byte id;
 		public uint buttons;

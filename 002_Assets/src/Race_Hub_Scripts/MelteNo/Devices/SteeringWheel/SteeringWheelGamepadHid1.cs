@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
 	/// First gamepad report of a wheel with the three-gamepad descriptor: buttons and clutch axes.

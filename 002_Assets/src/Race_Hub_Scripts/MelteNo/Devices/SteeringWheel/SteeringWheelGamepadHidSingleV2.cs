@@ -1,12 +1,12 @@
 using System.Runtime.InteropServices;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
-	/// Gamepad report of a wheel with the one-gamepad descriptor: 96 buttons, two clutch axes, a hat.
+	/// Gamepad report of a wheel whose firmware reports 128 buttons.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct SteeringWheelGamepadHidSingle
+	public struct SteeringWheelGamepadHidSingleV2
 	{
 		public byte id;
 		public uint buttons;
@@ -15,5 +15,6 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 		public ushort analogX;
 		public ushort analogY;
 		public byte hats;
+		public uint buttons5;
 	}
 }

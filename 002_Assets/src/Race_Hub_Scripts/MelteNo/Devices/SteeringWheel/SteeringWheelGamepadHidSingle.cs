@@ -1,12 +1,12 @@
 using System.Runtime.InteropServices;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
-	/// Gamepad report of a wheel whose firmware reports 128 buttons.
+	/// Gamepad report of a wheel with the one-gamepad descriptor: 96 buttons, two clutch axes, a hat.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct SteeringWheelGamepadHidSingleV2
+	public struct SteeringWheelGamepadHidSingle
 	{
 		public byte id;
 		public uint buttons;
@@ -15,6 +15,5 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 		public ushort analogX;
 		public ushort analogY;
 		public byte hats;
-		public uint buttons5;
 	}
 }

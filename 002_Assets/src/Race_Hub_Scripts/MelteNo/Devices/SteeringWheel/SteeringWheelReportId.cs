@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
 	/// Report ids of the gamepad collections of a wheel with the three-gamepad descriptor.
