@@ -29,7 +29,7 @@ using UnityEngine;
 
 namespace Race_Hub_Scripts.MelteNo
 {
-    public abstract class RenroTorWheelbase : RenroTorDevice
+    public abstract partial class RenroTorWheelbase : RenroTorDevice
     {
         public const uint BufferSize = 61;
         public const ushort ActivateHighTorqueModeChallengeValue = 0x17B7;

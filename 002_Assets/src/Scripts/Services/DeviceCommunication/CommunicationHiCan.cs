@@ -7,7 +7,7 @@ using RaceHub.ScriptsBackend.Services.DeviceCommunication.DataObjects;
 
 namespace Race_Hub_Scripts.Services.DeviceCommunication
 {
-    public class DeviceUsbCommunicatorHiCan : DeviceUsbCommunicatorHidV2
+    public partial class DeviceUsbCommunicatorHiCan : DeviceUsbCommunicatorHidV2
     {
         public const int DefaultTimeoutHiCanMs = 300;
         public DeviceUsbCommunicatorAsync DeviceUsbCommunicatorCanHost { get; }

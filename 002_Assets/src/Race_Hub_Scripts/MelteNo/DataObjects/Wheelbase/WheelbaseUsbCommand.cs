@@ -25,6 +25,14 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 		get_calvelin_status = 18,
 		reply_calvelin_status = 19,
 		can_device_comm = 20,
-		can_device_comm_reply = 51
+		can_device_comm_reply = 51,
+		get_profile = 22,
+		reply_profile = 23,
+		set_profile = 24,
+		get_all_leds = 25,
+		reply_all_leds = 26,
+		start_read_drive_params = 151,
+		read_drive_params = 152,
+		reply_drive_params = 153
 	}
 }
