@@ -391,7 +391,7 @@ namespace Race_Hub_Scripts.MelteNo
 
             while (connected && !disposed && !disposeRunning)
             {
-                this.CommunicationService.RequestStatusUpdateSynchronously(maxWaitTimeMs: 100);
+                this.CommunicationService.RequestStatusUpdateSynchronously(timeout: 100);
 
                 if (this.SystemStatus == WheelbaseSystemStatus.operational)
                 {
