@@ -71,39 +71,22 @@ namespace RaceHub.Stubs.Devices
             }
         }
 
-        /// <summary>Reads a struct of the program's from a report at an offset.</summary>
-        protected static T Read<T>(byte[] report, int offset = 0) where T : struct
+        /// <summary>Reads a packet of the program's from a report at an offset (bytes missing at the end read as zeros).</summary>
+        protected static T Read<T>(byte[] report, int offset = 0) where T : unmanaged
         {
-            byte[] bytes = new byte[Math.Max(Marshal.SizeOf<T>(), report.Length - offset)];
-            Array.Copy(report, offset, bytes, 0, Math.Min(report.Length - offset, bytes.Length));
-            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
-            {
-                return Marshal.PtrToStructure<T>(handle.AddrOfPinnedObject());
-            }
-            finally
-            {
-                handle.Free();
-            }
+            T value = default;
+            Span<byte> target = MemoryMarshal.AsBytes(MemoryMarshal.CreateSpan(ref value, 1));
+            report.AsSpan(offset, Math.Min(target.Length, Math.Max(0, report.Length - offset))).CopyTo(target);
+            return value;
         }
 
-        /// <summary>An input report: the report id followed by a struct of the program's.</summary>
-        protected static byte[] Reply<T>(byte reportId, T payload, int reportSize = 64) where T : struct
+        /// <summary>An input report: the report id followed by a packet of the program's.</summary>
+        protected static byte[] Reply<T>(byte reportId, T payload, int reportSize = 64) where T : unmanaged
         {
             byte[] report = new byte[reportSize];
             report[0] = reportId;
-            byte[] bytes = new byte[Marshal.SizeOf<T>()];
-            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
-            {
-                Marshal.StructureToPtr(payload, handle.AddrOfPinnedObject(), false);
-            }
-            finally
-            {
-                handle.Free();
-            }
-
-            Array.Copy(bytes, 0, report, 1, Math.Min(bytes.Length, reportSize - 1));
+            ReadOnlySpan<byte> bytes = MemoryMarshal.AsBytes(MemoryMarshal.CreateReadOnlySpan(ref payload, 1));
+            bytes.Slice(0, Math.Min(bytes.Length, reportSize - 1)).CopyTo(report.AsSpan(1));
             return report;
         }
 

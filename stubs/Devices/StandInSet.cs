@@ -6,6 +6,7 @@ namespace RaceHub.Stubs.Devices
         public static DeviceFolder PlugAll(DeviceFolder folder)
         {
             folder.Plug(new StandInSteeringWheel());
+            folder.Plug(new StandInWheelbase());
             return folder;
         }
     }
