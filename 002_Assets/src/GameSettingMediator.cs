@@ -10,7 +10,6 @@ using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Manager;
-using Race_Hub_Scripts.MelteNo.TelemetryData.TelemetryDataObjects.Outputs;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
 using System.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.XML;
-using ServicesAndManagers.FeatureManagement.PlayerManagement;
 using UnityEngine;
 
 public class UIIDVars : ServicesAndManagers.SingletonMonoBehaviour<UIIDVars>

@@ -1,7 +1,6 @@
 using System;
 using MyBox;
 using ServicesAndManagers.FeatureManagement.DataObjects;
-using ServicesAndManagers.FeatureManagement.PlayerManagement;
 using TMPro;
 using UnityEngine;
 using Race_Hub_Scripts.Services;

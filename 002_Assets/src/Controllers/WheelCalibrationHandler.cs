@@ -1,12 +1,6 @@
 using System.Collections.Generic;
-using Display.MainDisplay;
-using GlobalContainer;
-using Localization;
-using Managers;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using TMPro;
-using UI.CFGMenu;
-using UI.CFGMenu.WheelButtonLayout;
 using UnityEngine;
 using UnityEngine.UI;
 namespace Mediators.Handlers

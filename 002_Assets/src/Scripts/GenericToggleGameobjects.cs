@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Race_Hub_Scripts.FlightHub.Converter;
-using Race_Hub_Scripts.Misc.HardwareBuilder;
-using Race_Hub_Scripts.ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -95,7 +95,7 @@ namespace UI
             }
         }
 
-        public static void PressButtonWithKey(Button button, KeyControl key)
+        public static void PressButtonWithKey(UnityEngine.UI.Button button, KeyControl key)
         {
             button.onClick.AddListener(() =>
             {

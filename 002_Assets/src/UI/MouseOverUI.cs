@@ -1,5 +1,4 @@
 using Race_Hub_Scripts.MelteNo.XML;
-using Race_Hub_Scripts.UI.RenroTor;
 using UnityEngine;
 
 //Script that ties to each data point allowing for interactivity.

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using Race_Hub_Scripts.Car.StateMachine;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.XML;
-using Race_Hub_Scripts.UI;
-using Race_Hub_Scripts.UI.UtilityUI;
 using ServicesAndManagers;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using MyBox;
-using Race_Hub_Scripts.MelteNo.RenroTorUIManager;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,11 +11,6 @@ using Color = UnityEngine.Color;
 using Debug = UnityEngine.Debug;
 using Mediators.Handlers.Shifter;
 using Display.Profile;
-using Flow.UI;
-using Flow.UI.Components.UIHandlers;
-using InputDevices;
-using InputDevices.OutputNotification;
-using UI.Controls;
 using UnityEngine.UIElements;
 
 namespace Mediators.Handlers

@@ -1,10 +1,7 @@
 namespace Mediators.Handlers
 {
     using System;
-    using Localization;
-    using Managers;
     using TMPro;
-    using UI.CFGMenu;
     using UnityEngine;
     using UnityEngine.Localization;
 

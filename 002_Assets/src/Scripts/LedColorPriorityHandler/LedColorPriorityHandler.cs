@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Display;
-using LedControlling;
-using LedControlling.Helpers;
 using Mediators.Handlers;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
-using Services;
 using UI.WheelButtonSelector;
 using UnityEngine;
 using MyBox;
-using Display.Colors;
 using ServicesAndManagers;
-using Utilities.Math;
 
 namespace Mediators.LedRendering
 {

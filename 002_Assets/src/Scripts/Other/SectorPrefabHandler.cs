@@ -1,5 +1,4 @@
 using Display;
-using Race_Hub_Scripts.Services.SimData.V2.TelemetryDataOut;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -6,9 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TMPro;
 
-using Race_Hub_Scripts.DTMs;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.SettingLookups;
 
 public class LaunchURLUtil : ServicesAndManagers.SingletonMonoBehaviour<LaunchURLUtil>
 {

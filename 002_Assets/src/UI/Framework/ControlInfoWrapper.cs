@@ -78,8 +78,8 @@ public class ControlWrapperInfo
         if (other == null) return false;
         
         var equalNames = identifier == other.identifier;
-        var equalNamesOrAny = interaction == other.interaction || interaction == UIHandlerInteraction.none || other.interaction == UIHandlerInteraction.All;
-        var equalTypesOrAny = type == other.type || type == UIHandlerType.none || other.type == UIHandlerType.All;
+        var equalNamesOrAny = interaction == other.interaction || interaction == UIHandlerInteraction.All || other.interaction == UIHandlerInteraction.All;
+        var equalTypesOrAny = type == other.type || type == UIHandlerType.All || other.type == UIHandlerType.All;
         
         return equalNames && equalNamesOrAny && equalTypesOrAny;
     }

@@ -8,7 +8,6 @@ using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.Manager;
 using TMPro;
-using UI.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 using TMP_Dropdown = TMPro.TMP_Dropdown;

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Michsky.UI.ModernUIPack;
-using Services;
 using UnityEngine;
-using Rendering;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.Extended_DataService.Data;
 
 [System.Serializable]
 public class LedLightColorHandler

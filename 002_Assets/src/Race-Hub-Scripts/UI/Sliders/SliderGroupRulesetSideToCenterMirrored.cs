@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Optimization;
 using Race_Hub_Scripts.Services;
-using Rendering;
 using UnityEngine;
 using UnityEngine.UIElements;
 

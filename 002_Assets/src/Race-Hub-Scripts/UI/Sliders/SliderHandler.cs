@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Michsky.UI.ModernUIPack;
 using Optimization;
 using UnityEngine;
 using UnityEngine.UI;
-using Rendering;
 using Race_Hub_Scripts.Services;
 using TMPro;
 using UnityEngine.Localization;

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Display.Profile;
 using Mediators.Display;
-using Mediators.Wheelbase;
 using MyBox;
 using ServicesAndManagers;
 using TMPro;

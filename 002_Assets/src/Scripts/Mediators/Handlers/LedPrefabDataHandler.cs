@@ -12,6 +12,7 @@ using Race_Hub_Scripts.MelteNo.XML;
 using UI.LEDConfiguration;
 using UnityEngine;
 using UnityEngine.Localization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.Handlers
 {

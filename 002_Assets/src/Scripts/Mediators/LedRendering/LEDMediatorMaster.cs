@@ -9,15 +9,11 @@ using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
-using RaceHubSettingsManager;
 using ServicesAndManagers;
 using Display.Profile;
 using Mediators;
-using Race_Hub_Scripts.InitManager;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using UIDataStateManagement;
-using UIView;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using ColorStyleImplementation;
 using Race_Hub_Scripts.Services;
 using TMPro;
 using UnityEngine;

@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects;
-using Race_Hub_Scripts.Utilities;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace UI.LEDConfiguration
 {
+    using Button = UnityEngine.UI.Button;
     public class LedMenuItemHandler : MonoBehaviour
     {
         [SerializeField]

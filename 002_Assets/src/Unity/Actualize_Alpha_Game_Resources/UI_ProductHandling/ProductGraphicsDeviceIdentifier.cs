@@ -1,13 +1,10 @@
 using System;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.Devices;
-using Race_Hub_Scripts.MelteNo.Devices.HandBrake;
-using Race_Hub_Scripts.MelteNo.Devices.Joystick;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.Shifter;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
-using Race_Hub_Scripts.MelteNo.SimDeviceConfiguration;
 using UnityEngine;
 
 namespace UI.ProductGraphics.DeviceIdentifiers

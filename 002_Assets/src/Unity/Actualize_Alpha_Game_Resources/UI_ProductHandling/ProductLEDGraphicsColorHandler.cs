@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LEDHandling;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.Common;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

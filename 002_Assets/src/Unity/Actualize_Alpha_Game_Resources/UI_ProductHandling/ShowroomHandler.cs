@@ -1,11 +1,11 @@
 using MyBox;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace UI.ProductGraphics
 {
+    using Button = UnityEngine.UI.Button;
     public class ShowroomHandler : MonoBehaviour
     {
         public Button calibrationButton;

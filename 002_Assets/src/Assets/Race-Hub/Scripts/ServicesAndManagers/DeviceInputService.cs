@@ -16,6 +16,7 @@ using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Utils;
 using UI;
 using UnityEngine;
+using WheelButtonSelector = UI.WheelButtonSelector;
 
 namespace ServicesAndManagers
 {

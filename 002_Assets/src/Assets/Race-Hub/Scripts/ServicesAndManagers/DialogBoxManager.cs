@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Race_Hub_Scripts.Services;
-using UI_Builder.DialogBox.Frames.Generic;
 using UnityEngine;
 
 namespace ServicesAndManagers

@@ -1,4 +1,3 @@
-using QuavaVex.Mediators.Display;
 using Race_Hub_Scripts.Services;
 using Unity.Collections;
 using Unity.Jobs;

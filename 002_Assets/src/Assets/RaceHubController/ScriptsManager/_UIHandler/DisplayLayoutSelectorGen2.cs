@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using static ServicesAndManagers.CoroutineManager;
-using SimpleCircularSequencer;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Race_Hub_Scripts.Debug;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.MelteNo;
-using Race_Hub_Scripts.MelteNo.Artifacts;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
@@ -18,9 +17,11 @@ using UI.LEDConfiguration;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Serialization;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.LedRendering
 {
+    using Display = global::Display;
     [Serializable]
     public class LedMediatorCarAssists : SubPanelMediatorBase
     {

@@ -4,9 +4,11 @@ using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.MelteNo;
 using UnityEngine;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 
 namespace Mediators.LedRendering
 {
+    using Display = global::Display;
     [Serializable]
     public class LedMenuItemAttributes
     {

@@ -1,31 +1,23 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using OpenSharedMemory.SharedData.Scripts.SimData.IRacing.Headers;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.DataLockReader;
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.Helpers.GameConfigWriter;
-using Race_Hub_Scripts.Services.Hotkey;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.Enums;
 using Race_Hub_Scripts.Services.SimData.UDP;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices;
-using Race_Hub_Scripts.MelteNo.FFBWheelDLL;
 using Race_Hub_Scripts.MelteNo.Manager;
-using Race_Hub_Scripts.MelteNo.Profile;
-using Race_Hub_Scripts.MelteNo.USB;
 using Race_Hub_Scripts.MelteNo.XML;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using UnityExtensions.Scripts.Helpers;
 
 namespace UI.GameSettingItem
 {
+    using Button = UnityEngine.UI.Button;
     public class GameSettingItemHandler : MonoBehaviour
     {
         public GameSettingGame game;

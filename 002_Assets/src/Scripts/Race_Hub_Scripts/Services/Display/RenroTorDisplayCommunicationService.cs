@@ -12,7 +12,6 @@ using Race_Hub_Scripts.MelteNo.Devices.Display;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
-using ServicesAndManagers.DebugTools;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

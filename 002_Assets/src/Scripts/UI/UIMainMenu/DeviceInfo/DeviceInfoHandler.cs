@@ -1,19 +1,14 @@
 using System.Collections.Generic;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.Services.Logger;
-using Race_Hub_Scripts.Services.Progress.V1.Results;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Manager;
-using Race_Hub_Scripts.MelteNo.Profile;
-using Race_Hub_Scripts.MelteNo.USB;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using UnityExtensions.Scripts.Helpers;
 
 namespace UI.DeviceInfo
 {

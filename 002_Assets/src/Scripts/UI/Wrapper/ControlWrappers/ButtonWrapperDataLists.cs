@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Race_Hub_Scripts.Extensions;
 using UnityEngine;
 
 [Serializable]

@@ -1,4 +1,3 @@
-using Race_Hub_Scripts.Environment.ButtonPanel.ConfigurationMenu;
 using Scripts.UI.LEDConfiguration;
 using UI;
 using UnityEngine;

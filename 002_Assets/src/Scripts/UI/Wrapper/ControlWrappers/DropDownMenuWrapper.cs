@@ -1,6 +1,5 @@
 using MyBox;
 using UI;
-using UI.WrapperFactory;
 using UnityEngine;
 
 public class DropDownMenuWrapper : ControlWrapper

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MyBox;
-using Race_Hub_Scripts.Environment.ButtonPanel.ConfigurationMenu;
 using UnityEngine;
 
 public class DropdownMenuController: ControlWrapper

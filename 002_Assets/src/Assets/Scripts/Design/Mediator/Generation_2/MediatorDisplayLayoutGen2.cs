@@ -3,7 +3,6 @@ using Display.Profile;
 using MenuHandling.DialogBoxes;
 using ProfileManagement;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.MelteNo.DataConverters;
 using Race_Hub_Scripts.MelteNo.Manager;
 using System;
 using System.Collections;

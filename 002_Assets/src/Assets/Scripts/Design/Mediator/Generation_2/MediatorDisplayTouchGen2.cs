@@ -1,4 +1,3 @@
-using Race_Hub_Scripts.DataConverters.Generic;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;

@@ -1,14 +1,9 @@
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using System.Collections.Generic;
-using SimulatorData_racing.Data_Management;
 using System;
-using Race_Hub_Scripts.Devices.RaceHub.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.Utils;
-using Race_Hub_Scripts.Utils.Spectator;
-using SignalR_Core;
-using SimulatorData_racing.Data_Management.Spectator;
 using FirmwareVersion = Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions.FirmwareVersion;
 
 namespace Race_Hub_Scripts.Events

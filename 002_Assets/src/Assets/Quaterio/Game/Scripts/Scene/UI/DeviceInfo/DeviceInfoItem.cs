@@ -1,4 +1,3 @@
-using Mediators.Handlers.StringHandlers;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.Services;

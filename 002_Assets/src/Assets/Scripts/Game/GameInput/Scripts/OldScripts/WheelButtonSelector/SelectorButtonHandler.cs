@@ -1,14 +1,10 @@
-using Race_Hub_Scripts.Network;
-using Race_Hub_Scripts.Network.DataObjects;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
-using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.Datatypes;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.Utils;
 using System;
 using System.Collections.Generic;
-using UI.Elements;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,12 +1,8 @@
 using MyBox;
-using Race_Hub_Scripts.Network;
-using Race_Hub_Scripts.Network.DataObjects;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
-using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.Datatypes;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
-using Race_Hub_Scripts.MelteNo.Devices.Manufacturers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

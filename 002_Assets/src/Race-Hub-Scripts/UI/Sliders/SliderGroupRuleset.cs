@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The rule that keeps the values of a group of sliders (e.g. the RPM limits of the shift lights) in order when one
+/// of them is moved, and converts the values between the ruleset's order and plain left to right.
+/// </summary>
+public abstract class SliderGroupRuleset
+{
+    public abstract List<float> ValidateValues(List<float> values, int changedIndex);
+
+    public abstract List<float> ConvertValuesToLeftToRight(List<float> values);
+
+    public abstract List<float> ConvertValuesFromLeftToRightToRuleset(List<float> values);
+
+    //The value, but no bigger than the value that was changed
+    protected float CheckValueIsSmaller(float changedValue, float value)
+    {
+        return value > changedValue ? changedValue : value;
+    }
+
+    //The value, but no smaller than the value that was changed
+    protected float CheckValueIsBigger(float changedValue, float value)
+    {
+        return value < changedValue ? changedValue : value;
+    }
+}
