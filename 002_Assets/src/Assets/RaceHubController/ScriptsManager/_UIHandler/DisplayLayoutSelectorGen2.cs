@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static ServicesAndManagers.CoroutineManager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services;
 using System;

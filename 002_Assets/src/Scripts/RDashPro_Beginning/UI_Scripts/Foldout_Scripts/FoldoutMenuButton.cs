@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using static ColorPickerSelector;
 [Serializable]
 public class FoldoutMenuButton
 {
