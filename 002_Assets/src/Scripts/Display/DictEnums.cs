@@ -1,6 +1,8 @@
 namespace Display
 {
-    //Which of the game data dictionaries a value is read from: the current values, or the deltas between drivers
+    /// <summary>
+    /// Which dictionary of the game data a value is read from: the standard values, or a driver's delta times.
+    /// </summary>
     public enum DictEnums
     {
         DEFAULT,

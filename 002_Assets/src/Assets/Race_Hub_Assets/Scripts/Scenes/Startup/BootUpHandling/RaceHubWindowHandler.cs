@@ -1,23 +1,46 @@
 using UnityEngine;
 
 /// <summary>
-/// The application window: its position and size, its borders, and whether it is minimized or on top.
-/// Without a desktop window system the state set here is the window's state.
+/// Keeps the state of the RaceHub window: its position and size, its borders, and whether it is minimized.
 /// </summary>
 public class RaceHubWindowHandler : MonoBehaviour
 {
     private static bool _minimized;
-    private int _x;
-    private int _y;
-    private short _width;
-    private short _height;
-    private bool _bordersShown = true;
 
-    public static bool CheckIfTopWindow() => !_minimized && Application.isFocused;
+    private int windowPosX;
+    private int windowPosY;
+    private int windowWidth;
+    private int windowHeight;
+    private bool windowBordersShown = true;
+
+    public void UpdateCurrentWindowInformation(bool logInformation)
+    {
+        windowWidth = Screen.width;
+        windowHeight = Screen.height;
+        if (logInformation)
+        {
+            Debug.Log($"Window {windowWidth}x{windowHeight} at {windowPosX},{windowPosY}, borders {(windowBordersShown ? "shown" : "hidden")}");
+        }
+    }
+
+    public void SetNewWindowPos(int x, int y, short width, short height)
+    {
+        windowPosX = x;
+        windowPosY = y;
+        windowWidth = width;
+        windowHeight = height;
+        Debug.Log($"Window moved to {x},{y}, size {width}x{height}");
+    }
+
+    public void ShowWindowBorders(bool show)
+    {
+        windowBordersShown = show;
+    }
 
     public static void MinimizeWindow()
     {
         _minimized = true;
+        Debug.Log("Window minimized");
     }
 
     public static void ResetWindow()
@@ -25,28 +48,8 @@ public class RaceHubWindowHandler : MonoBehaviour
         _minimized = false;
     }
 
-    public void UpdateCurrentWindowInformation(bool resetPosition)
+    public static bool CheckIfTopWindow()
     {
-        if (resetPosition)
-        {
-            _x = 0;
-            _y = 0;
-        }
-
-        _width = (short)Screen.width;
-        _height = (short)Screen.height;
-    }
-
-    public void SetNewWindowPos(int x, int y, short width, short height)
-    {
-        _x = x;
-        _y = y;
-        _width = width;
-        _height = height;
-    }
-
-    public void ShowWindowBorders(bool show)
-    {
-        _bordersShown = show;
+        return !_minimized && Application.isFocused;
     }
 }
