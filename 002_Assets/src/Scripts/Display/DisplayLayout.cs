@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Display;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using UnityEngine;
+
+/// <summary>
+/// The root of a display layout: its name and tooltip in the layout selection, the renderer it is drawn on, and the
+/// layout elements below it that show game data.
+/// </summary>
+public class DisplayLayout : MonoBehaviour
+{
+    [SerializeField] private string layoutName;
+    [SerializeField] private string tooltipText;
+    [SerializeField] private DisplayLayoutRenderer layoutRenderer;
+    [SerializeField] private bool editable;
+    //Layouts with a higher priority come first in the selection, the others by name
+    public int namePriority;
+    //Drawn by another program (SimHub), not by Race Hub
+    public bool externalLayout;
+
+    public string LayoutName => string.IsNullOrEmpty(layoutName) ? name : layoutName;
+    public string TooltipText => tooltipText;
+    public DisplayLayoutRenderer Renderer => layoutRenderer;
+
+    public bool GetEditableState() => editable;
+
+    public List<GameDataIdentifier> GetAllUsedIdentifiers()
+    {
+        var identifiers = new List<GameDataIdentifier>();
+        foreach (var element in GetComponentsInChildren<DisplayLayoutElementBase>(true))
+        {
+            foreach (var identifier in element.GetDataIdentifiers())
+            {
+                if (identifier != GameDataIdentifier.None && !identifiers.Contains(identifier))
+                    identifiers.Add(identifier);
+            }
+        }
+
+        return identifiers;
+    }
+}
