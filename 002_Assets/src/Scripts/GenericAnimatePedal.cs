@@ -1,6 +1,5 @@
 using UnityEngine;
 using Race_Hub_Scripts.ServicesAndManagers;
-using Race_Hub_Scripts.UI;
 
 public class GenericAnimatePedal : MonoBehaviour
 {

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Assets.Race_Hub_Scripts.Utils;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.Mediators.LedRendering;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;

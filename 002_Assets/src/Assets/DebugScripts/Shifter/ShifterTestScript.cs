@@ -3,7 +3,6 @@ using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Shifter;
 using Race_Hub_Scripts.MelteNo.Manager;
-using Race_Hub_Scripts.Updater.FirmwareObjects;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

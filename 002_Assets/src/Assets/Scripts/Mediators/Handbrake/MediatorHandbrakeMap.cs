@@ -3,7 +3,6 @@ using AwesomeCharts;
 using Mediators.Handlers.Pedals;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
-using Race_Hub_Scripts.MelteNo.ID.Pedals;
 using Race_Hub_Scripts.MelteNo.XML.Handbrake;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using ServicesAndManagers.ProfileManagers;

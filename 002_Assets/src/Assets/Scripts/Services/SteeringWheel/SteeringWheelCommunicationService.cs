@@ -13,7 +13,6 @@ using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
-using Utils;
 using UtilsGeneric;
 
 namespace Race_Hub_Scripts.Services.SteeringWheel {

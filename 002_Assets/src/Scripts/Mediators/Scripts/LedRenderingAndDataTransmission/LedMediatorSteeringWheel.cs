@@ -26,7 +26,6 @@ using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Version1;
 using Debug = UnityEngine.Debug;
 using Range = System.Range;
 using Random = UnityEngine.Random;

@@ -11,7 +11,6 @@ using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.XML;
-using Race_Hub_Scripts.UnityHelpers;
 using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.Localization;

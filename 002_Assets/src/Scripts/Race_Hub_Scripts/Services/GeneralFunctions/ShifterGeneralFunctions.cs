@@ -1,6 +1,5 @@
 using System;
 using Mediators.Shifter;
-using Optimization.OverTime;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;

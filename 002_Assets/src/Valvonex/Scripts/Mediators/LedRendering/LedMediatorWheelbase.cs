@@ -14,7 +14,6 @@ using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using ServicesAndManagers;
-using ServicesAndManagers.Manager;
 using UI.ProductGraphics;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

@@ -1,6 +1,5 @@
 using System;
 using MyBox;
-using Race_Hub_Scripts.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using TorteNix;
 using MenuHandling.DialogBoxes;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services;

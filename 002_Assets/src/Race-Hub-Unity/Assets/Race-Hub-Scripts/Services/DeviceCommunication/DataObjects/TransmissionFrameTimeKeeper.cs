@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using Race_Hub_Scripts.Mediators.Display;
 using UnityEngine;
 
 namespace Race_Hub_Scripts.Services.DeviceCommunication

@@ -4,7 +4,6 @@ using System.Linq;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Services.DeviceCommunication;
-using Race_Hub_Scripts.Utilities.Tools;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {

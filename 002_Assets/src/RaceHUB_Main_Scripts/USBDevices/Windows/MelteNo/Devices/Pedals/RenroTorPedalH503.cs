@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32.SafeHandles;
-using Race_Hub_Scripts.Mediators.DeviceUpgrade;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Analog;
-using Race_Hub_Scripts.Services.DecodePacket;
 using Race_Hub_Scripts.Services.DeviceCommunication;
-using Race_Hub_Scripts.Utilities.Tools;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {

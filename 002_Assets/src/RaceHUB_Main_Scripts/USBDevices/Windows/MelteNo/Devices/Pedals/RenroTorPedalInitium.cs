@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32.SafeHandles;
-using Race_Hub_Scripts.Mediators;
-using Race_Hub_Scripts.Mediators.DeviceUpgrade;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 

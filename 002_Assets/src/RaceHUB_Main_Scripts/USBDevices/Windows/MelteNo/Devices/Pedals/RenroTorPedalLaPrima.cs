@@ -2,7 +2,6 @@ using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Services.DeviceCommunication;
-using Race_Hub_Scripts.Utilities.Tools;
 using System.Collections.Generic;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals

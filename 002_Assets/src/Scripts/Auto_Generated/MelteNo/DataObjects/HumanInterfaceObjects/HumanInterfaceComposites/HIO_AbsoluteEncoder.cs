@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MyBox;
-using Race_Hub_Scripts.Extensions;
 using Race_Hub_Scripts.ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MyBox;
-using Race_Hub_Scripts.Extensions;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using Race_Hub_Scripts.MelteNo.Devices;

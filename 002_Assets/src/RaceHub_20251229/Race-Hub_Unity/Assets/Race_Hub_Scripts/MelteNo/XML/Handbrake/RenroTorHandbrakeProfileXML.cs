@@ -8,7 +8,6 @@ using Race_Hub_Scripts.MelteNo.DataObjects.ResponseCurveData;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
-using Race_Hub_Scripts.Mediators.Handbrake;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using Race_Hub_Scripts.Services;
 using Version = System.Version;
