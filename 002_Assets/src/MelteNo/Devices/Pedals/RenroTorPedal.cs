@@ -24,6 +24,7 @@ using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
 using UtilsGeneric;
+using Color = System.Drawing.Color;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using AwesomeCharts;
+using Race_Hub_Scripts.Services.Analog;
+
+namespace Race_Hub_Scripts.MelteNo.DataObjects
+{
+	/// <summary>
+	/// One analog input of a pedal set, handbrake or shifter as the device keeps it: calibration range and
+	/// deadzones in sensor units, its response curve (output percent at evenly spaced points of the travel) and
+	/// whether the curve is used, and where the pedal sits.
+	/// </summary>
+	public class AnalogPin
+	{
+		public const int ResponseCurvePointCount = 11;
+
+		/// <summary>The straight response curve the editor shows for a pin without its own.</summary>
+		public static List<LineEntry> DefaultResponseCurveEntries
+		{
+			get
+			{
+				var entries = new List<LineEntry>();
+				for (var i = 0; i < ResponseCurvePointCount; i++)
+				{
+					float percent = 100f * i / (ResponseCurvePointCount - 1);
+					entries.Add(new LineEntry { Position = percent, Value = percent });
+				}
+
+				return entries;
+			}
+		}
+
+		public ushort CalibrationMin;
+		public ushort CalibrationMax = ushort.MaxValue;
+		public ushort DeadzoneMin;
+		public ushort DeadzoneMax;
+		public ushort[] ResponseCurve = new ushort[ResponseCurvePointCount];
+		public bool ResponseCurveActive;
+		public PedalPosition PedalPosition;
+		public List<LineEntry> responseCurveUiData = DefaultResponseCurveEntries;
+
+		/// <summary>Inner deadzone in percent of the travel.</summary>
+		public int DeadzoneMinPercent => ToPercent(DeadzoneMin);
+
+		/// <summary>Outer deadzone in percent of the travel.</summary>
+		public int DeadzoneMaxPercent => ToPercent(DeadzoneMax);
+
+		public AnalogPin()
+		{
+			for (var i = 0; i < ResponseCurvePointCount; i++)
+			{
+				ResponseCurve[i] = (ushort)(100 * i / (ResponseCurvePointCount - 1));
+			}
+		}
+
+		/// <summary>The calibration values and deadzones as they are now.</summary>
+		public ReadOnlyAnalogPin GetCalibrationsAndDeadzone()
+		{
+			return new ReadOnlyAnalogPin(CalibrationMin, CalibrationMax, DeadzoneMin, DeadzoneMax, DeadzoneMinPercent, DeadzoneMaxPercent);
+		}
+
+		private static int ToPercent(ushort value)
+		{
+			return (int)Math.Round(value * 100.0 / ushort.MaxValue);
+		}
+	}
+}
