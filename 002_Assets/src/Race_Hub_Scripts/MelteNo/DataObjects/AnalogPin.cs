@@ -6,8 +6,8 @@ using Race_Hub_Scripts.Services.Analog;
 namespace Race_Hub_Scripts.MelteNo.DataObjects
 {
 	/// <summary>
-	/// One analog input of a pedal set, handbrake or shifter as the device keeps it: calibration range and
-	/// deadzones in sensor units, its response curve (output percent at evenly spaced points of the travel) and
+	/// One analog input of a pedal set, handbrake or shifter as the device keeps it: calibration range in sensor
+	/// units, deadzones in percent of the travel (as the deadzone commands take them), its response curve (output percent at evenly spaced points of the travel) and
 	/// whether the curve is used, and where the pedal sits.
 	/// </summary>
 	public class AnalogPin
@@ -40,10 +40,10 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 		public List<LineEntry> responseCurveUiData = DefaultResponseCurveEntries;
 
 		/// <summary>Inner deadzone in percent of the travel.</summary>
-		public int DeadzoneMinPercent => ToPercent(DeadzoneMin);
+		public int DeadzoneMinPercent => DeadzoneMin;
 
 		/// <summary>Outer deadzone in percent of the travel.</summary>
-		public int DeadzoneMaxPercent => ToPercent(DeadzoneMax);
+		public int DeadzoneMaxPercent => DeadzoneMax;
 
 		public AnalogPin()
 		{
@@ -57,11 +57,6 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 		public ReadOnlyAnalogPin GetCalibrationsAndDeadzone()
 		{
 			return new ReadOnlyAnalogPin(CalibrationMin, CalibrationMax, DeadzoneMin, DeadzoneMax, DeadzoneMinPercent, DeadzoneMaxPercent);
-		}
-
-		private static int ToPercent(ushort value)
-		{
-			return (int)Math.Round(value * 100.0 / ushort.MaxValue);
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Xml.Serialization;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
-using Race_Hub_Scripts.MelteNo.DataObjects.ResponseCurveData;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
