@@ -7,6 +7,8 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> _components = new List<Component>();
@@ -68,6 +70,17 @@ namespace UnityEngine
             for (var t = transform; t != null; t = t.parent)
                 if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
             return list.ToArray();
+        }
+
+        // Calls the named method on every MonoBehaviour of this object and of its parents that has one.
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            var received = false;
+            for (var t = transform; t != null; t = t.parent)
+                foreach (var mb in t.gameObject.GetComponents<MonoBehaviour>())
+                    received |= World.Send(mb, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
         public static GameObject Find(string name) =>

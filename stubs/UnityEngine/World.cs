@@ -48,6 +48,22 @@ namespace UnityEngine
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, mb); }
         }
+        // SendMessage: a method of that name taking the value, or none; true if there is one.
+        internal static bool Send(MonoBehaviour mb, string name, object value)
+        {
+            for (var k = mb.GetType(); k != null && k != typeof(MonoBehaviour); k = k.BaseType)
+                foreach (var m in k.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (m.Name != name) continue;
+                    var ps = m.GetParameters();
+                    if (ps.Length > 1 || (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value))) continue;
+                    try { m.Invoke(mb, ps.Length == 0 ? null : new[] { value }); }
+                    catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, mb); }
+                    return true;
+                }
+            return false;
+        }
+
         static void Wake(MonoBehaviour mb)
         {
             if (!mb._awoken) { mb._awoken = true; Call(mb, "Awake"); }
