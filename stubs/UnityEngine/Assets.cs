@@ -70,12 +70,8 @@ namespace UnityEngine
         {
             this.width = width; this.height = height; format = textureFormat; _pixels = new Color[width * height];
         }
-        public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color32[] GetPixels32() => Array.ConvertAll(_pixels, c => (Color32)c);
-        public void SetPixels32(Color32[] colors) => _pixels = Array.ConvertAll(colors, c => (Color)c);
         public void Apply(bool updateMipmaps = true) { }
         public bool Reinitialize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; return true; }
     }
@@ -100,7 +96,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -115,18 +110,12 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get; set; }
         public void SetColor(string name, Color value) => _values[name] = value;
         public Color GetColor(string name) => _values.TryGetValue(name, out var v) ? (Color)v : default;
-        public void SetFloat(string name, float value) => _values[name] = value;
-        public float GetFloat(string name) => _values.TryGetValue(name, out var v) ? (float)v : 0f;
-        public void SetTexture(string name, Texture value) => _values[name] = value;
-        public Texture GetTexture(string name) => _values.TryGetValue(name, out var v) ? (Texture)v : null;
     }
 
     public class Renderer : Component
     {
-        Material _material;
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get; set; }
-        public Material material { get => _material ??= sharedMaterial == null ? null : new Material(sharedMaterial); set => _material = value; }
+        public Material material { get; set; }
     }
     public class MeshRenderer : Renderer { }
 
@@ -134,8 +123,6 @@ namespace UnityEngine
     {
         public static Camera main => FindObjectOfType<Camera>();
         public static Action<Camera> onPostRender;
-        public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; }
         public Rect pixelRect { get; set; } = new Rect(0, 0, Screen.width, Screen.height);
         // Nothing is projected here: world and screen points are the same.
         public Vector3 WorldToScreenPoint(Vector3 position) => position;
@@ -147,12 +134,8 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Transform transform => _gameObject.transform;
         public override string name { get => _gameObject.name; set => _gameObject.name = value; }
         public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
-        public bool CompareTag(string t) => _gameObject.tag == t;
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
@@ -47,7 +46,5 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => World.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => World.StopCoroutine(this, routine, null);
         public void StopCoroutine(IEnumerator routine) => World.StopCoroutine(this, null, routine);
-        public void StopAllCoroutines() => World.StopCoroutine(this, null, null);
-        public static void print(object message) => Debug.Log(message);
     }
 }

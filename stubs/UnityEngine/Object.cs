@@ -64,5 +64,4 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type) => World.FindAll<Object>(false).FirstOrDefault(type.IsInstanceOfType);
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

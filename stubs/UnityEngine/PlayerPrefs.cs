@@ -13,8 +13,6 @@ namespace UnityEngine
         static void Set(string key, object value) { var d = Load(); d[key] = value; File.WriteAllText(FilePath, JsonConvert.SerializeObject(d)); }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static int GetInt(string key, int defaultValue = 0) => Load().TryGetValue(key, out var v) ? System.Convert.ToInt32(v) : defaultValue;
-        public static bool HasKey(string key) => Load().ContainsKey(key);
         public static void Save() { }
     }
 }

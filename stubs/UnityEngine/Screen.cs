@@ -11,19 +11,14 @@ namespace UnityEngine
         public int refreshRate { get; set; }
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { currentResolution };
-        public static float dpi => 96f;
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
     public static class Input
@@ -32,9 +27,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
         public static float GetAxis(string axisName) => 0f;
     }
 
@@ -53,7 +46,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string graphicsDeviceName => "none";
-        public static string operatingSystem => Environment.OSVersion.ToString();
         public static string deviceName => Environment.MachineName;
     }
 }

@@ -31,13 +31,12 @@ namespace UnityEngine.SceneManagement
         static Scene _active;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
         public static int sceneCountInBuildSettings => Registry.Count;
         public static Scene GetActiveScene() => _active;
 
         internal static void Register(string name, Action build) => Registry.Add((name, build));
-        internal static void Reset() { Registry.Clear(); Loaded.Clear(); Queue.Clear(); _active = default; sceneLoaded = null; sceneUnloaded = null; }
+        internal static void Reset() { Registry.Clear(); Loaded.Clear(); Queue.Clear(); _active = default; sceneLoaded = null; }
 
         static int IndexOf(string name)
         {
@@ -102,7 +101,6 @@ namespace UnityEngine.SceneManagement
             if (!scene.IsValid()) return;
             foreach (var g in scene.GetRootGameObjects()) World.DestroyNow(g);
             Loaded.Remove(scene);
-            sceneUnloaded?.Invoke(scene);
         }
     }
 }
