@@ -128,7 +128,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 driversDictionary[driverID].lapsData[0] = new int[driversDictionary[driverID].lapsData[0].Length];
                 driversDictionary[driverID].currentLapIdxWritten = 0; // will confuse data if we reset array but do not reset this.
 
-                if (driversDictionary[driverID].PitState == PitStop.NOT_SET)
+                if (driversDictionary[driverID].PitState == PitState.None)
                 {
                     driversDictionary[driverID].inLap = false;
                     driversDictionary[driverID].outLap = false;
@@ -150,7 +150,7 @@ namespace Race_Hub_Scripts.Services.SimData
             }
             else
             {
-                if (driversDictionary[driverID].PitState != PitStop.NOT_SET)
+                if (driversDictionary[driverID].PitState != PitState.None)
                 {
                     driversDictionary[driverID].inLap = true; // Right we got old sector start again - so old stuff (in pit) must have been missed
                     driversDictionary[driverID].hotLap = false;
@@ -590,7 +590,7 @@ namespace Race_Hub_Scripts.Services.SimData
             ///////////////////
             // Fuel Use Logs //
             ///////////////////
-            if (driversDictionary[driverID].PitState == PitStop.NOT_SET)
+            if (driversDictionary[driverID].PitState == PitState.None)
             {
                 if (playerID.HasValue && driverID == playerID)
                 {

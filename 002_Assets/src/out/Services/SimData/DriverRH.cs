@@ -85,14 +85,14 @@ namespace Race_Hub_Scripts.Services.SimData
                 infoDictionary[keyBestLapTime] = new CustomTimes(TimeType.Sector);
                 infoDictionary[keyInvalid] = false;
             }
-            infoDictionary[Key.KeyShort.Sect] = new CustomInt(this.inSector);
-            infoDictionary[Key.KeyShort.RaceTime] = this.totalLapsCompletedTime;
-            infoDictionary[Key.KeyShort.DffBest] = new CustomTimes(TimeType.Difference);
+            infoDictionary[KeyShort.Sect] = new CustomInt(this.inSector);
+            infoDictionary[KeyShort.RaceTime] = this.totalLapsCompletedTime;
+            infoDictionary[KeyShort.DffBest] = new CustomTimes(TimeType.Difference);
             if (hasOpponentData)
             {
-                infoDictionary[Key.KeyShort.RTDLead] = new CustomTimes(TimeType.Difference);
-                infoDictionary[Key.KeyShort.RTDAhead] = new CustomTimes(TimeType.Difference);
-                infoDictionary[Key.KeyShort.DffSB] = new CustomTimes(TimeType.Difference);
+                infoDictionary[KeyShort.RTDLead] = new CustomTimes(TimeType.Difference);
+                infoDictionary[KeyShort.RTDAhead] = new CustomTimes(TimeType.Difference);
+                infoDictionary[KeyShort.DffSB] = new CustomTimes(TimeType.Difference);
             }
         }
     }

@@ -741,7 +741,7 @@ public static partial class GlobalSimData
     // Initialize drivers
     public static void AddDriver(int driverID, int lapsCompleted, double trackLength, string carClass)
     {
-        AddDriver(driverID, lapsCompleted, trackLength, PersonalBestData.Unit.miles, 5, carClass);
+        AddDriver(driverID, lapsCompleted, trackLength, PersonalBestData.Unit.meters, 5, carClass);
     }
 
     public static void AddDriver(int driverID, int lapsCompleted, double trackLength, PersonalBestData.Unit unit = PersonalBestData.Unit.meters, int resolution = 5, string carClass = null)

@@ -288,7 +288,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                                 if (foundGamesDict.ContainsKey(Sim_ID.Rennsport))
                                 {
                                     foundGamesDict[Sim_ID.Rennsport].Install_Path =
-                                        line.Substring(lastIndexOf + 1).Replace("/", "\\").AddDirSlash();
+                                        Misc.AddDirSlash(line.Substring(lastIndexOf + 1).Replace("/", "\\"));
                                     LogFoundGame(Sim_ID.Rennsport, "EpicGames", foundGamesDict[Sim_ID.Rennsport]);
                                 }
                                 break;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using mpSetups.SimServices;
 using Race_Hub_Scripts.Services.SimData;
 using static Race_Hub_Scripts.Services.SimData.KeyShort;
 using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
@@ -80,7 +79,7 @@ namespace Assets.Race_Hub_Scripts.Services.Helpers.AvailableDataBySim
                 [CarClass] = availableNew.On, // Class
 
                 [Session] = availableNew.On, // Session
-                [Track] = availableNew.On, // Track
+                [KeyShort.Track] = availableNew.On, // Track
 
                 [LpsOnTrk] = availableNew.On, // Lps on Trk
                 [LpsInGame] = availableNew.On, // Lps in Game

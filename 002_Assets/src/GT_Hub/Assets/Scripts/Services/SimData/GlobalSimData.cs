@@ -1,5 +1,5 @@
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.SimData.Translation_Objects;
+using GameDataWrapper = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using System;
 using System.Collections.Generic;
 
