@@ -22,7 +22,6 @@ using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using TMPro;
 using UI;
-using UI.Messages;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Display.Profile;
-using Race_Hub_Scripts.Scripts.MelteNo.Utility;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;

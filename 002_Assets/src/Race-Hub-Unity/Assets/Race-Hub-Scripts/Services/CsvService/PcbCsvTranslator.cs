@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using Csv;
 using MyBox;
-using Race_Hub_Scripts.ServicesAndManagers;
+using ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;

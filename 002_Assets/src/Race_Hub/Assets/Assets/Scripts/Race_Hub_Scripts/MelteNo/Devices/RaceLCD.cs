@@ -2,23 +2,17 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Win32.SafeHandles;
 using QuavaVex.Services.RaceLCD;
-using Race_Hub_Scripts.OpenGround.QuickAction;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.Services.IXNENOR;
 using Race_Hub_Scripts.MelteNo.DataObjects;
-using Race_Hub_Scripts.MelteNo.DataObjects.Interfaces;
 using Race_Hub_Scripts.MelteNo.Manager;
 using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using Race_Hub.Models;
 using Race_Hub_Scripts.Services;
-using Race_Hub_Scripts.Services.Firmware;
 using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
-using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareUpdate;
-using Race_Hub_Scripts.MelteNo.QuickAction;
 using Debug = System.Diagnostics.Debug;
 
 namespace Race_Hub_Scripts.MelteNo.Devices
