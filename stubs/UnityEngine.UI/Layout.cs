@@ -20,6 +20,8 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour
     {
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+        public RectOffset padding { get => m_Padding; set => m_Padding = value; }
         public TextAnchor childAlignment { get; set; }
     }
 
