@@ -246,6 +246,16 @@ namespace ServicesAndManagers.ProfileManagers
             SaveProfileStatic(profileId);
         }
 
+        public IRenroTorDeviceProfileXML GetProfileGeneric(Guid guid)
+        {
+            return GetProfile(guid);
+        }
+
+        public System.Collections.Generic.IEnumerable<IRenroTorDeviceProfileXML> GetAllProfilesGeneric()
+        {
+            return _profiles.Values.Select(item => item.ProfileXML);
+        }
+
         private static void OnProfileAddedEvent(RenroTorHandbrakeProfileXML e)
         {
             profileAddedEvent?.Invoke(null, e);

@@ -226,6 +226,16 @@ namespace ServicesAndManagers.ProfileManagers
             SaveProfileStatic(profileId);
         }
 
+        public IRenroTorDeviceProfileXML GetProfileGeneric(Guid guid)
+        {
+            return GetProfile(guid);
+        }
+
+        public System.Collections.Generic.IEnumerable<IRenroTorDeviceProfileXML> GetAllProfilesGeneric()
+        {
+            return _profiles.Values.Select(item => item.ProfileXML);
+        }
+
         private static void OnProfileAddedEvent(RenroTorPedalProfileXML e)
         {
             profileAddedEvent?.Invoke(null, e);

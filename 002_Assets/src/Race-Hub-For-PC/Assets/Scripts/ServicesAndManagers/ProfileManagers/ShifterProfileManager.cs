@@ -22,7 +22,7 @@ namespace ServicesAndManagers.ProfileManagers
 
         public bool AutoImport => _autoImport;
 
-        public static bool AutoImportComplete { get; private set; }
+        public bool AutoImportComplete { get; private set; }
 
         public static readonly System.Guid DefaultProfileGuid;
         public static readonly string DefaultProfileFileName = "Default Shifter Profile.xml";
@@ -225,6 +225,16 @@ namespace ServicesAndManagers.ProfileManagers
         public void SaveProfile(Guid profileId)
         {
             SaveProfileStatic(profileId);
+        }
+
+        public IRenroTorDeviceProfileXML GetProfileGeneric(Guid guid)
+        {
+            return GetProfile(guid);
+        }
+
+        public System.Collections.Generic.IEnumerable<IRenroTorDeviceProfileXML> GetAllProfilesGeneric()
+        {
+            return _profiles.Values.Select(item => item.ProfileXML);
         }
 
         private static void OnProfileAddedEvent(RenroTorShifterProfileXML e)
