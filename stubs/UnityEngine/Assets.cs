@@ -25,6 +25,7 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(_bytes);
         public byte[] bytes => _bytes;
+        public override string ToString() => text;
     }
 
     // Resources.Load reads files under Application.dataPath/Resources (a TextAsset from any file there).
