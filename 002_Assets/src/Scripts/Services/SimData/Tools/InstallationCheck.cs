@@ -31,6 +31,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
             }
 
             FindEpicGames(installInfoDict);
+            if (!OperatingSystem.IsWindows()) return foundGamesDict; // the registry (Steam, uninstall entries) is Windows only
             FindSteamGamesNew(installInfoDict);
             string registry_key = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
             object o;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 {
-    public class GameDataEnumGroupUtil : ServicesAndManagers.SingletonMonoBehaviour<GameDataEnumGroupUtil>
+    public class GameDataEnumGroupUtil : global::ServicesAndManagers.SingletonMonoBehaviour<GameDataEnumGroupUtil>
     {
         [SerializeField] private List<GameDataIdentifier> groupSectorCurrent = new()
         {
