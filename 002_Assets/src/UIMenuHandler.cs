@@ -31,7 +31,7 @@ public class UIMenuHandler : ControlWrapperBase
 
     private void ControlStart()
     {
-        UIBus.SubscribeToUserInteraction(OpenDefaultMenuIfNeeded, _parentMenuIdentifier);
+        UIBus.SubscribeToUserInteraction(OpenDefaultMenuIfNeeded, _parentMenuIdentifier, UIHandlerInteraction.All);
         UIBus.SubscribeToUserInteractionWithValue<bool>((value) =>
         {
             if (!value)
@@ -43,7 +43,7 @@ public class UIMenuHandler : ControlWrapperBase
         foreach (var menu in menus)
         {
             menu.Init(transform, _ => MenuFeaturesChanged(menu));
-            UIBus.SubscribeToUserInteraction(() => EnableMenu(menu.identifier), menu.identifier);
+            UIBus.SubscribeToUserInteraction(() => EnableMenu(menu.identifier), menu.identifier, UIHandlerInteraction.All);
         }
     }
 

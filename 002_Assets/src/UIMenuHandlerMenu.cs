@@ -30,7 +30,7 @@ public class UIMenuHandlerMenu : ControlWrapper
     protected override bool SelfTest()
     {
         bool isOk = true;
-        if (Identifier == UIIdentifier.NONE)
+        if (Identifier == UIIdentifier.None)
         {
             ErrorInformer.AddErrorMessage(
                 "UIMenuHandlerMenu Selftest: Menu identifier is NONE, this menu won't do anything.");

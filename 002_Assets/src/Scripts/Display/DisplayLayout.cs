@@ -17,12 +17,39 @@ public class DisplayLayout : MonoBehaviour
     public int namePriority;
     //Drawn by another program (SimHub), not by Race Hub
     public bool externalLayout;
+    //The touch gestures that slide the layout in and out (e.g. the virtual button box)
+    [SerializeField] private DisplayLayoutTouchGesture gestureIn = DisplayLayoutTouchGesture.SwipeUp;
+    [SerializeField] private DisplayLayoutTouchGesture gestureOut = DisplayLayoutTouchGesture.SwipeDown;
+
+    public DisplayLayoutBaseAnimation CurrentAnimation { get; private set; } = DisplayLayoutBaseAnimation.None;
+    public bool IsShown { get; private set; } = true;
 
     public string LayoutName => string.IsNullOrEmpty(layoutName) ? name : layoutName;
     public string TooltipText => tooltipText;
     public DisplayLayoutRenderer Renderer => layoutRenderer;
 
     public bool GetEditableState() => editable;
+
+    public void PlayAnimation(DisplayLayoutBaseAnimation animation, DisplayLayoutTouchGesture gesture)
+    {
+        if (animation == DisplayLayoutBaseAnimation.None)
+            return;
+        CurrentAnimation = animation;
+        IsShown = animation == DisplayLayoutBaseAnimation.InstantIn || animation == DisplayLayoutBaseAnimation.SlideIn;
+    }
+
+    public void PlayAnimationWithGesture(DisplayLayoutTouchGesture gesture)
+    {
+        if (gesture == gestureIn)
+            PlayAnimation(DisplayLayoutBaseAnimation.SlideIn, gesture);
+        else if (gesture == gestureOut)
+            PlayAnimation(DisplayLayoutBaseAnimation.SlideOut, gesture);
+    }
+
+    public void PlayAnimationWithAnimationType(DisplayLayoutBaseAnimation animation)
+    {
+        PlayAnimation(animation, DisplayLayoutTouchGesture.None);
+    }
 
     public List<GameDataIdentifier> GetAllUsedIdentifiers()
     {

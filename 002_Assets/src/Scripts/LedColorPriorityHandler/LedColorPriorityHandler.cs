@@ -32,7 +32,7 @@ namespace Mediators.LedRendering
         public Color GetColor(float tweenTime)
         {
             if (!overrideColorStyle) color = ColorStyleUtil.GetDisplayColorFromStyle(colorStyle); //hardlink the color to the color priority color style
-            return _tweenDataHandler.tweenType == TweenType.None ? color : color * _tweenDataHandler.GetTweenValue(tweenTime);
+            return _tweenDataHandler.tweenType == TweenType.NONE ? color : color * _tweenDataHandler.GetTweenValue(tweenTime);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ public class SettingExplainerHandler : MonoBehaviour
     [SerializeField] private SettingExplainerInputType settingExplainerInputType = SettingExplainerInputType.SLIDER;
     public GameObject sliderObject;
     public GameObject toggleButtonObject;
-    public GameObject dropdownObject;
+    public DropDownMenuHandler dropdownObject;
 
     //Shows the input of the type and hides the others
     public SettingExplainerInputType SettingExplainerInputType
@@ -50,7 +50,7 @@ public class SettingExplainerHandler : MonoBehaviour
     {
         if (sliderObject != null) sliderObject.SetActive(settingExplainerInputType == SettingExplainerInputType.SLIDER);
         if (toggleButtonObject != null) toggleButtonObject.SetActive(settingExplainerInputType == SettingExplainerInputType.TOGGLEBUTTON);
-        if (dropdownObject != null) dropdownObject.SetActive(settingExplainerInputType == SettingExplainerInputType.DROPDOWN);
+        if (dropdownObject != null) dropdownObject.gameObject.SetActive(settingExplainerInputType == SettingExplainerInputType.DROPDOWN);
     }
 
     private void ApplyTexts()

@@ -22,7 +22,7 @@ public class ControlWrapperInfo
     /// <param name="identifier"> This will always be compared </param>
     /// <param name="interaction"> If 'All' it will match with all interactions </param>
     /// <param name="type"> If 'All' it will match with all types </param>
-    public ControlWrapperInfo(UIIdentifier identifier, UIHandlerInteraction interaction, UIHandlerType type, Type valueType)
+    public ControlWrapperInfo(UIIdentifier identifier, UIHandlerInteraction interaction, UIHandlerType type, Type valueType = null)
     {
         this.identifier = identifier;
         this.interaction = interaction;

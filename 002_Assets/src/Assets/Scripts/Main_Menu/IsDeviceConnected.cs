@@ -113,14 +113,14 @@ public class IsDeviceConnected : MonoBehaviour
                 {
                     DialogBoxHandler.AddToNotificationQueue(
                         args.deviceName + " " + connectedMessagePlural.GetLocalizedString(), 3,
-                        colorStyleReferenceName: ColorStyleNames.BORDERSURFACE, multiButtons: false);
+                        color: ColorStyleNames.BORDERSURFACE);
                 }
                 else if (deviceIdentifier.DeviceType != SimDeviceType.Display ||
                          ((RenroTorDisplay)GlobalDeviceManager.ConnectedMelteNo[args.deviceId])
                          .RequiresWheel == false)
                 {
                     DialogBoxHandler.AddToNotificationQueue(args.deviceName + connectedMessage.GetLocalizedString(), 3,
-                        colorStyleReferenceName: ColorStyleNames.BORDERSURFACE, multiButtons: false);
+                        color: ColorStyleNames.BORDERSURFACE);
                 }
             }
         }

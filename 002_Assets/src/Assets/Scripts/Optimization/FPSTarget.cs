@@ -255,7 +255,7 @@ namespace Optimization
         {
             var inLowImpactMode = desiredGraphicsMode == GraphicsMode.lowImpact ||
                                   desiredGraphicsMode == GraphicsMode.offscreen;
-            if (!lowestImpactModeActive && inLowImpactMode && !GlobalData.IsASimRunning && LedMediatorMaster.GetCurrentIdleEffect() == SimVisionEffect.Effect.Off &&
+            if (!lowestImpactModeActive && inLowImpactMode && !GlobalData.IsASimRunning && LedMediatorMaster.GetCurrentIdleEffect() == DeviceIdleModeEffect.Off &&
                 !LedMediatorMaster.RenderIdleMode && !RaceHubWindowHandler.CheckIfTopWindow() &&
                 (MediatorDisplayMaster.RenroTorDisplay == null ||
                  !MediatorDisplayMaster.RenroTorDisplay.BacklightState))

@@ -273,7 +273,7 @@ public class SliderHandler : MonoBehaviour
 
     public void UpdateSliderHandleStyle(SliderHandleType handleType)
     {
-        if(handleType != SliderHandleType.DEFAULT)
+        if(handleType != SliderHandleType.STANDARD)
             handleShadow.color = Color.clear;
         handle.sprite = SliderHandleUtil.GetSliderHandleSprite(handleType);
     }

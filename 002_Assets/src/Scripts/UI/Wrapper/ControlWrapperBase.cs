@@ -22,8 +22,8 @@ public abstract class ControlWrapperBase : MonoBehaviour
     private ActionList _actionListAwake = new();
     private ActionList _actionListStart = new();
     private ActionList _actionListPostStart = new();
-    private ActionList _actionListUpdate = new(shouldRecord:true);
-    private ActionList _actionListLateUpdate = new(shouldRecord:true);
+    private ActionList _actionListUpdate = new(removeActionOnRun:true);
+    private ActionList _actionListLateUpdate = new(removeActionOnRun:true);
     private ActionList _actionListOnEnable = new();
     private ActionList _actionListOnDisable = new();
     private ActionListWithT<bool> _interactableStateChangedActions = new();

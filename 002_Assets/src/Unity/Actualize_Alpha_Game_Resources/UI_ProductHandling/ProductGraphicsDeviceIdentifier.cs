@@ -1,5 +1,6 @@
 using System;
 using Race_Hub_Scripts.Services.Analog;
+using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.Shifter;

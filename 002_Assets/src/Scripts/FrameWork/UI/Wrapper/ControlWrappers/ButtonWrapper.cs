@@ -232,7 +232,7 @@ public class ButtonWrapper : ControlWrapper
                 succeed = false;
             }
 
-            if (Identifier == UIButtonIdentifier.NONE)
+            if (Identifier == UIIdentifier.None)
             {
                 ErrorInformer.AddErrorMessage(
                     "Button Selftest: ButtonWrapper identifier is NONE, this button won't do anything when pressed.");
