@@ -20,7 +20,8 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+        public RectOffset padding { get => m_Padding; set => m_Padding = value; }
         public TextAnchor childAlignment { get; set; }
     }
 

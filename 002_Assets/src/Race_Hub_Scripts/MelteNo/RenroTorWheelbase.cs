@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Assets.Race_Hub_Scripts.Utils;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.Mediators.LedRendering;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
@@ -29,7 +28,7 @@ using UnityEngine;
 
 namespace Race_Hub_Scripts.MelteNo
 {
-    public abstract class RenroTorWheelbase : RenroTorDevice
+    public abstract partial class RenroTorWheelbase : RenroTorDevice
     {
         public const uint BufferSize = 61;
         public const ushort ActivateHighTorqueModeChallengeValue = 0x17B7;
@@ -391,7 +390,7 @@ namespace Race_Hub_Scripts.MelteNo
 
             while (connected && !disposed && !disposeRunning)
             {
-                this.CommunicationService.RequestStatusUpdateSynchronously(maxWaitTimeMs: 100);
+                this.CommunicationService.RequestStatusUpdateSynchronously(timeout: 100);
 
                 if (this.SystemStatus == WheelbaseSystemStatus.operational)
                 {

@@ -7,8 +7,6 @@ using System.Threading;
 using Assets.Race_Hub_Scripts.Utils;
 using DeepCopy;
 using Microsoft.Win32.SafeHandles;
-using Race_Hub_Scripts.Android;
-using Race_Hub_Scripts.Devices;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Analog;
@@ -16,19 +14,17 @@ using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.GeneralFunctions;
 using Race_Hub_Scripts.Services.LED;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
-using Race_Hub_Scripts.Services.XML;
-using Race_Hub_Scripts.Services.XML.Pedals;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
-using Race_Hub_Scripts.UI.Devices.Pedals;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
 using UtilsGeneric;
+using Color = System.Drawing.Color;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {

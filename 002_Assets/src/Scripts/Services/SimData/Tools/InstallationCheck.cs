@@ -31,6 +31,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
             }
 
             FindEpicGames(installInfoDict);
+            if (!OperatingSystem.IsWindows()) return foundGamesDict; // the registry (Steam, uninstall entries) is Windows only
             FindSteamGamesNew(installInfoDict);
             string registry_key = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
             object o;
@@ -288,7 +289,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                                 if (foundGamesDict.ContainsKey(Sim_ID.Rennsport))
                                 {
                                     foundGamesDict[Sim_ID.Rennsport].Install_Path =
-                                        line.Substring(lastIndexOf + 1).Replace("/", "\\").AddDirSlash();
+                                        Misc.AddDirSlash(line.Substring(lastIndexOf + 1).Replace("/", "\\"));
                                     LogFoundGame(Sim_ID.Rennsport, "EpicGames", foundGamesDict[Sim_ID.Rennsport]);
                                 }
                                 break;
