@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Text;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
+using Race_Hub_Scripts.Services.DeviceCommunication;
 
 namespace RaceHub.Stubs.Devices
 {

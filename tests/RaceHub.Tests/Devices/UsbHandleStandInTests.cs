@@ -8,6 +8,7 @@ using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
+using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.DeviceCommunication.DataObjects;
 using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.Utils;

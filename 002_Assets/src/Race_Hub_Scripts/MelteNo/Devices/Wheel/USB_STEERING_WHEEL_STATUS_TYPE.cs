@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using MyBox;
 using Race_Hub_Scripts.ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;
 using UnityEngine;
 using VoCore.Logging;

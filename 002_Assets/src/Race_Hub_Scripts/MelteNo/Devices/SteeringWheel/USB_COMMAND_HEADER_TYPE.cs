@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
 	/// Command of a collection and group with its data, 64 bytes.

@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
 	/// Who drives the LEDs of a wheel: its own firmware (standalone) or the program (external control).

@@ -1,4 +1,4 @@
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.Services.DeviceCommunication
 {
 	/// <summary>
 	/// HID report id (collection) a command is sent to; the reply comes back on the same report id.

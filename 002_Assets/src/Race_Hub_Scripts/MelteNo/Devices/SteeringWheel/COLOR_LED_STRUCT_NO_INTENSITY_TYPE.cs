@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
+namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
 {
 	/// <summary>
 	/// Colour of one LED in an LED sequence command, without intensity.
