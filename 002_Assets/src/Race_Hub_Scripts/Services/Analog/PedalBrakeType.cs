@@ -3,7 +3,7 @@ namespace Race_Hub_Scripts.Services.Analog
 	/// <summary>
 	/// Brake sensing of a pedal set.
 	/// </summary>
-	public enum PedalBrakeType
+	public enum PedalBrakeType : byte
 	{
 		BrakeTypeUndefined = 0,
 		BrakeTypeLoadCell = 1,

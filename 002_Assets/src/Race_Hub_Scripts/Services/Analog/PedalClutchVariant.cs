@@ -3,7 +3,7 @@ namespace Race_Hub_Scripts.Services.Analog
 	/// <summary>
 	/// Mechanical variant of a clutch pedal.
 	/// </summary>
-	public enum PedalClutchVariant
+	public enum PedalClutchVariant : byte
 	{
 		ClutchVariantUndefined = 0,
 		ClutchVariantStandard = 1

@@ -3,7 +3,7 @@ namespace Race_Hub_Scripts.Services.Analog
 	/// <summary>
 	/// LEDs fitted to a pedal set.
 	/// </summary>
-	public enum PedalLedLayoutType
+	public enum PedalLedLayoutType : byte
 	{
 		LedLayoutUndefined = 0,
 		LedLayoutNone = 1,

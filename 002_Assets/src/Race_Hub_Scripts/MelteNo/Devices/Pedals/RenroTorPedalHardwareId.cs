@@ -1,6 +1,6 @@
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {
-	public enum RenroTorPedalHardwareId
+	public enum RenroTorPedalHardwareId : byte
 	{
 		Default,
 		Initium,

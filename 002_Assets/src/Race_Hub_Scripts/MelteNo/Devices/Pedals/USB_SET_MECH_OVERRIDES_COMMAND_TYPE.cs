@@ -1,0 +1,19 @@
+using System.Runtime.InteropServices;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
+using Race_Hub_Scripts.Services.DeviceCommunication;
+
+namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
+{
+	/// <summary>
+	/// Sets one mechanical override of a pedal set.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	public struct USB_SET_MECH_OVERRIDES_COMMAND_TYPE
+	{
+		public DeviceCollection UsbCollection;
+		public PedalSubFunctions UsbGroupCommand;
+		public MechOverridePropertyType OverrideType;
+		public byte OverrideValue;
+		public byte UseBooleanTypeOverride;
+	}
+}
