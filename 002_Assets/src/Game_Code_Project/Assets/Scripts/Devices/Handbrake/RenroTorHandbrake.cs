@@ -65,7 +65,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Handbrake
             { PedalFeatureType.CalibrationModes, true },
         };
 
-        protected RenroTorHandbrake(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, uint bufferSize = 64u, Dictionary<int, SafeFileHandle> gamepadCollectionHandles = null) : base(USBPath, writeHandle, readHandle, deviceGroupId: 1u, gamepadCollectionHandles)
+        protected RenroTorHandbrake(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, uint bufferSize = 64u, Dictionary<int, SafeFileHandle> gamepadCollectionHandles = null) : base(USBPath, writeHandle, readHandle, hidReportId: 1u, gamepadCollectionHandles: gamepadCollectionHandles)
         {
             deviceCommunicator = new DeviceUsbCommunicatorHidV2(USBPath, writeHandle, readHandle, 1, this, bufferSize);
         }
@@ -102,7 +102,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Handbrake
                 return;
             }
 
-            HandbrakeGamepadHid handbrakeGamepadHid = StructUtil.Deserialize<HandbrakeGamepadHid>(gamepadCollection, offset: 1);
+            HandbrakeGamepadHid handbrakeGamepadHid = StructUtil.Deserialize<HandbrakeGamepadHid>(gamepadCollection, startIndex: 1);
 
             ParseGamepadData(handbrakeGamepadHid);
         }
