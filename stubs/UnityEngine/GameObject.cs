@@ -12,7 +12,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> _components = new List<Component>();
-        internal bool _activeSelf = true;
+        internal bool _activeSelf = true, _asset;
         internal Scene scene_;
 
         public GameObject() : this("New Game Object") { }
@@ -83,6 +83,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) =>
-            World.Objects.FirstOrDefault(g => !g._destroyed && g.activeInHierarchy && g.name == name);
+            World.Objects.FirstOrDefault(g => !g._destroyed && g.activeInHierarchy && g.name == name && !World.IsAsset(g));
     }
 }

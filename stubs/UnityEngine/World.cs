@@ -77,15 +77,18 @@ namespace UnityEngine
             if (--_defer > 0) return;
             var list = Pending.ToList(); Pending.Clear();
             foreach (var mb in list)
-                if (!mb._destroyed && !mb._awoken && mb.gameObject.activeInHierarchy) Wake(mb);
+                if (!mb._destroyed && !mb._awoken && mb.gameObject.activeInHierarchy && !IsAsset(mb.gameObject)) Wake(mb);
         }
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
             Behaviours.Add(mb);
             if (_defer > 0) Pending.Add(mb);
-            else if (c.gameObject.activeInHierarchy) Wake(mb);
+            else if (c.gameObject.activeInHierarchy && !IsAsset(c.gameObject)) Wake(mb);
         }
+        // A prefab (EngineHost.Prefab) is an asset: no messages, not found, only copied by Instantiate.
+        internal static bool IsAsset(GameObject g) => g.transform.root.gameObject._asset;
+
         internal static IEnumerable<GameObject> Tree(GameObject g)
         {
             yield return g;
@@ -101,7 +104,7 @@ namespace UnityEngine
                 if (!before.TryGetValue(x, out var was) || was == now) continue;
                 foreach (var mb in x._components.OfType<MonoBehaviour>().ToList())
                 {
-                    if (mb._destroyed || Pending.Contains(mb)) continue;
+                    if (mb._destroyed || Pending.Contains(mb) || IsAsset(x)) continue;
                     if (now) Wake(mb);
                     else
                     {
@@ -112,7 +115,7 @@ namespace UnityEngine
             }
         }
         internal static IEnumerable<T> FindAll<T>(bool includeInactive) where T : Object =>
-            Objects.Where(g => !g._destroyed && (includeInactive || g.activeInHierarchy))
+            Objects.Where(g => !g._destroyed && (includeInactive || g.activeInHierarchy) && !IsAsset(g))
                 .SelectMany(g => g._components.Where(c => !c._destroyed).Cast<Object>().Prepend(g)).OfType<T>();
 
         // ---- destruction ----

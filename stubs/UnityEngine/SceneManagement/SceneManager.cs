@@ -11,6 +11,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal static readonly Scene DontDestroy = new Scene { name = "DontDestroyOnLoad", buildIndex = -1, _loaded = true };
+        internal static readonly Scene Assets = new Scene { name = "Assets", buildIndex = -1 };
         internal bool _loaded;
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
