@@ -113,7 +113,7 @@ namespace ServicesAndManagers
 
 			var componentsActive = components.Where(x => x.gameObject.activeSelf);
 			
-			ReflectionUtil.FillListPropertiesFromListOfChildren(this, componentsActive);
+			ReflectionUtil.FillListPropertiesFromListOfChildren(this, componentsActive, false);
 		}
 
 		private void HandlePcbComponentExtraData(PcbComponent component, GameObject gameObject, BomObject bomObject)

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using AwesomeCharts;
+using Xunit;
+
+namespace RaceHub.Tests.UI
+{
+    // The pedal map graph: a point dragged past its neighbour changes places with it, and the points keep rising.
+    public class PedalMapGraphRulesetTests
+    {
+        private static List<LineEntry> Map() => new List<LineEntry>
+        {
+            new LineEntry(0, 0), new LineEntry(20, 10), new LineEntry(40, 30), new LineEntry(60, 50), new LineEntry(100, 100)
+        };
+
+        [Fact]
+        public void APointDraggedPastTheNextOneChangesPlacesWithIt()
+        {
+            var ruleset = new LineChartRulesetAlignment();
+            var map = Map();
+
+            map[2].Position = 70;
+            int newIndex = ruleset.SortDataPoints(map, 2);
+
+            Assert.Equal(3, newIndex);
+            Assert.Equal(new float[] { 0, 20, 60, 70, 100 }, map.Select(x => x.Position));
+        }
+
+        [Fact]
+        public void APointRaisedAboveTheLaterOnesRaisesThemAndLowersNoneBefore()
+        {
+            var ruleset = new LineChartRulesetAlignment();
+            var map = Map();
+
+            map[2].Value = 80;
+            ruleset.AlignDataPoints(map, 2);
+
+            Assert.Equal(new float[] { 0, 10, 80, 80, 100 }, map.Select(x => x.Value));
+        }
+    }
+}
