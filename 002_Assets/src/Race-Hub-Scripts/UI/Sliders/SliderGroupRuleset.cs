@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Mediators.SteeringWheel;
 
 /// <summary>
 /// The rule that keeps the values of a group of sliders (e.g. the RPM limits of the shift lights) in order when one
@@ -6,6 +7,18 @@ using System.Collections.Generic;
 /// </summary>
 public abstract class SliderGroupRuleset
 {
+    //The ruleset of the shift lights when Race Hub drives them (mirrored from the sides to the center); none for SimHub
+    public static SliderGroupRuleset GetRulesetFromShiftLightSetting(ShiftLightDropdownSettings setting)
+    {
+        switch (setting)
+        {
+            case ShiftLightDropdownSettings.RACEHUB:
+                return new SliderGroupRulesetSideToCenterMirrored();
+            default:
+                return null;
+        }
+    }
+
     public abstract List<float> ValidateValues(List<float> values, int changedIndex);
 
     public abstract List<float> ConvertValuesToLeftToRight(List<float> values);
