@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
+using UI;
 
 public class LabelWrapper : ControlWrapper
 {

@@ -223,7 +223,6 @@ public class PollingAndLoggingService : MonoBehaviour
         if (sender == _pedalInvicta && currMode != Mode.Off)
         {
             if (
-                args.property               == DevicePropertyEventType.Start                    ||
                 args.property               == DevicePropertyEventType.CalibrationMin           ||
                 args.property               == DevicePropertyEventType.CalibrationsAndDeadzones ||
                 args.property               == DevicePropertyEventType.ClutchConnection         ||

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Display;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using UnityEngine;
+using UnityEngine.Localization;
 
 /// <summary>
 /// The root of a display layout: its name and tooltip in the layout selection, the renderer it is drawn on, and the
@@ -10,7 +11,7 @@ using UnityEngine;
 public class DisplayLayout : MonoBehaviour
 {
     [SerializeField] private string layoutName;
-    [SerializeField] private string tooltipText;
+    [SerializeField] private LocalizedString tooltipText;
     [SerializeField] private DisplayLayoutRenderer layoutRenderer;
     [SerializeField] private bool editable;
     //Layouts with a higher priority come first in the selection, the others by name
@@ -25,7 +26,7 @@ public class DisplayLayout : MonoBehaviour
     public bool IsShown { get; private set; } = true;
 
     public string LayoutName => string.IsNullOrEmpty(layoutName) ? name : layoutName;
-    public string TooltipText => tooltipText;
+    public LocalizedString TooltipText => tooltipText;
     public DisplayLayoutRenderer Renderer => layoutRenderer;
 
     public bool GetEditableState() => editable;

@@ -13,6 +13,7 @@ using MyBox;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
+using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Color = System.Drawing.Color;
 
 namespace Race_Hub_Scripts.Services.LED

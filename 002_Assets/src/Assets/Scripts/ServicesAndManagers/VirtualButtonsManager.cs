@@ -91,7 +91,7 @@ namespace ServicesAndManagers
                 return;
             }
                         
-            if (Mediators.Display.MediatorDisplayMaster.RenroTorDisplay is RenroTorDisplayInWheel display && e.eventType == DeviceChangedEventType.Connected)
+            if (Mediators.Display.MediatorDisplayMaster.RenroTorDisplay is RenroTorDisplayInWheel display && e.eventType == DeviceChangedEventType.Added)
             {
                 _currentDisplayInWheel = display;
             }

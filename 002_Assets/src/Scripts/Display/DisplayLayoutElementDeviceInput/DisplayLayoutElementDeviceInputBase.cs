@@ -44,7 +44,7 @@ public class DisplayLayoutElementDeviceInputBase : MonoBehaviour
         currentInputCombined = 0;
         foreach (var input in inputs)
         {
-            currentInputCombined += DeviceInputService.GetDeviceInput(input, -1, WheelButtonSelector.SelectorIndicatorIdentifierInput.BUTTON);
+            currentInputCombined += DeviceInputService.GetDeviceInput(input, -1, UI.WheelButtonSelector.SelectorIndicatorIdentifierInput.BUTTON);
         }
 
         currentInputCombined /= inputs.Count;

@@ -16,6 +16,7 @@ using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Utils;
 using UI;
 using UnityEngine;
+using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using WheelButtonSelector = UI.WheelButtonSelector;
 
 namespace ServicesAndManagers
@@ -68,7 +69,7 @@ public class DeviceInputService : SingletonMonoBehaviour<DeviceInputService>
 		//Update the dictionary of the connected device 
 		switch (e.eventType)
 		{
-			case DeviceChangedEventType.Connected:
+			case DeviceChangedEventType.Added:
 			{
 				if (!GlobalDeviceManager.ConnectedMelteNo.TryGetValue(e.deviceId, out RenroTorDevice? connectedDevice)) return;
 				DeviceDict[e.deviceIdentifier.DeviceType] = connectedDevice;
@@ -118,7 +119,7 @@ public class DeviceInputService : SingletonMonoBehaviour<DeviceInputService>
 	private static float GetHandbrakeInput()
 	{
 		if (!GetRenroTorDeviceFromDict(SimDeviceType.Handbrake, out RenroTorHandbrake? handbrake)) return 0;
-		if (handbrake!.InputMode == Mediators.Handbrake.HandbrakeInputModes.Button)
+		if (handbrake!.InputMode == HandbrakeInputModes.Button)
 		{
 			return handbrake.GetHandbrakeInputHolder(PedalPin.Throttle).button;
 		}

@@ -2,6 +2,7 @@ using Race_Hub_Scripts.Services;
 using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
+using Mediators.Display;
 using Marshal = System.Runtime.InteropServices.Marshal;
 
 namespace QuavaVex.Services.Display

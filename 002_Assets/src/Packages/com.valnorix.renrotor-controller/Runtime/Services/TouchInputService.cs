@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Mediators.Display;
 using Race_Hub_Scripts.MelteNo.Devices.Display;
 using ServicesAndManagers;
+using Race_Hub_Scripts.MelteNo.DataObjects.Display;
 
 namespace ServicesAndManagers
 {

@@ -13,6 +13,7 @@ using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
 using UnityEngine;
+using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Debug = UnityEngine.Debug;
 
 namespace Race_Hub_Scripts.Services.Display

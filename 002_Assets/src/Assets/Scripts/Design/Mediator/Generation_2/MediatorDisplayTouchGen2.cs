@@ -35,7 +35,7 @@ public class MediatorDisplayTouch : SingletonMonoBehaviour<MediatorDisplayTouch>
     private void DeviceChangedEvent(object sender, DeviceChangedEventArgs e)
     {
         if (e.deviceIdentifier.DeviceType == SimDeviceType.Display
-            && e.eventType == DeviceChangedEventType.Connected
+            && e.eventType == DeviceChangedEventType.Added
             )
             TouchInputService.AddActionToList(NewTouch);
     }

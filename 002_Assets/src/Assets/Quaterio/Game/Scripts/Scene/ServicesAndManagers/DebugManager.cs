@@ -7,6 +7,7 @@ using UI;
 using UnityEngine;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.UI;
+using Race_Hub_Scripts.MelteNo.XML;
 
 namespace ServicesAndManagers
 {
