@@ -25,6 +25,7 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(_bytes);
         public byte[] bytes => _bytes;
+        public override string ToString() => text;
     }
 
     // Resources.Load reads files under Application.dataPath/Resources (a TextAsset from any file there).
@@ -89,6 +90,7 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
+        public Vector4 border { get; set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
     }
