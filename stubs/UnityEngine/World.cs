@@ -82,6 +82,7 @@ namespace UnityEngine
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
+            FillSerialized(mb, 0);
             Behaviours.Add(mb);
             if (_defer > 0) Pending.Add(mb);
             else if (c.gameObject.activeInHierarchy && !IsAsset(c.gameObject)) Wake(mb);
@@ -293,6 +294,25 @@ namespace UnityEngine
         }
 
         static readonly Assembly Stubs = typeof(World).Assembly;
+
+        // As Unity's serializer does for a new component: serialized strings, arrays, lists and [Serializable]
+        // objects of the script are never null.
+        static void FillSerialized(object o, int depth)
+        {
+            for (var t = o.GetType(); t != null && t.Assembly != Stubs && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null || !Serializable(f.FieldType) || f.FieldType.IsValueType
+                        || typeof(Object).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(SerializeReference))
+                        || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var ft = f.FieldType;
+                    object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+                        : ft.IsGenericType || (depth < 7 && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && !(ft.Namespace ?? "").StartsWith("System")) ? Activator.CreateInstance(ft) : null;
+                    if (v == null) continue;
+                    f.SetValue(o, v);
+                    if (!ft.IsGenericType && !ft.IsArray && ft != typeof(string)) FillSerialized(v, depth + 1);
+                }
+        }
         static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
         {
             for (var t = from.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
