@@ -13,6 +13,7 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.Shifter;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Utils;
+using static StructUtil;
 
 namespace Race_Hub_Scripts.Services.Analog
 {
