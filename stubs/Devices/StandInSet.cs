@@ -7,6 +7,8 @@ namespace RaceHub.Stubs.Devices
         {
             folder.Plug(new StandInSteeringWheel());
             folder.Plug(new StandInWheelbase());
+            folder.Plug(new StandInPedals());
+            folder.Plug(new StandInBootloader(9267, 45312));
             return folder;
         }
     }

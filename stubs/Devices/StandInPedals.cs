@@ -1,0 +1,115 @@
+// Stand-in for a pedal set: answers firmware version (pedal collection), product serial, and the analog commands
+// of the general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response
+// curve and its state, per pin), decoded with the program's command structs.
+using System;
+using System.Text;
+using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
+using Race_Hub_Scripts.Services.DeviceCommunication;
+
+namespace RaceHub.Stubs.Devices
+{
+    public class StandInPedals : StandInDevice
+    {
+        private const byte General = (byte)DeviceCollection.General;
+        private const byte SetAnalog = 0x30, GetAnalog = 0x31;
+        private const byte CalibrationMin = 0x03, CalibrationMax = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
+            CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F;
+
+        public FW_VERSION_STRUCT FirmwareVersion = new FW_VERSION_STRUCT { MAJOR = 3, MINOR = 1, BUILD = 7 };
+        public BL_VERSION_STRUCT BootloaderVersion = new BL_VERSION_STRUCT { MAJOR = 1, MINOR = 0 };
+        public string Serial = "PD00067890";
+        public readonly AnalogPin[] Pins = { new AnalogPin(), new AnalogPin(), new AnalogPin() };
+
+        /// <summary>A pedal set on the HID collection 2 of the given ids (by default Forte pedals).</summary>
+        public StandInPedals(int vid = 0x243B, int pid = 0xF101) : base(vid, pid)
+        {
+            AddHidInterface(2);
+        }
+
+        protected override void HandleReport(DeviceInterface deviceInterface, byte[] report)
+        {
+            if (report.Length < 2) return;
+            if (report[0] == (byte)DeviceCollection.PedalCollection && report[1] == (byte)PedalSubFunctions.GetFirmwareVersion)
+            {
+                deviceInterface.Send(Reply(report[0], new USB_FIRMWARE_VERSION_RESP
+                {
+                    UsbGroupCommand = report[1], Version = FirmwareVersion, BootloaderVersion = BootloaderVersion
+                }));
+                return;
+            }
+
+            if (report[0] != General) return;
+            if (report[1] == 112)
+            {
+                if (report[2] == 1) Serial = Encoding.ASCII.GetString(report, 3, 10);
+                byte[] serialReply = new byte[11];
+                serialReply[0] = report[1];
+                Encoding.ASCII.GetBytes(Serial, 0, 10, serialReply, 1);
+                deviceInterface.Send(Reply(General, serialReply));
+                return;
+            }
+
+            if ((report[1] == SetAnalog || report[1] == GetAnalog) && report.Length > 3 && report[3] < Pins.Length)
+            {
+                deviceInterface.Send(Reply(General, HandleAnalog(report)));
+            }
+        }
+
+        /// <summary>Applies or reads an analog command; the reply echoes the command's first four bytes, values after them.</summary>
+        private byte[] HandleAnalog(byte[] report)
+        {
+            AnalogPin pin = Pins[report[3]];
+            byte[] reply = new byte[63];
+            Array.Copy(report, reply, 4);
+            ushort value = report.Length > 5 ? (ushort)((report[4] << 8) | report[5]) : (ushort)0;
+            bool set = report[1] == SetAnalog;
+            switch (report[2])
+            {
+                case CalibrationMin:
+                    if (set) pin.CalibrationMin = value;
+                    Write(reply, 4, pin.CalibrationMin);
+                    break;
+                case CalibrationMax:
+                    if (set) pin.CalibrationMax = value;
+                    Write(reply, 4, pin.CalibrationMax);
+                    break;
+                case DeadzoneMin:
+                    if (set) pin.DeadzoneMin = value;
+                    Write(reply, 4, pin.DeadzoneMin);
+                    break;
+                case DeadzoneMax:
+                    if (set) pin.DeadzoneMax = value;
+                    Write(reply, 4, pin.DeadzoneMax);
+                    break;
+                case CalibrationsAndDeadzones:
+                    Write(reply, 4, pin.CalibrationMax);
+                    Write(reply, 6, pin.CalibrationMin);
+                    Write(reply, 8, pin.DeadzoneMax);
+                    Write(reply, 10, pin.DeadzoneMin);
+                    reply[12] = Convert.ToByte(pin.ResponseCurveActive);
+                    break;
+                case ResponseCurveActive:
+                    if (set) pin.ResponseCurveActive = report[4] != 0;
+                    reply[4] = Convert.ToByte(pin.ResponseCurveActive);
+                    break;
+                case ResponseCurve when set:
+                    pin.ResponseCurve[report[4]] = report[5];
+                    break;
+                case ResponseCurve:
+                    for (int i = 0; i < report[5] && report[4] + i < pin.ResponseCurve.Length; i++)
+                        reply[6 + i] = (byte)pin.ResponseCurve[report[4] + i];
+                    break;
+            }
+
+            return reply;
+        }
+
+        private static void Write(byte[] data, int index, ushort value)
+        {
+            data[index] = (byte)(value >> 8);
+            data[index + 1] = (byte)value;
+        }
+    }
+}
