@@ -21,7 +21,7 @@ namespace RaceHub.Stubs.Devices
         public string Serial = "WB00054321";
         public ushort ActiveProfile;
         public ushort DefaultProfile;
-        public ushort DefaultProfilesCount = 2;
+        public byte DefaultProfilesCount = 2;
         public uint StatusBits;
         public (byte r, byte g, byte b) LedColor = (255, 123, 0);
         public readonly Dictionary<ushort, int> Parameters = new Dictionary<ushort, int>();

@@ -511,11 +511,11 @@ namespace Race_Hub_Scripts.MelteNo
         public void ResetSettings()
         {
             this.CommunicationService.SendUsbCommandWithAction(WheelbaseUsbCommand.reload_from_flash);
-            this.CommunicationService.RequestStatusUpdateWithAction(needToWaitForQueueToEmpty: false, timeOutTimerMs: 100);
+            this.CommunicationService.RequestStatusUpdateWithAction(timeout: 100);
             this.CommunicationService.AddDummyCommandToQueue(() =>
             {
                 OnPropertyChangedEvent(
-                    new DevicePropertyEventArgs(DevicePropertyEventType.FlashReload));
+                    new DevicePropertyEventArgs(DevicePropertyEventType.FlashReload, -1, null));
                 this.Initialize(false);
             });
         }
@@ -531,7 +531,7 @@ namespace Race_Hub_Scripts.MelteNo
 
             if (!noDeviceUpdate)
             {
-                CommunicationService.SetLedColorWithAction(this.RGB.ConvertSystemColorToUnityColor(), true);
+                CommunicationService.SetLedColorWithAction(ConverterUtil.ConvertSystemColorToUnityColor(this.RGB), true);
             }
         }
 

@@ -22,7 +22,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 		public ushort activeProfileIndex;
 		public ushort defaultProfileIndex;
 		public ushort numberofprofiles;
-		public ushort defaultProfilesCount;
+		public byte defaultProfilesCount;
 		public uint ffbEffectsInUse;
 		public uint ffbEffectsInActiveUse;
 		public byte canDeviceChangeCount;

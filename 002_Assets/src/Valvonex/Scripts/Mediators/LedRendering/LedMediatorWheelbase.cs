@@ -1,3 +1,4 @@
+using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using System;
 using System.Collections.Generic;
 using System.Linq;

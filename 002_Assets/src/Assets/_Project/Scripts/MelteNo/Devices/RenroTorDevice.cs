@@ -293,7 +293,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices {
                         CheckFirmwareVersionState();
                     }
 
-                    if(FirmwareVersion?.UpdateState is UpdateState.Corrupt or UpdateState.Outdated) {
+                    if(FirmwareVersion?.UpdateState is UpdateState.Corrupt or UpdateState.OutDated) {
                         initializingCurrently = false;
                         Initialized           = false;
                         ErrorInformer.AddErrorMessage($"{GetDeviceName()} firmware is {FirmwareVersion.UpdateState} - stopping initialization");

@@ -54,9 +54,9 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase {
         /// <summary>
         /// Constructor
         /// </summary>
-        public RenroTorWheelbaseDD10(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null) : base(USBPath, writeHandle, readHandle, bufferSize: BufferSize, gamepadCollectionHandles: gamepadSafeFileHandles) { }
+        public RenroTorWheelbaseDD10(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null) : base(USBPath, writeHandle, readHandle, bufferSize: BufferSize, gamepadSafeFileHandles: gamepadSafeFileHandles) { }
 
-        public RenroTorWheelbaseDD10(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null, uint bufferSize = BufferSize) : base(USBPath, writeHandle, readHandle, bufferSize: bufferSize, gamepadCollectionHandles: gamepadSafeFileHandles) { }
+        public RenroTorWheelbaseDD10(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null, uint bufferSize = BufferSize) : base(USBPath, writeHandle, readHandle, bufferSize: bufferSize, gamepadSafeFileHandles: gamepadSafeFileHandles) { }
 
         public override string GetDeviceName() {
             return Name;

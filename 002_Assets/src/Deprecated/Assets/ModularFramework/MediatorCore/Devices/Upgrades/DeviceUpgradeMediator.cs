@@ -443,9 +443,9 @@ namespace Mediators
                 {
                     if (overrides.LedLayoutType == PedalLedLayoutType.LedLayoutFull)
                     {
-                        Color ledColor = UtilsGeneric.ColorUnityColorToLEDConversionUtil.GetLEDColor(pedal.DefaultSolidColor.ConvertSystemColorToUnityColor());
-                        pedal.LedService.SetRGB(ledColor.ConvertUnityColorToSystemColor());
-                        pedal.RGB= ledColor.ConvertUnityColorToSystemColor();
+                        Color ledColor = UtilsGeneric.ColorUnityColorToLEDConversionUtil.GetLEDColor(ConverterUtil.ConvertSystemColorToUnityColor(pedal.DefaultSolidColor));
+                        pedal.LedService.SetRGB(ConverterUtil.ConvertUnityColorToSystemColor(ledColor));
+                        pedal.RGB= ConverterUtil.ConvertUnityColorToSystemColor(ledColor);
                     }
                 }
             }

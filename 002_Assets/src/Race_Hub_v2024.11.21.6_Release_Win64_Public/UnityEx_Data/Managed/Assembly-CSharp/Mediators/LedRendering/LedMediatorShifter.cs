@@ -244,7 +244,7 @@ namespace Mediators.LedRendering
 
         public void OnClickDefaultColorButton()
         {
-            Color c = shifter.DefaultSolidColor.ConvertSystemColorToUnityColor();
+            Color c = ConverterUtil.ConvertSystemColorToUnityColor(shifter.DefaultSolidColor);
             _colorPickerHSV.SetColorAndPickerPositionFromRGB(c, false, 1);
             SetBaseColor(c);
             LedMediatorMaster.ProfilesUpdated();
@@ -310,7 +310,7 @@ namespace Mediators.LedRendering
             
             if (MediatorShifterMaster.CurrentShifter != null)
             {
-                System.Drawing.Color sysCol = (LedToggle ? colorBrightness : Color.black).ConvertUnityColorToSystemColor();
+                System.Drawing.Color sysCol = ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? colorBrightness : Color.black);
                 MediatorShifterMaster.CurrentShifter.RGB = sysCol;
             }
         }

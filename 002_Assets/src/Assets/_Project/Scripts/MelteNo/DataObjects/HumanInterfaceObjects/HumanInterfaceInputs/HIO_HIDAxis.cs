@@ -30,8 +30,8 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects
 
             // Get preset ranges to use for normalization
             PresetNormalizationRange presetNormalizationRange = ConverterUtil.ConvertHIDInputRangeToPresetNormalizationRange(axisRange);
-            presetNormalizationRangeMin = NormalizationUtil.GetPresetNormalizationRangeMin(presetNormalizationRange);
-            presetNormalizationRangeMax = NormalizationUtil.GetPresetNormalizationRangeMax(presetNormalizationRange);
+            presetNormalizationRangeMin = (int)NormalizationUtil.GetPresetNormalizationRangeMin(presetNormalizationRange);
+            presetNormalizationRangeMax = (int)NormalizationUtil.GetPresetNormalizationRangeMax(presetNormalizationRange);
         }
 
         /// <summary>
