@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)World.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)World.Clone(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)World.Clone(original, parent);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)World.Clone(original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             var c = (T)World.Clone(original, null);

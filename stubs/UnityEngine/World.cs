@@ -241,13 +241,13 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays = false)
         {
-            if (original is GameObject g) return CloneTree(g, parent);
+            if (original is GameObject g) return CloneTree(g, parent, worldPositionStays);
             if (original is Component c)
             {
                 var map = new Dictionary<Object, Object>();
-                CloneTree(c.gameObject, parent, map);
+                CloneTree(c.gameObject, parent, worldPositionStays, map);
                 return map[c];
             }
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);
@@ -255,7 +255,7 @@ namespace UnityEngine
             copy.name = original.name + "(Clone)";
             return copy;
         }
-        static GameObject CloneTree(GameObject g, Transform parent, Dictionary<Object, Object> map = null)
+        static GameObject CloneTree(GameObject g, Transform parent, bool worldPositionStays, Dictionary<Object, Object> map = null)
         {
             map ??= new Dictionary<Object, Object>();
             BeginDefer();
@@ -265,7 +265,7 @@ namespace UnityEngine
                 root.name = g.name + "(Clone)";
                 foreach (var (from, to) in map.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
                     CopyFields(from, to, map);
-                if (parent != null) root.transform.SetParent(parent, false);
+                if (parent != null) root.transform.SetParent(parent, worldPositionStays);
                 return root;
             }
             finally { EndDefer(); }
