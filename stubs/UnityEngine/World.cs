@@ -327,7 +327,7 @@ namespace UnityEngine
             t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || typeof(Object).IsAssignableFrom(t)
             || (t.IsArray && t.GetArrayRank() == 1 && Serializable(t.GetElementType()))
             || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]))
-            || (!t.IsGenericType && (t.IsSerializable || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
+            || (!t.IsGenericType && (((t.Attributes & TypeAttributes.Serializable) != 0) || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
         static object CloneValue(object v, Dictionary<Object, Object> map, int depth)
         {
             switch (v)
