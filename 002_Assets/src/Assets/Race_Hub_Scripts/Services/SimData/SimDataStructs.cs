@@ -356,11 +356,11 @@ namespace Race_Hub_Scripts.Services.SimData
                 string remainder;
                 if (dec == 1)
                 {
-                    remainder = Convert.ToInt16(milliseconds / 100d).ToString("0");
+                    remainder = (milliseconds / 100).ToString("0");
                 }
                 else if (dec == 2)
                 {
-                    remainder = Convert.ToInt16(milliseconds / 10d).ToString("00");
+                    remainder = (milliseconds / 10).ToString("00");
                 }
                 else
                 {
@@ -558,11 +558,11 @@ namespace Race_Hub_Scripts.Services.SimData
                 }
                 else if (decsUpToShow == 2)
                 {
-                    remainder = Convert.ToInt16(milliseconds / 10d).ToString("00");
+                    remainder = (milliseconds / 10).ToString("00");
                 }
                 else
                 {
-                    remainder = Convert.ToInt16(milliseconds / 100d).ToString("0");
+                    remainder = (milliseconds / 100).ToString("0");
                 }
 
                 if (remainder.Length > decsUpToShow)
