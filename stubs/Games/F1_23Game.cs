@@ -1,0 +1,137 @@
+// Stand-in for the game F1 23 (Codemasters/EA): sends its UDP telemetry (packet format 2023) as the game does,
+// built from the program's own packet structs (F12023UDPFormat), to 127.0.0.1.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
+
+namespace RaceHub.Stubs.Games
+{
+    public sealed class F1_23Game : IDisposable
+    {
+        private readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
+        private readonly IPEndPoint target;
+        private readonly ulong sessionUid = (ulong)Environment.TickCount64;
+        private uint frame;
+
+        public float LapSeconds { get; set; } = 90f;
+        public ushort TrackLength { get; set; } = 5300;
+        public byte TotalLaps { get; set; } = 5;
+
+        public F1_23Game(int port)
+        {
+            target = new IPEndPoint(IPAddress.Loopback, port);
+        }
+
+        /// <summary>Drives the player's car (index 0) for the given time, sending 60 packets a second of each kind
+        /// the program reads most (lap data, telemetry) and a session packet twice a second.</summary>
+        public void Drive(double seconds)
+        {
+            var start = DateTime.UtcNow;
+            double next = 0;
+            while (true)
+            {
+                double t = (DateTime.UtcNow - start).TotalSeconds;
+                if (t > seconds) break;
+                if (t >= next)
+                {
+                    SendAt((float)t);
+                    next += 1d / 60d;
+                }
+                Thread.Sleep(1);
+            }
+        }
+
+        public void SendAt(float sessionTime)
+        {
+            frame++;
+            int lap = (int)(sessionTime / LapSeconds);
+            float inLap = sessionTime - lap * LapSeconds;
+            if (frame % 30 == 1) Send(Session(sessionTime));
+            Send(LapData(sessionTime, lap, inLap));
+            Send(Telemetry(sessionTime, inLap));
+        }
+
+        private PacketHeader23 Header(PacketType23 id, float sessionTime) => new PacketHeader23
+        {
+            m_packetFormat = 2023, m_gameYear = 23, m_gameMajorVersion = 1, m_gameMinorVersion = 0, m_packetVersion = 1,
+            m_packetId = id, m_sessionUID = sessionUid, m_sessionTime = sessionTime, m_frameIdentifier = frame,
+            m_overallFrameIdentifier = frame, m_playerCarIndex = 0, m_secondaryPlayerCarIndex = 255,
+        };
+
+        private PacketSessionData23 Session(float t)
+        {
+            var p = new PacketSessionData23
+            {
+                m_header = Header(PacketType23.Session, t), m_trackTemperature = 31, m_airTemperature = 24, m_totalLaps = TotalLaps,
+                m_trackLength = TrackLength, m_sessionType = SessionType23.Race, m_trackId = 0, m_sessionDuration = 7200,
+                m_sessionTimeLeft = (ushort)Math.Max(0, 7200 - t), m_pitSpeedLimit = 80,
+                m_marshalZones = new MarshalZone23[21], m_weatherForecastSamples = new WeatherForecastSample23[56],
+            };
+            return p;
+        }
+
+        private PacketLapData23 LapData(float t, int lap, float inLap)
+        {
+            var p = new PacketLapData23 { m_header = Header(PacketType23.Lap_Data, t), m_lapData = new LapData23[22] };
+            float third = LapSeconds / 3f;
+            int sector = Math.Min(2, (int)(inLap / third));
+            p.m_lapData[0] = new LapData23
+            {
+                m_lastLapTimeInMS = lap > 0 ? (uint)(LapSeconds * 1000) : 0,
+                m_currentLapTimeInMS = (uint)(inLap * 1000),
+                m_sector1TimeInMS = sector >= 1 ? (ushort)(third * 1000) : (ushort)0,
+                m_sector2TimeInMS = sector >= 2 ? (ushort)(third * 1000) : (ushort)0,
+                m_lapDistance = inLap / LapSeconds * TrackLength,
+                m_totalDistance = (lap + inLap / LapSeconds) * TrackLength,
+                m_carPosition = 1, m_currentLapNum = (byte)(lap + 1), m_sector = (byte)sector,
+                m_driverStatus = 4, m_resultStatus = 2, m_gridPosition = 1,
+            };
+            return p;
+        }
+
+        private PacketCarTelemetryData23 Telemetry(float t, float inLap)
+        {
+            var p = new PacketCarTelemetryData23 { m_header = Header(PacketType23.Car_Telemetry, t), m_carTelemetryData = new CarTelemetryData23[22] };
+            for (int i = 0; i < p.m_carTelemetryData.Length; i++)
+            {
+                p.m_carTelemetryData[i] = new CarTelemetryData23
+                {
+                    m_brakesTemperature = new ushort[4], m_tyresSurfaceTemperature = new byte[4], m_tyresInnerTemperature = new byte[4],
+                    m_tyresPressure = new float[4], m_surfaceType = new byte[4],
+                };
+            }
+            double phase = inLap / LapSeconds * 2 * Math.PI * 4;
+            ref var car = ref p.m_carTelemetryData[0];
+            car.m_speed = (ushort)(200 + 90 * Math.Sin(phase));
+            car.m_engineRPM = (ushort)(9000 + 2500 * Math.Sin(phase * 3));
+            car.m_gear = (sbyte)(4 + (int)(3 * Math.Sin(phase)));
+            car.m_throttle = (float)(0.5 + 0.5 * Math.Sin(phase));
+            car.m_brake = (float)Math.Max(0, -Math.Sin(phase));
+            for (int w = 0; w < 4; w++) { car.m_tyresInnerTemperature[w] = 95; car.m_tyresPressure[w] = 23.5f; car.m_brakesTemperature[w] = 450; }
+            p.m_suggestedGear = 0;
+            return p;
+        }
+
+        private void Send<T>(T packet) where T : struct
+        {
+            int size = Marshal.SizeOf<T>();
+            var bytes = new byte[size];
+            IntPtr ptr = Marshal.AllocHGlobal(size);
+            try
+            {
+                Marshal.StructureToPtr(packet, ptr, false);
+                Marshal.Copy(ptr, bytes, 0, size);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+            udp.Send(bytes, bytes.Length, target);
+        }
+
+        public void Dispose() => udp.Dispose();
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in for the racing games: `dotnet run --project stubs/Games -- <game> <port> [seconds]` plays the game's side,
+// sending its telemetry to 127.0.0.1:<port> (the port set for the game in the program's UDP_Receive.ini).
+using System;
+using System.Globalization;
+
+namespace RaceHub.Stubs.Games
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2 || !int.TryParse(args[1], out int port))
+            {
+                Console.Error.WriteLine("usage: <game> <port> [seconds]   games: f1-23");
+                return 2;
+            }
+            double seconds = args.Length > 2 ? double.Parse(args[2], CultureInfo.InvariantCulture) : 30;
+            switch (args[0].ToLowerInvariant())
+            {
+                case "f1-23":
+                    using (var game = new F1_23Game(port))
+                    {
+                        Console.WriteLine($"F1 23 sending to 127.0.0.1:{port} for {seconds} s");
+                        game.Drive(seconds);
+                    }
+                    return 0;
+                default:
+                    Console.Error.WriteLine("unknown game " + args[0]);
+                    return 2;
+            }
+        }
+    }
+}
