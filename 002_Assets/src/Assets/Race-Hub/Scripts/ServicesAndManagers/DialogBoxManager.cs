@@ -22,7 +22,7 @@ public class DialogBoxManager : SingletonMonoBehaviour<DialogBoxManager>
 
     void ShowDialogBox()
     {
-        dialogBoxQueue.Sort((a, b) => a.Key.CompareTo(b.Key)); // Sort queue by priority - higher numbers get bumped up.
+        dialogBoxQueue.Sort((a, b) => b.Key.CompareTo(a.Key)); // Sort queue by priority - higher numbers get bumped up.
         // retrieve highest priority dialog box, item 0 as it is sorted.
         KeyValuePair<int, UIBuilderFrame> dialogBox = dialogBoxQueue[0];
         dialogBoxQueue.RemoveAt(0);
