@@ -77,15 +77,19 @@ namespace UnityEngine
             if (--_defer > 0) return;
             var list = Pending.ToList(); Pending.Clear();
             foreach (var mb in list)
-                if (!mb._destroyed && !mb._awoken && mb.gameObject.activeInHierarchy) Wake(mb);
+                if (!mb._destroyed && !mb._awoken && mb.gameObject.activeInHierarchy && !IsAsset(mb.gameObject)) Wake(mb);
         }
         internal static void Added(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
+            FillSerialized(mb, 0);
             Behaviours.Add(mb);
             if (_defer > 0) Pending.Add(mb);
-            else if (c.gameObject.activeInHierarchy) Wake(mb);
+            else if (c.gameObject.activeInHierarchy && !IsAsset(c.gameObject)) Wake(mb);
         }
+        // A prefab (EngineHost.Prefab) is an asset: no messages, not found, only copied by Instantiate.
+        internal static bool IsAsset(GameObject g) => g.transform.root.gameObject._asset;
+
         internal static IEnumerable<GameObject> Tree(GameObject g)
         {
             yield return g;
@@ -101,7 +105,7 @@ namespace UnityEngine
                 if (!before.TryGetValue(x, out var was) || was == now) continue;
                 foreach (var mb in x._components.OfType<MonoBehaviour>().ToList())
                 {
-                    if (mb._destroyed || Pending.Contains(mb)) continue;
+                    if (mb._destroyed || Pending.Contains(mb) || IsAsset(x)) continue;
                     if (now) Wake(mb);
                     else
                     {
@@ -112,7 +116,7 @@ namespace UnityEngine
             }
         }
         internal static IEnumerable<T> FindAll<T>(bool includeInactive) where T : Object =>
-            Objects.Where(g => !g._destroyed && (includeInactive || g.activeInHierarchy))
+            Objects.Where(g => !g._destroyed && (includeInactive || g.activeInHierarchy) && !IsAsset(g))
                 .SelectMany(g => g._components.Where(c => !c._destroyed).Cast<Object>().Prepend(g)).OfType<T>();
 
         // ---- destruction ----
@@ -290,6 +294,25 @@ namespace UnityEngine
         }
 
         static readonly Assembly Stubs = typeof(World).Assembly;
+
+        // As Unity's serializer does for a new component: serialized strings, arrays, lists and [Serializable]
+        // objects of the script are never null.
+        static void FillSerialized(object o, int depth)
+        {
+            for (var t = o.GetType(); t != null && t.Assembly != Stubs && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null || !Serializable(f.FieldType) || f.FieldType.IsValueType
+                        || typeof(Object).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(SerializeReference))
+                        || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var ft = f.FieldType;
+                    object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+                        : ft.IsGenericType || (depth < 7 && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && !(ft.Namespace ?? "").StartsWith("System")) ? Activator.CreateInstance(ft) : null;
+                    if (v == null) continue;
+                    f.SetValue(o, v);
+                    if (!ft.IsGenericType && !ft.IsArray && ft != typeof(string)) FillSerialized(v, depth + 1);
+                }
+        }
         static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
         {
             for (var t = from.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
