@@ -63,7 +63,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
             retVal[0] = (b)[0];
             retVal[1] = (b)[1];
             retVal[2] = (b)[2];
-            byte[] y = BitConverter.GetBytes((byte)((yearByte << 1) + b[3]));  //7Bit for year, last Bit for daylightsaving
+            byte[] y = BitConverter.GetBytes((short)(byte)((yearByte << 1) + b[3]));  //7Bit for year, last Bit for daylightsaving
             retVal[3] = y[0];
 
             return retVal;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Race_Hub_Scripts.Services.SimData;
+using TemporaryObjects = Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 
 namespace Race_Hub_Scripts.Services.IXNENOR
 {
