@@ -9,6 +9,7 @@ using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.Services.DeviceCommunication.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Display;
+using Race_Hub_Scripts.MelteNo.DataObjects.Display;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
