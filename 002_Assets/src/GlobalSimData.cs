@@ -59,7 +59,7 @@ namespace Race_Hub_Scripts.Services.SimData
             }
         }
 
-        public static bool UpdateCurrentLapTime(int driverID, CustomTimes currentLapTime, int sector, double lapDistanceInPercent, PitState pitState, bool addSector = false)
+        public static bool UpdateCurrentLapTime(int driverID, CustomTimes currentLapTime, int sector, double lapDistanceInPercent, PitState pitState = PitState.None, bool addSector = false)
         {
             if (!driversDictionary.ContainsKey(driverID))
             {

@@ -14,7 +14,7 @@ namespace Race_Hub_Scripts.Services.SimData
         ////////////////////////////////////////////////////////////////////////////////////
         // Added to address the need to update sector times inbetween new sectors message //
         ////////////////////////////////////////////////////////////////////////////////////
-        public static void AddCurrentSector(int driverID, CustomTimes sectorTime, int sector, bool advanceSector)
+        public static void AddCurrentSector(int driverID, CustomTimes sectorTime, int sector, bool advanceSector = true)
         {
             if (sector < 1)
             {

@@ -7,6 +7,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 
+using UDP = Race_Hub_Scripts.Services.SimData.UDP;
+
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
     public class BeamNG

@@ -291,7 +291,7 @@ public static partial class GlobalSimData
 
     // Global Stuff
 
-    public static void Clear(int numberOfSectors, bool hasDataFromOtherCars, int[] indexSectorStart = null)
+    public static void Clear(int numberOfSectors = 1, bool hasDataFromOtherCars = false, int[] indexSectorStart = null)
     {
         hasOpponentsData = hasDataFromOtherCars;
         sectorCount = numberOfSectors;

@@ -5,7 +5,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
     /// <summary>
     /// Packets of the F1 23 UDP telemetry (packet format 2023), as the game's public specification lays them out.
     /// </summary>
-    public class F12023UDPFormat
+    public partial class F12023UDPFormat
     {
         /// <summary>
         /// The type of the packet sent over UDP (m_packetId of the header)

@@ -393,7 +393,7 @@ namespace Race_Hub_Scripts.Services.SimData
             dataDictionary[KeyShort.RpmMax] = currentMaxRPM;
             dataChangedDict[KeyShort.RpmMax] = currentMaxRPM;
         }
-        public static bool UpdateRPM(double rpm, bool hasMaxRPM) //RPMrevLimit my be same as current max
+        public static bool UpdateRPM(double rpm, bool hasMaxRPM = false) //RPMrevLimit my be same as current max
         {
             bool newMax = false;
             if (pushMaxRpm || !hasMaxRPM) //redline not precisly sent by game

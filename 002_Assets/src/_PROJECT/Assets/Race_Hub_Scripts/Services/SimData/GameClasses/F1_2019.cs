@@ -6,6 +6,8 @@ using System.Threading;
 using UnityEngine;
 using static Race_Hub_Scripts.Services.Helpers.CoordinateSystem;
 
+using UDP = Race_Hub_Scripts.Services.SimData.UDP;
+
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
     using static F12019UDPFormat;

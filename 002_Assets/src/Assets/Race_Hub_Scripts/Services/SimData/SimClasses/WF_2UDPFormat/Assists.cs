@@ -1,0 +1,14 @@
+using System.Runtime.InteropServices;
+
+// Wreckfest 2 UDP telemetry, laid out from the reader WF_2
+namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat
+{
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Assists
+    {
+        public AssistFlags flags;
+        public AssistLevel levelAbs;
+        public AssistLevel levelTcs;
+        public AssistLevel levelEsc;
+    }
+}

@@ -1,0 +1,12 @@
+using System.Runtime.InteropServices;
+
+// Wreckfest 2 UDP telemetry, laid out from the reader WF_2
+namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat
+{
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct ParticipantTimingSectors
+    {
+        public int sectorTimeCurrentLap1;         // ms
+        public int sectorTimeCurrentLap2;         // ms
+    }
+}

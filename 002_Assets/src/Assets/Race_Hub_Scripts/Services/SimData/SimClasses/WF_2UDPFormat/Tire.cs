@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+// Wreckfest 2 UDP telemetry, laid out from the reader WF_2
+namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat
+{
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Tire
+    {
+        public float rps;
+        public float temperatureInner;            // kelvin
+        public float temperatureTread;            // kelvin
+    }
+}
