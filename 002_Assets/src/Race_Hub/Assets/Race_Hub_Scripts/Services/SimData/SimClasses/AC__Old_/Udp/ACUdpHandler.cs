@@ -3,9 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Race_Hub_Scripts.Mediators.LedRendering;
 using Race_Hub_Scripts.Services.Helpers;
-using Race_Hub_Scripts.Services.SimData.Sims.AC.Buttons;
 using Race_Hub_Scripts.Utils;
 // ReSharper disable UnusedMember.Local
 // ReSharper disable UnusedMember.Global
