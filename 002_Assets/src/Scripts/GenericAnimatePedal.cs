@@ -1,5 +1,5 @@
 using UnityEngine;
-using Race_Hub_Scripts.ServicesAndManagers;
+using ServicesAndManagers;
 
 public class GenericAnimatePedal : MonoBehaviour
 {

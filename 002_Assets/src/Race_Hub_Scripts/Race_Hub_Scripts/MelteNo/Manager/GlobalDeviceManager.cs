@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Race_Hub_Scripts.Events;
-using Race_Hub_Scripts.ServicesAndManagers;
+using ServicesAndManagers;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
@@ -460,7 +460,7 @@ namespace Race_Hub_Scripts.MelteNo.Manager
 			_bootloaderDeviceIdsDict = new ConcurrentDictionary<Type, BootloaderDeviceInfo>();
 			foreach (Type type in BootloaderDeviceTypes)
 			{
-				PropertyInfo deviceIdsInfo = type.GetProperty(nameof(RenroTorBootloaderDevice.BootloaderIds));
+				PropertyInfo deviceIdsInfo = type.GetProperty("BootloaderIds");
 				PropertyInfo deviceIdentifierInfo =
 					type.GetProperty("FirmwareIdentifiers",
 						BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);

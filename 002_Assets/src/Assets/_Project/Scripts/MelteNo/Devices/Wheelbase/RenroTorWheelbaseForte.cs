@@ -9,7 +9,6 @@ using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Enums;
 using System.Collections.ObjectModel;
 using Mediators.LedRendering;
-using Mediators.WheelbaseControls;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase {
     /// <summary>
@@ -53,11 +52,11 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase {
         /// <summary>
         /// Constructor
         /// </summary>
-        public RenroTorWheelbaseForte(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null) : base(USBPath, writeHandle, readHandle, bufferSize: BufferSize, gamepadCollectionHandles: gamepadSafeFileHandles) {
+        public RenroTorWheelbaseForte(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null) : base(USBPath, writeHandle, readHandle, bufferSize: BufferSize, gamepadSafeFileHandles: gamepadSafeFileHandles) {
             InitializeLedStrips();
         }
         
-        public RenroTorWheelbaseForte(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null, uint bufferSize = BufferSize) : base(USBPath, writeHandle, readHandle, bufferSize: bufferSize, gamepadCollectionHandles: gamepadSafeFileHandles) {
+        public RenroTorWheelbaseForte(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null, uint bufferSize = BufferSize) : base(USBPath, writeHandle, readHandle, bufferSize: bufferSize, gamepadSafeFileHandles: gamepadSafeFileHandles) {
             InitializeLedStrips();
         }
 

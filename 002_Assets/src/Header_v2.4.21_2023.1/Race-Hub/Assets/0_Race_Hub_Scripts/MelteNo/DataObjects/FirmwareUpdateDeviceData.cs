@@ -88,10 +88,10 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareUpdateDeviceDataHolders
                 {
                 },
                 title: title,
-                subtitle: subtitle,
+                subTitle: subtitle,
                 contentTitle: contentTitle,
                 contentText: contentText,
-                checkToggleText: checkBoxText);
+                checkBoxText: checkBoxText);
             yield break;
         }
         

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using MyBox;
-using Race_Hub_Scripts.ServicesAndManagers;
+using ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.HumanInterfaceInputs;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Azure.Storage.Blob;
 using Race_Hub_Scripts.MenuHandling.DialogBoxes;
-using Race_Hub_Scripts.ServicesAndManagers;
+using ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
 
