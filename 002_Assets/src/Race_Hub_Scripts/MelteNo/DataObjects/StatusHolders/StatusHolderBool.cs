@@ -4,6 +4,10 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.StatusHolders
     {
         public bool Status { get; }
 
+        public StatusHolderBool()
+        {
+        }
+
         public StatusHolderBool(bool status)
         {
             Status = status;
