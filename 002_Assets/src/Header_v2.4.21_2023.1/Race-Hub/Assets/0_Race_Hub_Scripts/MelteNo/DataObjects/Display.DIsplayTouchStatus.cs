@@ -37,7 +37,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Display
             return changed;
         }
 
-        private bool ParseStatusUnion(byte status)
+        public bool SetDataFromTouchStatus(byte status)
         {
             var changed = TouchStatusUnion != status;
             TouchStatusUnion = status;
