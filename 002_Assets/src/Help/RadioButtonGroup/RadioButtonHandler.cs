@@ -41,5 +41,10 @@ public class RadioButtonHandler : MonoBehaviour
             onIndicator.SetActive(_state == RadioButtonState.ON);
     }
 
+    public void SetRadioButtonStateWithBool(bool on)
+    {
+        SetRadioButtonState(on ? RadioButtonState.ON : RadioButtonState.OFF);
+    }
+
     public bool GetRadioButtonStateAsBool() => _state == RadioButtonState.ON;
 }

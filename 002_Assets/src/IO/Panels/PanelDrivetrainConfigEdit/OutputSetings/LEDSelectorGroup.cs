@@ -203,7 +203,7 @@ public class LEDSelectorGroup : MonoBehaviour
         currentSelectionCoroutine = coroutine;
     }
 
-    public void SelectLEDSelectorWithIndex(int index, bool selected)
+    public void SelectLEDSelectorWithIndex(int index, bool selected = true)
     {
         if (!groupSelectable)
         {
