@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Race_Hub_Scripts.Services;
 using TMPro;
 using UnityEngine;
@@ -40,7 +41,8 @@ namespace RaceHub.Start
         {
             EngineHost.AddScene(BootSceneName, BuildBootScene);
             EngineHost.AddScene(MainSceneName, BuildMainScene);
-            SceneManager.sceneLoaded += (scene, mode) => Debug.Log($"Scene '{scene.name}' loaded");
+            SceneManager.sceneLoaded += (scene, mode) => Debug.Log($"Scene '{scene.name}' loaded: " + string.Join(", ",
+                scene.GetRootGameObjects().Select(g => g.name + " [" + string.Join(" ", g.GetComponents<MonoBehaviour>().Select(c => c.GetType().Name)) + "]")));
             EngineHost.Start();
         }
 
