@@ -368,7 +368,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 this.Unlimited_Time = false;
                 if (!double.IsInfinity(this.Grafic.Data.sessionTimeLeft))
                 {
-                    this.timeLeftNew = new CustomTimes((int)this.Grafic.Data.sessionTimeLeft, inValid: false, 1);
+                    this.timeLeftNew = new CustomTimes((int)this.Grafic.Data.sessionTimeLeft, invalidated: false, 1);
                 }
                 else
                 {
@@ -539,9 +539,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             if (this.RealtimeUpdate.SessionEndTime > TimeSpan.Zero)
             {
-                this.timeLeftNew = new CustomTimes(this.RealtimeUpdate.SessionEndTime.TotalSeconds, inValid: false, 0);
+                this.timeLeftNew = new CustomTimes(this.RealtimeUpdate.SessionEndTime.TotalSeconds, invalidated: false, 0);
             }
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Timestamp, new CustomTimes(this.RealtimeUpdate.SessionTime.TotalSeconds, inValid: false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Timestamp, new CustomTimes(this.RealtimeUpdate.SessionTime.TotalSeconds, invalidated: false, 0));
             if (!this.Unlimited_Time)
             {
                 GlobalSimData.UpdateTimeLeft(this.timeLeftNew);
@@ -586,7 +586,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         carCategory = "Unknown";
                         carName = "Unknown";
                     }
-                    GlobalSimData.AddDriver(carID, carinfoNew.carUpdate.Laps, 1000, PersonalBestData.Unit.cm, 1, carCategory);
+                    GlobalSimData.AddDriver(carID, carinfoNew.carUpdate.Laps, 1000, PersonalBestData.Unit.perMille, 1, carCategory);
                     GlobalSimData.AddorUpdate_Drivers_InfoDict(carID, KeyShort.Name, text2);
                     GlobalSimData.AddorUpdate_Drivers_InfoDict(carID, KeyShort.CarClass, carCategory);
                     GlobalSimData.AddorUpdate_Drivers_InfoDict(carID, KeyShort.Car, carName);
@@ -806,7 +806,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                             }
                                             else
                                             {
-                                                GlobalSimData.ConfirmCurrentSector(carID, new CustomTimes(num5.Value, inValid: false, 3), i2 + 1, true);
+                                                GlobalSimData.ConfirmCurrentSector(carID, new CustomTimes(num5.Value, invalidated: false, 3), i2 + 1, true);
                                             }
                                         }
                                     }
@@ -965,11 +965,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             if (this.SessionID == 2 && this.StartingState != ACC.RaceState.Started)
             {
-                GlobalSimData.UpdateFuel(this.Physic.Data.fuel, this.Passive.Data.maxFuel, this.Grafic.Data.completedLaps, this.Grafic.Data.normalizedCarPosition, forceRefreshLapFuel: false, False_not_updateAvgFuelOnRace: false);
+                GlobalSimData.UpdateFuel(this.Physic.Data.fuel, this.Passive.Data.maxFuel, this.Grafic.Data.completedLaps, this.Grafic.Data.normalizedCarPosition, false);
             }
             else
             {
-                GlobalSimData.UpdateFuel(this.Physic.Data.fuel, this.Passive.Data.maxFuel, this.Grafic.Data.completedLaps, this.Grafic.Data.normalizedCarPosition, forceRefreshLapFuel: true, False_not_updateAvgFuelOnRace: false);
+                GlobalSimData.UpdateFuel(this.Physic.Data.fuel, this.Passive.Data.maxFuel, this.Grafic.Data.completedLaps, this.Grafic.Data.normalizedCarPosition, true);
             }
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Compound, this.Grafic.Data.Compound_char_x33);
             this.Old_Pack_Grafic = this.Grafic.Header.packetId;
@@ -992,14 +992,14 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 this.reset = true;
             }
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC_Cut, new CustomDouble(this.Grafic.Data.TCCut, inValid: false, 0));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.EngineMode, new CustomInt(this.Grafic.Data.EngineMap + 1, inValid: false));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC_Cut, new CustomDouble(this.Grafic.Data.TCCut, false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.EngineMode, new CustomInt(this.Grafic.Data.EngineMap + 1, false));
             if (this.lastValues != null)
             {
                 if (this.lastValues.ABS != this.Grafic.Data.ABS_Level)
                 {
                     this.lastValues.ABS = this.Grafic.Data.ABS_Level;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomDouble(this.lastValues.ABS, inValid: false, 0));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomDouble(this.lastValues.ABS, false, 0));
                     GlobalSimData.ABSChange();
                 }
                 if (this.lastValues.BBias != this.Physic.Data.BrakeBias)
@@ -1008,7 +1008,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     this.lastValues.BBias = this.Physic.Data.BrakeBias;
                     if (this.lastValues.BBias != 0d)
                     {
-                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.BBias, new CustomDouble(Convert.ToDouble((this.lastValues.BBias * 100d)) + this.Current_BBias_Correction, inValid: false, 1));
+                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.BBias, new CustomDouble(Convert.ToDouble((this.lastValues.BBias * 100d)) + this.Current_BBias_Correction, false, 1));
                     }
                     if (bBias != 0d && this.lastValues.BBias != 0d)
                     {
@@ -1018,13 +1018,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (this.lastValues.StbltyAss != this.Passive.Data.aidStability)
                 {
                     this.lastValues.StbltyAss = this.Passive.Data.aidStability;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomDouble(this.lastValues.StbltyAss, inValid: false, 2));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomDouble(this.lastValues.StbltyAss, false, 2));
                     GlobalSimData.StabilityAssistChange();
                 }
                 if (this.lastValues.TC != this.Grafic.Data.TC_Level)
                 {
                     this.lastValues.TC = this.Grafic.Data.TC_Level;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomDouble(this.lastValues.TC, inValid: false, 0));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomDouble(this.lastValues.TC, false, 0));
                     GlobalSimData.TCChange();
                 }
             }
@@ -1034,14 +1034,14 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (this.Physic.Data.BrakeBias != 0f)
                 {
                     this.lastValues.BBias = this.Physic.Data.BrakeBias;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.BBias, new CustomDouble(Convert.ToDouble((this.Physic.Data.BrakeBias * 100f)) + this.Current_BBias_Correction, inValid: false, 1));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.BBias, new CustomDouble(Convert.ToDouble((this.Physic.Data.BrakeBias * 100f)) + this.Current_BBias_Correction, false, 1));
                 }
                 this.lastValues.ABS = this.Grafic.Data.ABS_Level;
                 this.lastValues.StbltyAss = this.Passive.Data.aidStability;
                 this.lastValues.TC = this.Grafic.Data.TC_Level;
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomDouble(this.lastValues.ABS, inValid: false, 0));
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomDouble(this.lastValues.StbltyAss, inValid: false, 2));
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomDouble(this.lastValues.TC, inValid: false, 0));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomDouble(this.lastValues.ABS, false, 0));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomDouble(this.lastValues.StbltyAss, false, 2));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomDouble(this.lastValues.TC, false, 0));
             }
             GlobalSimData.UpdateSpeedKPH(this.Physic.Data.speedKmh);
             if (this.reset)

@@ -1054,7 +1054,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             originalData.mName = data.mParticipantInfo[originalData.currentIndex].mName;
                             currentCarDataDict.Add(newKey, originalData);
 
-                            GlobalSimData.AddDriver(newKey, (int)data.mParticipantInfo[originalData.currentIndex].mLapsCompleted, data.mTrackLength, PersonalBestData.Unit.Metric, 5);
+                            GlobalSimData.AddDriver(newKey, (int)data.mParticipantInfo[originalData.currentIndex].mLapsCompleted, data.mTrackLength, PersonalBestData.Unit.meters, 5);
                             GlobalSimData.AddorUpdate_Drivers_InfoDict(newKey, KeyShort.Name, data.mParticipantInfo[originalData.currentIndex].mName);
                         }
                     }

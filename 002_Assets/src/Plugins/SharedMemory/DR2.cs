@@ -217,7 +217,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     int sectors = Convert.ToInt32(data.sector + 1);
                     GlobalSimData.Clear(sectors, false);
                     GlobalSimData.CarTrackSessionChange(simID.ToString(), CarClass, TrackLength.ToString(CultureInfo.InvariantCulture), Session);
-                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(data.LapsCompleted), Convert.ToDouble(data.Tracksize), PersonalBestData.Unit.Miles);
+                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(data.LapsCompleted), Convert.ToDouble(data.Tracksize), PersonalBestData.Unit.meters);
                     GlobalSimData.SetPlayerID(playerID);
                     MaxRPM = Convert.ToInt32(data.maxEngineRPM * 10);
                     GlobalSimData.SetRaceLength(new RaceLength(Convert.ToInt32(data.LapsTotal)));

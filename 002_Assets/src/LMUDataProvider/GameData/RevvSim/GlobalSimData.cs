@@ -442,7 +442,7 @@ namespace Race_Hub_Scripts.Services.SimData
             }
             return new CustomTimes();
         }
-        public static CustomTimes GetDriversLapTime(int driverID, int lapNum)
+        public static CustomTimes GetDriversLapTime(int driverID, int lapNum = 0)
         {
             if (lapNum < 0)
             {

@@ -352,7 +352,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     else
                         GlobalSimData.SetCarName(CarName);
 
-                    GlobalSimData.AddDriver(1, Grafic.Data.completedLaps, 125 * 8.0,  PersonalBestData.Unit.TotalLaps, 1);
+                    GlobalSimData.AddDriver(1, Grafic.Data.completedLaps, 125 * 8.0,  PersonalBestData.Unit.perMille, 1);
                     GlobalSimData.SetPlayerID(1);
                    
                     TimeLeft = 0;
@@ -651,7 +651,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         decimal floatValue = Convert.ToDecimal(lastValues.ABS);
                         if (acdCarData.TcAbsDict[KeyShort.ABS].ContainsKey(floatValue))
                         {
-                            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(acdCarData.TcAbsDict[KeyShort.ABS][floatValue], isDifferent: false));
+                            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(acdCarData.TcAbsDict[KeyShort.ABS][floatValue], false));
                         }
                         else
                         {
@@ -697,7 +697,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         decimal floatValue = Convert.ToDecimal(lastValues.TC);
                         if (acdCarData.TcAbsDict[KeyShort.TC].ContainsKey(floatValue))
                         {
-                            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(acdCarData.TcAbsDict[KeyShort.TC][floatValue], isDifferent: false));
+                            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(acdCarData.TcAbsDict[KeyShort.TC][floatValue], false));
                         }
                         else
                         {
@@ -720,7 +720,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     decimal floatValue = Convert.ToDecimal(lastValues.ABS);
                     if (acdCarData.TcAbsDict[KeyShort.ABS].ContainsKey(floatValue))
                     {
-                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(acdCarData.TcAbsDict[KeyShort.ABS][floatValue], isDifferent: false));
+                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(acdCarData.TcAbsDict[KeyShort.ABS][floatValue], false));
                     }
                     else
                     {
@@ -730,7 +730,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     floatValue = Convert.ToDecimal(lastValues.TC);
                     if (acdCarData.TcAbsDict[KeyShort.TC].ContainsKey(floatValue))
                     {
-                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(acdCarData.TcAbsDict[KeyShort.TC][floatValue], isDifferent: false));
+                        GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(acdCarData.TcAbsDict[KeyShort.TC][floatValue], false));
                     }
                     else
                     {
@@ -948,7 +948,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 normTemp = 2;
             }
 
-            return new CustomDouble(normTemp.Value, isDifferent: true, 2);
+            return new CustomDouble(normTemp.Value, true, 2);
         }
 
 

@@ -206,9 +206,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.SetMaxGear(maxGear);
                 GlobalSimData.CarTrackSessionChange(simID.ToString(), CarClass, TrackSize.ToString(CultureInfo.InvariantCulture), Session, "", true);
 
-                GlobalSimData.AddDriver(driverIndex, 0, TrackSize, PersonalBestData.Unit.Seconds, 5, null);
+                GlobalSimData.AddDriver(driverIndex, 0, TrackSize, PersonalBestData.Unit.meters, 5, null);
                 GlobalSimData.SetPlayerID(driverIndex);
-                GlobalSimData.SetRaceLength(new RaceLength(VictoryType.Disabled));
+                GlobalSimData.SetRaceLength(new RaceLength(0));
                 GlobalSimData.SetMaxRPM(data.Sled.EngineMaxRpm);
 
                 GlobalSimData.SetSessionName(Session);

@@ -182,7 +182,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 else if (sessionLength > 0)
                 {
-                    raceLength = new RaceLength(new(sessionLength, false, 3));
+                    raceLength = new RaceLength(new CustomTimes((double)sessionLength, false, 3));
                 }
                 else
                 {
@@ -226,7 +226,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 //Above check is required when user brings into a session
                 if (lapCount < dashboard.LapCount)
                 { //At Finish Line so can overwrite
-                    GlobalSimData.AddLap(driverIndex, new(dashboard.LastLap, false, 3), Convert.ToInt32(dashboard.LapCount - 1), Confirmed.LapAndFinalSectorConfirmed);
+                    GlobalSimData.AddLap(driverIndex, new CustomTimes(dashboard.LastLap, false, 3), Convert.ToInt32(dashboard.LapCount - 1), Confirmed.LapAndFinalSectorConfirmed);
                 }
             }
             GlobalSimData.UpdateCurrentLapTime(driverIndex, new(dashboard.CurrentLap), dashboard.SectorCount, 0, PitState.None);

@@ -1444,8 +1444,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     {
                         if (scanex.Start.Index < scanex.End.Index)
                         {
-                            int pos = scanex.Start.Index;
-                            int length = scanex.End.Index - scanex.Start.Index;
+                            int pos = (int)scanex.Start.Index;
+                            int length = (int)(scanex.End.Index - scanex.Start.Index);
 
                             if (length > 0 && (scanex.End.Index < fullYamlText.Length))
                             {

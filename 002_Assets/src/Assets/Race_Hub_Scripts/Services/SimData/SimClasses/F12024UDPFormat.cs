@@ -50,7 +50,33 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses
             public byte m_playerCarIndex;
             public byte m_secondaryPlayerCarIndex;    // 255 if no second player
         }
-            public enum SessionType24 : byte
+            /// <summary>
+        /// Index of a wheel in the wheel arrays (RL, RR, FL, FR)
+        /// </summary>
+        public enum Wheels24
+        {
+            RearLeft = 0,
+            RearRight = 1,
+            FrontLeft = 2,
+            FrontRight = 3,
+        }
+
+        /// <summary>
+        /// m_resultStatus of the lap data
+        /// </summary>
+        public enum ResultStatus24 : byte
+        {
+            Invalid = 0,
+            Inactive = 1,
+            Active = 2,
+            Finished = 3,
+            DidNotFinish = 4,
+            Disqualified = 5,
+            NotClassified = 6,
+            Retired = 7,
+        }
+
+        public enum SessionType24 : byte
         {
             Unknown = 0,
             P1 = 1,

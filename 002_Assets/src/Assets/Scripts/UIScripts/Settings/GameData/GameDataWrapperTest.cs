@@ -65,7 +65,7 @@ public class GameDataWrapperTest : MonoBehaviour
 
         if (!GlobalData.IsASimRunning)
         {
-            toggle.SetButtonState(on: true, invokeDelegate: false);
+            toggle.SetButtonState(true, withoutNotify: true);
         }
     }
 
@@ -110,7 +110,7 @@ public class GameDataWrapperTest : MonoBehaviour
 
         if (!GlobalData.IsASimRunning)
         {
-            toggle.SetButtonState(GlobalData.GenerateData, invokeDelegate: true);
+            toggle.SetButtonState(GlobalData.GenerateData, withoutNotify: false);
         }
     }
 

@@ -21,11 +21,11 @@ namespace IXNENORManager.RaceHub.SimData.SimClasses.AcdFile
 
         public class OptimalWindow
         {
-            public decimal min;
-            public decimal lowOptimal;
-            public decimal optimal;
-            public decimal highOptimal;
-            public decimal max;
+            public float min;
+            public float lowOptimal;
+            public float optimal;
+            public float highOptimal;
+            public float max;
         }
 
         public class TireData

@@ -378,7 +378,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     GlobalSimData.Clear(Convert.ToInt32(data.sector + 1), false);
                     GlobalSimData.CarTrackSessionChange(simID.ToString(), CarClass, TrackLength.ToString(CultureInfo.InvariantCulture), Session, "", true);
-                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(data.LapsCompleted), data.Tracksize, PersonalBestData.Unit.Km, 5);
+                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(data.LapsCompleted), data.Tracksize, PersonalBestData.Unit.meters, 5);
                     GlobalSimData.SetPlayerID(playerID);
 
                     GlobalSimData.SetRaceLength(new RaceLength(Convert.ToInt32(data.LapsTotal)));

@@ -278,7 +278,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     saveNameSession = Misc.CustomReplaceCharacter(header.sessionName, false, "_", true, false);
 
                     GlobalSimData.CarTrackSessionChange(formName, saveNameCar, saveNameTrack, saveNameSession);
-                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(dataLine[header.indexDictData[KeyShort.Laps]]) - 1, header.trackSize, PersonalBestData.Unit.Meter);
+                    GlobalSimData.AddDriver(playerID, Convert.ToInt32(dataLine[header.indexDictData[KeyShort.Laps]]) - 1, header.trackSize, PersonalBestData.Unit.meters);
                     GlobalSimData.SetPlayerID(playerID);
                     GlobalSimData.SetCarName(header.CarName);
                     GlobalSimData.SetSessionName(header.sessionName);

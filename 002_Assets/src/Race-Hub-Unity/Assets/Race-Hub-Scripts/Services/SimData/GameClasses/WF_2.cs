@@ -7,6 +7,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 
+using UDP = Race_Hub_Scripts.Services.SimData.UDP;
+
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
     public class WF_2
@@ -314,8 +316,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     playerIndex,
                     main.participantPlayerLeaderboard.lapCurrent - 1,
                     main.session.trackLength,
-                    PersonalBestData.Unit.Km,
-                    userName: null
+                    PersonalBestData.Unit.meters,
+                    carClass: null
                     );
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Session, Session);
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Car, main.participantPlayerInfo.carName);
@@ -504,8 +506,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             oindex,
                             participantsLeaderboard.participantsLeaderboard[oindex].lapCurrent - 1,
                             main.session.trackLength,
-                            PersonalBestData.Unit.Km,
-                            userName: null
+                            PersonalBestData.Unit.meters,
+                            carClass: null
                             );
                         GlobalSimData.AddorUpdate_Drivers_InfoDict(oindex, KeyShort.Name, playerName);
                         GlobalSimData.AddorUpdate_Drivers_InfoDict(oindex, KeyShort.Car, carName);

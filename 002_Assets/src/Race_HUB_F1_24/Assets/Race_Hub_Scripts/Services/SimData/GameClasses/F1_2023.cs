@@ -1514,7 +1514,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 if (packetLapDataNew.m_lapData[i].m_resultStatus >= 2 && !driversIdCarIdx.Contains(i))
                 {
-                    GlobalSimData.AddDriver(i, packetLapDataNew.m_lapData[i].m_currentLapNum - 1, (double)packetSessionDataNew.m_trackLength, PersonalBestData.Unit.Meter);
+                    GlobalSimData.AddDriver(i, packetLapDataNew.m_lapData[i].m_currentLapNum - 1, (double)packetSessionDataNew.m_trackLength, PersonalBestData.Unit.meters);
                     emptyLapsAdded[i] = packetLapDataNew.m_lapData[i].m_currentLapNum;
                     lapHistoryReceived[i] = 1;
 

@@ -627,7 +627,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 for (int driver_counter = 0; driver_counter < AllCars.Length; driver_counter++)
 				{ //at the start we are going to set some thigns up.
 				  // Lots of models use these to work out lap times etc etc.
-                    GlobalSimData.AddDriver(driver_counter, 0, (double)data.Tracksize, PersonalBestData.Unit.Meters, 5, null);
+                    GlobalSimData.AddDriver(driver_counter, 0, (double)data.Tracksize, PersonalBestData.Unit.meters, 5, null);
                     GlobalSimData.AddorUpdate_Drivers_InfoDict(driver_counter, KeyShort.Name, AllCars[driver_counter].Driver);
                 }
 

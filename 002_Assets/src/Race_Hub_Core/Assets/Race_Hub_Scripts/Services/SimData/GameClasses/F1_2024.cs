@@ -1242,7 +1242,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     CustomTimes timeOld = GlobalSimData.GetDriverTimePenaltiesList(driverIndex);
                                     if (timeOld.totalTimeInMS != (packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000))
                                     {
-                                        GlobalSimData.SetDriverTimePenalty(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000, decimalPointPrecision: 0));
+                                        GlobalSimData.SetDriverTimePenalty(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000, decimalDigits: 0));
                                     }
 
                                 }
@@ -1261,7 +1261,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     }
 
                                     update = true;
-                                    GlobalSimData.AddLap(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_lastLapTimeInMS, decimalPointPrecision: 3), directTotalLapNumber, Confirmed.LapTimeConfirmed);
+                                    GlobalSimData.AddLap(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_lastLapTimeInMS, decimalDigits: 3), directTotalLapNumber, Confirmed.LapTimeConfirmed);
                                 }
                                 else if (driversLapCount != (directTotalLapNumber + 1) && flashback)
                                 {
@@ -1282,7 +1282,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                             }
                                             else
                                             {
-                                                GlobalSimData.RemoveSector(driverIndex);
+                                                GlobalSimData.RemoveSector(driverIndex, packetLapDataNew.m_lapData[driverIndex].m_sector + 1);
                                             }
                                         }
 
@@ -1315,28 +1315,28 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                             if (newSectorCount == 1)
                                             {
                                                 // Sector 1 has just been completed
-                                                tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalPointPrecision: 3);
+                                                tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalDigits: 3);
                                             }
                                             else
                                             {
                                                 if (driversSectorCount == 1)
                                                 {
                                                     // Sector 1 was not stored yet
-                                                    tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalPointPrecision: 3);
-                                                    GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, 1, finalized: true);
+                                                    tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalDigits: 3);
+                                                    GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, 1, advanceSector: true);
                                                 }
                                                 else if (GlobalSimData.GetSectortime(driverIndex, 0, 1).totalTimeInMS <= 0)
                                                 {
                                                     // Add Sector 1 time, if previous times added
                                                     // This only occures on stream enter (when drivers spawned into game, if streaming-function is active)
-                                                    tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalPointPrecision: 3);
-                                                    GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, 1, finalized: false);
+                                                    tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector1TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector1TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalDigits: 3);
+                                                    GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, 1, advanceSector: false);
                                                 }
-                                                tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector2TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector2TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalPointPrecision: 3);
+                                                tempTimeSecondSector = new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_sector2TimeInMS + packetLapDataNew.m_lapData[driverIndex].m_sector2TimeMinutes * 60000, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalDigits: 3);
                                             }
 
                                             // Add new sector (from 1 to 3)
-                                            GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, newSectorCount, finalized: true);
+                                            GlobalSimData.AddCurrentSector(driverIndex, tempTimeSecondSector, newSectorCount, advanceSector: true);
                                         }
 
                                     }
@@ -1349,7 +1349,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     started = true;
                                 }
 
-                                if (GlobalSimData.UpdateCurrentLapTime(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalPointPrecision: 1), packetLapDataNew.m_lapData[driverIndex].m_sector + 1, dirTotalLapDistPercantage, (PitState)packetLapDataNew.m_lapData[driverIndex].m_pitStatus))
+                                if (GlobalSimData.UpdateCurrentLapTime(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.m_lapData[driverIndex].m_currentLapInvalid), decimalDigits: 1), packetLapDataNew.m_lapData[driverIndex].m_sector + 1, dirTotalLapDistPercantage, (PitState)packetLapDataNew.m_lapData[driverIndex].m_pitStatus))
                                 {
                                     update = true;
                                 }
@@ -1711,7 +1711,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 else
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.m_sessionDuration * 1000, decimalPointPrecision: 3)));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.m_sessionDuration * 1000, decimalDigits: 3)));
                 }
 
                 if (!isDriversAdded)
@@ -1857,18 +1857,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     if (unconfirmedSectorOVERWRITE)
                     {
                         F12021UDPFormat.ValidFlag valid = (F12021UDPFormat.ValidFlag)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapValidBitFlags;
-                        CustomTimes temporarySectorDriversSector3 = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_3) == 0, decimalPointPrecision: 3);
+                        CustomTimes temporarySectorDriversSector3 = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_3) == 0, decimalDigits: 3);
                         GlobalSimData.ReplaceUnconfirmedSector(packetSessionHistoryDataNew.m_carIdx, temporarySectorDriversSector3, i);
                     }
                     else
                     {
                         // Add data
                         F12021UDPFormat.ValidFlag valid = (F12021UDPFormat.ValidFlag)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapValidBitFlags;
-                        CustomTimes driversLapTime = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapTimeInMS, ((valid) & F12021UDPFormat.ValidFlag.Lap) == 0, decimalPointPrecision: 3);
+                        CustomTimes driversLapTime = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapTimeInMS, ((valid) & F12021UDPFormat.ValidFlag.Lap) == 0, decimalDigits: 3);
                         CustomTimes[] driversSectorTimes = new CustomTimes[3];
-                        driversSectorTimes[0] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_1) == 0, decimalPointPrecision: 3);
-                        driversSectorTimes[1] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_2) == 0, decimalPointPrecision: 3);
-                        driversSectorTimes[2] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_3) == 0, decimalPointPrecision: 3);
+                        driversSectorTimes[0] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_1) == 0, decimalDigits: 3);
+                        driversSectorTimes[1] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_2) == 0, decimalDigits: 3);
+                        driversSectorTimes[2] = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS + (packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeMinutes * 60000), ((valid) & F12021UDPFormat.ValidFlag.Sector_3) == 0, decimalDigits: 3);
 
                         Lap driversCompleteLap = new Lap(driversLapTime, driversSectorTimes);
 
@@ -1879,7 +1879,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         }
                         else
                         {
-                            GlobalSimData.AddLap(packetSessionHistoryDataNew.m_carIdx, driversCompleteLap, i, true);
+                            GlobalSimData.AddLap(packetSessionHistoryDataNew.m_carIdx, driversCompleteLap, i);
                             GlobalSimData.CheckBestSector(packetSessionHistoryDataNew.m_carIdx, i, 1);
                             GlobalSimData.CheckBestSector(packetSessionHistoryDataNew.m_carIdx, i, 2);
                         }
@@ -1953,7 +1953,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         CustomTimes timeOld = GlobalSimData.GetDriverTimePenaltiesList(driverIndex);
                         if (timeOld.totalTimeInMS != (packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000))
                         {
-                            GlobalSimData.SetDriverTimePenalty(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000, decimalPointPrecision: 0));
+                            GlobalSimData.SetDriverTimePenalty(driverIndex, new CustomTimes(packetLapDataNew.m_lapData[driverIndex].m_penalties * 1000, decimalDigits: 0));
                         }
                     }
 

@@ -128,7 +128,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 if (packetSessionDataNew == null)
                     return;
-                if (packetSessionDataNew.m_sessionType == SessionType.UNKNOWN)
+                if (packetSessionDataNew.m_sessionType == SessionType.Unknown)
                     return;
 
                 if (packetCarStatusDataNew == null)

@@ -586,7 +586,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         carData.mVehicleClass = score.data.VehArray[i].mVehicleClass;
                         originalCarDataDict.Add(key, carData);
 
-                        GlobalSimData.AddDriver(key, score.data.VehArray[i].vehicleScoringInfo.mTotalLaps, 1000, PersonalBestData.Unit.l, 1, score.data.VehArray[i].mVehicleClass);
+                        GlobalSimData.AddDriver(key, score.data.VehArray[i].vehicleScoringInfo.mTotalLaps, 1000, PersonalBestData.Unit.perMille, 1, score.data.VehArray[i].mVehicleClass);
 
                         if (score.data.VehArray[i].mIsPlayer)
                         {

@@ -9,6 +9,8 @@ using Assets.Race_Hub_Scripts.Services.SimData.SimClasses;
 using static Race_Hub_Scripts.Services.Helpers.CoordinateSystem;
 using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.PMR_UDPFormat;
 
+using UDP = Race_Hub_Scripts.Services.SimData.UDP;
+
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
     public class PMR
@@ -461,7 +463,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                 {
                                     if (lapTimesToConfirm.ContainsKey(key))
                                     {
-                                        GlobalSimData.RemoveLaps(key, raceState.m_currentLap, removeAll: true);
+                                        GlobalSimData.RemoveLaps(key, raceState.m_currentLap);
                                         GlobalSimData.UpdateSector(key, 1);
                                         lapTimesToConfirm.Remove(key);
                                     }
@@ -470,7 +472,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     {
                                         removedLapTime[key] = raceState.m_currentLap;
                                         //update lap
-                                        GlobalSimData.RemoveLaps(key, raceState.m_currentLap + 1, removeAll: true);
+                                        GlobalSimData.RemoveLaps(key, raceState.m_currentLap + 1);
                                         GlobalSimData.UpdateSector(key, 1);
                                     }
                                 }

@@ -289,7 +289,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 						GlobalSimData.SetCarName(this.CarName);
 
 
-					GlobalSimData.AddDriver(1, Grafic.Data.completedLaps, 1000.0, PersonalBestData.Unit.none, 1);
+					GlobalSimData.AddDriver(1, Grafic.Data.completedLaps, 1000.0, PersonalBestData.Unit.perMille, 1);
 					GlobalSimData.SetPlayerID(1);
 					this.TimeLeft = 0;
 					this.Elapsedtime = 0;
