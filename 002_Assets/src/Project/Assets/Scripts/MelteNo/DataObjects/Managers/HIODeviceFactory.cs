@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DeepCopy;
 using MyBox;
 using Race_Hub_Scripts.Services;
+using CsvService = Race_Hub_Scripts.Services.CsvService;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
