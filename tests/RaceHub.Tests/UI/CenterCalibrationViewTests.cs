@@ -10,6 +10,7 @@ namespace RaceHub.Tests.UI
 {
     // The wheelbase's center calibration view shows the angle the wheelbase reports: the degrees, the sign and the
     // rotated wheel objects.
+    [Collection("Engine")]
     public class CenterCalibrationViewTests
     {
         private static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();

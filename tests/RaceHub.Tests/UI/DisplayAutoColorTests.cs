@@ -8,6 +8,7 @@ using Xunit;
 namespace RaceHub.Tests.UI
 {
     // A display notification's text follows the colour it is shown on: bright on a dark colour, dim on a bright one.
+    [Collection("Engine")]
     public class DisplayAutoColorTests
     {
         [Fact]
