@@ -6,6 +6,8 @@ using System.Threading;
 using UnityEngine;
 using static Race_Hub_Scripts.Services.Helpers.CoordinateSystem;
 
+using UDP = Race_Hub_Scripts.Services.SimData.UDP;
+
 namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 {
     using static F12019UDPFormat;
@@ -126,7 +128,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 if (packetSessionDataNew == null)
                     return;
-                if (packetSessionDataNew.m_sessionType == SessionType.UNKNOWN)
+                if (packetSessionDataNew.m_sessionType == SessionType.Unknown)
                     return;
 
                 if (packetCarStatusDataNew == null)
