@@ -9,9 +9,6 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using ServicesAndManagers.ProfileManagers;
-using ServicesAndManagers.Translation;
-using ServicesAndManagers.UIElements;
-using UIElements.Warnings;
 using UnityEngine;
 using UnityEngine.UI;
 

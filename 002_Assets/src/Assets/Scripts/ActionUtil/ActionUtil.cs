@@ -16,7 +16,7 @@ public static class ActionUtil
     /// something in the list is also null
     /// </summary>
     /// <param name="actions">List of actions to execute</param>
-    public static void RunActionList(List<Action> actions)
+    public static void RunActionList(this List<Action> actions)
     {
         //copy the list before running it
         List<Action> actionsCopy = new List<Action>(actions);
@@ -72,7 +72,7 @@ public static class ActionUtil
     /// <typeparam name="T">Type of the list of actions, which all of the actions should have a single input</typeparam>
     /// <param name="actions">List of actions</param>
     /// <param name="variable">Variable to pass in to the list of actions</param>
-    public static void RunActionListWithArguments<T>(List<Action<T>> actions, T variable)
+    public static void RunActionListWithArguments<T>(this List<Action<T>> actions, T variable)
     {
         foreach (var element in actions)
         {
@@ -86,7 +86,7 @@ public static class ActionUtil
         }
     }
 
-    public static void RunActionListWithArguments<T, T2>(List<Action<T, T2>> actions, T variableT, T2 variableT2)
+    public static void RunActionListWithArguments<T, T2>(this List<Action<T, T2>> actions, T variableT, T2 variableT2)
     {
         foreach (var element in actions)
         {
@@ -100,7 +100,7 @@ public static class ActionUtil
         }
     }
 
-    public static void RunActionListWithArguments<T, T2, T3>(List<Action<T, T2, T3>> actions, T variableT, T2 variableT2, T3 variableT3)
+    public static void RunActionListWithArguments<T, T2, T3>(this List<Action<T, T2, T3>> actions, T variableT, T2 variableT2, T3 variableT3)
     {
         foreach (var element in actions)
         {

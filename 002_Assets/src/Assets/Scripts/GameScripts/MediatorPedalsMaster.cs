@@ -27,8 +27,6 @@ using Optimization;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using MenuHandling.MainPanels;
-using RaceHubLocalizationWrapper;
 using TMPro;
 using UI.ProductGraphics;
 

@@ -327,11 +327,11 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
         {
             for (int i = 0; i < analogSettings.AnalogPins.Length; i++)
             {
-                latestInput[i].raw = returnedData[2 + (i * 2)] << 8 | returnedData[3 + (i * 2)] & 0xff;
-                latestInput[i].calibrated = returnedData[8 + (i * 2)] << 8 | returnedData[9 + (i * 2)] & 0xff;
-                latestInput[i].deadzone = returnedData[14 + (i * 2)] << 8 | returnedData[15 + (i * 2)] & 0xff;
-                latestInput[i].responseCurve = returnedData[20 + (i * 2)] << 8 | returnedData[21 + (i * 2)] & 0xff;
-                latestInput[i].linearized = returnedData[26 + (i * 2)] << 8 | returnedData[27 + (i * 2)] & 0xff;
+                latestInput[i].raw = (ushort)(returnedData[2 + (i * 2)] << 8 | returnedData[3 + (i * 2)] & 0xff);
+                latestInput[i].calibrated = (ushort)(returnedData[8 + (i * 2)] << 8 | returnedData[9 + (i * 2)] & 0xff);
+                latestInput[i].deadzone = (ushort)(returnedData[14 + (i * 2)] << 8 | returnedData[15 + (i * 2)] & 0xff);
+                latestInput[i].responseCurve = (ushort)(returnedData[20 + (i * 2)] << 8 | returnedData[21 + (i * 2)] & 0xff);
+                latestInput[i].linearized = (ushort)(returnedData[26 + (i * 2)] << 8 | returnedData[27 + (i * 2)] & 0xff);
             }
             OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.AnalogInput, -1, latestInput));
         }
@@ -406,7 +406,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 
         public override SimDeviceType GetSupportedDeviceType()
         {
-            return SimDeviceType;
+            return SimDeviceType.Pedal;
         }
 
         public override bool HasLeds()

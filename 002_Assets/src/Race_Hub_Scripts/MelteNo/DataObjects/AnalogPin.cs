@@ -14,6 +14,9 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 	{
 		public const int ResponseCurvePointCount = 11;
 
+		/// <summary>Index of the pin on its device.</summary>
+		public int pinNumber;
+
 		/// <summary>The straight response curve the editor shows for a pin without its own.</summary>
 		public static List<LineEntry> DefaultResponseCurveEntries
 		{

@@ -16,7 +16,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 			AnalogPins = new AnalogPin[numberOfAnalogPins];
 			for (var i = 0; i < numberOfAnalogPins; i++)
 			{
-				AnalogPins[i] = new AnalogPin();
+				AnalogPins[i] = new AnalogPin { pinNumber = i };
 			}
 		}
 	}

@@ -40,6 +40,12 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 			Guid = guid;
 		}
 
+		/// <summary>A WinUSB device found by its device interface class.</summary>
+		public HidPidVidHolder(int vid, int pid, uint maxWaitTimeMs, Guid guid)
+			: this(vid, pid, maxWaitTimeMs, DefaultHidCollection, UsbRevisionType.USB2_0, -1, guid)
+		{
+		}
+
 		/// <summary>
 		/// Reads vendor id, product id, interface number and HID collection from a hardware id or device path.
 		/// Returns false when the string holds no vendor and product id.

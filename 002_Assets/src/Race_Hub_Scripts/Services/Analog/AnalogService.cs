@@ -91,8 +91,8 @@ namespace Race_Hub_Scripts.Services.Analog
 			});
 		}
 
-		/// <summary>Writes every point of a response curve (output percent a point).</summary>
-		public void SetFullResponseCurveWithAction(int pinNum, ushort[] curve)
+		/// <summary>Writes every point of a response curve (output percent a point); with <paramref name="activate"/> the pin then uses it.</summary>
+		public void SetFullResponseCurveWithAction(int pinNum, ushort[] curve, bool activate = false)
 		{
 			DAO.AddToQueue(() =>
 			{
@@ -103,6 +103,10 @@ namespace Race_Hub_Scripts.Services.Analog
 					pin.ResponseCurve[i] = (ushort)Math.Clamp((int)curve[i], 0, 100);
 				}
 			});
+			if (activate)
+			{
+				SetResponseCurveActiveState(pinNum, true);
+			}
 		}
 
 		/// <summary>Reads the response curve of a pin (one byte of output percent a point).</summary>

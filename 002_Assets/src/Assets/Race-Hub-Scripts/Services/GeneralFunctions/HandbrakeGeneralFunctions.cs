@@ -86,8 +86,8 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 		{
 			byte[] commandPackage = StructUtil.Serialize(new USB_COMMAND_HEADER_TYPE()
 			{
-				UsbCollection = DeviceCollection.General,
-				UsbGroupCommand = GeneralCommands.Get_Firmware_Version
+				UsbCollection = (byte)DeviceCollection.General,
+				UsbGroupCommand = (byte)GeneralCommands.Get_Firmware_Version
 			});
 
 			byte[] returnMessage = deviceUsbCommunicator.SendDataWithReturn(commandPackage,
@@ -122,8 +122,8 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 		{
 			byte[] commandPackage = StructUtil.Serialize(new USB_COMMAND_HEADER_TYPE()
 			{
-				UsbCollection = DeviceCollection.General,
-				UsbGroupCommand = GeneralCommands.JumpToBootloader
+				UsbCollection = (byte)DeviceCollection.General,
+				UsbGroupCommand = (byte)GeneralCommands.JumpToBootloader
 			}, deviceUsbCommunicator.UBufferSize);
 
 			deviceUsbCommunicator.SendDataNoRead(commandPackage);
@@ -148,9 +148,9 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 		{
 			byte[] commandPackage = StructUtil.Serialize(new GetGameProfileIDPackage()
 			{
-				DeviceCollection = DeviceCollection.Pedals,
-				SubFunctions = PedalSubFunctions.PedalsGeneral,
-				GetAnalogOptions = PedalGeneralFunctions.Get_Game_Profile_ID
+				DeviceCollection = (byte)DeviceCollection.Pedals,
+				SubFunctions = (byte)PedalSubFunctions.PedalsGeneral,
+				GetAnalogOptions = (byte)PedalGeneralFunctions.Get_Game_Profile_ID
 			});
 
 			byte[] returnMessage = deviceUsbCommunicator.SendDataWithReturn(commandPackage,

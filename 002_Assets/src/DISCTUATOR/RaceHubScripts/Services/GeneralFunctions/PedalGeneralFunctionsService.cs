@@ -272,7 +272,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
             });
         }
 
-        public void SetAbsSettingWithAction(PedalAbsCommand absCommand, byte value, PedalAbsValve valve,
+        public void SetAbsSettingWithAction(PedalAbsCommand absCommand, byte value, PedalAbsValve valve = PedalAbsValve.AbsValveIn,
             uint kalmanMeasureError = 0u, float kalmanQ = float.MinValue)
         {
             deviceUsbCommunicator.AddToQueue(() =>
@@ -317,7 +317,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
                 FuncUtil.CreateUsbValidationFunc(new Enum[] {DeviceCollection.General, PedalSubFunctions.Set_Abs_State}),
                 5,
                 1000);
-            if (!UsbCommunicationUtil.ValidateReturnBuffer(returnBuffer, pedal))
+            if (!UsbCommunicationUtil.ValidateReturnBuffer(returnBuffer, pedal, false))
             {
                 return;
             }
@@ -358,7 +358,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
             });
 
             var returnBuffer = deviceUsbCommunicator.SendDataWithReturn(data);
-            if (!UsbCommunicationUtil.ValidateReturnBuffer(returnBuffer, pedal))
+            if (!UsbCommunicationUtil.ValidateReturnBuffer(returnBuffer, pedal, false))
                 return;
 
             if (absCommand == PedalAbsCommand.KalmanSettings)

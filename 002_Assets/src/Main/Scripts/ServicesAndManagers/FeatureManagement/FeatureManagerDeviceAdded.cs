@@ -6,6 +6,7 @@ using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.XML;
 using ServicesAndManagers.FeatureManagement.DataObjects;
 using UnityEngine;
 

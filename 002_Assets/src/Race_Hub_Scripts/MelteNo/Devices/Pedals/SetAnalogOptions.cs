@@ -7,6 +7,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 	{
 		Set_Input_Mode = 1,
 		Set_Calibration_Mode = 2,
-		Set_Calibration_In_Progress = 3
+		Set_Calibration_In_Progress = 3,
+		Set_Game_Profile_ID = 4
 	}
 }

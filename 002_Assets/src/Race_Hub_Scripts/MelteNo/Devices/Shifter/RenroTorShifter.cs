@@ -7,6 +7,8 @@ using Mediators.Shifter;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
+using Assets.Race_Hub_Scripts.Utils;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Services.DeviceCommunication;
@@ -42,6 +44,11 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Shifter
 		public ShifterInputModes InputMode { get; private set; }
 		public bool CalibrationInProgress { get; private set; }
 		public Guid currentProfileGuid = Guid.Empty;
+		/// <summary>Features of the pedal electronics that the shifter has: calibration runs, nothing else.</summary>
+		public Dictionary<PedalFeatureType, bool> SupportedFeatures { get; } = new Dictionary<PedalFeatureType, bool>
+		{
+			{ PedalFeatureType.CalibrationInProgressState, true }
+		};
 
 		protected RenroTorShifter(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, uint bufferSize = 64u,
 			Dictionary<int, SafeFileHandle> gamepadCollectionHandles = null)
@@ -60,6 +67,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Shifter
 
 		private void InitInputHolders()
 		{
+			DictionaryUtil.PopulateMissingEnumEntriesWithDefault(SupportedFeatures);
 			for (var i = 0; i < latestInput.Length; i++)
 			{
 				latestInput[i] = new ShifterInputHolder { buttons = new int[NUMBER_OF_ANALOG_PINS] };

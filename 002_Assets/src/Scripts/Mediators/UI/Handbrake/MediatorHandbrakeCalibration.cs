@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Handlers.Handbrake;
 using Mediators.Pedals;
-using RaceHubLanguages;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.DataObjects;

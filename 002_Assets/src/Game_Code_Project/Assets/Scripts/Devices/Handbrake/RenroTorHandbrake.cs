@@ -17,6 +17,7 @@ using Race_Hub_Scripts.MelteNo.DataObjects.DeviceLeds;
 using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Handbrake;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using Race_Hub_Scripts.Utils;

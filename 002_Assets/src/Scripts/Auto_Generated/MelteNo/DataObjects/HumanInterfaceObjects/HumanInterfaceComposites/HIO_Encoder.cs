@@ -13,8 +13,8 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects
         public bool PulsedPlus { get; private set; }
 
         public HIO_Encoder(float orientation, Vector3 position, SimDeviceInputMapping inputMapping, 
-            List<HIO_HIDButton> buttons, float LEDLuminosityScale, bool SetLEDLuminosityScale, 
-            List<HIO_LED> hioLeds) : base(orientation, position, inputMapping, LEDLuminosityScale, 
+            List<HIO_HIDButton> buttons, float LEDLuminosityScale = 1, bool SetLEDLuminosityScale = true, 
+            List<HIO_LED> hioLeds = null) : base(orientation, position, inputMapping, LEDLuminosityScale, 
             SetLEDLuminosityScale, hioLeds)
         {
             Buttons = buttons;

@@ -138,7 +138,7 @@ namespace Race_Hub_Scripts.Services.Analog
             }
 
             var returnContent = Deserialize<USB_GET_PEDAL_POSITION_COMMAND_TYPE>(returnBufferRaw, 1);
-            deviceAnalogSettings.AnalogPins[returnContent.AnalogIndex].PedalPosition = 
+            analogSettings.AnalogPins[returnContent.AnalogIndex].PedalPosition = 
                 returnContent.PedalPosition;
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Azure.Storage.Blob;
-using Race_Hub_Scripts.MenuHandling.DialogBoxes;
+using MenuHandling.DialogBoxes;
 using ServicesAndManagers;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
