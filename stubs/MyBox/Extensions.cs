@@ -1,4 +1,4 @@
-// Stand-in for MyBox's extension methods (MyString, MyCollections, MyMath, MyUI, MyCoroutines) as the program uses them.
+// Stand-in for MyBox's extension methods (MyString, MyCollections, MyMath, MyColor, MyUI, MyCoroutines) as the program uses them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +21,13 @@ namespace MyBox
     public static class MyMath
     {
         public static int RoundToInt(this float val) => Mathf.RoundToInt(val);
+    }
+
+    public static class MyColor
+    {
+        /// <summary>The colour as rich text writes it: #RRGGBB.</summary>
+        public static string ToHex(this Color color) =>
+            "#" + ((int)Math.Round(Mathf.Clamp01(color.r) * 255)).ToString("X2") + ((int)Math.Round(Mathf.Clamp01(color.g) * 255)).ToString("X2") + ((int)Math.Round(Mathf.Clamp01(color.b) * 255)).ToString("X2");
     }
 
     public static class MyUI

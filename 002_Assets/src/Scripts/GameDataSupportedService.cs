@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using MyBox;
-using Race_Hub_Scripts.MenuHandling.DialogBoxes;
-using Race_Hub_Scripts.Mediators;
-using Race_Hub_Scripts.ServicesAndManagers;
+using MenuHandling.DialogBoxes;
+using Mediators;
+using ServicesAndManagers;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;

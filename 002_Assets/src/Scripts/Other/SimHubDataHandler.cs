@@ -8,6 +8,7 @@ using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo;
 using ServicesAndManagers;
 using UnityEngine;
 
@@ -275,9 +276,9 @@ public partial class SimHubDataHandler : SingletonMonoBehaviour<SimHubDataHandle
         }
         
         if (Instance._bufferSelect)
-            return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.DisplayBufferB];
+            return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.DisplayBuffer2];
 
-        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.DisplayBufferA];
+        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.DisplayBuffer1];
     }
 
     public static IntPtr GetPointerToRevData(bool setReadingState)
@@ -291,7 +292,7 @@ public partial class SimHubDataHandler : SingletonMonoBehaviour<SimHubDataHandle
             GetBufferSelect();
         }
 
-        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.RevLedBufferA];
+        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.RevLedBuffer1];
     }
 
     public static IntPtr GetPointerToFlagData(bool setReadingState)
@@ -306,9 +307,9 @@ public partial class SimHubDataHandler : SingletonMonoBehaviour<SimHubDataHandle
         }
         
         if (Instance._bufferSelect)
-            return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.FlagLedBufferB];
+            return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.FlagLedBuffer2];
 
-        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.FlagLedBufferA];
+        return Instance.memoryMappedFileBufferPtrs[(int)MmfBufferIndexType.FlagLedBuffer1];
     }
 
     public static void SetReadingState()

@@ -23,7 +23,7 @@ namespace Race_Hub_Scripts.Utils
         /// </summary>
         /// <typeparam name="T">Enum type.</typeparam>
         /// <param name="value">Value to convert.</param>
-        public static int EnumToInt<T>(T value) where T : Enum
+        public static int EnumToInt<T>(this T value) where T : Enum
         {
             if (Enum.GetUnderlyingType(typeof(T)) == typeof(byte))
             {

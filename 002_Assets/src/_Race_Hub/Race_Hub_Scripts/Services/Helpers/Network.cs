@@ -92,7 +92,7 @@ namespace Race_Hub_Scripts.Services.Helpers
             }
             try
             {
-                UdpSocket Socket = new UdpSocket(port);
+                UdpClient Socket = new UdpClient(port);
                 if (Listening_Milliseconds > 0)
                 {
                     Socket.Client.ReceiveTimeout = Listening_Milliseconds;
