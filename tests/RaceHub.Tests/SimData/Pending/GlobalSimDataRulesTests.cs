@@ -1,0 +1,80 @@
+using Race_Hub_Scripts.Services;
+using Race_Hub_Scripts.Services.SimData;
+using Xunit;
+
+namespace RaceHub.Tests.SimData
+{
+    /// <summary>
+    /// The rules of GlobalSimData that the readers feed and the displays, LEDs and layouts read: laps, sectors,
+    /// personal bests, time left and flags. GlobalSimData is static: the tests of it run one after another.
+    /// </summary>
+    [Collection("GlobalSimData")]
+    public class GlobalSimDataRulesTests
+    {
+        private static void Session(int sectors)
+        {
+            GlobalSimData.Clear(sectors, false);
+            GlobalSimData.AddDriver(1, 0, 1000);
+            GlobalSimData.SetPlayerID(1);
+        }
+
+        private static void Lap(int lapNumber, double s1, double s2, double lap, bool invalid = false)
+        {
+            GlobalSimData.AddCurrentSector(1, new CustomTimes(s1), 1);
+            GlobalSimData.AddCurrentSector(1, new CustomTimes(s2), 2);
+            GlobalSimData.AddLap(1, new CustomTimes(lap, invalid), lapNumber);
+        }
+
+        [Fact]
+        public void ThePersonalBestLapIsTheFastestValidLap()
+        {
+            Session(3);
+            Lap(1, 30, 31, 92.0);
+            Lap(2, 30, 30, 90.5);
+            Lap(3, 29, 30, 89.0, invalid: true);
+            Lap(4, 30, 30, 91.0);
+
+            Assert.Equal(5, GlobalSimData.GetDriversLapCount(1));
+            Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
+            Assert.Equal(90500, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+        }
+
+        [Fact]
+        public void TheLastSectorIsTheLapLessTheSectorsBeforeItAndBestSectorsComeFromAnyLap()
+        {
+            Session(3);
+            Lap(1, 30.0, 31.0, 92.0);
+            Lap(2, 29.5, 31.5, 91.5);
+
+            Assert.Equal(31000, GlobalSimData.GetSectortime(1, 1, 3).totalTimeInMS);
+            Assert.Equal(29500, GlobalSimData.GetPlayerBestSectorTime(1).totalTimeInMS);
+            Assert.Equal(31000, GlobalSimData.GetPlayerBestSectorTime(2).totalTimeInMS);
+            Assert.Equal(30500, GlobalSimData.GetPlayerBestSectorTime(3).totalTimeInMS);
+        }
+
+        [Fact]
+        public void TimeLeftIsKeptWithoutDecimals()
+        {
+            Session(1);
+            GlobalSimData.UpdateTimeLeft(new CustomTimes(65.4));
+
+            var timeLeft = (CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft);
+            Assert.Equal(65400, timeLeft.totalTimeInMS);
+            Assert.Equal(0, timeLeft.dec);
+        }
+
+        [Fact]
+        public void FlagsShowOnlyWhileTheGameIsConnected()
+        {
+            Session(1);
+            GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, true);
+
+            GlobalData.SetConnectionState(ConnectionState.Connected);
+            Assert.True(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.YellowFlag));
+            Assert.False(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.BlueFlag));
+
+            GlobalData.SetConnectionState(ConnectionState.Off);
+            Assert.False(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.YellowFlag));
+        }
+    }
+}
