@@ -26,7 +26,7 @@ namespace RaceHub.Stubs.Games
         }
 
         /// <summary>Drives the player's car (index 0) for the given time, sending 60 packets a second of each kind
-        /// the program reads most (lap data, telemetry) and a session packet twice a second.</summary>
+        /// the program reads most (lap data, telemetry, car status) and a session packet twice a second.</summary>
         public void Drive(double seconds)
         {
             var start = DateTime.UtcNow;
@@ -52,6 +52,7 @@ namespace RaceHub.Stubs.Games
             if (frame % 30 == 1) Send(Session(sessionTime));
             Send(LapData(sessionTime, lap, inLap));
             Send(Telemetry(sessionTime, inLap));
+            Send(Status(sessionTime));
         }
 
         private PacketHeader23 Header(PacketType23 id, float sessionTime) => new PacketHeader23
@@ -112,6 +113,18 @@ namespace RaceHub.Stubs.Games
             car.m_brake = (float)Math.Max(0, -Math.Sin(phase));
             for (int w = 0; w < 4; w++) { car.m_tyresInnerTemperature[w] = 95; car.m_tyresPressure[w] = 23.5f; car.m_brakesTemperature[w] = 450; }
             p.m_suggestedGear = 0;
+            return p;
+        }
+
+        private PacketCarStatusData23 Status(float t)
+        {
+            var p = new PacketCarStatusData23 { m_header = Header(PacketType23.Car_Status, t), m_carStatusData = new CarStatusData23[22] };
+            p.m_carStatusData[0] = new CarStatusData23
+            {
+                m_tractionControl = 1, m_antiLockBrakes = 0, m_fuelMix = 1, m_frontBrakeBias = 56, m_fuelInTank = 40f - t / 100f,
+                m_fuelCapacity = 110f, m_fuelRemainingLaps = 20f, m_maxRPM = 12500, m_idleRPM = 4000, m_maxGears = 8,
+                m_visualTyreCompound = 16, m_actualTyreCompound = 16, m_ersStoreEnergy = 2_000_000f, m_ersDeployMode = 1,
+            };
             return p;
         }
 
