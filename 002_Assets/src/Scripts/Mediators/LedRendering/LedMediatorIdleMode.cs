@@ -55,7 +55,7 @@ namespace Mediators.LedRendering
             for (int i = 0; i < idleEffectsList.Count; i++)
             {
                 var temp = idleEffectsList[i];
-                tempIdleDropDownMenuHandler.AddDropDownMenuItem(temp.Value.displayName, false);
+                tempIdleDropDownMenuHandler.AddDropDownMenuItem(temp.Value.displayName, false, false);
                 _idleDropDownEffectsDictionary.Add(i, temp.Key);
             }
 
