@@ -161,7 +161,7 @@ public partial class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedal
       }
     }));
     
-    UIBus.SubscribeToUserInteraction(SetupInfoBox, UIIdentifier.PedalMenuExtrasTopPanelContextMenu);
+    UIBus.SubscribeToUserInteraction(SetupInfoBox, UIIdentifier.PedalMenuExtrasTopPanelContextMenu, UIHandlerInteraction.All);
     UIBus.SubscribeToUserInteractionWithValue<int>(DropdownClicked, UIIdentifier.PedalMenuExtrasTopDropdownMenuItem);
   }
 

@@ -100,7 +100,7 @@ namespace Mediators.Handbrake
                 OnPanelDisable();
             });
             UIBus.SubscribeToUserInteraction(SetupInfoBox, UIIdentifier.HandbrakeMenuExtrasTopPanelContextMenu, UIHandlerInteraction.All, UIHandlerType.All);
-            UIBus.SubscribeToUserInteractionWithValue<int>(DropdownClicked<int>, UIIdentifier.HandbrakeMenuExtrasTopDropdownMenuItem, UIHandlerInteraction.All, UIHandlerType.All);
+            UIBus.SubscribeToUserInteractionWithValue<int>(DropdownClicked, UIIdentifier.HandbrakeMenuExtrasTopDropdownMenuItem, UIHandlerInteraction.All, UIHandlerType.All);
         }
 
         private void Update()

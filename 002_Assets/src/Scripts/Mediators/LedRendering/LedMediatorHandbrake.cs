@@ -243,7 +243,7 @@ namespace Mediators.LedRendering
         }
         private static void SetAllLEDOverlaysColor(Color color)
         {
-            Image[] imagesToSet = UI.ProductGraphics.PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Handbrake);
+            var imagesToSet = UI.ProductGraphics.PanelProductGraphicsHandler.GetLEDImages(SimDeviceType.Handbrake);
             foreach (Image image in imagesToSet)
             {
                 image.color = color;

@@ -135,7 +135,7 @@ public partial class MediatorSteeringWheelMaster : SingletonMonoBehaviour<Mediat
 
     private void Awake()
     {
-        SingletonInstanceCheck();
+        SingletonInstanceCheck(false);
         readyToSave = false;
         GlobalDeviceManager.DeviceChangedEvent += OnDeviceChangedEvent;
         SetRenroTorSportsSteeringWheel();

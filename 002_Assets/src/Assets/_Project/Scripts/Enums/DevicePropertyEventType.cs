@@ -26,4 +26,5 @@ public enum DevicePropertyEventType{
     AbsState,
     AbsPumpRunning,
     AbsValveState,
+    ConnectedStatusChanged,
 }

@@ -235,7 +235,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		{
 			using ( var client = new WebClient() )
 			{
-				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCacheIfTooOld);
+				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 				
 				string urlRaceHub;
 				
@@ -265,7 +265,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		{
 			using ( var client = new WebClient() )
 			{
-				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCacheIfTooOld);
+				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 				
 				string changelogCurrent;
 
@@ -654,7 +654,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 			try
 			{
 				var client = new WebClient();
-				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCacheIfTooOld);
+				client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 				ErrorInformer.AddMessage("Attempting to download file: " + webRequestString + " to path: " + filePath);
 				client.DownloadFile(webRequestString, filePath);
 				client.Dispose();
@@ -1259,7 +1259,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 	        
 	        using ( var client = new WebClient() )
 	        {
-		        client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCacheIfTooOld);
+		        client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 		        
 		        string fileContents;
 		        
@@ -1319,7 +1319,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
         {
 	        using ( var client = new WebClient() )
 	        {
-		        client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCacheIfTooOld);
+		        client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 		        
 		        string file = null;
 		        
@@ -1433,7 +1433,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 				
 	        using ( var client = new WebClient() )
 	        {
-		        client.CachePolicy = new RequestCachePolicy( RequestCacheLevel.BypassCacheIfTooOld );
+		        client.CachePolicy = new RequestCachePolicy( RequestCacheLevel.BypassCache );
 		        if ( File.Exists( setupFilePath ) )
 			        File.Delete( setupFilePath );
 

@@ -256,7 +256,7 @@ namespace Mediators.LedRendering
 
         private void OnDeviceChanged(object sender, DeviceChangedEventArgs deviceChangedEventArgs)
         {
-            if (deviceChangedEventArgs.deviceIdentifier.DeviceType != DeviceType.SteeringWheel)
+            if (deviceChangedEventArgs.deviceIdentifier.DeviceType != SimDeviceType.SteeringWheel)
             {
                 return;
             }

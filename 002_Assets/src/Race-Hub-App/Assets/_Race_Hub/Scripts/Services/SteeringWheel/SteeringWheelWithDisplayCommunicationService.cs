@@ -126,7 +126,7 @@ namespace Race_Hub_Scripts.Services.SteeringWheel
             deviceUsbCommunicator?.AddToQueue(SaveData);
         }
 
-        private void SaveData()
+        private unsafe void SaveData()
         {
             USB_COMMAND_HEADER_TYPE collection = new USB_COMMAND_HEADER_TYPE
             {
@@ -134,7 +134,7 @@ namespace Race_Hub_Scripts.Services.SteeringWheel
                 UsbGroupCommand = 8
             };
 
-            collection.Data.FixedElementField = 254;
+            collection.Data[0] = 254;
 
             var buffer = StructUtil.Serialize(collection, deviceUsbCommunicator.UBufferSize);
 
