@@ -9,6 +9,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 		Get_Calibration_Mode = 2,
 		Get_Analog_Inputs = 3,
 		Get_AutoCal_Data = 4,
-		Game_Profile_ID = 5
+		Game_Profile_ID = 5,
+		Get_Shifter_Calibration = 6
 	}
 }
