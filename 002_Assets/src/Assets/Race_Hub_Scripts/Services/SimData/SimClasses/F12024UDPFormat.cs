@@ -165,7 +165,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses
             public byte m_numSafetyCarPeriods;
             public byte m_numVirtualSafetyCarPeriods;
             public byte m_numRedFlagPeriods;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 25)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
             public byte[] m_ruleSettings;             // equal car performance ... affects licence level MP, one byte each
             public byte m_numSessionsInWeekend;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12)]
@@ -286,12 +286,43 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.SimClasses
             public ParticipantData24[] m_participants;
         }
 
+        /// <summary>
+        /// Setup of one car, 50 bytes: F1 23's with the engine braking after the brake bias
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct CarSetupData24
+        {
+            public byte m_frontWing;
+            public byte m_rearWing;
+            public byte m_onThrottle;
+            public byte m_offThrottle;
+            public float m_frontCamber;
+            public float m_rearCamber;
+            public float m_frontToe;
+            public float m_rearToe;
+            public byte m_frontSuspension;
+            public byte m_rearSuspension;
+            public byte m_frontAntiRollBar;
+            public byte m_rearAntiRollBar;
+            public byte m_frontSuspensionHeight;
+            public byte m_rearSuspensionHeight;
+            public byte m_brakePressure;
+            public byte m_brakeBias;
+            public byte m_engineBraking;
+            public float m_rearLeftTyrePressure;
+            public float m_rearRightTyrePressure;
+            public float m_frontLeftTyrePressure;
+            public float m_frontRightTyrePressure;
+            public byte m_ballast;
+            public float m_fuelLoad;
+        }
+
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct PacketCarSetupData24
         {
             public PacketHeader24 m_header;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 22)]
-            public F12023UDPFormat.CarSetupData23[] m_carSetups;
+            public CarSetupData24[] m_carSetups;
             public float m_nextFrontWingValue;
         }
 
