@@ -1,7 +1,0 @@
-namespace ProfileManagement
-{
-	public interface IProfileBuilder<T, K> where T : class where K : class
-	{
-		ProfileManagerProfile<T, K> BuildProfileFromCurrentSetup();
-	}
-}
