@@ -15,6 +15,7 @@ namespace RaceHub.Tests.Start
     public sealed class StartFixture : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "racehub-start-" + Guid.NewGuid().ToString("N"));
+        private readonly string _home = Environment.GetEnvironmentVariable("HOME");
 
         public StartFixture()
         {
@@ -28,6 +29,7 @@ namespace RaceHub.Tests.Start
         public void Dispose()
         {
             EngineHost.Reset();
+            Environment.SetEnvironmentVariable("HOME", _home);
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
