@@ -1,5 +1,6 @@
 using UnityEngine;
 using ServicesAndManagers;
+using WheelButtonSelector = UI.WheelButtonSelector;
 
 public class GenericAnimatePedal : MonoBehaviour
 {

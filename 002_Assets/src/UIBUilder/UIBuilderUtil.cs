@@ -1,4 +1,3 @@
-using Race_Hub_Scripts.UI;
 using Race_Hub_Scripts.Services;
 using TMPro;
 using UnityEngine;

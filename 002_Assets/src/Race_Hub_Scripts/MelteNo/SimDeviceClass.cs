@@ -11,6 +11,7 @@ namespace Race_Hub_Scripts.MelteNo
 		LaPrima,
 		Invicta,
 		ARW26_1,
-		RaceLCD
+		RaceLCD,
+		Classic
 	}
 }

@@ -8,6 +8,7 @@ namespace Race_Hub_Scripts.MelteNo
 		Calvelin,
 		TonyLorvetor,
 		Tellaza,
-		IXNENOR
+		IXNENOR,
+		RenroTorOfficial
 	}
 }

@@ -6,7 +6,6 @@ using Mediators;
 using ProfileManagement;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.UI;
 using Race_Hub_Scripts.MelteNo.XML;
 using UnityEngine;
 
@@ -71,7 +70,7 @@ public class MediatorDisplaySettings : SubPanelMediatorBase
             }
             foreach (var stringItem in stringlist)
             {
-                valuePair.Value.AddDropDownMenuItem(stringItem);
+                valuePair.Value.AddDropDownMenuItem(stringItem, false, false);
             }
         }
     }

@@ -20,6 +20,8 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
+using RenroTorPedalClass = Race_Hub_Scripts.MelteNo.SimDeviceClass;
+using RenroTorPedalManufacturer = Race_Hub_Scripts.MelteNo.SimDeviceManufacturer;
 using Race_Hub_Scripts.Utils;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;

@@ -1,6 +1,7 @@
 using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

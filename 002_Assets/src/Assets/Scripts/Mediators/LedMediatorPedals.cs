@@ -115,7 +115,7 @@ namespace Mediators.LedRendering
                 defaultColor.b * BrightnessLeds);
             
             if (ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? ColorUnityColorToLEDConversionUtil.GetLEDColor(colorToSet) : Color.black) != MediatorPedalsMaster.CurrentPedal.RGB) {
-                MediatorPedalsMaster.CurrentPedal.LedService.SetRGB(ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? colorToSet : Color.black), setActiveAfter:true, willBeSaved:true);
+                MediatorPedalsMaster.CurrentPedal.LedService.SetRGB(ConverterUtil.ConvertUnityColorToSystemColor(LedToggle ? colorToSet : Color.black));
                 MediatorPedalsMaster.SaveSettingsToCurrentPedal();
             }
         }

@@ -65,7 +65,7 @@ namespace UI.Settings
                     {
                         SettingsManager.SetBoolSetting(settingsItem.Setting, value);
                     });
-                toggleButtonItem.SetButtonState(SettingsManager.GetBoolSetting(settingsItem.Setting), SimHubEnabled: true);
+                toggleButtonItem.SetButtonState(SettingsManager.GetBoolSetting(settingsItem.Setting), withoutNotify: true);
             
                 _generatedItems.Add(settingExplainerHandler);
             }

@@ -121,6 +121,10 @@ public class ToggleGroupHandler : MonoBehaviour
             thisToggleButton.toggleButton.interactable = true;
         }
     }
+    public void DisableTogglesHighlight()
+    {
+        for (int i = 0; i < toggleButtonHandlers.Count; i++) DisableTogglesHighlight(i);
+    }
     public void DisableTogglesHighlight(int index)
     {
         for (int i = 0; i < toggleButtonHandlers.Count; i++)

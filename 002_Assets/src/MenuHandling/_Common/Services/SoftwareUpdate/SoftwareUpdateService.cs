@@ -835,6 +835,12 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 			});
 		}
 
+		private static void UpdateFirmwareOnCanDevice(RenroTorBootloaderDevice bootloaderDevice, string stringFromEnums)
+		{
+			// The firmware transfer to a device behind the wheelbase's CAN gateway is not known to this build: it ends as a failed update.
+			HandleCanUpdateFailure(bootloaderDevice, stringFromEnums, bootloaderDevice.GetDeviceName(), "CAN device update: no firmware transfer for CAN devices");
+		}
+
 		private static void HandleCanUpdateFailure(RenroTorBootloaderDevice bootloaderDevice, string stringFromEnums, string deviceTypehumanized, string logErrorMessage)
 		{
 			ErrorInformer.AddErrorWithTrace($"{logErrorMessage} {bootloaderDevice.CanPidVidHolder.Pid:X} | {stringFromEnums}", null);

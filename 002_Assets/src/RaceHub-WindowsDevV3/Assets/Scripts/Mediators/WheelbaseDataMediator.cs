@@ -194,7 +194,7 @@ public partial class WheelbaseDataMediator : ServicesAndManagers.SingletonMonoBe
             TestMode = false;
         }
 
-        UIBus.SubscribeToUserInteraction(SetupInfoBox, UIIdentifier.WheelbaseMenuExtrasTopPanelContextMenu);
+        UIBus.SubscribeToUserInteraction(SetupInfoBox, UIIdentifier.WheelbaseMenuExtrasTopPanelContextMenu, UIHandlerInteraction.All);
 
         UIBus.SubscribeToUserInteractionWithValue<int>(DropdownClicked, UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuItem);
     }

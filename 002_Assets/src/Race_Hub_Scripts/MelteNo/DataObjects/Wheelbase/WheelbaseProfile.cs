@@ -77,6 +77,11 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
 			return true;
 		}
 
+		public int GetSimpleUISetting(SimpleUISetting setting)
+		{
+			return _byteStore[SimpleUISettingsIndex + (int)setting];
+		}
+
 		public void SetSimpleUISetting(SimpleUISetting setting, int value)
 		{
 			byte stored = (byte)Math.Clamp(value, byte.MinValue, byte.MaxValue);

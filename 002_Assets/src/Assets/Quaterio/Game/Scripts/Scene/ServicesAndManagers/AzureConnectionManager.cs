@@ -53,7 +53,7 @@ namespace ServicesAndManagers
                     return;
                 }
 
-                action.Invoke((int)SingletonMonoBehaviour<GetSWVersion>.Instance.versionType >= (int)GetSWVersion.VersionType.Release);
+                action.Invoke((int)SingletonMonoBehaviour<GetSWVersion>.Instance.versionType >= (int)SWVersionType.RELEASE);
             });
         }
 

@@ -17,6 +17,8 @@ using UI;
 using UnityEngine;
 using UnityEngine.Localization;
 using WheelbaseHardwareType = Race_Hub_Scripts.MelteNo.WheelbaseHardwareType;
+using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 
 namespace Mediators
 {

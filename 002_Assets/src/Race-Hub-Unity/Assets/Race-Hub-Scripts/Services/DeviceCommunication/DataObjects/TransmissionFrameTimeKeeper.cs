@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
+using Mediators.Display;
 
 namespace Race_Hub_Scripts.Services.DeviceCommunication
 {

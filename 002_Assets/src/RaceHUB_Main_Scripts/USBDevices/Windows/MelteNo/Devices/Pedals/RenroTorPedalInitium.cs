@@ -3,6 +3,8 @@ using System.Linq;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 using Race_Hub_Scripts.MelteNo.DataObjects;
+using Mediators;
+using PedalUpgradeOverride = Mediators.DeviceUpgrade.PedalUpgradeOverride;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Pedals
 {
