@@ -16,6 +16,13 @@ namespace MyBox
     {
         public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
         public static bool NotNullOrEmpty<T>(this ICollection<T> collection) => !collection.IsNullOrEmpty();
+
+        public static int FirstIndex<T>(this IList<T> source, Predicate<T> predicate)
+        {
+            for (int i = 0; i < source.Count; i++)
+                if (predicate(source[i])) return i;
+            return -1;
+        }
     }
 
     public static class MyMath

@@ -75,7 +75,7 @@ namespace DebugScripts.Steering_Wheel
             RenroTorSteeringWheelProfileXML wsv =
                 new RenroTorSteeringWheelProfileXML(devices[0]);
 
-            XMLImportExportService.ExportXml<RenroTorSteeringWheelProfileXML>
+            XMLImportExportService.ExportXml
                 (wsv, SimDeviceType.SteeringWheel, true, XmlImportExportType.Profile);
         }
 

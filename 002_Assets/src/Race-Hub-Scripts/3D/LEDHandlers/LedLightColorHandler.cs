@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Michsky.UI.ModernUIPack;
 using UnityEngine;
 using Race_Hub_Scripts.Services;
 

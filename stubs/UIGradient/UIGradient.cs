@@ -1,7 +1,0 @@
-// Stands in for the UI Gradient effect asset: a component that tints a UI graphic with a gradient.
-using UnityEngine;
-
-public class UIGradient : MonoBehaviour
-{
-    public Gradient EffectGradient = new Gradient();
-}
