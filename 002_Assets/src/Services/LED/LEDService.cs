@@ -9,6 +9,7 @@ using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Utils;
 using Race_Hub_Scripts.Services.Analog;
 using System.Drawing.Imaging;
+using Humanizer.Bytes;
 using MyBox;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
