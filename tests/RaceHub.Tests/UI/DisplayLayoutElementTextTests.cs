@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Display;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using ServicesAndManagers;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace RaceHub.Tests.UI
+{
+    // A display layout's text element shows the game value it is bound to, read through the game data mediator.
+    [Collection("Engine")]
+    public class DisplayLayoutElementTextTests
+    {
+        private static void SceneSingleton<T>() where T : MonoBehaviour
+        {
+            var found = EngineHost.Prefab(typeof(T).Name, go => go.AddComponent<T>()).GetComponent<T>();
+            typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
+        }
+
+        [Fact]
+        public void TheGearTextShowsTheGearTheGameSends()
+        {
+            EngineHost.Reset();
+            // the scene's log file manager, version holder and quit manager, which GlobalData's static start asks for
+            SceneSingleton<LogFileManager>();
+            SceneSingleton<GetSWVersion>();
+            SceneSingleton<ApplicationQuitManager>();
+            // the GameDataMediator scene: Gear read from the game's KeyShort.Gear (fields set before its Awake; the
+            // stand-in's Instantiate does not copy the generic enum pair lists)
+            var mediatorObject = new GameObject("GameDataMediator");
+            mediatorObject.SetActive(false);
+            {
+                var m = mediatorObject.AddComponent<GameDataMediator>();
+                EngineHost.SetField(m, "listKeyShortMap", new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
+                    { new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = GameDataIdentifier.Gear, enum2 = KeyShort.Gear } });
+                EngineHost.SetField(m, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>());
+                EngineHost.SetField(m, "listLedEventNewMap", new List<SerializableEnumPair<GameDataIdentifier, LED_EventNew>>());
+                EngineHost.SetField(m, "driverSpecificIdentifiers", new List<GameDataIdentifier>());
+                EngineHost.SetField(m, "listDeltaTimeKeyShorts", new List<GameDataIdentifier>());
+                EngineHost.SetField(m, "gameDataHandlerString", new List<GameDataHandlerString>());
+                EngineHost.SetField(m, "gameDataHandlerFloat", new List<GameDataHandlerFloat>());
+                EngineHost.SetField(m, "gameDataHandlerBool", new List<GameDataHandlerBool>());
+                EngineHost.SetField(m, "gameDataHandlerTime", new List<GameDataHandlerTime>());
+            }
+            mediatorObject.SetActive(true);
+            typeof(SingletonMonoBehaviour<GameDataMediator>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, mediatorObject.GetComponent<GameDataMediator>());
+
+            var elementPrefab = EngineHost.Prefab("GearText", go =>
+            {
+                var text = go.AddComponent<TextMeshProUGUI>();
+                var element = go.AddComponent<DisplayLayoutElementText>();
+                EngineHost.SetField(element, "text", text);
+                EngineHost.SetField(element, "data", new List<GameDataIdentifier> { GameDataIdentifier.Gear });
+                EngineHost.SetField(element, "registerSelfAuto", false);
+            });
+            var gear = Object.Instantiate(elementPrefab).GetComponent<TextMeshProUGUI>();
+
+            GlobalData.SimRunning = Sim_ID.Test;
+            try
+            {
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "3");
+                EngineHost.Frame();
+                Assert.Equal("3", gear.text);
+
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "4");
+                EngineHost.Frame();
+                Assert.Equal("4", gear.text);
+            }
+            finally
+            {
+                GlobalData.SimRunning = Sim_ID.None;
+                EngineHost.Reset();
+            }
+        }
+    }
+}
