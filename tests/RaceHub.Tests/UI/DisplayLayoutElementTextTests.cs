@@ -20,8 +20,9 @@ namespace RaceHub.Tests.UI
             typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
         }
 
-        [Fact]
-        public void TheGearTextShowsTheGearTheGameSends()
+        /// <summary>The GameDataMediator scene with the singletons GlobalData's start asks for: Gear and the red flag
+        /// mapped to the game's data.</summary>
+        internal static void GameDataScene()
         {
             EngineHost.Reset();
             // the scene's log file manager, version holder and quit manager, which GlobalData's static start asks for
@@ -36,7 +37,8 @@ namespace RaceHub.Tests.UI
                 var m = mediatorObject.AddComponent<GameDataMediator>();
                 EngineHost.SetField(m, "listKeyShortMap", new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
                     { new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = GameDataIdentifier.Gear, enum2 = KeyShort.Gear } });
-                EngineHost.SetField(m, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>());
+                EngineHost.SetField(m, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>
+                    { new SerializableEnumPair<GameDataIdentifier, FIA_Flags> { enum1 = GameDataIdentifier.Flag_RED, enum2 = FIA_Flags.RedFlag } });
                 EngineHost.SetField(m, "listLedEventNewMap", new List<SerializableEnumPair<GameDataIdentifier, LED_EventNew>>());
                 EngineHost.SetField(m, "driverSpecificIdentifiers", new List<GameDataIdentifier>());
                 EngineHost.SetField(m, "listDeltaTimeKeyShorts", new List<GameDataIdentifier>());
@@ -48,7 +50,12 @@ namespace RaceHub.Tests.UI
             mediatorObject.SetActive(true);
             typeof(SingletonMonoBehaviour<GameDataMediator>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, mediatorObject.GetComponent<GameDataMediator>());
+        }
 
+        [Fact]
+        public void TheGearTextShowsTheGearTheGameSends()
+        {
+            GameDataScene();
             var elementPrefab = EngineHost.Prefab("GearText", go =>
             {
                 var text = go.AddComponent<TextMeshProUGUI>();
