@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using Race_Hub_Scripts.Services.Helpers;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.UDP;
+using Race_Hub_Scripts.Services.SoftwareUpdate;
+using Xunit;
+
+namespace RaceHub.Tests.SimData
+{
+    /// <summary>
+    /// Forza Motorsport over its "Data Out" UDP: with Forza the sim that runs (as SimConnect finds it), the receiver
+    /// listens on the port the program's setting names and the Forza reader turns the game's 331-byte packets
+    /// (Sled, Car Dash, tyre wear and track), sent to 127.0.0.1, into GlobalSimData laps and car values.
+    /// </summary>
+    [Collection("GlobalSimData")]
+    public class ForzaReaderTests
+    {
+        private static byte[] Bytes<T>(T value) where T : struct
+        {
+            var b = new byte[Marshal.SizeOf<T>()];
+            MemoryMarshal.Write(b, in value);
+            return b;
+        }
+
+        private static byte[] Packet(uint ms, ushort lap, float lastLap, float inLap)
+        {
+            var sled = new FMS_7.ForzaSledDataStruct { IsRaceOn = 1, TimestampMS = ms, EngineMaxRpm = 8000, CurrentEngineRpm = 6500 };
+            var dash = new FMS_7.ForzaCarDashDataStruct
+            {
+                Speed = 50, DistanceTraveled = 1 + lap * 4000 + inLap * 40, LapNumber = lap, LastLap = lastLap, CurrentLap = inLap,
+                CurrentRaceTime = ms / 1000f, RacePosition = 2, Gear = 3, TireTempFrontLeft = 180
+            };
+            var packet = new MemoryStream();
+            packet.Write(Bytes(sled));
+            packet.Write(Bytes(dash));
+            packet.Write(Bytes(new FMS.FMSNewData { TrackOrdinal = 7 }));
+            return packet.ToArray();
+        }
+
+        [Fact]
+        public void TheReaderTurnsDataOutPacketsIntoLapsAndCarValues()
+        {
+            // SimConnect starts the maker's service from the common data folder when it does not run: its stand-in
+            string service = SoftwareUpdateService.GetCommonDataPath() + "RaceHub_Service.exe";
+            Directory.CreateDirectory(Path.GetDirectoryName(service));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "RaceHub_Service.exe"), service, true);
+            File.SetUnixFileMode(service, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+            GlobalData.Initialize();
+            int port = 20300;
+            while (!Network.TestLocalReceivePort(port)) port++;
+            Assert.Equal(PortResult.Success, GlobalData.SetUDPReceivePort(Sim_ID.FMS, port));
+
+            GlobalSimData.SetSimID(Sim_ID.FMS);
+            GlobalSimData.Clear(0, false);
+            GlobalData.SimRunning = Sim_ID.FMS;
+            GlobalData.playBackSim = Sim_ID.FMS;
+            Receive.Start();
+            var reader = new Thread(() => new FMS(GlobalData.GetProcessNames(Sim_ID.FMS))) { IsBackground = true };
+            reader.Start();
+            try
+            {
+                using var game = new UdpClient();
+                float[] laps = { 91.5f, 90.25f, 92f };
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                uint ms = 0;
+                while (DateTime.UtcNow < deadline && GlobalSimData.GetDriversLapCount(1) < 4)
+                {
+                    ms += 50;
+                    int lap = Math.Min((int)(ms / 1000), 3);
+                    var packet = Packet(ms, (ushort)lap, lap > 0 ? laps[lap - 1] : 0, ms % 1000 / 1000f);
+                    game.Send(packet, packet.Length, "127.0.0.1", port);
+                    Thread.Sleep(5);
+                }
+
+                Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
+                Assert.Equal(1, GlobalSimData.GetPlayerID());
+                Assert.Equal(4, GlobalSimData.GetDriversLapCount(1));
+                Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
+                Assert.Equal(90250, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+                Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+            }
+            finally
+            {
+                GlobalData.playBackSim = Sim_ID.None;
+                reader.Join(2000);
+                Receive.Stop();
+            }
+        }
+    }
+}
