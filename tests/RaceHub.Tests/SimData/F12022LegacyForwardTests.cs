@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using Race_Hub_Scripts.Services.Helpers;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.UDP;
+using Xunit;
+
+namespace RaceHub.Tests.SimData
+{
+    /// <summary>
+    /// Codemasters F1 2022, forwarded in an older format: with F1 22 the sim that runs, a forwarding in format 2021 set
+    /// through GlobalData, the packets the receiver takes on its port go out again through the legacy cast to the
+    /// forwarding's 127.0.0.1 port, as 2021 packets with the game's values.
+    /// </summary>
+    [Collection("GlobalSimData")]
+    public class F12022LegacyForwardTests
+    {
+        [Fact]
+        public void F1_22PacketsAreForwardedAs2021Packets()
+        {
+            int port = 20400;
+            while (!Network.TestLocalReceivePort(port)) port++;
+            int toolPort = port + 1;
+            while (!Network.TestLocalReceivePort(toolPort)) toolPort++;
+            using var tool = new UdpClient(new IPEndPoint(IPAddress.Loopback, toolPort));
+            Assert.Equal(PortResult.Success, GlobalData.SetUDPReceivePort(Sim_ID.F1_2022, port));
+            GlobalData.SimRunning = Sim_ID.F1_2022;
+            var forwarding = GlobalData.AddUDPForwarding(Sim_ID.F1_2022,
+                new UDPForwarding { IP_Str = "127.0.0.1", port = toolPort, format = "2021", active = true });
+            Assert.Equal(PortResult.Success, forwarding.result);
+
+            var packet = ByteCaster.GetBytes(new F12021UDPFormat.PacketCarTelemetryData
+            {
+                m_header = new F12021UDPFormat.PacketHeader
+                {
+                    m_packetFormat = 2022, m_packetId = F12021UDPFormat.PacketType.Car_Telemetry, m_sessionUID = 7, m_sessionTime = 12f
+                },
+                m_carTelemetryData1 = new F12021UDPFormat.CarTelemetryData { m_speed = 287, m_gear = 7 }
+            });
+            try
+            {
+                using var game = new UdpClient();
+                byte[] received = null;
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (received == null && DateTime.UtcNow < deadline)
+                {
+                    Receive.Start();
+                    game.Send(packet, packet.Length, "127.0.0.1", port);
+                    Thread.Sleep(20);
+                    if (tool.Available > 0)
+                    {
+                        var from = new IPEndPoint(IPAddress.Any, 0);
+                        received = tool.Receive(ref from);
+                    }
+                }
+
+                Assert.NotNull(received);
+                var forwarded = ByteCaster.GetStructure<F12021UDPFormat.PacketCarTelemetryData>(received);
+                Assert.Equal(2021, forwarded.m_header.m_packetFormat);
+                Assert.Equal(287, forwarded.m_carTelemetryData1.m_speed);
+                Assert.Equal(7, forwarded.m_carTelemetryData1.m_gear);
+            }
+            finally
+            {
+                GlobalData.RemoveUDPForwarding(Sim_ID.F1_2022, forwarding);
+                Receive.Stop();
+                GlobalData.SimRunning = Sim_ID.None;
+            }
+        }
+    }
+}
