@@ -26,7 +26,7 @@ namespace RaceHub.Tests.SimData
             int toolPort = port + 1;
             while (!Network.TestLocalReceivePort(toolPort)) toolPort++;
             using var tool = new UdpClient(new IPEndPoint(IPAddress.Loopback, toolPort));
-            Assert.Equal(PortResult.Success, GlobalData.SetUDPReceivePort(Sim_ID.F1_2022, port));
+            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.F1_2022, port), new[] { PortResult.Success, PortResult.AlreadySet });
             GlobalData.SimRunning = Sim_ID.F1_2022;
             var forwarding = GlobalData.AddUDPForwarding(Sim_ID.F1_2022,
                 new UDPForwarding { IP_Str = "127.0.0.1", port = toolPort, format = "2021", active = true });

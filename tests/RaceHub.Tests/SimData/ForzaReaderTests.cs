@@ -7,7 +7,6 @@ using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.UDP;
-using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -45,22 +44,15 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void TheReaderTurnsDataOutPacketsIntoLapsAndCarValues()
         {
-            // SimConnect starts the maker's service from the common data folder when it does not run: its stand-in
-            string service = SoftwareUpdateService.GetCommonDataPath() + "RaceHub_Service.exe";
-            Directory.CreateDirectory(Path.GetDirectoryName(service));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "RaceHub_Service.exe"), service, true);
-            File.SetUnixFileMode(service, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-
             GlobalData.Initialize();
             int port = 20300;
             while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Equal(PortResult.Success, GlobalData.SetUDPReceivePort(Sim_ID.FMS, port));
+            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.FMS, port), new[] { PortResult.Success, PortResult.AlreadySet });
 
             GlobalSimData.SetSimID(Sim_ID.FMS);
             GlobalSimData.Clear(0, false);
             GlobalData.SimRunning = Sim_ID.FMS;
             GlobalData.playBackSim = Sim_ID.FMS;
-            Receive.Start();
             var reader = new Thread(() => new FMS(GlobalData.GetProcessNames(Sim_ID.FMS))) { IsBackground = true };
             reader.Start();
             try
@@ -71,6 +63,7 @@ namespace RaceHub.Tests.SimData
                 uint ms = 0;
                 while (DateTime.UtcNow < deadline && GlobalSimData.GetDriversLapCount(1) < 4)
                 {
+                    Receive.Start();
                     ms += 50;
                     int lap = Math.Min((int)(ms / 1000), 3);
                     var packet = Packet(ms, (ushort)lap, lap > 0 ? laps[lap - 1] : 0, ms % 1000 / 1000f);
@@ -90,6 +83,7 @@ namespace RaceHub.Tests.SimData
                 GlobalData.playBackSim = Sim_ID.None;
                 reader.Join(2000);
                 Receive.Stop();
+                GlobalData.SimRunning = Sim_ID.None;
             }
         }
     }

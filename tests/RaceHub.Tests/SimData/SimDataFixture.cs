@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using Race_Hub_Scripts.Services.SoftwareUpdate;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,11 @@ namespace RaceHub.Tests.SimData
             _managers.AddComponent<ApplicationQuitManager>();
             _managers.AddComponent<GameDataMediator>();
             _managers.AddComponent<SingletonManager>();
+            // SimConnect starts the maker's service from the common data folder when it does not run: its stand-in
+            string service = SoftwareUpdateService.GetCommonDataPath() + "RaceHub_Service.exe";
+            Directory.CreateDirectory(Path.GetDirectoryName(service));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "RaceHub_Service.exe"), service, true);
+            File.SetUnixFileMode(service, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 
         public void Dispose()

@@ -1,0 +1,65 @@
+using System;
+using System.Net.Sockets;
+using System.Threading;
+using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using Race_Hub_Scripts.Services.Helpers;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.UDP;
+using Xunit;
+
+namespace RaceHub.Tests.SimData
+{
+    /// <summary>
+    /// Codemasters Grid 2 over its "extradata 3" UDP (66 floats a packet): with Grid 2 the sim that runs, the receiver
+    /// listens on the port the program's setting names and the Grid 2 reader turns the game's packets, sent to
+    /// 127.0.0.1, into gear, RPM (sent in tens) and the car's RPM and gear limits.
+    /// </summary>
+    [Collection("GlobalSimData")]
+    public class Grid2ReaderTests
+    {
+        [Fact]
+        public void TheReaderTurnsExtradataPacketsIntoGearAndRpm()
+        {
+            var floats = new float[66];
+            floats[33] = 4;      // gear
+            floats[37] = 650;    // rpm / 10
+            floats[63] = 800;    // max engine rpm / 10
+            floats[65] = 6;      // max gear
+            var packet = new byte[floats.Length * 4];
+            Buffer.BlockCopy(floats, 0, packet, 0, packet.Length);
+
+            int port = 20500;
+            while (!Network.TestLocalReceivePort(port)) port++;
+            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.Grid2, port), new[] { PortResult.Success, PortResult.AlreadySet });
+            GlobalSimData.SetSimID(Sim_ID.Grid2);
+            GlobalSimData.Clear(1, false);
+            GlobalData.SimRunning = Sim_ID.Grid2;
+            GlobalData.playBackSim = Sim_ID.Grid2;
+            var reader = new Thread(() => new Grid2(GlobalData.GetProcessNames(Sim_ID.Grid2))) { IsBackground = true };
+            reader.Start();
+            try
+            {
+                using var game = new UdpClient();
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (DateTime.UtcNow < deadline && GlobalSimData.GetGear() != 4)
+                {
+                    Receive.Start();
+                    game.Send(packet, packet.Length, "127.0.0.1", port);
+                    Thread.Sleep(20);
+                }
+
+                Assert.Equal(4, GlobalSimData.GetGear());
+                Assert.Equal(8000, GlobalSimData.GetMaxRPM());
+                Assert.Equal(6, GlobalSimData.GetMaxGear());
+                Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+            }
+            finally
+            {
+                GlobalData.playBackSim = Sim_ID.None;
+                reader.Join(2000);
+                Receive.Stop();
+                GlobalData.SimRunning = Sim_ID.None;
+            }
+        }
+    }
+}
