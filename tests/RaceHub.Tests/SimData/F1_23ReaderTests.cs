@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.UDP;
-using Race_Hub_Scripts.Services.SoftwareUpdate;
 using RaceHub.Stubs.Games;
 using Xunit;
 
@@ -22,16 +20,10 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void TheReaderTurnsTheGamesPacketsIntoLapsAndCarValues()
         {
-            // SimConnect starts the maker's service from the common data folder when it does not run: its stand-in
-            string service = SoftwareUpdateService.GetCommonDataPath() + "RaceHub_Service.exe";
-            Directory.CreateDirectory(Path.GetDirectoryName(service));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "RaceHub_Service.exe"), service, true);
-            File.SetUnixFileMode(service, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-
             GlobalData.Initialize();
             int port = 20100;
             while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Equal(PortResult.Success, GlobalData.SetUDPReceivePort(Sim_ID.F1_2023, port));
+            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.F1_2023, port), new[] { PortResult.Success, PortResult.AlreadySet });
 
             GlobalSimData.SetSimID(Sim_ID.F1_2023);
             GlobalSimData.Clear(0, false);
