@@ -1,0 +1,103 @@
+using System;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat;
+using Race_Hub_Scripts.Services.Helpers;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.UDP;
+using Xunit;
+
+namespace RaceHub.Tests.SimData
+{
+    /// <summary>
+    /// Wreckfest 2 over UDP: with Wreckfest 2 the sim that runs, the receiver listens on the port the program's setting
+    /// names and the WF_2 reader turns the game's main packets, sent to 127.0.0.1, into the session (a deathmatch runs
+    /// on time: time left), track, gear (sent from reverse 0) and RPM; the game paused, the connection shows paused and
+    /// the paused packets are not read.
+    /// </summary>
+    [Collection("GlobalSimData")]
+    public class Wreckfest2ReaderTests
+    {
+        private static byte[] Packet(GameStatusFlags status, byte gear)
+        {
+            var main = new Main
+            {
+                header = new Header { signature = 1869769584, packetType = PacketType.PACKET_TYPE_MAIN, statusFlags = status, sessionTime = 70000, raceTime = 60000 },
+                playerStatusFlags = PlayerStatusFlags.PLAYER_STATUS_IN_RACE | PlayerStatusFlags.PLAYER_STATUS_PHYSICS_RUNNING,
+                session = new Session { trackId = "loop", trackName = "Speedway Loop", trackLength = 900, gameMode = GameMode.GAME_MODE_DEATHMATCH, eventLength = 300 },
+                participantPlayerInfo = new ParticipantInfo { participantIndex = 2, carId = "hatch:1", carName = "Hatch", playerName = "Player" },
+                participantPlayerLeaderboard = new ParticipantLeaderboard { position = 1, lapCurrent = 1, health = 80 },
+                carPlayer = new CarPlayer
+                {
+                    driveline = new Driveline { gear = gear, gearMax = 6, speed = 20 },
+                    engine = new Engine { rpm = 4500, rpmMax = 7000, rpmRedline = 6500, tempWater = 363.15f },
+                    tires = new Tire[4],
+                },
+            };
+            var bytes = new byte[Marshal.SizeOf<Main>()];
+            IntPtr ptr = Marshal.AllocHGlobal(bytes.Length);
+            try
+            {
+                Marshal.StructureToPtr(main, ptr, false);
+                Marshal.Copy(ptr, bytes, 0, bytes.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+            return bytes;
+        }
+
+        [Fact]
+        public void TheReaderTurnsMainPacketsIntoSessionGearAndRpmAndSkipsThemWhilePaused()
+        {
+            byte[] racing = Packet(GameStatusFlags.GAME_STATUS_IN_RACE, 3);
+            byte[] paused = Packet(GameStatusFlags.GAME_STATUS_IN_RACE | GameStatusFlags.GAME_STATUS_PAUSED, 6);
+
+            int port = 21100;
+            while (!Network.TestLocalReceivePort(port)) port++;
+            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.WF_2, port), new[] { PortResult.Success, PortResult.AlreadySet });
+            GlobalSimData.SetSimID(Sim_ID.WF_2);
+            GlobalSimData.Clear(1, false);
+            GlobalData.SimRunning = Sim_ID.WF_2;
+            GlobalData.playBackSim = Sim_ID.WF_2;
+            var reader = new Thread(() => new WF_2(GlobalData.GetProcessNames(Sim_ID.WF_2))) { IsBackground = true };
+            reader.Start();
+            try
+            {
+                using var game = new UdpClient();
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (DateTime.UtcNow < deadline && (GlobalSimData.GetGear() != 2 || GlobalData.ConnectionInfo != ConnectionState.Connected))
+                {
+                    Receive.Start();
+                    game.Send(racing, racing.Length, "127.0.0.1", port);
+                    Thread.Sleep(20);
+                }
+
+                Assert.Equal(2, GlobalSimData.GetGear());
+                Assert.Equal(4500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+                Assert.Equal("Speedway Loop", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+                Assert.Equal("Deathmatch", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+                Assert.Equal(240000, ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft)).totalTimeInMS);
+
+                while (DateTime.UtcNow < deadline && GlobalData.ConnectionInfo != ConnectionState.Paused)
+                {
+                    game.Send(paused, paused.Length, "127.0.0.1", port);
+                    Thread.Sleep(20);
+                }
+
+                Assert.Equal(ConnectionState.Paused, GlobalData.ConnectionInfo);
+                Assert.Equal(2, GlobalSimData.GetGear());
+            }
+            finally
+            {
+                GlobalData.playBackSim = Sim_ID.None;
+                reader.Join(2000);
+                Receive.Stop();
+                GlobalData.SimRunning = Sim_ID.None;
+            }
+        }
+    }
+}
