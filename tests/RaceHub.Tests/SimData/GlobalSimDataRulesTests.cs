@@ -18,11 +18,11 @@ namespace RaceHub.Tests.SimData
             GlobalSimData.SetPlayerID(1);
         }
 
-        private static void Lap(int lapNumber, double s1, double s2, double lap, bool invalid = false)
+        private static void Lap(int lapNumber, double s1, double s2, double lap, bool invalid = false, int driverID = 1)
         {
-            GlobalSimData.AddCurrentSector(1, new CustomTimes(s1), 1);
-            GlobalSimData.AddCurrentSector(1, new CustomTimes(s2), 2);
-            GlobalSimData.AddLap(1, new CustomTimes(lap, invalid), lapNumber);
+            GlobalSimData.AddCurrentSector(driverID, new CustomTimes(s1), 1);
+            GlobalSimData.AddCurrentSector(driverID, new CustomTimes(s2), 2);
+            GlobalSimData.AddLap(driverID, new CustomTimes(lap, invalid), lapNumber);
         }
 
         [Fact]
@@ -61,6 +61,39 @@ namespace RaceHub.Tests.SimData
             var timeLeft = (CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft);
             Assert.Equal(65400, timeLeft.totalTimeInMS);
             Assert.Equal(0, timeLeft.dec);
+        }
+
+        [Fact]
+        public void InATimedRaceTheLapsStillToDriveComeFromTheTimeLeftAndTheAverageLap()
+        {
+            Session(1);
+            GlobalSimData.CarTrackSessionChange("Test", "car", "track", "Race");
+            GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(600.0)));
+            Lap(1, 30, 30, 90);
+            Lap(2, 30, 30, 90);
+
+            GlobalSimData.UpdateTimeLeft(new CustomTimes(200.0));
+
+            GlobalData.SetConnectionState(ConnectionState.Connected);
+            // 200 s left at 90 s a lap, on the line: two more laps after the one being driven
+            Assert.Equal("3/5", GlobalSimData.GetValue_Player_InfoDict(KeyShort.Laps));
+        }
+
+        [Theory]
+        [InlineData(true, 89500)]   // the game sends the other cars' data
+        [InlineData(false, 0)]      // it sends the player's car only: no session best
+        public void TheSessionBestLapIsTheFastestValidLapOfAnyDriver(bool opponentsData, int sessionBestMs)
+        {
+            GlobalSimData.Clear(3, opponentsData);
+            GlobalSimData.AddDriver(1, 0, 1000);
+            GlobalSimData.SetPlayerID(1);
+            GlobalSimData.AddDriver(2, 0, 1000);
+            Lap(1, 30, 30, 91.0);
+            Lap(1, 29, 30, 89.5, driverID: 2);
+            Lap(2, 29, 29, 88.0, invalid: true, driverID: 2);
+
+            Assert.Equal(sessionBestMs, GlobalSimData.GetSessionBestLapTime().totalTimeInMS);
+            Assert.Equal(91000, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
         }
 
         [Fact]
