@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace System.Drawing.Drawing2D
 {
-    public sealed class GraphicsPath : IDisposable
+    public sealed class GraphicsPath
     {
         private readonly List<PointF> _points = new List<PointF>();
 
@@ -42,7 +42,5 @@ namespace System.Drawing.Drawing2D
             }
             return RectangleF.FromLTRB(left, top, right, bottom);
         }
-
-        public void Dispose() { }
     }
 }

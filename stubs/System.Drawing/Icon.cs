@@ -4,7 +4,7 @@ using System.IO;
 
 namespace System.Drawing
 {
-    public sealed class Icon : IDisposable
+    public sealed class Icon
     {
         private readonly byte[] _data;
 
@@ -18,7 +18,5 @@ namespace System.Drawing
                 throw new ArgumentException("Argument 'picture' must be a picture that can be used as a Icon.", nameof(fileName));
             }
         }
-
-        public void Dispose() { }
     }
 }

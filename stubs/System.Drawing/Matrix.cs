@@ -3,7 +3,7 @@
 // each operation prepended as GDI+ does by default.
 namespace System.Drawing.Drawing2D
 {
-    public sealed class Matrix : IDisposable
+    public sealed class Matrix
     {
         private float _m11 = 1f, _m12, _m21, _m22 = 1f, _dx, _dy;
 
@@ -33,7 +33,5 @@ namespace System.Drawing.Drawing2D
             float ndx = dx * _m11 + dy * _m21 + _dx, ndy = dx * _m12 + dy * _m22 + _dy;
             _m11 = n11; _m12 = n12; _m21 = n21; _m22 = n22; _dx = ndx; _dy = ndy;
         }
-
-        public void Dispose() { }
     }
 }
