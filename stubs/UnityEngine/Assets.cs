@@ -28,9 +28,14 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    // Resources.Load reads files under Application.dataPath/Resources (a TextAsset from any file there).
+    // Resources.Load reads files under Application.dataPath/Resources (a TextAsset from any file there);
+    // LoadAll also finds the assets (prefabs) the project holds in a Resources folder, as EngineHost.AddResource lays them there.
     public static class Resources
     {
+        static readonly System.Collections.Generic.List<(string folder, Object asset)> _held = new System.Collections.Generic.List<(string folder, Object asset)>();
+        internal static void Hold(string folder, Object asset) => _held.Add((folder, asset));
+        internal static void Reset() => _held.Clear();
+
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type)
         {
@@ -42,9 +47,13 @@ namespace UnityEngine
         }
         public static T[] LoadAll<T>(string path) where T : Object
         {
+            var held = new System.Collections.Generic.List<T>();
+            foreach (var (folder, asset) in _held)
+                if (folder == path && (asset as T ?? (asset as GameObject)?.GetComponent(typeof(T)) as T) is T found) held.Add(found);
             var dir = Path.Combine(Application.dataPath, "Resources", path);
-            if (!Directory.Exists(dir) || !typeof(T).IsAssignableFrom(typeof(TextAsset))) return new T[0];
-            return Array.ConvertAll(Directory.GetFiles(dir), f => (T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) });
+            if (!Directory.Exists(dir) || !typeof(T).IsAssignableFrom(typeof(TextAsset))) return held.ToArray();
+            held.AddRange(Array.ConvertAll(Directory.GetFiles(dir), f => (T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) }));
+            return held.ToArray();
         }
     }
 

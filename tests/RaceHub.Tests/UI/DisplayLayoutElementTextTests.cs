@@ -21,8 +21,8 @@ namespace RaceHub.Tests.UI
         }
 
         /// <summary>The GameDataMediator scene with the singletons GlobalData's start asks for: Gear and the red flag
-        /// mapped to the game's data.</summary>
-        internal static void GameDataScene()
+        /// mapped to the game's data, with the further game values given.</summary>
+        internal static void GameDataScene(Dictionary<GameDataIdentifier, KeyShort> further = null)
         {
             EngineHost.Reset();
             // the scene's log file manager, version holder and quit manager, which GlobalData's static start asks for
@@ -35,8 +35,11 @@ namespace RaceHub.Tests.UI
             mediatorObject.SetActive(false);
             {
                 var m = mediatorObject.AddComponent<GameDataMediator>();
-                EngineHost.SetField(m, "listKeyShortMap", new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
-                    { new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = GameDataIdentifier.Gear, enum2 = KeyShort.Gear } });
+                var keyShortMap = new List<SerializableEnumPair<GameDataIdentifier, KeyShort>>
+                    { new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = GameDataIdentifier.Gear, enum2 = KeyShort.Gear } };
+                foreach (var pair in further ?? new Dictionary<GameDataIdentifier, KeyShort>())
+                    keyShortMap.Add(new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = pair.Key, enum2 = pair.Value });
+                EngineHost.SetField(m, "listKeyShortMap", keyShortMap);
                 EngineHost.SetField(m, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>
                     { new SerializableEnumPair<GameDataIdentifier, FIA_Flags> { enum1 = GameDataIdentifier.Flag_RED, enum2 = FIA_Flags.RedFlag } });
                 EngineHost.SetField(m, "listLedEventNewMap", new List<SerializableEnumPair<GameDataIdentifier, LED_EventNew>>());

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CameraRendering;
+using Mediators.LedRendering;
+using Mediators.SteeringWheel;
+using PcbToGameObject;
+using ProfileManagement;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.XML;
+using Race_Hub_Scripts.Services.CsvService;
+using Race_Hub_Scripts.Services.SimData;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Stubs.Devices;
+using ServicesAndManagers;
+using UnityEngine;
+using Xunit;
+
+namespace RaceHub.Tests.UI
+{
+    // The steering wheel's LED mediator lights the shift lights and the flag light from the game's data, frame by frame,
+    // and the colours reach the wheel (the stand-in) in its LED sequence command.
+    [Collection("Engine")]
+    public class SteeringWheelLedTests : IDisposable
+    {
+        private const int RpmLeds = 4;
+        private const int FlagLed = RpmLeds; // one flag light after the four shift lights
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-leds-" + Guid.NewGuid().ToString("N")[..8]);
+        private readonly DeviceFolder _devices;
+        private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+
+        public SteeringWheelLedTests()
+        {
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
+            _devices = new DeviceFolder(_folder);
+        }
+
+        public void Dispose()
+        {
+            _devices.Dispose();
+            Directory.Delete(_folder, true);
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
+        }
+
+        private static void SetInstance<T>(T component) where T : MonoBehaviour =>
+            typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, component);
+
+        /// <summary>A scene singleton that only holds the values set on it here (its own start is not run).</summary>
+        private static T Holder<T>(Action<T> fields = null) where T : MonoBehaviour
+        {
+            var found = EngineHost.Prefab(typeof(T).Name, go =>
+            {
+                var component = go.AddComponent<T>();
+                fields?.Invoke(component);
+            }).GetComponent<T>();
+            SetInstance(found);
+            return found;
+        }
+
+        /// <summary>A scene object that runs (Awake, Start, Update), its serialized fields set as the scene holds them.</summary>
+        private static T Live<T>(Action<T> fields) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            fields(component);
+            SetInstance(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: four shift lights
+        /// and a flag light.</summary>
+        private static GameObject PcbLayout() => EngineHost.Prefab("ForteGt", root =>
+        {
+            var generated = new GameObject("Generated");
+            generated.transform.SetParent(root.transform);
+            var manual = new GameObject("Manual");
+            manual.transform.SetParent(root.transform);
+            for (int i = 0; i <= FlagLed; i++)
+            {
+                var ledObject = new GameObject($"LED_D{i + 1}");
+                ledObject.transform.SetParent(generated.transform);
+                var led = ledObject.AddComponent<PcbComponentLED>();
+                led.bomObject = new BomObject { type = BomObjectItemType.LED, id = $"D{i + 1}", xCoord = -20 + 10 * i, yCoord = 10 };
+                led.visualMapping = i == FlagLed
+                    ? new SimDeviceVisualMapping(SimDeviceVisualType.LEDFlag, 0)
+                    : new SimDeviceVisualMapping(SimDeviceVisualType.LEDRPM, i);
+                led.LEDIndex = i;
+            }
+            var layout = root.AddComponent<PcbToGameObjectManager>();
+            layout.deviceType = SimDeviceType.SteeringWheel;
+            layout.steeringWheelHardwareId = RenroTorWheelHardwareId.ForteGt;
+            layout.deviceSizemm = new Vector3(100, 50, 0);
+            layout.generatedObjectsParent = generated;
+            layout.manualObjectsParent = manual;
+        });
+
+        /// <summary>The colours (bytes) of the LEDs in the latest LED sequence the wheel received, once it shows the expected
+        /// ones (frames run meanwhile), or the last one after a second.</summary>
+        private static List<(byte r, byte g, byte b)> SentColours(StandInSteeringWheel wheel, List<(byte, byte, byte)> expected)
+        {
+            List<(byte r, byte g, byte b)> sent = null;
+            var deadline = DateTime.UtcNow.AddSeconds(1);
+            while (DateTime.UtcNow < deadline)
+            {
+                EngineHost.Frame();
+                byte[] report;
+                lock (wheel.LedSequences) report = wheel.LedSequences.LastOrDefault(x => x[3] >> 1 == 0);
+                if (report == null) continue;
+                sent = Enumerable.Range(0, FlagLed + 1).Select(i => (report[4 + 3 * i], report[5 + 3 * i], report[6 + 3 * i])).ToList();
+                if (sent.SequenceEqual(expected)) break;
+            }
+            return sent;
+        }
+
+        // LedMediatorSteeringWheel starts by subscribing to GlobalDeviceManager, whose type initializer lists the device types
+        // of every loaded assembly; System.Drawing.Common's System.Private.Windows.Core needs System.Formats.Nrbf, which the
+        // build does not reference yet, so it throws. Passes with <PackageReference Include="System.Formats.Nrbf" Version="10.0.0" />
+        // beside System.Drawing.Common in RaceHub.csproj: drop the Skip then.
+        [Fact(Skip = "GlobalDeviceManager's type initializer fails until RaceHub.csproj references System.Formats.Nrbf")]
+        public void ShiftLightsAndTheFlagLightFollowTheGameAndReachTheWheel()
+        {
+            DisplayLayoutElementTextTests.GameDataScene(new Dictionary<GameDataIdentifier, KeyShort>
+                { [GameDataIdentifier.RpmOriginalNormalized] = KeyShort.OrigRevPercent });
+            Holder<SettingsManager>(s => EngineHost.SetField(s, "settingsContainer", new SettingsContainer
+            {
+                BoolSettings = { new SerializableKeyValuePair<RaceHubSettingsBool, bool>(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true) }
+            }));
+            Holder<ProfileManagerHandler>();
+            Holder<MediatorSteeringWheelMaster>();
+            Holder<CameraRenderer>(c =>
+            {
+                var wheelCamera = new CameraRendererCamera { renderTexture = new RenderTexture(64, 16, 0), identifier = CameraRendererCameraIdentifier.RTTWheel };
+                EngineHost.SetField(wheelCamera, "camera", c.gameObject.AddComponent<Camera>());
+                EngineHost.SetField(c, "cameras", new List<CameraRendererCamera> { wheelCamera });
+            });
+            Holder<LedMediatorMaster>(m => EngineHost.SetField(m, "_mediatorStateCurrent", LedMediatorState.Game));
+            EngineHost.AddResource("ConfiguredDevices", PcbLayout());
+            Live<HIODeviceFactory>(_ => { });
+            Live<LedMediatorSteeringWheel>(m =>
+            {
+                EngineHost.SetField(m, "materialrenderVizualization", new Material(Shader.Find("Unlit/Texture")));
+                EngineHost.SetField(m, "WheelLedMaps", new[]
+                {
+                    new SteeringWheelLayoutAndLedMap
+                    {
+                        wheelLayoutType = SimDeviceWheelType.GT, wheelTypes = new List<SimDeviceClass> { SimDeviceClass.Forte },
+                        wheelLedMap = new Vector2Int[0], flagLedSimHubMap = new List<int>()
+                    }
+                });
+            });
+            EngineHost.Start();
+            DebugManager.IsPlaying = true; // as the scene's DebugManager sets it on Awake
+            var standIn = _devices.Plug(new StandInSteeringWheel());
+            string path = Win32Native.ReadDeviceFolder().Single().DevicePath;
+            // opened as USBDevicesService opens a found wheel, and made by GlobalDeviceManager
+            var writeHandle = Win32Native.CreateFile(path, Win32Native.GenericWrite, Win32Native.FileShareRead | Win32Native.FileShareWrite,
+                IntPtr.Zero, Win32Native.OpenExisting, 0, IntPtr.Zero);
+            var readHandle = Win32Native.CreateFile(path, Win32Native.GenericRead, Win32Native.FileShareRead | Win32Native.FileShareWrite,
+                IntPtr.Zero, Win32Native.OpenExisting, 0, IntPtr.Zero);
+            RenroTorSteeringWheel wheel = null;
+            try
+            {
+                wheel = (RenroTorSteeringWheel)GlobalDeviceManager.CreateRenroTorDevice(typeof(RenroTorSteeringWheelForteGT), path,
+                    writeHandle, readHandle, new Dictionary<int, Microsoft.Win32.SafeHandles.SafeFileHandle>());
+                EngineHost.Frame(); // the mediators start
+                LedMediatorSteeringWheel.SetUpForNewWheel(wheel); // as it does when the wheel is added
+                GlobalData.SimRunning = Sim_ID.Test;
+                GlobalData.SetConnectionState(ConnectionState.Connected);
+                // the shift-light page's colours: green, green, red, blue; the flag light page's red flag colours
+                var colours = new[] { Color.green, Color.green, Color.red, Color.blue };
+                for (int i = 0; i < RpmLeds; i++) wheel.LedDataHolder.SetRpmLedColor(i, colours[i]);
+                LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.RedFlag, Enumerable.Repeat(Color.magenta, 6).ToList(), 50);
+
+                (byte, byte, byte) green = (0, 255, 0), red = (255, 0, 0), blue = (0, 0, 255), magenta = (255, 0, 255), off = (0, 0, 0);
+
+                // the game's revs near the shift point: the shift lights fill from the sides (the mirrored ruleset), the last one not yet
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.OrigRevPercent, new CustomDouble(0.8, false, 3));
+                var nearShift = new List<(byte, byte, byte)> { green, green, off, blue, off };
+                Assert.Equal(nearShift, SentColours(standIn, nearShift));
+
+                // at the shift point all are lit
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.OrigRevPercent, new CustomDouble(1.0, false, 3));
+                var atShift = new List<(byte, byte, byte)> { green, green, red, blue, off };
+                Assert.Equal(atShift, SentColours(standIn, atShift));
+
+                // the game shows the red flag: the flag light takes the red flag's colour, the shift lights stay
+                GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.RedFlag, true);
+                var redFlag = new List<(byte, byte, byte)> { green, green, red, blue, magenta };
+                Assert.Equal(redFlag, SentColours(standIn, redFlag));
+                Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, standIn.LedOverallState);
+            }
+            finally
+            {
+                GlobalData.SetConnectionState(ConnectionState.Off);
+                GlobalData.SimRunning = Sim_ID.None;
+                wheel?.Dispose();
+                DebugManager.OnQuit();
+                EngineHost.Reset();
+            }
+        }
+    }
+}
