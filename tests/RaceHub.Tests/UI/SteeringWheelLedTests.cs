@@ -29,8 +29,8 @@ namespace RaceHub.Tests.UI
     [Collection("Engine")]
     public class SteeringWheelLedTests : IDisposable
     {
-        private const int RpmLeds = 4;
-        private const int FlagLed = RpmLeds; // one flag light after the four shift lights
+        private const int RpmLeds = 5;
+        private const int FlagLed = RpmLeds; // one flag light after the five shift lights
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-leds-" + Guid.NewGuid().ToString("N")[..8]);
         private readonly DeviceFolder _devices;
         private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
@@ -75,7 +75,7 @@ namespace RaceHub.Tests.UI
             return component;
         }
 
-        /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: four shift lights
+        /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: five shift lights
         /// and a flag light.</summary>
         private static GameObject PcbLayout() => EngineHost.Prefab("ForteGt", root =>
         {
@@ -174,26 +174,27 @@ namespace RaceHub.Tests.UI
                 LedMediatorSteeringWheel.SetUpForNewWheel(wheel); // as it does when the wheel is added
                 GlobalData.SimRunning = Sim_ID.Test;
                 GlobalData.SetConnectionState(ConnectionState.Connected);
-                // the shift-light page's colours: green, green, red, blue; the flag light page's red flag colours
-                var colours = new[] { Color.green, Color.green, Color.red, Color.blue };
+                // the shift-light page's colours: green on the sides, blue, red in the middle; the flag light page's red flag colours
+                var colours = new[] { Color.green, Color.blue, Color.red, Color.blue, Color.green };
                 for (int i = 0; i < RpmLeds; i++) wheel.LedDataHolder.SetRpmLedColor(i, colours[i]);
                 LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.RedFlag, Enumerable.Repeat(Color.magenta, 6).ToList(), 50);
 
                 (byte, byte, byte) green = (0, 255, 0), red = (255, 0, 0), blue = (0, 0, 255), magenta = (255, 0, 255), off = (0, 0, 0);
 
-                // the game's revs near the shift point: the shift lights fill from the sides (the mirrored ruleset), the last one not yet
+                // the game's revs near the shift point: the shift lights fill from the sides to the middle (the game's steps
+                // 0.2 .. 1 laid out by the mirrored ruleset: 0.2 on the sides, 0.6 next, 1 in the middle), the middle one not yet
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.OrigRevPercent, new CustomDouble(0.8, false, 3));
-                var nearShift = new List<(byte, byte, byte)> { green, green, off, blue, off };
+                var nearShift = new List<(byte, byte, byte)> { green, blue, off, blue, green, off };
                 Assert.Equal(nearShift, SentColours(standIn, nearShift));
 
                 // at the shift point all are lit
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.OrigRevPercent, new CustomDouble(1.0, false, 3));
-                var atShift = new List<(byte, byte, byte)> { green, green, red, blue, off };
+                var atShift = new List<(byte, byte, byte)> { green, blue, red, blue, green, off };
                 Assert.Equal(atShift, SentColours(standIn, atShift));
 
                 // the game shows the red flag: the flag light takes the red flag's colour, the shift lights stay
                 GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.RedFlag, true);
-                var redFlag = new List<(byte, byte, byte)> { green, green, red, blue, magenta };
+                var redFlag = new List<(byte, byte, byte)> { green, blue, red, blue, green, magenta };
                 Assert.Equal(redFlag, SentColours(standIn, redFlag));
                 Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, standIn.LedOverallState);
             }
