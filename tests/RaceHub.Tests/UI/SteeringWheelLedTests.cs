@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using CameraRendering;
 using Mediators.LedRendering;
 using Mediators.SteeringWheel;
@@ -21,6 +20,7 @@ using RaceHub.Stubs.Devices;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
+using static RaceHub.Tests.UI.SceneObjects;
 
 namespace RaceHub.Tests.UI
 {
@@ -46,33 +46,6 @@ namespace RaceHub.Tests.UI
             _devices.Dispose();
             Directory.Delete(_folder, true);
             Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
-        }
-
-        private static void SetInstance<T>(T component) where T : MonoBehaviour =>
-            typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, component);
-
-        /// <summary>A scene singleton that only holds the values set on it here (its own start is not run).</summary>
-        private static T Holder<T>(Action<T> fields = null) where T : MonoBehaviour
-        {
-            var found = EngineHost.Prefab(typeof(T).Name, go =>
-            {
-                var component = go.AddComponent<T>();
-                fields?.Invoke(component);
-            }).GetComponent<T>();
-            SetInstance(found);
-            return found;
-        }
-
-        /// <summary>A scene object that runs (Awake, Start, Update), its serialized fields set as the scene holds them.</summary>
-        private static T Live<T>(Action<T> fields) where T : MonoBehaviour
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            fields(component);
-            SetInstance(component);
-            go.SetActive(true);
-            return component;
         }
 
         /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: five shift lights

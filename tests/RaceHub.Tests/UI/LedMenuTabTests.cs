@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Mediators.LedRendering;
+using Race_Hub_Scripts.MelteNo.XML;
+using Race_Hub_Scripts.Services;
+using ServicesAndManagers;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static RaceHub.Tests.UI.SceneObjects;
+
+namespace RaceHub.Tests.UI
+{
+    // A click on the LED menu's idle mode tab goes through the UI bus to the menu handler, which opens the idle mode panel
+    // and closes the other, and to the idle mode mediator, which asks the LED master for the idle effects.
+    [Collection("Engine")]
+    public class LedMenuTabTests
+    {
+        [Fact]
+        public void ClickingTheIdleModeTabOpensItsPanelAndTurnsTheLedsToIdle()
+        {
+            DisplayLayoutElementTextTests.GameDataScene(); // with the log the program's errors go to
+            new GameObject("Managers").AddComponent<PostReadyUtil>();
+            Live<UIBus>(_ => { });
+            var master = Holder<LedMediatorMaster>(m =>
+            {
+                EngineHost.SetField(m, "idleEffects", new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>());
+                EngineHost.SetField(m, "mediatorStateDesired", LedMediatorState.IdleNoEffects); // as while the LED menu is open
+            });
+            Holder<LedMediatorSteeringWheel>();
+            Holder<SettingsManager>(s => EngineHost.SetField(s, "settingsContainer", new SettingsContainer
+            {
+                EnumSettings = { new SerializableKeyValuePair<RaceHubSettingsEnum, int>(RaceHubSettingsEnum.LedIdleMode, (int)DeviceIdleModeEffect.Random) }
+            }));
+
+            // the LED menu: two panels under its menu handler, and the idle mode tab's button
+            var menus = new GameObject("LedMenuPanels");
+            menus.SetActive(false);
+            var brightnessPanel = new GameObject("BrightnessPanel");
+            brightnessPanel.transform.SetParent(menus.transform);
+            var idlePanel = new GameObject("IdleModePanel");
+            idlePanel.transform.SetParent(menus.transform);
+            var simHubWarning = new GameObject("SimHubWarning");
+            simHubWarning.transform.SetParent(idlePanel.transform);
+            var menuHandler = menus.AddComponent<UIMenuHandler>();
+            EngineHost.SetField(menuHandler, "_parentMenuIdentifier", UIIdentifier.LEDMenu);
+            EngineHost.SetField(menuHandler, "menus", new List<UIMenuHandlerMenuInfo>
+            {
+                new UIMenuHandlerMenuInfo { identifier = UIIdentifier.LEDMenuBrightness, menuGameObject = brightnessPanel, featureType = new() },
+                new UIMenuHandlerMenuInfo { identifier = UIIdentifier.LEDMenuIdleMode, menuGameObject = idlePanel, featureType = new() },
+            });
+            var idleTab = new GameObject("IdleModeTab");
+            idleTab.SetActive(false);
+            var tabButton = idleTab.AddComponent<Button>();
+            var tabWrapper = idleTab.AddComponent<ButtonWrapper>();
+            tabWrapper._button = tabButton;
+            tabWrapper.Identifier = UIIdentifier.LEDMenuIdleMode;
+            // the idle mode mediator the LED master holds, started as the master's Start starts it
+            var explainer = EngineHost.Prefab("IdleExplainer", go => go.AddComponent<SettingExplainerHandler>().dropdownObject =
+                go.AddComponent<DropDownMenuHandler>()).GetComponent<SettingExplainerHandler>();
+            var idleMode = new LedMediatorIdleMode();
+            EngineHost.SetField(idleMode, "idlePanelSettingsExplainer", explainer);
+            EngineHost.SetField(idleMode, "simHubEnabledWarning", simHubWarning);
+
+            EngineHost.Start();
+            try
+            {
+                menus.SetActive(true);
+                idleTab.SetActive(true);
+                idleMode.Init();
+                EngineHost.Step(3);
+                Assert.True(brightnessPanel.activeSelf); // the first menu opens by default
+                Assert.False(idlePanel.activeSelf);
+
+                tabButton.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+                EngineHost.Step(2);
+
+                Assert.True(idlePanel.activeSelf);
+                Assert.False(brightnessPanel.activeSelf);
+                Assert.False(simHubWarning.activeSelf);
+                Assert.Equal(LedMediatorState.Idle, typeof(LedMediatorMaster)
+                    .GetField("mediatorStateDesired", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(master));
+            }
+            finally
+            {
+                EngineHost.Reset();
+            }
+        }
+    }
+}
