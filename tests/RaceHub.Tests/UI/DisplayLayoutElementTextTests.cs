@@ -22,7 +22,7 @@ namespace RaceHub.Tests.UI
 
         /// <summary>The GameDataMediator scene with the singletons GlobalData's start asks for: Gear and the red flag
         /// mapped to the game's data, with the further game values given.</summary>
-        internal static void GameDataScene(Dictionary<GameDataIdentifier, KeyShort> further = null)
+        internal static void GameDataScene(Dictionary<GameDataIdentifier, KeyShort> further = null, Dictionary<GameDataIdentifier, FIA_Flags> furtherFlags = null)
         {
             EngineHost.Reset();
             // the scene's log file manager, version holder and quit manager, which GlobalData's static start asks for
@@ -40,8 +40,11 @@ namespace RaceHub.Tests.UI
                 foreach (var pair in further ?? new Dictionary<GameDataIdentifier, KeyShort>())
                     keyShortMap.Add(new SerializableEnumPair<GameDataIdentifier, KeyShort> { enum1 = pair.Key, enum2 = pair.Value });
                 EngineHost.SetField(m, "listKeyShortMap", keyShortMap);
-                EngineHost.SetField(m, "listFiaFlagMap", new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>
-                    { new SerializableEnumPair<GameDataIdentifier, FIA_Flags> { enum1 = GameDataIdentifier.Flag_RED, enum2 = FIA_Flags.RedFlag } });
+                var flagMap = new List<SerializableEnumPair<GameDataIdentifier, FIA_Flags>>
+                    { new SerializableEnumPair<GameDataIdentifier, FIA_Flags> { enum1 = GameDataIdentifier.Flag_RED, enum2 = FIA_Flags.RedFlag } };
+                foreach (var pair in furtherFlags ?? new Dictionary<GameDataIdentifier, FIA_Flags>())
+                    flagMap.Add(new SerializableEnumPair<GameDataIdentifier, FIA_Flags> { enum1 = pair.Key, enum2 = pair.Value });
+                EngineHost.SetField(m, "listFiaFlagMap", flagMap);
                 EngineHost.SetField(m, "listLedEventNewMap", new List<SerializableEnumPair<GameDataIdentifier, LED_EventNew>>());
                 EngineHost.SetField(m, "driverSpecificIdentifiers", new List<GameDataIdentifier>());
                 EngineHost.SetField(m, "listDeltaTimeKeyShorts", new List<GameDataIdentifier>());

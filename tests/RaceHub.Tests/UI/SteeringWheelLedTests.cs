@@ -101,7 +101,8 @@ namespace RaceHub.Tests.UI
         public void ShiftLightsAndTheFlagLightFollowTheGameAndReachTheWheel()
         {
             DisplayLayoutElementTextTests.GameDataScene(new Dictionary<GameDataIdentifier, KeyShort>
-                { [GameDataIdentifier.RpmOriginalNormalized] = KeyShort.OrigRevPercent });
+                { [GameDataIdentifier.RpmOriginalNormalized] = KeyShort.OrigRevPercent },
+                new Dictionary<GameDataIdentifier, FIA_Flags> { [GameDataIdentifier.FlagGreen] = FIA_Flags.GreenFlag });
             Holder<SettingsManager>(s => EngineHost.SetField(s, "settingsContainer", new SettingsContainer
             {
                 BoolSettings = { new SerializableKeyValuePair<RaceHubSettingsBool, bool>(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true) }
@@ -151,8 +152,10 @@ namespace RaceHub.Tests.UI
                 var colours = new[] { Color.green, Color.blue, Color.red, Color.blue, Color.green };
                 for (int i = 0; i < RpmLeds; i++) wheel.LedDataHolder.SetRpmLedColor(i, colours[i]);
                 LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.RedFlag, Enumerable.Repeat(Color.magenta, 6).ToList(), 50);
+                LedMediatorSteeringWheel.SetFlagLedPriority(FIA_Flags.GreenFlag, Enumerable.Repeat(new Color(0f, 1f, 1f), 6).ToList(), 10);
 
-                (byte, byte, byte) green = (0, 255, 0), red = (255, 0, 0), blue = (0, 0, 255), magenta = (255, 0, 255), off = (0, 0, 0);
+                (byte, byte, byte) green = (0, 255, 0), red = (255, 0, 0), blue = (0, 0, 255), magenta = (255, 0, 255), cyan = (0, 255, 255),
+                    off = (0, 0, 0);
 
                 // the game's revs near the shift point: the shift lights fill from the sides to the middle (the game's steps
                 // 0.2 .. 1 laid out by the mirrored ruleset: 0.2 on the sides, 0.6 next, 1 in the middle), the middle one not yet
@@ -169,6 +172,14 @@ namespace RaceHub.Tests.UI
                 GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.RedFlag, true);
                 var redFlag = new List<(byte, byte, byte)> { green, blue, red, blue, green, magenta };
                 Assert.Equal(redFlag, SentColours(standIn, redFlag));
+
+                // the green flag as well: the red flag's higher priority keeps the light; once the red flag is gone, green shows
+                GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, true);
+                EngineHost.Step(5);
+                Assert.Equal(redFlag, SentColours(standIn, redFlag));
+                GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.RedFlag, false);
+                var greenFlag = new List<(byte, byte, byte)> { green, blue, red, blue, green, cyan };
+                Assert.Equal(greenFlag, SentColours(standIn, greenFlag));
                 Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, standIn.LedOverallState);
             }
             finally
