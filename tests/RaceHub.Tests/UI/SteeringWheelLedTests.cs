@@ -93,11 +93,7 @@ namespace RaceHub.Tests.UI
             return sent;
         }
 
-        // LedMediatorSteeringWheel starts by subscribing to GlobalDeviceManager, whose type initializer lists the device types
-        // of every loaded assembly; System.Drawing.Common's System.Private.Windows.Core needs System.Formats.Nrbf, which the
-        // build does not reference yet, so it throws. Passes with <PackageReference Include="System.Formats.Nrbf" Version="10.0.0" />
-        // beside System.Drawing.Common in RaceHub.csproj: drop the Skip then.
-        [Fact(Skip = "GlobalDeviceManager's type initializer fails until RaceHub.csproj references System.Formats.Nrbf")]
+        [Fact]
         public void ShiftLightsAndTheFlagLightFollowTheGameAndReachTheWheel()
         {
             DisplayLayoutElementTextTests.GameDataScene(new Dictionary<GameDataIdentifier, KeyShort>
