@@ -53,6 +53,20 @@ namespace RaceHub.Tests.SimData
         }
 
         [Fact]
+        public void ALapTimeTheGameCorrectsLaterReplacesTheLastSectorAndTheBestLap()
+        {
+            Session(3);
+            Lap(1, 30, 31, 95.0);
+            Lap(2, 30, 30, 92.0);
+
+            GlobalSimData.iRacingReplaceLap(1, new CustomTimes(90.5), 1);
+
+            Assert.Equal(29500, GlobalSimData.GetSectortime(1, 1, 3).totalTimeInMS);
+            Assert.Equal(1, GlobalSimData.GetPlayerBestLapNum());
+            Assert.Equal(90500, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+        }
+
+        [Fact]
         public void TimeLeftIsKeptWithoutDecimals()
         {
             Session(1);
