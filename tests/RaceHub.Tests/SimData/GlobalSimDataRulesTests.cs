@@ -53,6 +53,19 @@ namespace RaceHub.Tests.SimData
         }
 
         [Fact]
+        public void WhereTheGameGivesNoSectorTimesASectorEndsWhenTheCarEntersTheNext()
+        {
+            Session(3);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(10.0), 1, 0.1);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(31.2), 2, 0.35, addSector: true);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(62.0), 3, 0.7, addSector: true);
+
+            Assert.Equal(31200, GlobalSimData.GetSectortime(1, 0, 1).totalTimeInMS);
+            Assert.Equal(30800, GlobalSimData.GetSectortime(1, 0, 2).totalTimeInMS);
+            Assert.Equal(3, GlobalSimData.GetDriversInSector(1));
+        }
+
+        [Fact]
         public void ALapTimeTheGameCorrectsLaterReplacesTheLastSectorAndTheBestLap()
         {
             Session(3);
