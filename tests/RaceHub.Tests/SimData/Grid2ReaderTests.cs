@@ -41,7 +41,7 @@ namespace RaceHub.Tests.SimData
             {
                 using var game = new UdpClient();
                 var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && GlobalSimData.GetGear() != 4)
+                while (DateTime.UtcNow < deadline && !(GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 6500 }))
                 {
                     Receive.Start();
                     game.Send(packet, packet.Length, "127.0.0.1", port);
