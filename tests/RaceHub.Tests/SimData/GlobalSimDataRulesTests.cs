@@ -53,6 +53,33 @@ namespace RaceHub.Tests.SimData
         }
 
         [Fact]
+        public void WhereTheGameGivesNoSectorTimesASectorEndsWhenTheCarEntersTheNext()
+        {
+            Session(3);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(10.0), 1, 0.1);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(31.2), 2, 0.35, addSector: true);
+            GlobalSimData.UpdateCurrentLapTime(1, new CustomTimes(62.0), 3, 0.7, addSector: true);
+
+            Assert.Equal(31200, GlobalSimData.GetSectortime(1, 0, 1).totalTimeInMS);
+            Assert.Equal(30800, GlobalSimData.GetSectortime(1, 0, 2).totalTimeInMS);
+            Assert.Equal(3, GlobalSimData.GetDriversInSector(1));
+        }
+
+        [Fact]
+        public void ALapTimeTheGameCorrectsLaterReplacesTheLastSectorAndTheBestLap()
+        {
+            Session(3);
+            Lap(1, 30, 31, 95.0);
+            Lap(2, 30, 30, 92.0);
+
+            GlobalSimData.iRacingReplaceLap(1, new CustomTimes(90.5), 1);
+
+            Assert.Equal(29500, GlobalSimData.GetSectortime(1, 1, 3).totalTimeInMS);
+            Assert.Equal(1, GlobalSimData.GetPlayerBestLapNum());
+            Assert.Equal(90500, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+        }
+
+        [Fact]
         public void TimeLeftIsKeptWithoutDecimals()
         {
             Session(1);
