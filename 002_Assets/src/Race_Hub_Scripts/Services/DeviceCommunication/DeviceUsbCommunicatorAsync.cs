@@ -101,9 +101,11 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 		{
 			if (IsDisposingOrDeviceDisconnected()) return null;
 			CommunicationThread readThread = GetReadThread(gamepadId);
-			lock (_exchangeLock)
+			// a gamepad collection is read on its own thread and handle: it neither waits for nor holds up the command exchanges
+			bool commandExchange = readThread == ReadCommunicationThread;
+			lock (commandExchange ? _exchangeLock : readThread)
 			{
-				isSendingDirect = !isSendingFromQueue;
+				if (commandExchange) isSendingDirect = !isSendingFromQueue;
 				try
 				{
 					CommunicationResult result = CommunicationResult.ErrorUnknown;
@@ -156,7 +158,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 				}
 				finally
 				{
-					isSendingDirect = false;
+					if (commandExchange) isSendingDirect = false;
 				}
 			}
 		}
@@ -256,11 +258,15 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 
 		protected override void CloseDeviceHandles()
 		{
-			ReadCommunicationThread?.Dispose();
-			WriteCommunicationThread?.Dispose();
+			// after the exchange in course: a disconnected device's next exchange returns before it uses the threads
+			lock (_exchangeLock)
+			{
+				ReadCommunicationThread?.Dispose();
+				WriteCommunicationThread?.Dispose();
+			}
 			foreach (GamepadThreadHandler handler in _gamepadCollectionThreadHandlerDict.Values)
 			{
-				handler.Dispose();
+				lock (handler.CommunicationThread) handler.Dispose();
 			}
 
 			_gamepadCollectionThreadHandlerDict.Clear();

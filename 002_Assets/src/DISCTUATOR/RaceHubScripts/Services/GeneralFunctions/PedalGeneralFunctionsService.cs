@@ -148,7 +148,8 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
             {
                 UsbCollection = (byte)DeviceCollection.PedalCollection,
                 UsbGroupCommand = (byte)PedalSubFunctions.ResetMCU,
-            }, (byte)EmbeddedResetLocation.BOOT_LOADER);
+            });
+            data[2] = (byte)EmbeddedResetLocation.BOOT_LOADER;
             deviceUsbCommunicator.SendDataNoRead(data, (uint)CommandPriority.Highest);
         }
 
