@@ -10,6 +10,7 @@ namespace RaceHub.Stubs.Devices
     public abstract class StandInDevice
     {
         private static int _lastInstance;
+        private int _hidInstance;
 
         public static readonly Guid HidInterfaceClass = Win32Native.InterfaceClassGuid;
         public static readonly Guid UsbDeviceInterfaceClass = new Guid("A5DCBF10-6530-11D2-901F-00C04FB951ED");
@@ -31,7 +32,8 @@ namespace RaceHub.Stubs.Devices
         /// <summary>Adds a HID interface of the device: its top-level collection (0 for none).</summary>
         protected DeviceInterface AddHidInterface(int collection)
         {
-            int instance = System.Threading.Interlocked.Increment(ref _lastInstance);
+            // the collections of one device share its instance in their paths, as Windows gives them
+            int instance = _hidInstance != 0 ? _hidInstance : _hidInstance = System.Threading.Interlocked.Increment(ref _lastInstance);
             string ids = $"vid_{Vid:x4}&pid_{Pid:x4}" + (collection > 0 ? $"&col{collection:x2}" : string.Empty);
             var deviceInterface = new DeviceInterface(
                 $"HID\\{ids.ToUpperInvariant()}&REV_0100",
@@ -78,6 +80,12 @@ namespace RaceHub.Stubs.Devices
             Span<byte> target = MemoryMarshal.AsBytes(MemoryMarshal.CreateSpan(ref value, 1));
             report.AsSpan(offset, Math.Min(target.Length, Math.Max(0, report.Length - offset))).CopyTo(target);
             return value;
+        }
+
+        /// <summary>The bytes of a packet of the program's.</summary>
+        protected static byte[] Bytes<T>(T packet) where T : unmanaged
+        {
+            return MemoryMarshal.AsBytes(MemoryMarshal.CreateReadOnlySpan(ref packet, 1)).ToArray();
         }
 
         /// <summary>An input report: the report id followed by a packet of the program's.</summary>

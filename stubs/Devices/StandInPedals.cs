@@ -1,9 +1,14 @@
-// Stand-in for a pedal set: answers firmware version (pedal collection), product serial, and the analog commands
-// of the general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response
-// curve and its state, per pin), decoded with the program's command structs.
+// Stand-in for a pedal set: answers firmware version, hardware id and game profile id (pedal collection), product
+// serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour, reset into the bootloader (on which
+// it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids), and the analog commands of the
+// general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response curve and its
+// state, per pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
 using System;
+using System.Collections.Generic;
 using System.Text;
 using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
+using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.Services.DeviceCommunication;
@@ -14,6 +19,7 @@ namespace RaceHub.Stubs.Devices
     {
         private const byte General = (byte)DeviceCollection.General;
         private const byte SetAnalog = 0x30, GetAnalog = 0x31;
+        private const byte GetPeripheralAttachmentState = 0x42, GetFactoryDefaults = 103, LedSetRgb = 18, LedGet = 19;
         private const byte CalibrationMin = 0x03, CalibrationMax = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
             CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F;
 
@@ -21,11 +27,29 @@ namespace RaceHub.Stubs.Devices
         public BL_VERSION_STRUCT BootloaderVersion = new BL_VERSION_STRUCT { MAJOR = 1, MINOR = 0 };
         public string Serial = "PD00067890";
         public readonly AnalogPin[] Pins = { new AnalogPin(), new AnalogPin(), new AnalogPin() };
+        public RenroTorPedalHardwareId HardwareId = RenroTorPedalHardwareId.Forte;
+        public PedalMechOverrides Overrides;
+        public PedalMechLayout Layout = new PedalMechLayout
+        {
+            BrakeVariant = PedalBrakeVariant.BrakeVariantLoadCell, BrakeType = PedalBrakeType.BrakeTypeLoadCell, LedLayout = PedalLedLayoutType.LedLayoutFull
+        };
+        public bool ClutchConnected = true;
+        public Guid GameProfileId = Guid.Empty;
+        public (byte r, byte g, byte b) LedColor = (255, 57, 0);
+        public readonly Dictionary<(PedalAbsCommand, PedalAbsValve), byte> AbsSettings = new Dictionary<(PedalAbsCommand, PedalAbsValve), byte>();
+        public PedalUSBAbsKalmanCommandPacket AbsKalman;
 
-        /// <summary>A pedal set on the HID collection 2 of the given ids (by default Forte pedals).</summary>
+        /// <summary>Ids of the bootloader the pedals restart into (the maker's other vendor id).</summary>
+        public int BootloaderVid = 9267, BootloaderPid = 45312;
+
+        /// <summary>The bootloader device plugged in when the pedals were reset into their bootloader.</summary>
+        public StandInBootloader Bootloader { get; private set; }
+
+        /// <summary>A pedal set on the HID collection 2 of the given ids (by default Forte pedals), with its gamepad on collection 1.</summary>
         public StandInPedals(int vid = 0x243B, int pid = 0xF101) : base(vid, pid)
         {
             AddHidInterface(2);
+            AddHidInterface(1);
         }
 
         protected override void HandleReport(DeviceInterface deviceInterface, byte[] report)
@@ -40,7 +64,57 @@ namespace RaceHub.Stubs.Devices
                 return;
             }
 
+            if (report[0] == (byte)DeviceCollection.PedalCollection && report[1] == (byte)PedalSubFunctions.ResetMCU
+                && report.Length > 2 && report[2] == (byte)EmbeddedResetLocation.BOOT_LOADER)
+            {
+                Folder.Unplug(this);
+                Bootloader = Folder.Plug(new StandInBootloader(BootloaderVid, BootloaderPid));
+                return;
+            }
+
+            if (report[0] == (byte)DeviceCollection.PedalCollection && report[1] == (byte)PedalSubFunctions.FFBExtendedSetting)
+            {
+                var profileReply = new byte[17];
+                profileReply[0] = report[1];
+                GameProfileId.ToByteArray().CopyTo(profileReply, 1);
+                deviceInterface.Send(Reply(report[0], profileReply));
+                return;
+            }
+
             if (report[0] != General) return;
+            switch (report[1])
+            {
+                case GetFactoryDefaults:
+                    deviceInterface.Send(Reply((byte)DeviceCollection.PedalCollection, (byte)PedalSubFunctions.Get_Factory_Defaults, 0, (byte)HardwareId));
+                    return;
+                case GetPeripheralAttachmentState:
+                    deviceInterface.Send(Reply(General, new byte[] { 0x02, Convert.ToByte(ClutchConnected) }));
+                    return;
+                case (byte)PedalSubFunctions.Get_Mech_Overrides:
+                    deviceInterface.Send(Reply(General, new USB_GET_MECH_OVERRIDES_COMMAND_TYPE
+                    {
+                        UsbCollection = DeviceCollection.General, UsbGroupCommand = PedalSubFunctions.Get_Mech_Overrides, Overrides = Overrides
+                    }));
+                    return;
+                case (byte)PedalSubFunctions.Get_Mech_Layout:
+                    deviceInterface.Send(Reply(General, new USB_GET_MECH_LAYOUT_COMMAND_TYPE
+                    {
+                        UsbCollection = DeviceCollection.General, UsbGroupCommand = PedalSubFunctions.Get_Mech_Layout, Layout = Layout
+                    }));
+                    return;
+                case (byte)PedalSubFunctions.Set_Abs_State:
+                case (byte)PedalSubFunctions.Get_Abs_State:
+                    deviceInterface.Send(Reply(General, HandleAbs(report)));
+                    return;
+                case LedSetRgb:
+                    LedColor = (report[3], report[4], report[5]);
+                    deviceInterface.Send(Reply(General, new[] { report[1], LedColor.r, LedColor.g, LedColor.b }));
+                    return;
+                case LedGet:
+                    deviceInterface.Send(Reply(General, new[] { report[1], LedColor.r, LedColor.g, LedColor.b }));
+                    return;
+            }
+
             if (report[1] == 112)
             {
                 if (report[2] == 1) Serial = Encoding.ASCII.GetString(report, 3, 10);
@@ -55,6 +129,25 @@ namespace RaceHub.Stubs.Devices
             {
                 deviceInterface.Send(Reply(General, HandleAnalog(report)));
             }
+        }
+
+        /// <summary>Applies or reads an ABS setting; the reply is the command's packet with the setting's value.</summary>
+        private byte[] HandleAbs(byte[] report)
+        {
+            bool set = report[1] == (byte)PedalSubFunctions.Set_Abs_State;
+            if ((PedalAbsCommand)report[2] == PedalAbsCommand.KalmanSettings)
+            {
+                var kalman = Read<PedalUSBAbsKalmanCommandPacket>(report);
+                if (set) AbsKalman = kalman;
+                kalman.MeasurementError = AbsKalman.MeasurementError;
+                kalman.QValue = AbsKalman.QValue;
+                return Bytes(kalman);
+            }
+
+            var command = Read<PedalUSBAbsCommandPacket>(report);
+            if (set) AbsSettings[(command.AbsCommand, command.Valve)] = command.Value;
+            command.Value = AbsSettings.TryGetValue((command.AbsCommand, command.Valve), out byte value) ? value : (byte)0;
+            return Bytes(command);
         }
 
         /// <summary>Applies or reads an analog command; the reply echoes the command's first four bytes, values after them.</summary>

@@ -26,6 +26,7 @@ namespace RaceHub.Tests.Devices
         private readonly GameObject _scene;
         public readonly DeviceFolder Devices;
         public readonly StandInWheelbase Wheelbase;
+        public readonly StandInPedals Pedals;
         public readonly ConcurrentQueue<DeviceChangedEventArgs> Changes = new ConcurrentQueue<DeviceChangedEventArgs>();
         public readonly ConcurrentQueue<DeviceChangedEventArgs> BootloaderChanges = new ConcurrentQueue<DeviceChangedEventArgs>();
 
@@ -37,6 +38,7 @@ namespace RaceHub.Tests.Devices
             Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
             Devices = new DeviceFolder(_folder);
             Wheelbase = Devices.Plug(new StandInWheelbase());
+            Pedals = Devices.Plug(new StandInPedals());
             GlobalDeviceManager.DeviceChangedEvent += OnDeviceChanged;
             GlobalDeviceManager.BootloaderDeviceAddedEvent += OnBootloaderChanged;
 
@@ -52,6 +54,9 @@ namespace RaceHub.Tests.Devices
             _scene.AddComponent<CoroutineHandler>();
             SceneSingleton(_scene.AddComponent<HIODeviceFactory>());
             EngineHost.SetField(_scene.AddComponent<WheelbaseProfileManager>(), "_autoImport", true);
+            var pedalProfiles = _scene.AddComponent<PedalProfileManager>();
+            EngineHost.SetField(pedalProfiles, "_autoImport", true);
+            EngineHost.SetField(pedalProfiles, "_defaultProfiles", new PedalDefaultProfileXmlContainer[0]);
             _scene.AddComponent<XMLImportExportService>();
             SceneSingleton(_scene.AddComponent<ServiceStartupManager>());
             EngineHost.SetField(SceneSingleton(_scene.AddComponent<DeviceChangedManager>()), "OutOfFocusDeviceCheckWaitTimeSec", 0.1f);
@@ -60,7 +65,8 @@ namespace RaceHub.Tests.Devices
             // the scene's SingletonManager finds the coroutine handler and runs what waited for it (the update check that
             // ends SoftwareUpdateService's start, which the devices wait for)
             typeof(SingletonMonoBehaviour<CoroutineHandler>).GetMethod("SingletonInstanceCheck", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { false });
-            RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.RenroTorWheelbase>().Count > 0, 3f);
+            RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.RenroTorWheelbase>().Count > 0
+                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedal>().Count > 0, 3f);
         }
 
         private void OnDeviceChanged(object sender, DeviceChangedEventArgs e) => Changes.Enqueue(e);

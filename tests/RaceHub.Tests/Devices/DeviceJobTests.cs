@@ -7,6 +7,10 @@ using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
+using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
@@ -30,28 +34,44 @@ namespace RaceHub.Tests.Devices
 
         private static RenroTorWheelbase Wheelbase => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
 
+        private RenroTorPedal Pedals => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+            .Single(p => p.GetDeviceUSBPath() == _fixture.Pedals.Interfaces[0].DevicePath);
+
+        private static System.Version Version(IFirmwareVersion version) => ((VersionBasedFirmwareVersion)version).Version;
+
         [Fact]
-        public void PluggedWheelbaseIsFoundMadeAndAnnounced()
+        public void PluggedWheelbaseAndPedalsAreFoundMadeAndAnnounced()
         {
             var wheelbase = Wheelbase;
+            var pedals = Pedals;
 
-            Assert.Equal("Forte Wheelbase", wheelbase.GetDeviceName());
-            Assert.Equal(SimDeviceUsbConnectionType.Win32, wheelbase.UsbConnectionType);
-            Assert.True(wheelbase.Initialized);
+            Assert.IsType<RenroTorWheelbaseForte>(wheelbase);
+            Assert.IsType<RenroTorPedalForte>(pedals);
+            Assert.True(wheelbase.Initialized && pedals.Initialized);
+            Assert.Equal(SimDeviceUsbConnectionType.Win32, pedals.UsbConnectionType);
             Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == wheelbase.GetDeviceHashId()
                 && e.deviceIdentifier.DeviceType == SimDeviceType.Wheelbase && e.serialNumber == _fixture.Wheelbase.Serial);
+            Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == pedals.GetDeviceHashId()
+                && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal && e.deviceName == "Forte Pedals");
         }
 
         [Fact]
-        public void WheelbaseFirmwareStatusAndSerialAreRead()
+        public void FirmwareStatusAndSerialAreReadThroughTheDeviceClasses()
         {
             var wheelbase = Wheelbase;
+            var pedals = Pedals;
 
-            Assert.Equal(new System.Version(1, 8, 3), ((VersionBasedFirmwareVersion)wheelbase.FirmwareVersion).Version);
-            Assert.Equal(new System.Version(1, 1, 0), ((VersionBasedFirmwareVersion)wheelbase.BootloaderVersion).Version);
+            Assert.Equal(new System.Version(1, 8, 3), Version(wheelbase.FirmwareVersion));
+            Assert.Equal(new System.Version(1, 1, 0), Version(wheelbase.BootloaderVersion));
             Assert.Equal("WB00054321", wheelbase.SerialNumber);
             Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.SystemStatus);
             Assert.Equal(new[] { "Default", "Comfort", "My profile" }, wheelbase.Profiles.OrderBy(p => p.Key).Select(p => p.Value.Name));
+
+            Assert.Equal(new System.Version(3, 1, 7), Version(pedals.FirmwareVersion));
+            Assert.Equal("PD00067890", pedals.SerialNumber);
+            Assert.Equal(RenroTorPedalHardwareId.Forte, pedals.MechOverridesContainer.HwIdActual);
+            Assert.Equal(PedalLedLayoutType.LedLayoutFull, pedals.ActualMechLayout.LedLayout);
+            Assert.True(pedals.ClutchConnected);
         }
 
         [Fact]
@@ -65,6 +85,21 @@ namespace RaceHub.Tests.Devices
 
             Assert.True(DeviceFixture.RunUntil(() => wheelbase._smpResultsDict.TryGetValue(register, out int value) && value == 1234));
             Assert.Equal(1234, _fixture.Wheelbase.Parameters[(ushort)register]);
+        }
+
+        [Fact]
+        public void PedalDeadzoneIsSentAndCalibrationReadBack()
+        {
+            var pedals = Pedals;
+            var brake = pedals.AnalogSettings.AnalogPins[1];
+            _fixture.Pedals.Pins[1].CalibrationMax = 3900;
+
+            pedals.analogService.SetDeadzoneMin(1, 25);
+            pedals.analogService.GetCalibrationsAndDeadzonesWithAction(1);
+
+            Assert.True(DeviceFixture.RunUntil(() => brake.CalibrationMax == 3900));
+            Assert.Equal(25, brake.DeadzoneMin);
+            Assert.Equal(25, _fixture.Pedals.Pins[1].DeadzoneMin);
         }
 
         [Fact]
@@ -88,19 +123,26 @@ namespace RaceHub.Tests.Devices
         }
 
         [Fact]
-        public void WheelBootloaderPluggedInIsRecognised()
+        public void PedalsResetIntoTheirBootloaderAreRecognisedAsIt()
         {
-            // as the wheel does on "launch bootloader": the stand-in plugs in its bootloader (a WinUSB device)
-            var bootloader = _fixture.Devices.Plug(new StandInBootloader(9267, 45568));
+            var standIn = _fixture.Devices.Plug(new StandInPedals());
+            RenroTorPedal pedals = null;
+            Assert.True(DeviceFixture.RunUntil(() => (pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+                .SingleOrDefault(p => p.GetDeviceUSBPath() == standIn.Interfaces[0].DevicePath)) != null));
+
+            pedals.EnterBootloaderMode();
+
             try
             {
-                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Values.Any(b => b is RenroTorBootloaderSteeringWheel)));
-                Assert.Contains(_fixture.BootloaderChanges, e => e.eventType == DeviceChangedEventType.Added
-                    && e.deviceIdentifier.DeviceType == SimDeviceType.SteeringWheel);
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Values.Any(b => b is RenroTorBootloaderPedal)));
+                Assert.Contains(_fixture.BootloaderChanges, e => e.eventType == DeviceChangedEventType.Added && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal);
+                Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Removed && e.deviceId == pedals.GetDeviceHashId());
+                Assert.DoesNotContain(GlobalDeviceManager.ConnectedMelteNo.Values, d => d == pedals);
             }
             finally
             {
-                _fixture.Devices.Unplug(bootloader);
+                if (standIn.Bootloader != null) _fixture.Devices.Unplug(standIn.Bootloader);
+                _fixture.Devices.Unplug(standIn);
             }
         }
     }
