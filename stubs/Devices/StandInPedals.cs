@@ -74,6 +74,7 @@ namespace RaceHub.Stubs.Devices
 
             if (report[0] == (byte)DeviceCollection.PedalCollection && report[1] == (byte)PedalSubFunctions.FFBExtendedSetting)
             {
+                if (report[2] == (byte)FFBExtendedOptions.SetCurrentAnalogIndex) GameProfileId = new Guid(report.AsSpan(3, 16));
                 var profileReply = new byte[17];
                 profileReply[0] = report[1];
                 GameProfileId.ToByteArray().CopyTo(profileReply, 1);

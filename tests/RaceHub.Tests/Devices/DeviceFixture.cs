@@ -56,6 +56,7 @@ namespace RaceHub.Tests.Devices
             EngineHost.SetField(_scene.AddComponent<WheelbaseProfileManager>(), "_autoImport", true);
             var pedalProfiles = _scene.AddComponent<PedalProfileManager>();
             EngineHost.SetField(pedalProfiles, "_autoImport", true);
+            // no default profiles: applying one turns its pedal maps into curves through the pedal UI (MediatorPedalsMaster)
             EngineHost.SetField(pedalProfiles, "_defaultProfiles", new PedalDefaultProfileXmlContainer[0]);
             _scene.AddComponent<XMLImportExportService>();
             SceneSingleton(_scene.AddComponent<ServiceStartupManager>());

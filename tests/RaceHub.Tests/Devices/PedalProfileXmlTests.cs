@@ -2,7 +2,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using AwesomeCharts;
+using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using Xunit;
 
@@ -33,6 +35,24 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(AnalogPin.ResponseCurvePointCount, mapRead.Count);
             Assert.Equal(50f, mapRead.Last().Value);
             Assert.Equal(100f, mapRead.Last().Position);
+        }
+
+        [Fact]
+        public void ProfileWithoutIdOrMapsGetsANewIdAndTheDefaultCurvesKeepingItsOwn()
+        {
+            var ownThrottleMap = new PedalMapDataXML(AnalogPin.DefaultResponseCurveEntries.Select(e => new LineEntry(e.Position, e.Value / 2)).ToList());
+            var profile = new RenroTorPedalProfileXML { throttleMapData = ownThrottleMap };
+
+            Assert.True(profile.ValidateValues());
+
+            Assert.NotEqual(System.Guid.Empty, profile.guid);
+            Assert.Equal(SimDeviceManufacturer.Calvelin, profile.DeviceManufacturer);
+            Assert.Same(ownThrottleMap, profile.DictPedalMapData[PedalPin.Throttle]);
+            Assert.Equal(AnalogPin.DefaultResponseCurveEntries.Select(e => (e.Position, e.Value)),
+                profile.DictPedalMapData[PedalPin.Clutch].GetLineEntries().Select(e => (e.Position, e.Value)));
+            var guid = profile.guid;
+            profile.ValidateValues();
+            Assert.Equal(guid, profile.guid);
         }
     }
 }

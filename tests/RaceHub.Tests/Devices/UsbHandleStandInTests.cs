@@ -18,6 +18,8 @@ using Xunit;
 namespace RaceHub.Tests.Devices
 {
     /// <summary>The stand-in wheel found and spoken to through the program's device bindings and USB handles.</summary>
+    // The device folder setting is one for the process: these tests run alone, as the engine's do (DeviceFixture's scene looks for devices through it).
+    [Collection("Engine")]
     public class UsbHandleStandInTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-devices-" + Guid.NewGuid().ToString("N")[..8]);
