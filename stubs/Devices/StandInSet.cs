@@ -5,10 +5,12 @@ namespace RaceHub.Stubs.Devices
     {
         public static DeviceFolder PlugAll(DeviceFolder folder)
         {
-            folder.Plug(new StandInSteeringWheel());
             folder.Plug(new StandInWheelbase());
             folder.Plug(new StandInPedals());
             folder.Plug(new StandInBootloader(9267, 45312));
+            // last: off the maker's Unity assets the program cannot make a wheel (it builds it from its PCB layout), and the
+            // failure ends that USB check's making of the devices found after it
+            folder.Plug(new StandInSteeringWheel());
             return folder;
         }
     }

@@ -8,9 +8,11 @@ using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Services.Analog;
+using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
@@ -53,6 +55,28 @@ namespace RaceHub.Tests.Devices
                 && e.deviceIdentifier.DeviceType == SimDeviceType.Wheelbase && e.serialNumber == _fixture.Wheelbase.Serial);
             Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == pedals.GetDeviceHashId()
                 && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal && e.deviceName == "Forte Pedals");
+        }
+
+        [Fact]
+        public void UsbCheckNamesTheClassOfAPluggedWheelWheelbaseAndPedals()
+        {
+            // the wheel's class is not made here: it builds its inputs and LEDs from its PCB layout, Unity assets not in the commit
+            var wheel = _fixture.Devices.Plug(new StandInSteeringWheel());
+            List<KeyValuePair<System.Type, DevicePathAndGamepadPaths>> found;
+            try
+            {
+                found = new USBDeviceService().CheckForPresentUSBDevicesAndGetPaths();
+            }
+            finally
+            {
+                _fixture.Devices.Unplug(wheel);
+            }
+
+            Assert.Equal(wheel.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorSteeringWheelForteGT)).Value.mainPath);
+            Assert.Equal(_fixture.Wheelbase.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorWheelbaseForte)).Value.mainPath);
+            var pedals = found.Single(x => x.Key == typeof(RenroTorPedalForte)).Value;
+            Assert.Equal(_fixture.Pedals.Interfaces[0].DevicePath, pedals.mainPath);
+            Assert.Equal(_fixture.Pedals.Interfaces[1].DevicePath, pedals.gamepadPathsDict.Single(p => p.Key == 1).Value);
         }
 
         [Fact]
