@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Mediators.Pedals;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects;
@@ -124,6 +125,28 @@ namespace RaceHub.Tests.Devices
             Assert.True(DeviceFixture.RunUntil(() => brake.CalibrationMax == 3900));
             Assert.Equal(25, brake.DeadzoneMin);
             Assert.Equal(25, _fixture.Pedals.Pins[1].DeadzoneMin);
+        }
+
+        [Theory]
+        [InlineData(PedalPin.Brake, 100, 200, 0.9f)] // the stand-in's load cell brake: the load cell values
+        [InlineData(PedalPin.Throttle, 65, 65, 1f)]  // its throttle variant is not in the list: the default range
+        public void CalibrationRangeOfAPedalComesFromItsVariantElseTheDefault(PedalPin pin, int paddingMin, int paddingMax, float rangeMax)
+        {
+            // a sub-panel mediator of the pedal page, with the variants' calibration values as the scene holds them
+            var calibration = new MediatorPedalsCalibration();
+            UnityEngine.EngineHost.SetField(calibration, "BrakeVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalBrakeVariant, CalibrationValuesContainer>>
+            {
+                new() { Key = PedalBrakeVariant.BrakeVariantHydraulic, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.5f, CalibrationPaddingMinVal = 1, CalibrationPaddingMaxVal = 2 } },
+                new() { Key = PedalBrakeVariant.BrakeVariantLoadCell, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.9f, CalibrationPaddingMinVal = 100, CalibrationPaddingMaxVal = 200 } }
+            });
+            UnityEngine.EngineHost.SetField(calibration, "ThrottleVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalThrottleVariant, CalibrationValuesContainer>>
+            {
+                new() { Key = PedalThrottleVariant.ThrottleVariantStandard, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.7f, CalibrationPaddingMinVal = 7, CalibrationPaddingMaxVal = 7 } }
+            });
+
+            var range = calibration.GetPedalCalibrationRangeInfo(pin, Pedals);
+
+            Assert.Equal((paddingMin, paddingMax, rangeMax), (range.CalibrationPaddingMinVal, range.CalibrationPaddingMaxVal, range.CalibrationRangeMax));
         }
 
         [Fact]
