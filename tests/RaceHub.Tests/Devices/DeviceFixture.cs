@@ -49,7 +49,9 @@ namespace RaceHub.Tests.Devices
             var settings = _scene.AddComponent<SettingsManager>();
             EngineHost.SetField(settings, "settingsContainer", new SettingsContainer());
             SceneSingleton(settings);
-            SceneSingleton(_scene.AddComponent<GetSWVersion>()).versionLabel = new GameObject("Version").AddComponent<TextMeshProUGUI>();
+            var versionLabel = new GameObject("Version");
+            versionLabel.transform.SetParent(_scene.transform);
+            SceneSingleton(_scene.AddComponent<GetSWVersion>()).versionLabel = versionLabel.AddComponent<TextMeshProUGUI>();
             SceneSingleton(_scene.AddComponent<ApplicationQuitManager>());
             _scene.AddComponent<CoroutineHandler>();
             SceneSingleton(_scene.AddComponent<HIODeviceFactory>());
