@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Mediators.Pedals;
+using Race_Hub_Scripts.Events;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
+using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
+using Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
+using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
+using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
+using Race_Hub_Scripts.Services.Analog;
+using Race_Hub_Scripts.Services.USBHandler;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.XML;
+using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
+using RaceHub.Stubs.Devices;
+using ServicesAndManagers.ProfileManagers;
+using Xunit;
+
+namespace RaceHub.Tests.Devices
+{
+    // The device jobs through the program's classes as the main scene joins them: the stand-in devices found by
+    // USBDeviceService, made by GlobalDeviceManager and spoken to through their communication services and USB handles.
+    [Collection("Engine")]
+    public class DeviceJobTests : IClassFixture<DeviceFixture>
+    {
+        private readonly DeviceFixture _fixture;
+
+        public DeviceJobTests(DeviceFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private static RenroTorWheelbase Wheelbase => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+
+        private RenroTorPedal Pedals => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+            .Single(p => p.GetDeviceUSBPath() == _fixture.Pedals.Interfaces[0].DevicePath);
+
+        private static System.Version Version(IFirmwareVersion version) => ((VersionBasedFirmwareVersion)version).Version;
+
+        [Fact]
+        public void PluggedWheelbaseAndPedalsAreFoundMadeAndAnnounced()
+        {
+            var wheelbase = Wheelbase;
+            var pedals = Pedals;
+
+            Assert.IsType<RenroTorWheelbaseForte>(wheelbase);
+            Assert.IsType<RenroTorPedalForte>(pedals);
+            Assert.True(wheelbase.Initialized && pedals.Initialized);
+            Assert.Equal(SimDeviceUsbConnectionType.Win32, pedals.UsbConnectionType);
+            Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == wheelbase.GetDeviceHashId()
+                && e.deviceIdentifier.DeviceType == SimDeviceType.Wheelbase && e.serialNumber == _fixture.Wheelbase.Serial);
+            Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == pedals.GetDeviceHashId()
+                && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal && e.deviceName == "Forte Pedals");
+        }
+
+        [Fact]
+        public void UsbCheckNamesTheClassOfAPluggedWheelWheelbaseAndPedals()
+        {
+            // the wheel's class is not made here: it builds its inputs and LEDs from its PCB layout, Unity assets not in the commit
+            var wheel = _fixture.Devices.Plug(new StandInSteeringWheel());
+            List<KeyValuePair<System.Type, DevicePathAndGamepadPaths>> found;
+            try
+            {
+                found = new USBDeviceService().CheckForPresentUSBDevicesAndGetPaths();
+            }
+            finally
+            {
+                _fixture.Devices.Unplug(wheel);
+            }
+
+            Assert.Equal(wheel.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorSteeringWheelForteGT)).Value.mainPath);
+            Assert.Equal(_fixture.Wheelbase.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorWheelbaseForte)).Value.mainPath);
+            var pedals = found.Single(x => x.Key == typeof(RenroTorPedalForte)).Value;
+            Assert.Equal(_fixture.Pedals.Interfaces[0].DevicePath, pedals.mainPath);
+            Assert.Equal(_fixture.Pedals.Interfaces[1].DevicePath, pedals.gamepadPathsDict.Single(p => p.Key == 1).Value);
+        }
+
+        [Fact]
+        public void FirmwareStatusAndSerialAreReadThroughTheDeviceClasses()
+        {
+            var wheelbase = Wheelbase;
+            var pedals = Pedals;
+
+            Assert.Equal(new System.Version(1, 8, 3), Version(wheelbase.FirmwareVersion));
+            Assert.Equal(new System.Version(1, 1, 0), Version(wheelbase.BootloaderVersion));
+            Assert.Equal("WB00054321", wheelbase.SerialNumber);
+            Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.SystemStatus);
+            Assert.Equal(new[] { "Default", "Comfort", "My profile" }, wheelbase.Profiles.OrderBy(p => p.Key).Select(p => p.Value.Name));
+
+            Assert.Equal(new System.Version(3, 1, 7), Version(pedals.FirmwareVersion));
+            Assert.Equal("PD00067890", pedals.SerialNumber);
+            Assert.Equal(RenroTorPedalHardwareId.Forte, pedals.MechOverridesContainer.HwIdActual);
+            Assert.Equal(PedalLedLayoutType.LedLayoutFull, pedals.ActualMechLayout.LedLayout);
+            Assert.True(pedals.ClutchConnected);
+        }
+
+        [Fact]
+        public void WheelbaseDriveParameterIsSentAndReadBack()
+        {
+            var wheelbase = Wheelbase;
+            const int register = (int)WheelbaseSMPRegisters.SMP_TORQUELIMIT_PEAK;
+
+            wheelbase.CommunicationService.ChangeRegisterValueWithAction(WheelbaseSMPRegisters.SMP_TORQUELIMIT_PEAK, 1234);
+            wheelbase.CommunicationService.GetSmpRegistersWithAction(new List<int> { register });
+
+            Assert.True(DeviceFixture.RunUntil(() => wheelbase._smpResultsDict.TryGetValue(register, out int value) && value == 1234));
+            Assert.Equal(1234, _fixture.Wheelbase.Parameters[(ushort)register]);
+        }
+
+        [Fact]
+        public void PedalDeadzoneIsSentAndCalibrationReadBack()
+        {
+            var pedals = Pedals;
+            var brake = pedals.AnalogSettings.AnalogPins[1];
+            _fixture.Pedals.Pins[1].CalibrationMax = 3900;
+
+            pedals.analogService.SetDeadzoneMin(1, 25);
+            pedals.analogService.GetCalibrationsAndDeadzonesWithAction(1);
+
+            Assert.True(DeviceFixture.RunUntil(() => brake.CalibrationMax == 3900));
+            Assert.Equal(25, brake.DeadzoneMin);
+            Assert.Equal(25, _fixture.Pedals.Pins[1].DeadzoneMin);
+        }
+
+        [Theory]
+        [InlineData(PedalPin.Brake, 100, 200, 0.9f)] // the stand-in's load cell brake: the load cell values
+        [InlineData(PedalPin.Throttle, 65, 65, 1f)]  // its throttle variant is not in the list: the default range
+        public void CalibrationRangeOfAPedalComesFromItsVariantElseTheDefault(PedalPin pin, int paddingMin, int paddingMax, float rangeMax)
+        {
+            // a sub-panel mediator of the pedal page, with the variants' calibration values as the scene holds them
+            var calibration = new MediatorPedalsCalibration();
+            UnityEngine.EngineHost.SetField(calibration, "BrakeVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalBrakeVariant, CalibrationValuesContainer>>
+            {
+                new() { Key = PedalBrakeVariant.BrakeVariantHydraulic, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.5f, CalibrationPaddingMinVal = 1, CalibrationPaddingMaxVal = 2 } },
+                new() { Key = PedalBrakeVariant.BrakeVariantLoadCell, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.9f, CalibrationPaddingMinVal = 100, CalibrationPaddingMaxVal = 200 } }
+            });
+            UnityEngine.EngineHost.SetField(calibration, "ThrottleVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalThrottleVariant, CalibrationValuesContainer>>
+            {
+                new() { Key = PedalThrottleVariant.ThrottleVariantStandard, Value = new CalibrationValuesContainer { CalibrationRangeMax = 0.7f, CalibrationPaddingMinVal = 7, CalibrationPaddingMaxVal = 7 } }
+            });
+
+            var range = calibration.GetPedalCalibrationRangeInfo(pin, Pedals);
+
+            Assert.Equal((paddingMin, paddingMax, rangeMax), (range.CalibrationPaddingMinVal, range.CalibrationPaddingMaxVal, range.CalibrationRangeMax));
+        }
+
+        [Fact]
+        public void WheelbaseProfileWrittenToXmlIsReadBackByTheProfileManager()
+        {
+            var wheelbase = Wheelbase;
+            int index = wheelbase.Profiles.Single(p => p.Value.Name == "My profile").Key;
+            Assert.True(wheelbase.SetProfileSetting(index, WheelbaseProfileSettings.addr_max_angle, 900));
+            var xml = new WheelbaseProfileXML(index, wheelbase);
+            string path = XMLImportExportService.GetDefaultDirectoryForDeviceType(SimDeviceType.Wheelbase) + "\\" + xml.DefaultFileName + ".xml";
+
+            Assert.True(XMLImportExportService.ExportXmlToPath(xml, path, false));
+            XMLImportExportService.ImportFromPath(path, false, false);
+
+            var read = WheelbaseProfileManager.GetProfile(xml.guid);
+            Assert.NotSame(xml, read);
+            Assert.Equal("My profile", read.name);
+            Assert.Equal(900, read.ToWheelbaseProfile().Settings[WheelbaseProfileSettings.addr_max_angle]);
+            Assert.Equal(xml.guid, new System.Guid(read.byteStore[..16]));
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void PedalsResetIntoTheirBootloaderAreRecognisedAsIt()
+        {
+            var standIn = _fixture.Devices.Plug(new StandInPedals());
+            RenroTorPedal pedals = null;
+            Assert.True(DeviceFixture.RunUntil(() => (pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+                .SingleOrDefault(p => p.GetDeviceUSBPath() == standIn.Interfaces[0].DevicePath)) != null));
+
+            pedals.EnterBootloaderMode();
+
+            try
+            {
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Values.Any(b => b is RenroTorBootloaderPedal)));
+                Assert.Contains(_fixture.BootloaderChanges, e => e.eventType == DeviceChangedEventType.Added && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal);
+                Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Removed && e.deviceId == pedals.GetDeviceHashId());
+                Assert.DoesNotContain(GlobalDeviceManager.ConnectedMelteNo.Values, d => d == pedals);
+            }
+            finally
+            {
+                if (standIn.Bootloader != null) _fixture.Devices.Unplug(standIn.Bootloader);
+                _fixture.Devices.Unplug(standIn);
+            }
+        }
+    }
+}
