@@ -45,6 +45,7 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
         _defaultSettingsContainer = settingsContainer;
         _defaultSettingsContainerJson = JsonUtility.ToJson(_defaultSettingsContainer, true);
         CreateDefaultDirectoriesIfTheyDontExist();
+        settingsManagerReady = true;
         
         if (File.Exists(defaultDirectoryPath + fileNameRaceHubSettings))
         {
@@ -59,8 +60,6 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
         {
             alteredSettings = LoadExistingSettings();
         }
-
-        settingsManagerReady = true;
 
         if (alteredSettings)
         {
