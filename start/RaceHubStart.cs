@@ -2,6 +2,12 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Race_Hub_Scripts.Services;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using ServicesAndManagers;
+using Mediators.Shifter;
+using UI;
+using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,7 +17,9 @@ namespace RaceHub.Start
     /// <summary>
     /// The program's start: does what the Unity player does with RaceHub's two scenes. The boot scene holds BootUpUI with
     /// its window handler, version text and blackout object; BootUpUI's scene load brings up the main scene with the
-    /// managers. Runs for --frames N or --seconds S (3 seconds if neither is given), then quits as a closed window does.
+    /// managers and services that come up without the scene's assets (SingletonManager creates the singletons they call
+    /// that the scene does not hold). Runs for --frames N or --seconds S (3 seconds if neither is given), prints the
+    /// program's log and the devices found, then quits as a closed window does.
     /// </summary>
     public static class RaceHubStart
     {
@@ -31,14 +39,54 @@ namespace RaceHub.Start
             Boot();
             if (frames.HasValue) EngineHost.Step(frames.Value);
             else EngineHost.RunFor(seconds);
-            Debug.Log($"Ran {Time.frameCount} frames, {Time.time:F1} s; scene '{SceneManager.GetActiveScene().name}'. Quitting");
+            Debug.Log($"Ran {Time.frameCount} frames, {Time.time:F1} s; scene '{SceneManager.GetActiveScene().name}'");
+            PrintState();
+            Debug.Log("Quitting");
             EngineHost.Shutdown(10f);
+            // the player ends the process when it quits: threads the program left running (device readers) end with it
+            Environment.Exit(EngineHost.ExitCode);
             return EngineHost.ExitCode;
+        }
+
+        /// <summary>The program's servers are settings; those not set point at this machine, where nothing answers unless a
+        /// stand-in is started there (the Azure blob store at azurite's own address).</summary>
+        private static void PointServersAtThisMachine()
+        {
+            foreach (var (setting, local) in new[]
+            {
+                ("RACEHUB_DOWNLOAD_SERVER", "http://127.0.0.1:9/"),
+                ("RACEHUB_LCD_UPDATE_SERVER", "http://127.0.0.1:9/"),
+                ("RACEHUB_AZURE_CONNECTION_STRING", "UseDevelopmentStorage=true"),
+            })
+            {
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(setting))) Environment.SetEnvironmentVariable(setting, local);
+                Debug.Log($"{setting}={Environment.GetEnvironmentVariable(setting)}");
+            }
+        }
+
+        /// <summary>Prints the program's own log (ErrorInformer's queue, which a scene object of the first commit does not read) and
+        /// the devices it found.</summary>
+        private static void PrintState()
+        {
+            while (ErrorInformer.ErrorInfoContainers.TryDequeue(out var info))
+                Console.WriteLine($"ErrorInformer {info.Type}: {info.Info}");
+            try
+            {
+                Debug.Log($"Devices: {GlobalDeviceManager.ConnectedMelteNo.Count} connected, {GlobalDeviceManager.InitializingMelteNo.Count} initializing, "
+                    + $"{GlobalDeviceManager.BootloaderDevices.Count} in bootloader. Connected: "
+                    + string.Join(", ", GlobalDeviceManager.ConnectedMelteNo.Values.Select(d => d.GetDeviceName() + " " + d.SerialNumber)));
+            }
+            catch (TypeInitializationException e)
+            {
+                var why = (e.InnerException?.Message ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Distinct();
+                Debug.Log("Devices: none, GlobalDeviceManager did not start: " + string.Join(" ", why));
+            }
         }
 
         /// <summary>Registers the two scenes and starts the player with the boot scene.</summary>
         public static void Boot()
         {
+            PointServersAtThisMachine();
             EngineHost.AddScene(BootSceneName, BuildBootScene);
             EngineHost.AddScene(MainSceneName, BuildMainScene);
             SceneManager.sceneLoaded += (scene, mode) => Debug.Log($"Scene '{scene.name}' loaded: " + string.Join(", ",
@@ -65,11 +113,79 @@ namespace RaceHub.Start
             EngineHost.SetField(bootUpUI, "blackoutObject", blackout);
         }
 
+        /// <summary>The main scene: the managers and services on their GameObjects, with their serialized fields as the scene holds them.</summary>
         private static void BuildMainScene()
         {
             var managers = new GameObject("Managers");
             managers.AddComponent<ResolutionChangeUtil>();
             managers.AddComponent<PostReadyUtil>();
+
+            On<SingletonManager>();
+            On<ThreadService>();
+            On<LogFileManager>();
+            On<DebugManager>();
+            On<GetSWVersion>(m =>
+            {
+                m.versionLabel = Child<TextMeshProUGUI>(m.gameObject, "Version");
+                m.versionType = SWVersionType.RELEASE;
+            });
+            On<SettingsManager>(m =>
+            {
+                // the scene holds every setting, as the editor writes them when it saves the scene
+                EngineHost.SetField(m, "settingsContainer", new SettingsContainer());
+                m.OnBeforeSerialize();
+            });
+            On<UIBus>();
+            On<StartUpHandler>(m =>
+            {
+                var blackout = new GameObject("Blackout");
+                blackout.transform.SetParent(m.transform);
+                blackout.SetActive(false);
+                EngineHost.SetField(m, "blackOutObject", blackout);
+            });
+            On<ApplicationQuitManager>();
+            On<ServiceStartupManager>();
+            On<DeviceChangedManager>();
+            On<GameDataManager>(m => m.enableGameData = true);
+            On<GameDataMediator>();
+            On<HIODeviceFactory>();
+            On<DialogBoxManager>();
+            On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
+            On<MediatorShifterMaster>();
+            On<InputLockerManager>(m =>
+            {
+                // the input locker overlay: off until something locks the input
+                var locker = new GameObject("InputLocker");
+                locker.transform.SetParent(m.transform);
+                locker.SetActive(false);
+                var spinner = new GameObject("Spinner");
+                spinner.transform.SetParent(locker.transform);
+                var message = Child<RandomStringInText>(locker, "Message");
+                message.text = message.gameObject.AddComponent<TextMeshProUGUI>();
+                message.strings.Add("Please wait");
+                var loadingBar = Child<LoadingBarHandler>(locker, "LoadingBar");
+                EngineHost.SetField(loadingBar, "loadingBar", Child<Image>(loadingBar.gameObject, "Bar"));
+                EngineHost.SetField(m, "inputLocker", locker);
+                EngineHost.SetField(m, "spinner", spinner);
+                EngineHost.SetField(m, "title", Child<TextMeshProUGUI>(locker, "Title"));
+                EngineHost.SetField(m, "messageText", message);
+                EngineHost.SetField(m, "loadingBarHandler", loadingBar);
+            });
+        }
+
+        /// <summary>A manager on a GameObject of its own, its serialized fields set by set.</summary>
+        private static T On<T>(Action<T> set = null) where T : MonoBehaviour
+        {
+            var manager = new GameObject(typeof(T).Name).AddComponent<T>();
+            set?.Invoke(manager);
+            return manager;
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
         }
     }
 }

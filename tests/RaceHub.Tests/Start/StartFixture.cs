@@ -1,6 +1,12 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Race_Hub_Scripts.Services.SimData;
 using RaceHub.Start;
+using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,7 +17,7 @@ namespace RaceHub.Tests.Start
     [CollectionDefinition("Engine", DisableParallelization = true)]
     public class EngineCollection : ICollectionFixture<StartFixture> { }
 
-    /// <summary>Boots the program once, in folders of its own, and runs it until the main scene is up.</summary>
+    /// <summary>A home of the program's own (engine folders, documents) for the tests that boot it.</summary>
     public sealed class StartFixture : IDisposable
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "racehub-start-" + Guid.NewGuid().ToString("N"));
@@ -22,13 +28,55 @@ namespace RaceHub.Tests.Start
             Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Folder);
             EngineHost.DataFolder = Folder;
+        }
+
+        /// <summary>Boots the program as a new process does and runs it until the main scene is up. The scene singletons
+        /// of an earlier boot in this process are static: the main scene's SingletonManager is handed a look-up that points
+        /// them at this scene's objects (as their static constructors have it do in a new process), and the settings event
+        /// loses the handlers of the destroyed objects.</summary>
+        public void BootToMainScene()
+        {
+            EngineHost.Reset();
+            // the program's process has no synchronization context (the engine stand-in sets none): the continuations of
+            // its awaits run on the thread pool, not on xunit's context, which would wait for them
+            SynchronizationContext.SetSynchronizationContext(null);
+            typeof(SettingsManager).GetField(nameof(SettingsManager.RaceHubSettingChangedEvent), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            SingletonManager.AddToSingletonActions(_ => PointSingletonsAtScene(), "scene singletons of this boot");
             RaceHubStart.Boot();
-            for (int i = 0; i < 30 && SceneManager.GetActiveScene().name != RaceHubStart.MainSceneName; i++) EngineHost.Frame();
+            for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != RaceHubStart.MainSceneName; i++) EngineHost.Frame();
+        }
+
+        private static void PointSingletonsAtScene()
+        {
+            foreach (var type in typeof(RaceHubStart).Assembly.GetTypes())
+            {
+                var singleton = type.BaseType;
+                if (singleton == null || !singleton.IsGenericType || singleton.GetGenericTypeDefinition() != typeof(SingletonMonoBehaviour<>) || singleton.ContainsGenericParameters) continue;
+                var found = UnityEngine.Object.FindObjectOfType(singleton.GetGenericArguments()[0]);
+                if (found != null) singleton.GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
+            }
+        }
+
+        /// <summary>The main scene's GameDataManager starts SimConnect and stops it on quit, which leaves SimConnect answering
+        /// that no sim runs; the telemetry tests that run after these read a game as a process that never started SimConnect
+        /// does. Once its sim watcher has ended, SimConnect is put back as it was before it started.</summary>
+        private static void SimConnectAsNeverStarted()
+        {
+            const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+            var worker = (BackgroundWorker)typeof(SimConnect).GetField("bkgrdWorkerCheckSimRunning", Static).GetValue(null);
+            using var ended = new ManualResetEventSlim();
+            RunWorkerCompletedEventHandler onEnded = (_, _) => ended.Set(); // after SimConnect's own handler, which restarts it unless stopped
+            worker.RunWorkerCompleted += onEnded;
+            if (worker.IsBusy) ended.Wait(TimeSpan.FromSeconds(3));
+            else Thread.Sleep(50);
+            worker.RunWorkerCompleted -= onEnded;
+            typeof(SimConnect).GetField("stopBkgdWorker", Static).SetValue(null, false);
         }
 
         public void Dispose()
         {
             EngineHost.Reset();
+            SimConnectAsNeverStarted();
             Environment.SetEnvironmentVariable("HOME", _home);
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using RaceHub.Start;
+using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -8,14 +12,57 @@ namespace RaceHub.Tests.Start
     [Collection("Engine")]
     public class StartTests
     {
+        private readonly StartFixture _fixture;
+
+        public StartTests(StartFixture fixture) => _fixture = fixture;
+
         [Fact]
         public void BootSceneBringsUpTheMainSceneAndTheBootResolutionChangeEnds()
         {
+            _fixture.BootToMainScene();
             Assert.Equal(RaceHubStart.MainSceneName, SceneManager.GetActiveScene().name);
-            Assert.Null(Object.FindObjectOfType<BootUpUI>());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<BootUpUI>());
             EngineHost.Step(3);
-            Assert.NotNull(Object.FindObjectOfType<ResolutionChangeUtil>());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ResolutionChangeUtil>());
             Assert.False(ResolutionChangeUtil.resolutionChangeHappening);
+        }
+
+        // The main scene's first frames: the services start in their order, the settings file is written from the scene's
+        // settings, the main thread is known and the version label is filled.
+        [Fact]
+        public void TheMainSceneManagersComeUpInTheFirstFrames()
+        {
+            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Calvelin RenroTor", "RaceHub", "Settings", "RaceHub Settings.json");
+            File.Delete(settingsFile);
+            ServiceStartupManager.ServicesStarted = false;
+            _fixture.BootToMainScene();
+            EngineHost.Step(2);
+
+            Assert.True(ServiceStartupManager.ServicesStarted);
+            Assert.True(File.Exists(settingsFile));
+            Assert.True(ThreadService.IsCallerMainThread(true));
+            Assert.Contains(Application.version, UnityEngine.Object.FindObjectOfType<GetSWVersion>().versionLabel.text);
+        }
+
+        // StartUpHandler follows the "start with Windows" setting: a change through SettingsManager reaches it on the main thread.
+        // Off Windows the registry it writes the start entry to is null, so the path ends there, at StartWithWindowsState.
+        [Fact]
+        public void AStartWithWindowsChangeReachesStartUpHandler()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            var exceptions = new List<string>();
+            Application.LogCallback log = (condition, trace, type) => { if (type == LogType.Exception) exceptions.Add(trace); };
+            Application.logMessageReceived += log;
+            try
+            {
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.StartWithWindows, true);
+                EngineHost.Frame();
+            }
+            finally { Application.logMessageReceived -= log; }
+
+            Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.StartWithWindows));
+            Assert.Contains(exceptions, trace => trace.Contains("StartUpHandler.StartWithWindowsState") && trace.Contains("StartUpHandler.SettingChanged"));
         }
     }
 }
