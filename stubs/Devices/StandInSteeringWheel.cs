@@ -1,6 +1,7 @@
 // Stand-in for a steering wheel: answers the commands of the general collection that the program's
-// SteeringWheelCommunicationService sends (firmware version, status, product serial, LED state and LED data,
-// button and rotary settings, launch of the bootloader), decoded with the program's command structs.
+// SteeringWheelCommunicationService sends (firmware version, status, product serial, HID descriptor type, LED state and
+// LED data, button and rotary settings, launch of the bootloader), decoded with the program's command structs. Its
+// gamepad collection (1), where it has one, sends no reports.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -33,10 +34,19 @@ namespace RaceHub.Stubs.Devices
 
         public DeviceInterface CommandInterface { get; }
 
-        /// <summary>A wheel on the HID collection 2 of the given ids (by default a Forte GT wheel).</summary>
-        public StandInSteeringWheel(int vid = 9267, int pid = 61959) : base(vid, pid)
+        /// <summary>The number of gamepad collections of its HID descriptor (the descriptor type the wheel tells).</summary>
+        public int Gamepads { get; }
+
+        /// <summary>A wheel on the HID collection 2 of the given ids (by default a Forte GT wheel), with or without its gamepad on
+        /// collection 1.</summary>
+        public StandInSteeringWheel(int vid = 9267, int pid = 61959, bool gamepad = false) : base(vid, pid)
         {
             CommandInterface = AddHidInterface(2);
+            if (gamepad)
+            {
+                AddHidInterface(1);
+                Gamepads = 1;
+            }
         }
 
         protected override void HandleReport(DeviceInterface deviceInterface, byte[] report)
@@ -61,6 +71,9 @@ namespace RaceHub.Stubs.Devices
                     serialReply[0] = header.UsbGroupCommand;
                     Encoding.ASCII.GetBytes(Serial, 0, 10, serialReply, 1);
                     deviceInterface.Send(Reply(General, serialReply));
+                    break;
+                case GeneralGroupCommands.GetHidDescriptorCommand:
+                    deviceInterface.Send(Reply(General, header.UsbGroupCommand, (byte)Gamepads));
                     break;
                 case GeneralGroupCommands.StatusCommand:
                     deviceInterface.Send(Reply(General, new USB_STEERING_WHEEL_STATUS_TYPE

@@ -99,7 +99,8 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 		/// <summary>Arms the read thread, sends (when there is something to send) and waits for an accepted read.</summary>
 		private byte[] Exchange(byte[] outBytes, Func<CommunicationThread, bool> validationFunc, uint retries, int timeout, int gamepadId, bool withReturn)
 		{
-			if (IsDisposingOrDeviceDisconnected()) return null;
+			// a report of zeros: its first byte, the result, is ErrorUnknown
+			if (IsDisposingOrDeviceDisconnected()) return withReturn ? new byte[BufferSize + 1] : null;
 			CommunicationThread readThread = GetReadThread(gamepadId);
 			// a gamepad collection is read on its own thread and handle: it neither waits for nor holds up the command exchanges
 			bool commandExchange = readThread == ReadCommunicationThread;
