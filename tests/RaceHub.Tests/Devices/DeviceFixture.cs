@@ -27,6 +27,7 @@ namespace RaceHub.Tests.Devices
         public readonly DeviceFolder Devices;
         public readonly StandInWheelbase Wheelbase;
         public readonly StandInPedals Pedals;
+        public readonly StandInSteeringWheel Wheel;
         public readonly ConcurrentQueue<DeviceChangedEventArgs> Changes = new ConcurrentQueue<DeviceChangedEventArgs>();
         public readonly ConcurrentQueue<DeviceChangedEventArgs> BootloaderChanges = new ConcurrentQueue<DeviceChangedEventArgs>();
 
@@ -39,6 +40,7 @@ namespace RaceHub.Tests.Devices
             Devices = new DeviceFolder(_folder);
             Wheelbase = Devices.Plug(new StandInWheelbase());
             Pedals = Devices.Plug(new StandInPedals());
+            Wheel = Devices.Plug(new StandInSteeringWheel(gamepad: true) { LedTimerCount = 25 });
             GlobalDeviceManager.DeviceChangedEvent += OnDeviceChanged;
             GlobalDeviceManager.BootloaderDeviceAddedEvent += OnBootloaderChanged;
 
@@ -54,6 +56,7 @@ namespace RaceHub.Tests.Devices
             SceneSingleton(_scene.AddComponent<GetSWVersion>()).versionLabel = versionLabel.AddComponent<TextMeshProUGUI>();
             SceneSingleton(_scene.AddComponent<ApplicationQuitManager>());
             _scene.AddComponent<CoroutineHandler>();
+            ForteGtPcbLayout.AddToResources(); // the wheel's PCB layout, from which HIODeviceFactory builds its inputs and LEDs
             SceneSingleton(_scene.AddComponent<HIODeviceFactory>());
             EngineHost.SetField(_scene.AddComponent<WheelbaseProfileManager>(), "_autoImport", true);
             var pedalProfiles = _scene.AddComponent<PedalProfileManager>();
@@ -69,7 +72,8 @@ namespace RaceHub.Tests.Devices
             // ends SoftwareUpdateService's start, which the devices wait for)
             typeof(SingletonMonoBehaviour<CoroutineHandler>).GetMethod("SingletonInstanceCheck", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { false });
             RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.RenroTorWheelbase>().Count > 0
-                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedal>().Count > 0, 3f);
+                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedal>().Count > 0
+                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.SteeringWheel.RenroTorSteeringWheel>().Count > 0, 3f);
         }
 
         private void OnDeviceChanged(object sender, DeviceChangedEventArgs e) => Changes.Enqueue(e);

@@ -37,23 +37,32 @@ namespace RaceHub.Tests.Devices
 
         private static RenroTorWheelbase Wheelbase => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
 
+        private RenroTorSteeringWheel Wheel => GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>()
+            .Single(w => w.GetDeviceUSBPath() == _fixture.Wheel.Interfaces[0].DevicePath);
+
         private RenroTorPedal Pedals => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
             .Single(p => p.GetDeviceUSBPath() == _fixture.Pedals.Interfaces[0].DevicePath);
 
         private static System.Version Version(IFirmwareVersion version) => ((VersionBasedFirmwareVersion)version).Version;
 
         [Fact]
-        public void PluggedWheelbaseAndPedalsAreFoundMadeAndAnnounced()
+        public void PluggedWheelbaseWheelAndPedalsAreFoundMadeAndAnnounced()
         {
             var wheelbase = Wheelbase;
+            var wheel = Wheel;
             var pedals = Pedals;
 
             Assert.IsType<RenroTorWheelbaseForte>(wheelbase);
+            Assert.IsType<RenroTorSteeringWheelForteGT>(wheel);
             Assert.IsType<RenroTorPedalForte>(pedals);
-            Assert.True(wheelbase.Initialized && pedals.Initialized);
+            Assert.True(wheelbase.Initialized && wheel.Initialized && pedals.Initialized);
             Assert.Equal(SimDeviceUsbConnectionType.Win32, pedals.UsbConnectionType);
+            // the wheel's shift lights and flag light, from its PCB layout
+            Assert.Equal((ForteGtPcbLayout.RpmLeds, 1), (wheel.LedCountUsedRev, wheel.LedCountUsedFlag));
             Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == wheelbase.GetDeviceHashId()
                 && e.deviceIdentifier.DeviceType == SimDeviceType.Wheelbase && e.serialNumber == _fixture.Wheelbase.Serial);
+            Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == wheel.GetDeviceHashId()
+                && e.deviceIdentifier.DeviceType == SimDeviceType.SteeringWheel && e.serialNumber == _fixture.Wheel.Serial);
             Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Added && e.deviceId == pedals.GetDeviceHashId()
                 && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal && e.deviceName == "Forte Pedals");
         }
@@ -61,19 +70,9 @@ namespace RaceHub.Tests.Devices
         [Fact]
         public void UsbCheckNamesTheClassOfAPluggedWheelWheelbaseAndPedals()
         {
-            // the wheel's class is not made here: it builds its inputs and LEDs from its PCB layout, Unity assets not in the commit
-            var wheel = _fixture.Devices.Plug(new StandInSteeringWheel());
-            List<KeyValuePair<System.Type, DevicePathAndGamepadPaths>> found;
-            try
-            {
-                found = new USBDeviceService().CheckForPresentUSBDevicesAndGetPaths();
-            }
-            finally
-            {
-                _fixture.Devices.Unplug(wheel);
-            }
+            var found = new USBDeviceService().CheckForPresentUSBDevicesAndGetPaths();
 
-            Assert.Equal(wheel.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorSteeringWheelForteGT)).Value.mainPath);
+            Assert.Equal(_fixture.Wheel.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorSteeringWheelForteGT)).Value.mainPath);
             Assert.Equal(_fixture.Wheelbase.Interfaces[0].DevicePath, found.Single(x => x.Key == typeof(RenroTorWheelbaseForte)).Value.mainPath);
             var pedals = found.Single(x => x.Key == typeof(RenroTorPedalForte)).Value;
             Assert.Equal(_fixture.Pedals.Interfaces[0].DevicePath, pedals.mainPath);
@@ -84,6 +83,7 @@ namespace RaceHub.Tests.Devices
         public void FirmwareStatusAndSerialAreReadThroughTheDeviceClasses()
         {
             var wheelbase = Wheelbase;
+            var wheel = Wheel;
             var pedals = Pedals;
 
             Assert.Equal(new System.Version(1, 8, 3), Version(wheelbase.FirmwareVersion));
@@ -91,6 +91,12 @@ namespace RaceHub.Tests.Devices
             Assert.Equal("WB00054321", wheelbase.SerialNumber);
             Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.SystemStatus);
             Assert.Equal(new[] { "Default", "Comfort", "My profile" }, wheelbase.Profiles.OrderBy(p => p.Key).Select(p => p.Value.Name));
+
+            Assert.Equal(new System.Version(2, 4, 21), Version(wheel.FirmwareVersion));
+            Assert.Equal(new System.Version(1, 2, 0), Version(wheel.BootloaderVersion));
+            Assert.Equal("RW00012345", wheel.SerialNumber);
+            Assert.Equal(25, wheel.GlobalLedTimerCount);
+            Assert.Equal(_fixture.Wheel.LedOverallState, wheel.LedOverallState);
 
             Assert.Equal(new System.Version(3, 1, 7), Version(pedals.FirmwareVersion));
             Assert.Equal("PD00067890", pedals.SerialNumber);
@@ -110,6 +116,20 @@ namespace RaceHub.Tests.Devices
 
             Assert.True(DeviceFixture.RunUntil(() => wheelbase._smpResultsDict.TryGetValue(register, out int value) && value == 1234));
             Assert.Equal(1234, _fixture.Wheelbase.Parameters[(ushort)register]);
+        }
+
+        [Fact]
+        public void WheelLedStateIsSentAndReadBack()
+        {
+            var wheel = Wheel;
+
+            wheel.CommunicationService.SetLedOverallStateWithAction(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL);
+            // forgets the state the set's answer left, so that only the wheel's status can bring it back
+            wheel.CommunicationService.AddDummyCommandToQueue(() => wheel.LedOverallState = LED_OVERALL_STATE_TYPE.LED_NO_STATE);
+            wheel.CommunicationService.GetStatusPacketWithAction();
+
+            Assert.True(DeviceFixture.RunUntil(() => wheel.LedOverallState == LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL));
+            Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, _fixture.Wheel.LedOverallState);
         }
 
         [Fact]
@@ -185,6 +205,30 @@ namespace RaceHub.Tests.Devices
                 Assert.Contains(_fixture.BootloaderChanges, e => e.eventType == DeviceChangedEventType.Added && e.deviceIdentifier.DeviceType == SimDeviceType.Pedal);
                 Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Removed && e.deviceId == pedals.GetDeviceHashId());
                 Assert.DoesNotContain(GlobalDeviceManager.ConnectedMelteNo.Values, d => d == pedals);
+            }
+            finally
+            {
+                if (standIn.Bootloader != null) _fixture.Devices.Unplug(standIn.Bootloader);
+                _fixture.Devices.Unplug(standIn);
+            }
+        }
+
+        [Fact]
+        public void WheelLaunchingItsBootloaderIsRecognisedAsItsBootloaderDevice()
+        {
+            var standIn = _fixture.Devices.Plug(new StandInSteeringWheel(gamepad: true));
+            try
+            {
+                RenroTorSteeringWheel wheel = null;
+                Assert.True(DeviceFixture.RunUntil(() => (wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>()
+                    .SingleOrDefault(w => w.GetDeviceUSBPath() == standIn.Interfaces[0].DevicePath)) != null));
+
+                wheel.EnterBootloaderMode();
+
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Values.Any(b => b is RenroTorBootloaderSteeringWheel)));
+                Assert.Contains(_fixture.BootloaderChanges, e => e.eventType == DeviceChangedEventType.Added && e.deviceIdentifier.DeviceType == SimDeviceType.SteeringWheel);
+                Assert.Contains(_fixture.Changes, e => e.eventType == DeviceChangedEventType.Removed && e.deviceId == wheel.GetDeviceHashId());
+                Assert.DoesNotContain(GlobalDeviceManager.ConnectedMelteNo.Values, d => d == wheel);
             }
             finally
             {

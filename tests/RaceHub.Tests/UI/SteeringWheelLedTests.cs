@@ -5,18 +5,16 @@ using System.Linq;
 using CameraRendering;
 using Mediators.LedRendering;
 using Mediators.SteeringWheel;
-using PcbToGameObject;
 using ProfileManagement;
 using Race_Hub_Scripts.MelteNo;
-using Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects.DataTypes;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
-using Race_Hub_Scripts.Services.CsvService;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.Services.USBHandler;
 using RaceHub.Stubs.Devices;
+using RaceHub.Tests.Devices;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -29,8 +27,8 @@ namespace RaceHub.Tests.UI
     [Collection("Engine")]
     public class SteeringWheelLedTests : IDisposable
     {
-        private const int RpmLeds = 5;
-        private const int FlagLed = RpmLeds; // one flag light after the five shift lights
+        private const int RpmLeds = ForteGtPcbLayout.RpmLeds;
+        private const int FlagLed = ForteGtPcbLayout.FlagLed;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-leds-" + Guid.NewGuid().ToString("N")[..8]);
         private readonly DeviceFolder _devices;
         private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
@@ -47,33 +45,6 @@ namespace RaceHub.Tests.UI
             Directory.Delete(_folder, true);
             Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
         }
-
-        /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: five shift lights
-        /// and a flag light.</summary>
-        private static GameObject PcbLayout() => EngineHost.Prefab("ForteGt", root =>
-        {
-            var generated = new GameObject("Generated");
-            generated.transform.SetParent(root.transform);
-            var manual = new GameObject("Manual");
-            manual.transform.SetParent(root.transform);
-            for (int i = 0; i <= FlagLed; i++)
-            {
-                var ledObject = new GameObject($"LED_D{i + 1}");
-                ledObject.transform.SetParent(generated.transform);
-                var led = ledObject.AddComponent<PcbComponentLED>();
-                led.bomObject = new BomObject { type = BomObjectItemType.LED, id = $"D{i + 1}", xCoord = -20 + 10 * i, yCoord = 10 };
-                led.visualMapping = i == FlagLed
-                    ? new SimDeviceVisualMapping(SimDeviceVisualType.LEDFlag, 0)
-                    : new SimDeviceVisualMapping(SimDeviceVisualType.LEDRPM, i);
-                led.LEDIndex = i;
-            }
-            var layout = root.AddComponent<PcbToGameObjectManager>();
-            layout.deviceType = SimDeviceType.SteeringWheel;
-            layout.steeringWheelHardwareId = RenroTorWheelHardwareId.ForteGt;
-            layout.deviceSizemm = new Vector3(100, 50, 0);
-            layout.generatedObjectsParent = generated;
-            layout.manualObjectsParent = manual;
-        });
 
         /// <summary>The colours (bytes) of the LEDs in the latest LED sequence the wheel received, once it shows the expected
         /// ones (frames run meanwhile), or the last one after a second.</summary>
@@ -112,7 +83,7 @@ namespace RaceHub.Tests.UI
                 EngineHost.SetField(c, "cameras", new List<CameraRendererCamera> { wheelCamera });
             });
             Holder<LedMediatorMaster>(m => EngineHost.SetField(m, "_mediatorStateCurrent", LedMediatorState.Game));
-            EngineHost.AddResource("ConfiguredDevices", PcbLayout());
+            ForteGtPcbLayout.AddToResources();
             Live<HIODeviceFactory>(_ => { });
             Live<LedMediatorSteeringWheel>(m =>
             {
