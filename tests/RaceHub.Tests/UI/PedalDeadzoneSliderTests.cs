@@ -51,7 +51,7 @@ namespace RaceHub.Tests.UI
 
         /// <summary>One pedal's calibration bar as the pedal page holds it: the two deadzone sliders (low and top), the input
         /// and max calibration sliders, the value texts, the areas, the calibrate and cancel buttons and the message.</summary>
-        private static (CalibrationBarHandler bar, Slider low, TextMeshProUGUI lowText) CalibrationBar(GameObject parent, PedalPin pin)
+        internal static (CalibrationBarHandler bar, Slider low, TextMeshProUGUI lowText, TextMeshProUGUI input) CalibrationBar(GameObject parent, PedalPin pin)
         {
             var go = new GameObject("CalibrationBar" + pin);
             go.transform.SetParent(parent.transform);
@@ -71,7 +71,8 @@ namespace RaceHub.Tests.UI
             EngineHost.SetField(bar, "sliderCurrentMaxCalibration", Child<Slider>(go, "SliderCurrentMaxCalibration"));
             EngineHost.SetField(bar, "valueText", lowText);
             EngineHost.SetField(bar, "valueTextTop", Child<TextMeshProUGUI>(top.gameObject, "Value"));
-            EngineHost.SetField(bar, "valueTextInput", Child<TextMeshProUGUI>(go, "InputValue"));
+            var input = Child<TextMeshProUGUI>(go, "InputValue");
+            EngineHost.SetField(bar, "valueTextInput", input);
             bar.valueInputSliderText = Child<TextMeshProUGUI>(go, "InputSliderValue");
             bar.subTitleInputText = Child<TextMeshProUGUI>(go, "SubTitle");
             bar.currentMaxCalibrationText = Child<TextMeshProUGUI>(go, "CurrentMaxCalibration");
@@ -103,7 +104,7 @@ namespace RaceHub.Tests.UI
             message.messageText = Child<TextMeshProUGUI>(message.gameObject, "Message");
             bar.calibrationMessageHandler = message;
             bar.enableSecondSliderOnInit = true;
-            return (bar, low, lowText);
+            return (bar, low, lowText, input);
         }
 
         /// <summary>The pedal page's extras menu (import, export, firmware status) as the master holds it: one dropdown item each.</summary>
