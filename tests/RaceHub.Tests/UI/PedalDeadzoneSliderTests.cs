@@ -50,7 +50,8 @@ namespace RaceHub.Tests.UI
         }
 
         /// <summary>One pedal's calibration bar as the pedal page holds it: the two deadzone sliders (low and top), the input
-        /// and max calibration sliders, the value texts, the areas, the calibrate and cancel buttons and the message.</summary>
+        /// and max calibration sliders, the value texts, the areas, the calibrate and cancel buttons and the message. The parent is
+        /// inactive while it is built: the bar wakes once the parent is activated.</summary>
         internal static (CalibrationBarHandler bar, Slider low, TextMeshProUGUI lowText, TextMeshProUGUI input) CalibrationBar(GameObject parent, PedalPin pin)
         {
             var go = new GameObject("CalibrationBar" + pin);
