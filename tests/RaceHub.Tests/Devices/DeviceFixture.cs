@@ -33,6 +33,9 @@ namespace RaceHub.Tests.Devices
 
         public DeviceFixture()
         {
+            // the player runs (Application.isPlaying, which DebugManager hands on to the device threads), with no scene of its own
+            EngineHost.Reset();
+            EngineHost.Start();
             // the update check finds no internet here (no InternetConnectionService in this scene); should it look, it stays on this machine
             foreach (string server in new[] { "RACEHUB_DOWNLOAD_SERVER", "RACEHUB_LCD_UPDATE_SERVER" })
                 Environment.SetEnvironmentVariable(server, Environment.GetEnvironmentVariable(server) ?? "http://127.0.0.1:9/");
