@@ -5,6 +5,8 @@ using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
+using ServicesAndManagers.ProfileManagers;
+using Race_Hub_Scripts.MelteNo.XML;
 using Mediators.Shifter;
 using UI;
 using UnityEngine.UI;
@@ -149,6 +151,14 @@ namespace RaceHub.Start
             On<GameDataManager>(m => m.enableGameData = true);
             On<GameDataMediator>();
             On<HIODeviceFactory>();
+            On<WheelbaseProfileManager>(m => EngineHost.SetField(m, "_autoImport", true));
+            On<PedalProfileManager>(m =>
+            {
+                EngineHost.SetField(m, "_autoImport", true);
+                // the default pedal profiles are data of the scene file, which the commit does not hold
+                EngineHost.SetField(m, "_defaultProfiles", new PedalDefaultProfileXmlContainer[0]);
+            });
+            On<XMLImportExportService>();
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();

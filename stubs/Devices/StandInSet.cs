@@ -3,14 +3,14 @@ namespace RaceHub.Stubs.Devices
 {
     public static class StandInSet
     {
-        public static DeviceFolder PlugAll(DeviceFolder folder)
+        public static DeviceFolder PlugAll(DeviceFolder folder, bool wheel = true)
         {
             folder.Plug(new StandInWheelbase());
             folder.Plug(new StandInPedals());
             folder.Plug(new StandInBootloader(9267, 45312));
             // last: off the maker's Unity assets the program cannot make a wheel (it builds it from its PCB layout), and the
             // failure ends that USB check's making of the devices found after it
-            folder.Plug(new StandInSteeringWheel(gamepad: true));
+            if (wheel) folder.Plug(new StandInSteeringWheel(gamepad: true));
             return folder;
         }
     }
