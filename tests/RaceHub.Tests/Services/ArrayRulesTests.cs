@@ -3,6 +3,7 @@ using Xunit;
 
 namespace RaceHub.Tests.Services
 {
+    [Collection("Engine")]
     public class ArrayRulesTests
     {
         [Fact]
@@ -15,6 +16,7 @@ namespace RaceHub.Tests.Services
         [Fact]
         public void SubArray_RefusesBoundsOutsideTheArray()
         {
+            using var scene = new ServicesScene(SWVersionType.DEVTEST); // bounds outside are logged
             int[] arr = { 1, 2, 3, 4 };
             Assert.Null(arr.SubArray(3, 1));
             Assert.Null(arr.SubArray(-1, 2));

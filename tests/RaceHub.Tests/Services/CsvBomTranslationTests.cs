@@ -1,13 +1,14 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.CsvService;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace RaceHub.Tests.Services
 {
+    [Collection("Engine")]
     public class CsvBomTranslationTests
     {
         [Fact]
@@ -22,10 +23,9 @@ namespace RaceHub.Tests.Services
                 BomTranslations = new List<SerializableKeyValuePair<string, BomObjectItemType>> { new("LED_0603", BomObjectItemType.LED) },
             };
             var translator = new GameObject("PcbCsvTranslator").AddComponent<PcbCsvTranslator>();
-            typeof(PcbCsvTranslator).GetField("steeringWheelAssets", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(translator,
+            EngineHost.SetField(translator, "steeringWheelAssets",
                 new List<PcbCsvFilesWithId<RenroTorWheelHardwareId>> { new() { HardwareId = RenroTorWheelHardwareId.ForteGt, files = files } });
-            typeof(PcbCsvTranslator).GetField("pedalAssets", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(translator,
-                new List<PcbCsvFilesWithId<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedalHardwareId>>());
+            EngineHost.SetField(translator, "pedalAssets", new List<PcbCsvFilesWithId<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedalHardwareId>>());
             translator.OnAfterDeserialize();
 
             List<BomObject> parts = PcbCsvTranslator.GetBomObjects(RenroTorWheelHardwareId.ForteGt);
@@ -36,6 +36,7 @@ namespace RaceHub.Tests.Services
             Assert.Equal(20.25f, parts[0].yCoord);
             Assert.Equal(270, parts[0].rotation); // negative angles turn positive
             Assert.Equal(45, parts[1].rotation);
+            Object.DestroyImmediate(translator.gameObject);
         }
     }
 }

@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using ServicesAndManagers;
+using UnityEngine;
+
+namespace RaceHub.Tests.Services
+{
+    /// <summary>
+    /// The main scene's managers that the services reach (the error log's LogFileManager, GetSWVersion and the others asked),
+    /// on one GameObject, each made its singleton's instance as the scene's SingletonManager does on Awake.
+    /// </summary>
+    public sealed class ServicesScene : IDisposable
+    {
+        public readonly GameObject Managers;
+
+        public ServicesScene(SWVersionType versionType, params Type[] more)
+        {
+            var managers = Managers = new GameObject("Managers");
+            managers.AddComponent<LogFileManager>();
+            managers.AddComponent<ApplicationQuitManager>();
+            managers.AddComponent<GetSWVersion>().versionType = versionType;
+            foreach (var type in more)
+            {
+                var component = managers.AddComponent(type);
+                if (component is InternetConnectionService)
+                    EngineHost.SetField(component, "addressToPing", "127.0.0.1");
+            }
+            foreach (var component in managers.GetComponents<MonoBehaviour>())
+                for (var t = component.GetType(); t != null; t = t.BaseType)
+                    if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SingletonMonoBehaviour<>))
+                        t.GetMethod("SingletonInstanceCheck", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { false });
+        }
+
+        public T Get<T>() where T : Component => Managers.GetComponent<T>();
+
+        /// <summary>Takes the managers out of the scene; the rest of the world stays as it was.</summary>
+        public void Dispose() => UnityEngine.Object.DestroyImmediate(Managers);
+    }
+
+    /// <summary>The download servers of the whole test run: the program reads their settings once, when its update service starts.</summary>
+    public static class LocalServers
+    {
+        public static UpdateServerHost Download { get; private set; }
+
+        [ModuleInitializer]
+        internal static void Start()
+        {
+            Download = new UpdateServerHost();
+            Environment.SetEnvironmentVariable("RACEHUB_DOWNLOAD_SERVER", Download.Url);
+            Environment.SetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER", Download.Url + "lcd/");
+        }
+    }
+}
