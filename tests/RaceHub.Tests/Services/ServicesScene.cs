@@ -48,7 +48,7 @@ namespace RaceHub.Tests.Services
         {
             Download = new UpdateServerHost();
             Environment.SetEnvironmentVariable("RACEHUB_DOWNLOAD_SERVER", Download.Url);
-            Environment.SetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER", Download.Url + "lcd/");
+            Environment.SetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER", Download.Url + "lcdupdate/");
         }
     }
 }
