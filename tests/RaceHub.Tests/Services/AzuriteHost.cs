@@ -9,7 +9,8 @@ namespace RaceHub.Tests.Services
 {
     /// <summary>
     /// The Azure blob container on this machine: azurite (tests/.tools, `npm ci --prefix tests/.tools`)
-    /// on 127.0.0.1 with a free port and a temp folder, stopped on Dispose.
+    /// on 127.0.0.1 with the given port and a temp folder, started in the background (it takes about two seconds to come up),
+    /// stopped on Dispose.
     /// </summary>
     public sealed class AzuriteHost : IDisposable
     {
@@ -20,18 +21,27 @@ namespace RaceHub.Tests.Services
         private readonly Process _process;
         private readonly string _folder;
         public int Port { get; }
-        public string ConnectionString =>
-            $"DefaultEndpointsProtocol=http;AccountName={Account};AccountKey={Key};BlobEndpoint=http://127.0.0.1:{Port}/{Account};";
+        public string ConnectionString => For(Port);
 
-        public AzuriteHost()
+        /// <summary>The connection string of azurite on the given port; its blob endpoint ends with '/', as the program's own does.</summary>
+        public static string For(int port) =>
+            $"DefaultEndpointsProtocol=http;AccountName={Account};AccountKey={Key};BlobEndpoint=http://127.0.0.1:{port}/{Account}/;";
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public AzuriteHost(int port)
         {
             var tools = Path.Combine(TestPaths.RepoRoot, "tests", ".tools", "node_modules", "azurite", "dist", "src", "blob", "main.js");
             if (!File.Exists(tools))
                 throw new InvalidOperationException("azurite is not installed: npm ci --prefix tests/.tools");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = port;
             _folder = Directory.CreateTempSubdirectory("racehub-azurite-").FullName;
             var start = new ProcessStartInfo("node")
             {
@@ -44,6 +54,11 @@ namespace RaceHub.Tests.Services
             _process.ErrorDataReceived += (_, _) => { };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
+        }
+
+        /// <summary>Waits until azurite answers on its port.</summary>
+        public void WaitUntilUp()
+        {
             var until = DateTime.UtcNow.AddSeconds(30);
             while (true)
             {

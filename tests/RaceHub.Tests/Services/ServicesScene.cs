@@ -38,10 +38,12 @@ namespace RaceHub.Tests.Services
         public void Dispose() => UnityEngine.Object.DestroyImmediate(Managers);
     }
 
-    /// <summary>The download servers of the whole test run: the program reads their settings once, when its update service starts.</summary>
+    /// <summary>The servers of the whole test run: the program reads their settings once, when the classes that use them start.</summary>
     public static class LocalServers
     {
         public static UpdateServerHost Download { get; private set; }
+        private static AzuriteHost _azurite;
+        private static Exception _azuriteMissing;
 
         [ModuleInitializer]
         internal static void Start()
@@ -49,6 +51,19 @@ namespace RaceHub.Tests.Services
             Download = new UpdateServerHost();
             Environment.SetEnvironmentVariable("RACEHUB_DOWNLOAD_SERVER", Download.Url);
             Environment.SetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER", Download.Url + "lcdupdate/");
+            int port = AzuriteHost.FreePort();
+            Environment.SetEnvironmentVariable("RACEHUB_AZURE_CONNECTION_STRING", AzuriteHost.For(port));
+            try { _azurite = new AzuriteHost(port); }
+            catch (InvalidOperationException e) { _azuriteMissing = e; }
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => _azurite?.Dispose();
+        }
+
+        /// <summary>The blob container that the setting names, up.</summary>
+        public static AzuriteHost Azurite()
+        {
+            if (_azurite == null) throw _azuriteMissing;
+            _azurite.WaitUntilUp();
+            return _azurite;
         }
     }
 }

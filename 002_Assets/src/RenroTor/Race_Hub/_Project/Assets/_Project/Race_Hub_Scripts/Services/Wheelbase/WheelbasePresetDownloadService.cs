@@ -96,7 +96,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
                 {
                     string raceHubUrlBase = string.Empty;
                     AzureConnectionManager.GetPathWithAction(AzurePaths.racehub, (s)=> raceHubUrlBase = s);
-                    if(blobItem.Uri != new Uri("https://presets-storage.example/"  + raceHubUrlBase + PRESET_FOLDER_PARENT_BASE))
+                    if(blobItem.Uri != new Uri(blobItem.Container.ServiceClient.BaseUri + raceHubUrlBase + PRESET_FOLDER_PARENT_BASE))
                             continue;
                     var cloudBlobDirectory = blobItem as CloudBlobDirectory;
                     if (cloudBlobDirectory == null)
