@@ -1,6 +1,7 @@
-// Stand-in for a RaceLCD: answers the commands that the program's SDCardService sends (start byte 0x02, then the
-// command): firmware version, pad data on/off, raw SD card reads by sector, file size and file reads on the card's
-// FAT side; display packets (draw, clear, LEDs) are kept in order. Its SD card holds
+// Stand-in for a RaceLCD: answers the commands that the program's SDCardService sends (start byte 0x02, which is the
+// display's HID report id, then the command; its answers are reports of the same id): firmware version, pad data
+// on/off, raw SD card reads by sector, file size and file reads on the card's FAT side; display packets (draw, clear,
+// LEDs) are kept in order. Its SD card holds
 // the raw partition the way the program's PartitionFunctions and RawFileFunctions read it: two copies of the raw
 // partition table (start section and section 2) and the table of contents of the raw files behind them.
 using System;
@@ -29,7 +30,7 @@ namespace RaceHub.Stubs.Devices
         public DeviceInterface CommandInterface { get; }
         public byte ReportId { get; }
 
-        public StandInRaceLCD(int vid = 0x04D8, int pid = 0xF5A0, byte reportId = 1) : base(vid, pid)
+        public StandInRaceLCD(int vid = 0x04D8, int pid = 0xF5A0, byte reportId = 0x02) : base(vid, pid)
         {
             ReportId = reportId;
             CommandInterface = AddHidInterface(0);
@@ -105,7 +106,7 @@ namespace RaceHub.Stubs.Devices
             foreach (uint partition in new[] { FirstPartition, SecondPartition })
             {
                 var second = Sectors[partition + 1];
-                BitConverter.GetBytes((ushort)(_toc.Count - 1)).CopyTo(second, 6);
+                BitConverter.GetBytes((ushort)(_toc.Count - 1)).CopyTo(second, 5);           // last entry of the table of contents
                 for (int i = 0; i < _toc.Count; i++)
                 {
                     uint sector = partition + PartitionInfoSize + (uint)(i / 16);
@@ -145,11 +146,12 @@ namespace RaceHub.Stubs.Devices
 
         protected override void HandleReport(DeviceInterface deviceInterface, byte[] report)
         {
-            if (report.Length < 3 || report[0] != ReportId || report[1] != 0x02) return;
+            if (report.Length < 2 || report[0] != ReportId) return;
             var packet = new byte[64];
-            Array.Copy(report, 1, packet, 0, Math.Min(64, report.Length - 1));
-            var reply = new byte[64];
-            reply[0] = 0x02;
+            Array.Copy(report, packet, Math.Min(64, report.Length));
+            // the answer: the report id, then the bytes at the places the program reads them (it puts its result in place of the id)
+            var reply = new byte[65];
+            reply[0] = ReportId;
             switch (packet[1])
             {
                 case 0x98: // firmware version
@@ -167,7 +169,7 @@ namespace RaceHub.Stubs.Devices
                 }
                 case 0x38: // file size
                 {
-                    if (!Files.TryGetValue(FileName(packet, 2), out var file)) { reply[0] = 0x06; break; }
+                    if (!Files.TryGetValue(FileName(packet, 2), out var file)) { reply[1] = 0x06; break; }
                     reply[1] = 0x02;
                     reply[2] = (byte)(file.Length >> 24); reply[3] = (byte)(file.Length >> 16);
                     reply[4] = (byte)(file.Length >> 8); reply[5] = (byte)file.Length;
@@ -175,7 +177,7 @@ namespace RaceHub.Stubs.Devices
                 }
                 case 0x31: // file read: name, offset big-endian, count
                 {
-                    if (!Files.TryGetValue(FileName(packet, 2), out var file)) { reply[0] = 0x06; break; }
+                    if (!Files.TryGetValue(FileName(packet, 2), out var file)) { reply[1] = 0x06; break; }
                     int offset = packet[14] << 24 | packet[15] << 16 | packet[16] << 8 | packet[17];
                     int count = Math.Min(packet[18], file.Length - offset);
                     reply[1] = 0x02; reply[2] = 0x06; reply[4] = (byte)count;
@@ -187,10 +189,7 @@ namespace RaceHub.Stubs.Devices
                     return;
             }
 
-            var answer = new byte[65];
-            answer[0] = ReportId;
-            Array.Copy(reply, 0, answer, 1, 64);
-            deviceInterface.Send(answer);
+            deviceInterface.Send(reply);
         }
     }
 }

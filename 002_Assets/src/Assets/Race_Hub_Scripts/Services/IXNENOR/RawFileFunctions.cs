@@ -54,10 +54,10 @@ namespace Assets.Race_Hub_Scripts.Services.IXNENOR
                     curFile.Extension = Encoding.ASCII.GetString(byteArr, idx + 11, 3);
 
                     int i2 = 0;
-                    i2 = curFile.Name.IndexOf("\0");
+                    i2 = curFile.Name.IndexOf('\0');
                     if (i2 >= 0) //null terminator exists
                         curFile.Name = curFile.Name.Substring(0, i2);
-                    i2 = curFile.Extension.IndexOf("\0");
+                    i2 = curFile.Extension.IndexOf('\0');
                     if (i2 >= 0) //null terminator exists
                         curFile.Extension = curFile.Extension.Substring(0, i2);
 
