@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Display.Profile;
+using ProfileManagement;
+using ServicesAndManagers;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace RaceHub.Tests.Services
+{
+    [Collection("Engine")]
+    public class ProfileManagerTests
+    {
+        private static ProfileManager<T, K> Manager<T, K>(string folder) where T : class where K : class
+        {
+            var manager = new ProfileManager<T, K>();
+            EngineHost.SetField(manager, "_profileSubFolderName", folder);
+            EngineHost.SetField(manager, "_profileInfo", new ProfileInfo());
+            EngineHost.SetField(manager, "profiles", new List<ProfileManagerProfile<T, K>>());
+            return manager;
+        }
+
+        /// <summary>The scene's ProfileManagerHandler as the scene holds it: its two profile managers with their folders, and the
+        /// display layout service that builds display profiles. Its Awake loads the profiles.</summary>
+        private static GameObject Start(string folder)
+        {
+            var go = new GameObject("Profiles");
+            go.SetActive(false);
+            var handler = go.AddComponent<ProfileManagerHandler>();
+            EngineHost.SetField(handler, "_LED", Manager<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>(folder + " LED"));
+            EngineHost.SetField(handler, "_display", Manager<DisplayLayoutIdentifier, DefaultDisplaySerializables>(folder + " Display"));
+            EngineHost.SetField(handler, "_profileBuilderDisplay", go.AddComponent<DisplayLayoutService>());
+            typeof(SingletonMonoBehaviour<ProfileManagerHandler>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, handler);
+            go.SetActive(true);
+            return go;
+        }
+
+        [Fact]
+        public void ADisplayProfileMadeTheDefault_IsSavedInItsFolderAndLoadedAsTheCurrentOneOnTheNextStart()
+        {
+            using var scene = new ServicesScene(SWVersionType.DEVTEST);
+            string folder = "Test " + Guid.NewGuid().ToString("N")[..8];
+            var first = Start(folder);
+            string saved = ProfileManagerHandler.Display.defaultSavePath;
+            try
+            {
+                var display = ProfileManagerHandler.Display;
+                Assert.Equal("Default", display.GetCurrentProfile().id); // made on the first start
+                var night = new ProfileManagerProfile<DisplayLayoutIdentifier, DefaultDisplaySerializables> { name = "Night" };
+                night.ReplaceSerializables(new List<DisplayLayoutIdentifier>());
+                night.ReplaceSerializablesSingle(new DefaultDisplaySerializables { layoutName = "Rally", displayBrightness = 0.25f });
+                display.UpdateOrAddProfile(night);
+                display.SetCurrentProfile(1);
+                display.SetDefaultProfileToCurrent();
+                Object.DestroyImmediate(first);
+
+                Start(folder);
+
+                var loaded = ProfileManagerHandler.Display.GetCurrentProfile();
+                Assert.Equal((night.id, "Night"), (loaded.id, loaded.name));
+                Assert.Equal(("Rally", 0.25f), (loaded.GetSerializablesSingle().layoutName, loaded.GetSerializablesSingle().displayBrightness));
+                Assert.Equal(new[] { "Default.json", "Night.json" }, Directory.GetFiles(saved, "*.json").Select(Path.GetFileName).OrderBy(n => n));
+            }
+            finally
+            {
+                Object.DestroyImmediate(Object.FindObjectOfType<ProfileManagerHandler>()?.gameObject);
+                Directory.Delete(saved, true);
+                Directory.Delete(saved.Replace(" Display", " LED"), true);
+            }
+        }
+    }
+}
