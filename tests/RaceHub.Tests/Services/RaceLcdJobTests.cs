@@ -1,95 +1,67 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Serialization;
-using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.MelteNo;
-using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.Services.IXNENOR;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.TemporaryObjects;
-using Race_Hub_Scripts.Services.USBHandler;
-using RaceHub.Stubs.Devices;
 using Xunit;
 
 namespace RaceHub.Tests.Services
 {
     [Collection("Engine")]
-    public class RaceLcdJobTests : IDisposable
+    public class RaceLcdJobTests
     {
-        private readonly string _folder = Directory.CreateTempSubdirectory("racehub-racelcd-").FullName;
-        private readonly DeviceFolder _devices;
-        private readonly string _previousDevices = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
-        private readonly string _previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-
-        public RaceLcdJobTests()
-        {
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, Path.Combine(_folder, "usb"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_folder, "config")).FullName); // the user's application data
-            _devices = new DeviceFolder(Path.Combine(_folder, "usb"));
-        }
-
-        public void Dispose()
-        {
-            _devices.Dispose();
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousDevices);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfig);
-            Directory.Delete(_folder, true);
-        }
-
-        private static SafeFileHandle Open(string path, uint access) =>
-            Win32Native.CreateFile(path, access, Win32Native.FileShareRead | Win32Native.FileShareWrite, IntPtr.Zero, Win32Native.OpenExisting, 0, IntPtr.Zero);
-
         [Fact]
         public void RaceLcd_ReadsTheLayoutsFontsAndLogosOfItsCardAndDrawsABar()
         {
             using var scene = new ServicesScene(SWVersionType.DEVTEST);
-            var lcd = _devices.Plug(new StandInRaceLCD());
-            var card = Guid.NewGuid();
-            lcd.FormatRawPartition(card, new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc));
-            uint address = lcd.AddRawFile("font3", "gci", new byte[1024], 16, 24) * 512;
-            lcd.Files["font3.dat"] = Encoding.ASCII.GetBytes($"\"Arial|12_16x24_0+1_A|{address & 0xFFFF:X4} {address >> 16:X4}\t0000 0000");
-            lcd.AddRawFile("AC_1", "gci", new byte[100], 480, 272);
-            var arial = new CFSpecs_2 { Name = "Arial", WinSize = 12, BMPwidth = 16, BMPheight = 24, TypeFlags = typeFlags.Monospaced };
-            // the layouts the user made for this card, in its folder of the application data
-            string layouts = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\LorsaNix\\SDCard\\" + card + "\\Layouts_v2\\";
-            Directory.CreateDirectory(layouts);
-            using (var stream = File.Create(Path.Combine(layouts, "Layout_1.xml")))
-                new XmlSerializer(typeof(Layout)).Serialize(stream, new Layout { ID = 1, Widgets = { new Widget { Xpos = 10, Ypos = 10, W_Multiplier = 1, Digits = 3, Font = 9, Info_Font = arial } } });
-
-            string path = lcd.CommandInterface.DevicePath;
-            var raceLcd = new RaceLCD(path, Open(path, Win32Native.GenericWrite), Open(path, Win32Native.GenericRead));
+            using var usb = new RaceLcdOnUsb();
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(usb.Folder, "config")).FullName); // the user's application data
             try
             {
-                Assert.Equal(lcd.FirmwareString, raceLcd.sdCardService.GetFirmwareVersion());
+                var lcd = usb.StandIn;
+                var card = Guid.NewGuid();
+                lcd.FormatRawPartition(card, new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc));
+                uint address = lcd.AddRawFile("font3", "gci", new byte[1024], 16, 24) * 512;
+                lcd.Files["font3.dat"] = Encoding.ASCII.GetBytes($"\"Arial|12_16x24_0+1_A|{address & 0xFFFF:X4} {address >> 16:X4}\t0000 0000");
+                lcd.AddRawFile("AC_1", "gci", new byte[100], 480, 272);
+                var arial = new CFSpecs_2 { Name = "Arial", WinSize = 12, BMPwidth = 16, BMPheight = 24, TypeFlags = typeFlags.Monospaced };
+                // the layouts the user made for this card, in its folder of the application data
+                string layouts = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\LorsaNix\\SDCard\\" + card + "\\Layouts_v2\\";
+                Directory.CreateDirectory(layouts);
+                using (var stream = File.Create(Path.Combine(layouts, "Layout_1.xml")))
+                    new XmlSerializer(typeof(Layout)).Serialize(stream, new Layout { ID = 1, Widgets = { new Widget { Xpos = 10, Ypos = 10, W_Multiplier = 1, Digits = 3, Font = 9, Info_Font = arial } } });
+
+                Assert.Equal(lcd.FirmwareString, usb.Device.sdCardService.GetFirmwareVersion());
                 // what RaceLCD.Initialize starts once its version is known (here without the device manager, whose type listing needs
                 // System.Formats.Nrbf beside the program)
-                var service = new RaceLcdSelfHandlingService(raceLcd.sdCardService, RaceLCDFeatureVersion.fv2_3);
+                var service = new RaceLcdSelfHandlingService(usb.Device.sdCardService, RaceLCDFeatureVersion.fv2_3);
 
                 // what it found on the card and in the card's folder (the error log, which tells it too, keeps only its first 100 lines)
-                object found = typeof(RaceLcdSelfHandlingService).GetField("dataBaseSDCard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
-                T Found<T>(string field) => (T)found.GetType().GetField(field).GetValue(found);
-                customFont font = Found<Dictionary<int, customFont>>("allFontsDict")[3];
+                var found = (DataBaseSDCard)typeof(RaceLcdSelfHandlingService).GetField("dataBaseSDCard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+                customFont font = found.allFontsDict[3];
                 Assert.Equal(("font3", "Arial", 16, 24), (font.fileName, font.specs.Name, font.specs.BMPwidth, font.specs.BMPheight));
-                Assert.Equal(new[] { Sim_ID.AC }, Found<Dictionary<Sim_ID, int>>("simLogoDict").Keys);
-                Assert.Equal(3, Found<Dictionary<int, Layout>>("layoutsDict")[1].Widgets.Single().Font); // the layout's font is the card's font 3
+                Assert.Equal(new[] { Sim_ID.AC }, found.simLogoDict.Keys);
+                Assert.Equal(3, found.layoutsDict[1].Widgets.Single().Font); // the layout's font is the card's font 3
                 Assert.Contains(lcd.DisplayPackets, p => p[1] == 0x44); // screen cleared
 
                 lcd.DisplayPackets.Clear();
                 var back = new Col16Bit(0, 0);
-                new BarDrawingFunctions(raceLcd.sdCardService).Send_Bar_Item_NEW(new bar(KeyShort.None, 10, 10, 100, 20, Bar_Orientation.Horizontal,
+                new BarDrawingFunctions(usb.Device.sdCardService).Send_Bar_Item_NEW(new bar(KeyShort.None, 10, 10, 100, 20, Bar_Orientation.Horizontal,
                     Bar_Direction.Forward, Bar_Style.Frame_1, 0, Tick_Style.None, new Col16Bit(0xF8, 0x00), back, new Col16Bit(0xFF, 0xFF)), 0.5);
 
                 // two frames of one pixel, then half the filling in the fore colour and the rest in the back colour
-                Assert.Equal(new[] { (3, 10, 10, 110, 30), (3, 11, 11, 109, 29), (4, 12, 12, 60, 28), (4, 60, 12, 108, 28) },
-                    lcd.DisplayPackets.Where(p => p[1] == 34).Select(p => ((int)p[2], p[3] << 8 | p[4], p[5] << 8 | p[6], p[7] << 8 | p[8], p[9] << 8 | p[10])));
+                Assert.Equal(new[] { (3, 10, 10, 110, 30, 0xFFFF), (3, 11, 11, 109, 29, 0xFFFF), (4, 12, 12, 60, 28, 0xF800), (4, 60, 12, 108, 28, 0) },
+                    RaceLcdBarRulesTests.Rectangles(lcd, 4));
             }
             finally
             {
-                raceLcd.Dispose();
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
             }
         }
     }
