@@ -18,7 +18,6 @@ namespace RaceHub.Tests.Services
         [Fact]
         public void RaceLcd_ReadsTheLayoutsFontsAndLogosOfItsCardAndDrawsABar()
         {
-            using var scene = new ServicesScene(SWVersionType.DEVTEST);
             using var usb = new RaceLcdOnUsb();
             string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(usb.Folder, "config")).FullName); // the user's application data

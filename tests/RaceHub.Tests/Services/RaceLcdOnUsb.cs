@@ -8,11 +8,13 @@ using RaceHub.Stubs.Devices;
 namespace RaceHub.Tests.Services
 {
     /// <summary>A stand-in RaceLCD plugged into a device folder of its own (the USB setting points there), and the program's
-    /// RaceLCD device opened on it, as the device manager opens a HID device: its communicator and SD card service.</summary>
+    /// RaceLCD device opened on it, as the device manager opens a HID device: its communicator and SD card service. The main
+    /// scene's managers are there too (a device asks the update service, whose start logs and reads the version type).</summary>
     public sealed class RaceLcdOnUsb : IDisposable
     {
         private readonly string _previousDevices = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
         private readonly DeviceFolder _devices;
+        private readonly ServicesScene _scene = new ServicesScene(SWVersionType.DEVTEST);
         public readonly string Folder = Directory.CreateTempSubdirectory("racehub-racelcd-").FullName;
         public readonly StandInRaceLCD StandIn;
         private RaceLCD _device;
@@ -36,6 +38,7 @@ namespace RaceHub.Tests.Services
             _devices.Dispose();
             Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousDevices);
             Directory.Delete(Folder, true);
+            _scene.Dispose();
         }
     }
 }
