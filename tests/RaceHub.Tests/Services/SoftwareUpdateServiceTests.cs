@@ -3,6 +3,7 @@ using System.IO;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using ServicesAndManagers;
+using UnityEngine;
 using Xunit;
 
 namespace RaceHub.Tests.Services
@@ -34,6 +35,31 @@ namespace RaceHub.Tests.Services
             finally
             {
                 server.Files.Clear(); // later checks find nothing
+            }
+        }
+
+        [Theory]
+        [InlineData("1.0.0", "0", "1.0.0", UpdateState.Official)]
+        [InlineData("0.9.9", "0", "1.0.0", UpdateState.Beta)]
+        [InlineData("1.0.0", "6", "1.0.0.5", UpdateState.OutDated)]    // a newer build of the same version
+        [InlineData("1.0.0", "5", "1.0.0.5", UpdateState.Official)]
+        public void TheOnlineVersionAndBuildMakeTheProgramCurrentBetaOrOutdated(string online, string build, string application, UpdateState state)
+        {
+            var server = LocalServers.Download;
+            server.Files["racehubdev/currentswversionfortest.txt"] = online;
+            server.Files["racehubdev/currentbuildnumberfortest.txt"] = build;
+            using var scene = new ServicesScene(SWVersionType.DEVTEST, typeof(InternetConnectionService));
+            EngineHost.Version = application; // the build number is read from the running program's version
+            try
+            {
+                SoftwareUpdateService.CheckForSoftwareUpdate();
+
+                Assert.Equal(state, SoftwareUpdateService.SoftwareUpdateState);
+            }
+            finally
+            {
+                EngineHost.Version = "1.0.0";
+                server.Files.Clear();
             }
         }
     }
