@@ -32,8 +32,6 @@ namespace RaceHub.Tests.Services
                         t.GetMethod("SingletonInstanceCheck", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { false });
         }
 
-        public T Get<T>() where T : Component => Managers.GetComponent<T>();
-
         /// <summary>Takes the managers out of the scene; the rest of the world stays as it was.</summary>
         public void Dispose() => UnityEngine.Object.DestroyImmediate(Managers);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
 using Race_Hub_Scripts.MelteNo;
@@ -32,7 +33,7 @@ namespace RaceHub.Tests.Services
 
                 WheelbasePresetDownloadService.DownloadWheelbasePresets(WheelbaseHardwareType.Forte);
 
-                Assert.Equal(new[] { "Drift.xml", "GT.xml" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
+                Assert.Equal(new[] { "Drift.xml", "GT.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName).Order());
                 Assert.Equal("<preset name=\"Drift\"/>", File.ReadAllText(Path.Combine(folder, "Drift.xml")));
             }
             finally
