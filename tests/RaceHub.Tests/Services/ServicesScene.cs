@@ -52,7 +52,7 @@ namespace RaceHub.Tests.Services
             int port = AzuriteHost.FreePort();
             Environment.SetEnvironmentVariable("RACEHUB_AZURE_CONNECTION_STRING", AzuriteHost.For(port));
             try { _azurite = new AzuriteHost(port); }
-            catch (InvalidOperationException e) { _azuriteMissing = e; }
+            catch (Exception e) when (e is InvalidOperationException or System.ComponentModel.Win32Exception) { _azuriteMissing = e; } // not installed, or no node
             AppDomain.CurrentDomain.ProcessExit += (_, _) => _azurite?.Dispose();
         }
 
