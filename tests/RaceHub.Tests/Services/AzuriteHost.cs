@@ -43,9 +43,14 @@ namespace RaceHub.Tests.Services
                 throw new InvalidOperationException("azurite is not installed: npm ci --prefix tests/.tools");
             Port = port;
             _folder = Directory.CreateTempSubdirectory("racehub-azurite-").FullName;
-            var start = new ProcessStartInfo("node")
+            // azurite lives as long as this process holds the pipe of its watcher's input: when it closes (Dispose, or this
+            // process ending in any way), the watcher stops azurite and removes its folder
+            var start = new ProcessStartInfo("sh")
             {
-                ArgumentList = { tools, "--blobHost", "127.0.0.1", "--blobPort", Port.ToString(), "--location", _folder, "--silent", "--skipApiVersionCheck", "--loose" },
+                ArgumentList = { "-c", "node \"$@\" & read _; kill -9 $!; wait; rm -rf \"$RACEHUB_AZURITE_FOLDER\"", "azurite",
+                    tools, "--blobHost", "127.0.0.1", "--blobPort", Port.ToString(), "--location", _folder, "--silent", "--skipApiVersionCheck", "--loose" },
+                Environment = { ["RACEHUB_AZURITE_FOLDER"] = _folder },
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
@@ -77,8 +82,7 @@ namespace RaceHub.Tests.Services
 
         public void Dispose()
         {
-            try { if (!_process.HasExited) _process.Kill(true); _process.WaitForExit(5000); } catch (InvalidOperationException) { }
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
+            try { _process.StandardInput.Close(); _process.WaitForExit(5000); } catch (InvalidOperationException) { }
         }
     }
 
