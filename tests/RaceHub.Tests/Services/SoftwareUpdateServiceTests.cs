@@ -11,6 +11,24 @@ namespace RaceHub.Tests.Services
     [Collection("Engine")]
     public class SoftwareUpdateServiceTests
     {
+        /// <summary>Removes afterwards the folders that a test made on the way to the download folder (the service set it when it
+        /// started, perhaps under the home of another test that is gone since).</summary>
+        private sealed class MadeFolders : IDisposable
+        {
+            private readonly string _first;
+
+            public MadeFolders(string path)
+            {
+                for (var dir = new DirectoryInfo(path); dir != null && !dir.Exists; dir = dir.Parent)
+                    _first = dir.FullName;
+            }
+
+            public void Dispose()
+            {
+                if (_first != null && Directory.Exists(_first)) Directory.Delete(_first, true);
+            }
+        }
+
         [Fact]
         public void SoftwareUpdateService_StartsAndAnswersItsVersionsAndFilesFromTheLocalDownloadServer()
         {
@@ -20,6 +38,7 @@ namespace RaceHub.Tests.Services
             server.Files["lcdupdate/lcd/UGTLCDV2-2.4.hex"] = ":00000001FF";
             // no CoroutineHandler in this scene: the background check of the service's start waits for one, and does not run beside this one
             using var scene = new ServicesScene(SWVersionType.DEVTEST, typeof(InternetConnectionService));
+            using var made = new MadeFolders(SoftwareUpdateService.GetDownloadFolder());
             try
             {
                 SoftwareUpdateService.CheckForSoftwareUpdate();
@@ -49,6 +68,7 @@ namespace RaceHub.Tests.Services
             server.Files["racehubdev/currentswversionfortest.txt"] = online;
             server.Files["racehubdev/currentbuildnumberfortest.txt"] = build;
             using var scene = new ServicesScene(SWVersionType.DEVTEST, typeof(InternetConnectionService));
+            using var made = new MadeFolders(SoftwareUpdateService.GetDownloadFolder());
             EngineHost.Version = application; // the build number is read from the running program's version
             try
             {
