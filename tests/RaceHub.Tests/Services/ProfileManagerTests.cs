@@ -72,5 +72,30 @@ namespace RaceHub.Tests.Services
                 Directory.Delete(saved.Replace(" Display", " LED"), true);
             }
         }
+    
+        [Fact]
+        public void AProfileFileThatIsNotAProfileIsLeftOutOnTheNextStart()
+        {
+            using var scene = new ServicesScene(SWVersionType.DEVTEST);
+            string folder = "Test " + Guid.NewGuid().ToString("N")[..8];
+            Object.DestroyImmediate(Start(folder));
+            string saved = ProfileManagerHandler.Display.defaultSavePath;
+            try
+            {
+                File.WriteAllText(Path.Combine(saved, "Broken.json"), "{ \"id\": ");
+
+                Start(folder);
+
+                var display = ProfileManagerHandler.Display;
+                display.SetCurrentProfile(1); // there is no second profile
+                Assert.Equal(("Default", 0), (display.GetCurrentProfile().id, display.GetCurrentProfileIndex()));
+            }
+            finally
+            {
+                Object.DestroyImmediate(Object.FindObjectOfType<ProfileManagerHandler>()?.gameObject);
+                Directory.Delete(saved, true);
+                Directory.Delete(saved.Replace(" Display", " LED"), true);
+            }
+        }
     }
 }
