@@ -1,12 +1,9 @@
 using System;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -67,42 +64,16 @@ namespace RaceHub.Tests.SimData
             byte[] packet = Packet(1, 2);
             byte[] otherVersion = Packet(0, 5);
 
-            int port = 20900;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.BeamNG, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.BeamNG);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.BeamNG;
-            GlobalData.playBackSim = Sim_ID.BeamNG;
-            var reader = new Thread(() => new BeamNG(GlobalData.GetProcessNames(Sim_ID.BeamNG))) { IsBackground = true };
-            reader.Start();
-            try
-            {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && GlobalSimData.GetGear() != 2)
-                {
-                    Receive.Start();
-                    game.Send(packet, packet.Length, "127.0.0.1", port);
-                    game.Send(otherVersion, otherVersion.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
-                Thread.Sleep(100); // the packet of the other version, sent last, has been received by now
+            using var game = UdpGame.Start(Sim_ID.BeamNG, 20900, names => new BeamNG(names));
+            game.SendUntil(() => GlobalSimData.GetGear() == 2, packet, otherVersion);
+            Thread.Sleep(100); // the packet of the other version, sent last, has been received by now
 
-                Assert.Equal(2, GlobalSimData.GetGear());
-                Assert.Equal(3000, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-                Assert.Equal(100, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.FLBrakeTemp)).val);
-                Assert.Equal(200, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.FRBrakeTemp)).val);
-                Assert.Equal(300, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RLBrakeTemp)).val);
-                Assert.Equal(400, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RRBrakeTemp)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(2, GlobalSimData.GetGear());
+            Assert.Equal(3000, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+            Assert.Equal(100, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.FLBrakeTemp)).val);
+            Assert.Equal(200, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.FRBrakeTemp)).val);
+            Assert.Equal(300, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RLBrakeTemp)).val);
+            Assert.Equal(400, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RRBrakeTemp)).val);
         }
     }
 }

@@ -1,10 +1,6 @@
-using System;
-using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -27,39 +23,14 @@ namespace RaceHub.Tests.SimData
             };
             byte[] packet = ByteCaster.GetBytes(data);
 
-            int port = 20700;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.DR2, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.DR2);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.DR2;
-            GlobalData.playBackSim = Sim_ID.DR2;
-            var reader = new Thread(() => new DR2(GlobalData.GetProcessNames(Sim_ID.DR2))) { IsBackground = true };
-            reader.Start();
-            try
-            {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && !(GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 5200 }))
-                {
-                    Receive.Start();
-                    game.Send(packet, packet.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+            using var game = UdpGame.Start(Sim_ID.DR2, 20700, names => new DR2(names));
+            game.SendUntil(() => GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 5200 }, packet);
 
-                Assert.Equal("Las Juntas", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
-                Assert.Equal("Rally", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
-                Assert.Equal(3, GlobalSimData.GetGear());
-                Assert.Equal(6, GlobalSimData.GetMaxGear());
-                Assert.Equal(5200, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal("Las Juntas", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+            Assert.Equal("Rally", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+            Assert.Equal(3, GlobalSimData.GetGear());
+            Assert.Equal(6, GlobalSimData.GetMaxGear());
+            Assert.Equal(5200, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }

@@ -1,7 +1,5 @@
-using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
@@ -21,13 +19,10 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void F1_22PacketsAreForwardedAs2021Packets()
         {
-            int port = 20400;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            int toolPort = port + 1;
+            using var game = UdpGame.Start(Sim_ID.F1_2022, 20400);
+            int toolPort = game.Port + 1;
             while (!Network.TestLocalReceivePort(toolPort)) toolPort++;
             using var tool = new UdpClient(new IPEndPoint(IPAddress.Loopback, toolPort));
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.F1_2022, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalData.SimRunning = Sim_ID.F1_2022;
             var forwarding = GlobalData.AddUDPForwarding(Sim_ID.F1_2022,
                 new UDPForwarding { IP_Str = "127.0.0.1", port = toolPort, format = "2021", active = true });
             Assert.Equal(PortResult.Success, forwarding.result);
@@ -42,20 +37,9 @@ namespace RaceHub.Tests.SimData
             });
             try
             {
-                using var game = new UdpClient();
                 byte[] received = null;
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (received == null && DateTime.UtcNow < deadline)
-                {
-                    Receive.Start();
-                    game.Send(packet, packet.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                    if (tool.Available > 0)
-                    {
-                        var from = new IPEndPoint(IPAddress.Any, 0);
-                        received = tool.Receive(ref from);
-                    }
-                }
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                game.SendUntil(() => tool.Available > 0 && (received = tool.Receive(ref from)) != null, packet);
 
                 Assert.NotNull(received);
                 var forwarded = ByteCaster.GetStructure<F12021UDPFormat.PacketCarTelemetryData>(received);
@@ -66,8 +50,6 @@ namespace RaceHub.Tests.SimData
             finally
             {
                 GlobalData.RemoveUDPForwarding(Sim_ID.F1_2022, forwarding);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
             }
         }
     }

@@ -1,9 +1,5 @@
-using System;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using RaceHub.Stubs.Games;
 using Xunit;
 
@@ -20,42 +16,20 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void TheReaderTurnsTheGamesPacketsIntoLapsAndCarValues()
         {
-            GlobalData.Initialize();
-            int port = 20100;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.F1_2023, port), new[] { PortResult.Success, PortResult.AlreadySet });
-
-            GlobalSimData.SetSimID(Sim_ID.F1_2023);
-            GlobalSimData.Clear(0, false);
-            GlobalData.SimRunning = Sim_ID.F1_2023;
-            GlobalData.playBackSim = Sim_ID.F1_2023;
-            Receive.Start();
-            var reader = new Thread(() => new F1_2023(GlobalData.GetProcessNames(Sim_ID.F1_2023))) { IsBackground = true };
-            reader.Start();
-            try
+            using var udp = UdpGame.Start(Sim_ID.F1_2023, 20100, names => new F1_2023(names), sectors: 0);
+            using var game = new F1_23Game(udp.Port) { LapSeconds = 3f };
+            float t = 0;
+            udp.SendUntil(() => GlobalSimData.GetDriversLapCount(0) >= 3, () =>
             {
-                using var game = new F1_23Game(port) { LapSeconds = 3f };
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                float t = 0;
-                while (DateTime.UtcNow < deadline && GlobalSimData.GetDriversLapCount(0) < 3)
-                {
-                    game.SendAt(t);
-                    t += 1f / 60f;
-                    Thread.Sleep(2);
-                }
+                game.SendAt(t);
+                t += 1f / 60f;
+            }, 2);
 
-                Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
-                Assert.Equal(0, GlobalSimData.GetPlayerID());
-                Assert.True(GlobalSimData.GetDriversLapCount(0) >= 3);
-                Assert.Equal(3000, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
-                Assert.NotNull(GlobalSimData.GetValue_DataDictionary(KeyShort.RPM));
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-            }
+            Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
+            Assert.Equal(0, GlobalSimData.GetPlayerID());
+            Assert.True(GlobalSimData.GetDriversLapCount(0) >= 3);
+            Assert.Equal(3000, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+            Assert.NotNull(GlobalSimData.GetValue_DataDictionary(KeyShort.RPM));
         }
     }
 }

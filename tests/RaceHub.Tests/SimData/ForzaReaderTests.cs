@@ -1,12 +1,8 @@
 using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -44,47 +40,22 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void TheReaderTurnsDataOutPacketsIntoLapsAndCarValues()
         {
-            GlobalData.Initialize();
-            int port = 20300;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.FMS, port), new[] { PortResult.Success, PortResult.AlreadySet });
-
-            GlobalSimData.SetSimID(Sim_ID.FMS);
-            GlobalSimData.Clear(0, false);
-            GlobalData.SimRunning = Sim_ID.FMS;
-            GlobalData.playBackSim = Sim_ID.FMS;
-            var reader = new Thread(() => new FMS(GlobalData.GetProcessNames(Sim_ID.FMS))) { IsBackground = true };
-            reader.Start();
-            try
+            using var game = UdpGame.Start(Sim_ID.FMS, 20300, names => new FMS(names), sectors: 0);
+            float[] laps = { 91.5f, 90.25f, 92f };
+            uint ms = 0;
+            game.SendUntil(() => GlobalSimData.GetDriversLapCount(1) >= 4, () =>
             {
-                using var game = new UdpClient();
-                float[] laps = { 91.5f, 90.25f, 92f };
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                uint ms = 0;
-                while (DateTime.UtcNow < deadline && GlobalSimData.GetDriversLapCount(1) < 4)
-                {
-                    Receive.Start();
-                    ms += 50;
-                    int lap = Math.Min((int)(ms / 1000), 3);
-                    var packet = Packet(ms, (ushort)lap, lap > 0 ? laps[lap - 1] : 0, ms % 1000 / 1000f);
-                    game.Send(packet, packet.Length, "127.0.0.1", port);
-                    Thread.Sleep(5);
-                }
+                ms += 50;
+                int lap = Math.Min((int)(ms / 1000), 3);
+                game.Send(Packet(ms, (ushort)lap, lap > 0 ? laps[lap - 1] : 0, ms % 1000 / 1000f));
+            }, 5);
 
-                Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
-                Assert.Equal(1, GlobalSimData.GetPlayerID());
-                Assert.Equal(4, GlobalSimData.GetDriversLapCount(1));
-                Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
-                Assert.Equal(90250, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
-                Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
+            Assert.Equal(1, GlobalSimData.GetPlayerID());
+            Assert.Equal(4, GlobalSimData.GetDriversLapCount(1));
+            Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
+            Assert.Equal(90250, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+            Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }

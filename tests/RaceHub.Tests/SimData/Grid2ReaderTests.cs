@@ -1,10 +1,6 @@
 using System;
-using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -28,38 +24,13 @@ namespace RaceHub.Tests.SimData
             var packet = new byte[floats.Length * 4];
             Buffer.BlockCopy(floats, 0, packet, 0, packet.Length);
 
-            int port = 20500;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.Grid2, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.Grid2);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.Grid2;
-            GlobalData.playBackSim = Sim_ID.Grid2;
-            var reader = new Thread(() => new Grid2(GlobalData.GetProcessNames(Sim_ID.Grid2))) { IsBackground = true };
-            reader.Start();
-            try
-            {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && !(GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 6500 }))
-                {
-                    Receive.Start();
-                    game.Send(packet, packet.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+            using var game = UdpGame.Start(Sim_ID.Grid2, 20500, names => new Grid2(names));
+            game.SendUntil(() => GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 6500 }, packet);
 
-                Assert.Equal(4, GlobalSimData.GetGear());
-                Assert.Equal(8000, GlobalSimData.GetMaxRPM());
-                Assert.Equal(6, GlobalSimData.GetMaxGear());
-                Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(4, GlobalSimData.GetGear());
+            Assert.Equal(8000, GlobalSimData.GetMaxRPM());
+            Assert.Equal(6, GlobalSimData.GetMaxGear());
+            Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }

@@ -2,13 +2,9 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -99,56 +95,31 @@ namespace RaceHub.Tests.SimData
         [Fact]
         public void TheReaderTurnsTheFramesIntoTrackLapsTimeLeftGearAndRpm()
         {
-            int port = 21500;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.KartK, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.KartK);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.KartK;
-            GlobalData.playBackSim = Sim_ID.KartK;
-            var reader = new Thread(() => new KartK(GlobalData.GetProcessNames(Sim_ID.KartK))) { IsBackground = true };
-            reader.Start();
-            try
+            using var game = UdpGame.Start(Sim_ID.KartK, 21500, names => new KartK(names));
+            float time = 100;
+            // on the first lap until the reader has set up the session (the receiver started anew each round
+            // until it runs, which drops what it holds), then over the line
+            game.SendUntil(() => "IT_Lonato".Equals(GlobalSimData.GetValue_DataDictionary(KeyShort.Track)), () =>
             {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                float time = 100;
-                // on the first lap until the reader has set up the session (the receiver started anew each round
-                // until it runs, which drops what it holds), then over the line
-                while (DateTime.UtcNow < deadline && !"IT_Lonato".Equals(GlobalSimData.GetValue_DataDictionary(KeyShort.Track)))
-                {
-                    Receive.Start();
-                    time += 0.05f;
-                    byte[] frame = Frame(time, 1, 0);
-                    game.Send(frame, frame.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
-                while (DateTime.UtcNow < deadline && GlobalSimData.GetPlayerBestLaptime().totalTimeInMS <= 0)
-                {
-                    time += 0.05f;
-                    byte[] frame = Frame(time, 2, 45.5f);
-                    game.Send(frame, frame.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+                time += 0.05f;
+                game.Send(Frame(time, 1, 0));
+            });
+            game.SendUntil(() => GlobalSimData.GetPlayerBestLaptime().totalTimeInMS > 0, () =>
+            {
+                time += 0.05f;
+                game.Send(Frame(time, 2, 45.5f));
+            });
 
-                Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
-                Assert.Equal("IT_Lonato", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
-                Assert.Equal("Race", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
-                Assert.Equal(2, GlobalSimData.GetDriversLapCount(1));
-                Assert.Equal(45500, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
-                var timeLeft = ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft)).totalTimeInMS;
-                Assert.InRange(timeLeft, 490000, 500000 - 1);   // 10 minutes, 100 s and a little gone
-                Assert.Equal(4, GlobalSimData.GetGear());
-                Assert.Equal(6, GlobalSimData.GetMaxGear());
-                Assert.Equal(1430, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
+            Assert.Equal("IT_Lonato", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+            Assert.Equal("Race", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+            Assert.Equal(2, GlobalSimData.GetDriversLapCount(1));
+            Assert.Equal(45500, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
+            var timeLeft = ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft)).totalTimeInMS;
+            Assert.InRange(timeLeft, 490000, 500000 - 1);   // 10 minutes, 100 s and a little gone
+            Assert.Equal(4, GlobalSimData.GetGear());
+            Assert.Equal(6, GlobalSimData.GetMaxGear());
+            Assert.Equal(1430, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }

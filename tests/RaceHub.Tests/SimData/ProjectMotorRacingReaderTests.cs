@@ -1,12 +1,7 @@
-using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -55,42 +50,17 @@ namespace RaceHub.Tests.SimData
         {
             byte[][] round = { RaceInfo(), RaceState(0, true, 1), RaceState(1, false, 2), Telemetry(0, 0, 3), Telemetry(1, -3, 4) };
 
-            int port = 21300;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.PMR, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.PMR);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.PMR;
-            GlobalData.playBackSim = Sim_ID.PMR;
-            var reader = new Thread(() => new PMR(GlobalData.GetProcessNames(Sim_ID.PMR))) { IsBackground = true };
-            reader.Start();
-            try
-            {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && (GlobalSimData.GetGear() != 3 || GlobalData.ConnectionInfo != ConnectionState.Connected))
-                {
-                    Receive.Start();
-                    foreach (byte[] packet in round) game.Send(packet, packet.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+            using var game = UdpGame.Start(Sim_ID.PMR, 21300, names => new PMR(names));
+            game.SendUntil(() => GlobalSimData.GetGear() == 3 && GlobalData.ConnectionInfo == ConnectionState.Connected, round);
 
-                Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
-                Assert.Equal("Brands_Indy", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
-                Assert.Equal("Race", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
-                Assert.Equal(0, GlobalSimData.GetPlayerID());
-                Assert.Equal(2, GlobalSimData.GetDriversCount());
-                Assert.Equal(3, GlobalSimData.GetGear());
-                Assert.Equal(6, GlobalSimData.GetMaxGear());
-                Assert.Equal(5200, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(ConnectionState.Connected, GlobalData.ConnectionInfo);
+            Assert.Equal("Brands_Indy", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+            Assert.Equal("Race", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+            Assert.Equal(0, GlobalSimData.GetPlayerID());
+            Assert.Equal(2, GlobalSimData.GetDriversCount());
+            Assert.Equal(3, GlobalSimData.GetGear());
+            Assert.Equal(6, GlobalSimData.GetMaxGear());
+            Assert.Equal(5200, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }

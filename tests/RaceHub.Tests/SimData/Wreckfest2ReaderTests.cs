@@ -1,12 +1,8 @@
 using System;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat;
-using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.Services.SimData.UDP;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -56,48 +52,19 @@ namespace RaceHub.Tests.SimData
             byte[] racing = Packet(GameStatusFlags.GAME_STATUS_IN_RACE, 3);
             byte[] paused = Packet(GameStatusFlags.GAME_STATUS_IN_RACE | GameStatusFlags.GAME_STATUS_PAUSED, 6);
 
-            int port = 21100;
-            while (!Network.TestLocalReceivePort(port)) port++;
-            Assert.Contains(GlobalData.SetUDPReceivePort(Sim_ID.WF_2, port), new[] { PortResult.Success, PortResult.AlreadySet });
-            GlobalSimData.SetSimID(Sim_ID.WF_2);
-            GlobalSimData.Clear(1, false);
-            GlobalData.SimRunning = Sim_ID.WF_2;
-            GlobalData.playBackSim = Sim_ID.WF_2;
-            var reader = new Thread(() => new WF_2(GlobalData.GetProcessNames(Sim_ID.WF_2))) { IsBackground = true };
-            reader.Start();
-            try
-            {
-                using var game = new UdpClient();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (DateTime.UtcNow < deadline && (GlobalSimData.GetGear() != 2 || GlobalData.ConnectionInfo != ConnectionState.Connected))
-                {
-                    Receive.Start();
-                    game.Send(racing, racing.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+            using var game = UdpGame.Start(Sim_ID.WF_2, 21100, names => new WF_2(names));
+            game.SendUntil(() => GlobalSimData.GetGear() == 2 && GlobalData.ConnectionInfo == ConnectionState.Connected, racing);
 
-                Assert.Equal(2, GlobalSimData.GetGear());
-                Assert.Equal(4500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
-                Assert.Equal("Speedway Loop", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
-                Assert.Equal("Deathmatch", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
-                Assert.Equal(240000, ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft)).totalTimeInMS);
+            Assert.Equal(2, GlobalSimData.GetGear());
+            Assert.Equal(4500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+            Assert.Equal("Speedway Loop", GlobalSimData.GetValue_DataDictionary(KeyShort.Track));
+            Assert.Equal("Deathmatch", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+            Assert.Equal(240000, ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.TimeLeft)).totalTimeInMS);
 
-                while (DateTime.UtcNow < deadline && GlobalData.ConnectionInfo != ConnectionState.Paused)
-                {
-                    game.Send(paused, paused.Length, "127.0.0.1", port);
-                    Thread.Sleep(20);
-                }
+            game.SendUntil(() => GlobalData.ConnectionInfo == ConnectionState.Paused, paused);
 
-                Assert.Equal(ConnectionState.Paused, GlobalData.ConnectionInfo);
-                Assert.Equal(2, GlobalSimData.GetGear());
-            }
-            finally
-            {
-                GlobalData.playBackSim = Sim_ID.None;
-                reader.Join(2000);
-                Receive.Stop();
-                GlobalData.SimRunning = Sim_ID.None;
-            }
+            Assert.Equal(ConnectionState.Paused, GlobalData.ConnectionInfo);
+            Assert.Equal(2, GlobalSimData.GetGear());
         }
     }
 }
