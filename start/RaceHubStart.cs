@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Race_Hub_Scripts.Services;
@@ -13,6 +14,8 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Localization;
+using GameDataIdentifier = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier;
 
 namespace RaceHub.Start
 {
@@ -149,7 +152,15 @@ namespace RaceHub.Start
             On<ServiceStartupManager>();
             On<DeviceChangedManager>();
             On<GameDataManager>(m => m.enableGameData = true);
-            On<GameDataMediator>();
+            On<GameDataMediator>(m =>
+            {
+                // the game data names are data of the scene file, which the commit does not hold: the green flag's, which
+                // names the steering wheel's green flag lights (LedScene), as its localised string
+                EngineHost.SetField(m, "listGameDataNames", new List<SerializableKeyValuePair<GameDataIdentifier, LocalizedString>>
+                {
+                    new() { Key = GameDataIdentifier.FlagGreen, Value = new LocalizedString("GameData", "Green flag") },
+                });
+            });
             On<HIODeviceFactory>();
             On<WheelbaseProfileManager>(m => EngineHost.SetField(m, "_autoImport", true));
             On<PedalProfileManager>(m =>
@@ -162,6 +173,7 @@ namespace RaceHub.Start
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
+            LedScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

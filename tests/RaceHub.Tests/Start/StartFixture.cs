@@ -46,6 +46,14 @@ namespace RaceHub.Tests.Start
             for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != RaceHubStart.MainSceneName; i++) EngineHost.Frame();
         }
 
+        /// <summary>Ends a quit that a test started: the player stops (with the quit's coroutines) and the quit manager's
+        /// quitting state goes back to that of a process that has not quit.</summary>
+        public void NotQuitting()
+        {
+            EngineHost.Reset();
+            typeof(ApplicationQuitManager).GetProperty(nameof(ApplicationQuitManager.IsQuitting)).SetValue(null, false);
+        }
+
         private static void PointSingletonsAtScene()
         {
             foreach (var type in typeof(RaceHubStart).Assembly.GetTypes())

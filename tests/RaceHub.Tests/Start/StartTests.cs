@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Mediators.LedRendering;
 using RaceHub.Start;
 using ServicesAndManagers;
 using UnityEngine;
@@ -42,6 +43,38 @@ namespace RaceHub.Tests.Start
             Assert.True(File.Exists(settingsFile));
             Assert.True(ThreadService.IsCallerMainThread(true));
             Assert.Contains(Application.version, UnityEngine.Object.FindObjectOfType<GetSWVersion>().versionLabel.text);
+            // the LED master with its sub-panels, the LED effect service and the profile managers: idle, with the idle effect
+            // of the default settings (off)
+            Assert.True(LedMediatorMaster.isRunning);
+            Assert.Equal(LedMediatorState.IdleNoEffects, LedMediatorMaster.MediatorStateCurrent);
+        }
+
+        // A closed window: the quit manager puts the quit off for its quit actions, the LED master turns to its quitting state
+        // (the devices' last colours), and the quit actions go on past the LED master to the end of the session (DebugManager).
+        [Fact]
+        public void TheProgramQuitsThroughItsQuitActions()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            var exceptions = new List<string>();
+            Application.LogCallback log = (condition, trace, type) => { if (type == LogType.Exception) exceptions.Add(condition + trace); };
+            Application.logMessageReceived += log;
+            try
+            {
+                Application.Quit();
+                Assert.False(EngineHost.QuitRequested);
+                EngineHost.Step(2);
+
+                Assert.True(ApplicationQuitManager.IsQuitting);
+                Assert.Equal(LedMediatorState.Quitting, LedMediatorMaster.MediatorStateCurrent);
+                Assert.False(DebugManager.IsPlaying);
+                Assert.DoesNotContain(exceptions, e => e.Contains(nameof(ApplicationQuitManager)));
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                _fixture.NotQuitting();
+            }
         }
 
         // StartUpHandler follows the "start with Windows" setting: a change through SettingsManager reaches it on the main thread.

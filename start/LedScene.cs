@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using CameraRendering;
+using LEDHandling;
+using Mediators.Handlers;
+using Mediators.LedRendering;
+using Optimization;
+using ProfileManagement;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.XML;
+using ServicesAndManagers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+using Michsky.UI.ModernUIPack;
+using Display;
+using UI.LEDConfiguration;
+using GameDataIdentifier = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier;
+
+namespace RaceHub.Start
+{
+    /// <summary>
+    /// The main scene's LED part: the LED master with its four sub-panel mediators and the objects it calls (the LED effect
+    /// service, the profile managers, the frame rate target, the device rendering director and the camera renderer), their
+    /// serialized fields as the scene holds them; the controls are the UI components, of which nothing is drawn. The scene's
+    /// cameras (with their render textures), the LED layout prefabs and the idle effects (LED layouts too) are assets the
+    /// commit does not hold: the camera renderer holds no camera, the LED menu no item, the idle mode no effect.
+    /// </summary>
+    public static class LedScene
+    {
+        public static void Build()
+        {
+            On<SliderHandleUtil>(m => EngineHost.SetField(m, "sliderHandles", HandleStyles()));
+            On<FPSTarget>(m => EngineHost.SetField(m, "debugMenu", Child(m.gameObject, "DebugMenu")));
+            On<DeviceRenderingDirector>();
+            On<CameraRenderer>(m => EngineHost.SetField(m, "cameras", new List<CameraRendererCamera>()));
+            var effects = On<LEDEffectService>();
+            var displayLayouts = On<DisplayLayoutService>();
+            On<ProfileManagerHandler>(m =>
+            {
+                ProfileManager(m, "_LED", "LED");
+                ProfileManager(m, "_display", "Display");
+                EngineHost.SetField(m, "_profileBuilderLED", effects);
+                EngineHost.SetField(m, "_profileBuilderDisplay", displayLayouts);
+            });
+
+            On<WheelbaseDataMediator>(m =>
+            {
+                m.buttonDownloadPresets = Child(m.gameObject, "DownloadPresets").AddComponent<Button>();
+                EngineHost.SetField(m.centerCalibrationHandler, "wheelGraphics", new Image[0]);
+                EngineHost.SetField(m.centerCalibrationHandler, "rotationObjects", new List<WheelbaseRotationObject>());
+                EngineHost.SetField(m.centerCalibrationHandler, "degreesTexts", new TextMeshProUGUI[0]);
+                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsEnd", new TextMeshProUGUI[0]);
+                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
+            });
+            WheelFlagLights();
+
+            var menu = new GameObject("LedMenu");
+            menu.SetActive(false); // the LED page, closed until the user opens it
+            On<LedMediatorMaster>(m =>
+            {
+                EngineHost.SetField(m, "ledMediatorBase", BaseMediator(menu));
+                EngineHost.SetField(m, "ledMediatorBrightness", BrightnessMediator(menu));
+                EngineHost.SetField(m, "ledMediatorCarAssists", CarAssistsMediator(menu));
+                var idleMode = IdleModeMediator(menu);
+                EngineHost.SetField(m, "ledMediatorIdleMode", idleMode);
+                EngineHost.SetField(m, "useLEDRenderingInBuild", true);
+                EngineHost.SetField(m, "idleEffects", new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>());
+                EngineHost.SetField(m, "idleModeBrightnessSlider", Slider(menu, "IdleModeBrightness"));
+                EngineHost.SetField(m, "deviceClassesLedAllowed", new List<SimDeviceClass>((SimDeviceClass[])Enum.GetValues(typeof(SimDeviceClass))));
+                EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>());
+            });
+        }
+
+        /// <summary>The steering wheel's LED layout, of which the LED menu's brightness and flag pages use the green flag lights
+        /// effect (the wheel's flag light demo); it registers itself with the LED effect service. Which element kind the scene
+        /// uses for it the commit does not say: an active state element (lights on while the flag is out) stands for it.</summary>
+        private static void WheelFlagLights()
+        {
+            var layout = new GameObject("SteeringWheelLedLayout");
+            var green = Child(layout, "FlagGreen").AddComponent<DisplayLayoutElementActiveState>();
+            EngineHost.SetField(green, "DisplayLayoutElementType", DisplayLayoutElementType.LEDFLAGLIGHTS);
+            EngineHost.SetField(green, "data", new List<GameDataIdentifier> { GameDataIdentifier.FlagGreen });
+            EngineHost.SetField(green, "simDeviceType", SimDeviceType.SteeringWheel);
+            EngineHost.SetField(green, "objectsToSetStateOn", new List<GameObject> { Child(green.gameObject, "Lights") });
+        }
+
+        /// <summary>The slider handle styles, one for each handle type; their sprites are assets the commit does not hold.</summary>
+        private static List<SliderHandle> HandleStyles()
+        {
+            var handles = new List<SliderHandle>();
+            foreach (SliderHandleType type in Enum.GetValues(typeof(SliderHandleType)))
+            {
+                var handle = new SliderHandle();
+                EngineHost.SetField(handle, "handleType", type);
+                handles.Add(handle);
+            }
+            return handles;
+        }
+
+        /// <summary>A profile manager of the handler as the scene holds it: its sub folder named, an empty list of profiles and a
+        /// profile info (the editor serializes both as empty objects).</summary>
+        private static void ProfileManager(ProfileManagerHandler handler, string field, string subFolder)
+        {
+            var manager = typeof(ProfileManagerHandler).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(handler);
+            var type = manager.GetType();
+            EngineHost.SetField(manager, "_profileSubFolderName", subFolder);
+            EngineHost.SetField(manager, "_profileInfo", new ProfileInfo());
+            EngineHost.SetField(manager, "profiles", Activator.CreateInstance(type.GetField("profiles", BindingFlags.Instance | BindingFlags.NonPublic).FieldType));
+        }
+
+        /// <summary>The device tabs of the LED page (wheelbase, pedals, shifter, handbrake) and their panels.</summary>
+        private static LedMediatorBase BaseMediator(GameObject menu)
+        {
+            var panel = Child(menu, "StaticPanel");
+            var group = Child(panel, "DeviceTabs").AddComponent<ToggleGroupHandler>();
+            group.toggleGrp = group.gameObject.AddComponent<ToggleGroup>();
+            var tabs = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
+            var panels = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
+            foreach (var type in new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake })
+            {
+                var tab = Child(group.gameObject, type + "Tab").AddComponent<ToggleButtonBigHandlerV2>();
+                tab.toggleButton = tab.gameObject.AddComponent<Toggle>();
+                tab.toggleButton.group = group.toggleGrp;
+                tab.textField = Child(tab.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+                tab.toggleHighlighter = Highlighter(tab.gameObject, tab.toggleButton, tab.textField);
+                group.toggleButtonHandlers.Add(tab);
+                tabs.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Button") });
+                panels.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Panel") });
+            }
+            var mediator = new LedMediatorBase { subPanel = panel };
+            EngineHost.SetField(mediator, "_toggleGroupHandler", group);
+            EngineHost.SetField(mediator, "toggleButtonHandlers", tabs);
+            EngineHost.SetField(mediator, "objectHandlers", panels);
+            return mediator;
+        }
+
+        /// <summary>The brightness page: a slider under a setting explainer for each brightness zone.</summary>
+        private static LedMediatorBrightness BrightnessMediator(GameObject menu)
+        {
+            var panel = Child(menu, "BrightnessPanel");
+            var explainers = new List<SerializableKeyValuePair<BrightnessZone, SettingExplainerHandler>>();
+            foreach (BrightnessZone zone in Enum.GetValues(typeof(BrightnessZone)))
+            {
+                var explainer = Child(panel, zone.ToString()).AddComponent<SettingExplainerHandler>();
+                explainer.sliderObject = Slider(explainer.gameObject, "Slider").gameObject;
+                explainers.Add(new SerializableKeyValuePair<BrightnessZone, SettingExplainerHandler> { Key = zone, Value = explainer });
+            }
+            var mediator = new LedMediatorBrightness { subPanel = panel };
+            EngineHost.SetField(mediator, "settingExplainerHandlers", explainers);
+            EngineHost.SetField(mediator, "InitiumWheelButtonTitle", new LocalizedString());
+            EngineHost.SetField(mediator, "WheelButtonTitle", new LocalizedString());
+            return mediator;
+        }
+
+        /// <summary>The car assists and flags pages: the parents of their LED menu items, the flag mode radio buttons, the flags
+        /// fold-out and the "edit not connected" toggle.</summary>
+        private static LedMediatorCarAssists CarAssistsMediator(GameObject menu)
+        {
+            var panel = Child(menu, "CarAssistsPanel");
+            var radioButtons = Child(panel, "FlagModes").AddComponent<RadioButtonGroup>();
+            var foldout = new FoldoutMenuButton();
+            var foldoutButton = Child(panel, "FlagsFoldout").AddComponent<Button>();
+            Child(foldoutButton.gameObject, "Arrow").AddComponent<Image>();
+            Child(foldoutButton.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+            EngineHost.SetField(foldout, "mainButton", foldoutButton);
+            EngineHost.SetField(foldout, "radioButton", radioButtons);
+            var editNotConnected = Child(panel, "EditNotConnected").AddComponent<ToggleButtonHandler>();
+            editNotConnected.useText = false;
+            editNotConnected.button = editNotConnected.gameObject.AddComponent<Button>();
+            editNotConnected.toggleGraphicsOn = Child(editNotConnected.gameObject, "On");
+            editNotConnected.toggleGraphicsOff = Child(editNotConnected.gameObject, "Off");
+
+            var mediator = new LedMediatorCarAssists { subPanel = panel };
+            EngineHost.SetField(mediator, "carAssistParentLedMenuItem", Child(panel, "CarAssists").transform);
+            EngineHost.SetField(mediator, "flagsParentLedMenuItem", Child(panel, "Flags").transform);
+            EngineHost.SetField(mediator, "ledFlagsRadioButtonGroup", radioButtons);
+            EngineHost.SetField(mediator, "ledFlagsRadioButtonCanvasGroup", radioButtons.gameObject.AddComponent<CanvasGroup>());
+            EngineHost.SetField(mediator, "ledPrefabDataHandler", new LedPrefabDataHandler
+            {
+                LedMenuItemsList = new List<SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>>>(),
+                LedMenuItemHandlerMaster = new List<SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler>>(),
+            });
+            EngineHost.SetField(mediator, "flagPageFoldoutMenuButton", foldout);
+            EngineHost.SetField(mediator, "_toolTipsInBottom", new List<ToolTipInstantiator>());
+            EngineHost.SetField(mediator, "editNonConnectedToggle", editNotConnected);
+            EngineHost.SetField(mediator, "ledMenuItemTooltips", new List<SerializableKeyValuePair<GameDataIdentifier, LocalizedString>>());
+            return mediator;
+        }
+
+        /// <summary>The idle mode page: the idle effect dropdown under its setting explainer, the idle menu button and the SimHub warning.</summary>
+        private static LedMediatorIdleMode IdleModeMediator(GameObject menu)
+        {
+            var panel = Child(menu, "IdleModePanel");
+            var explainer = Child(panel, "IdleEffect").AddComponent<SettingExplainerHandler>();
+            explainer.dropdownObject = Dropdown(explainer.gameObject, "Dropdown");
+            var mediator = new LedMediatorIdleMode { subPanel = panel };
+            EngineHost.SetField(mediator, "idlePanelSettingsExplainer", explainer);
+            mediator.idleMenuButton = Dropdown(menu, "IdleMenuButton");
+            EngineHost.SetField(mediator, "simHubEnabledWarning", Child(panel, "SimHubWarning"));
+            return mediator;
+        }
+
+        /// <summary>A slider of the LED page: the UI slider under its handler, its handle and fill gradient, its value texts.</summary>
+        private static SliderHandler Slider(GameObject parent, string name)
+        {
+            var go = Child(parent, name);
+            go.SetActive(false); // woken with its fields set
+            var handler = go.AddComponent<SliderHandler>();
+            handler.slider = Child(go, "Slider").AddComponent<Slider>();
+            handler.fillUiGradient = Child(handler.slider.gameObject, "Fill").AddComponent<UIGradient>();
+            handler.handle = Child(handler.slider.gameObject, "Handle").AddComponent<Image>();
+            handler.handleShadow = Child(handler.slider.gameObject, "HandleShadow").AddComponent<Image>();
+            handler.valueHolder = Child(go, "ValueHolder");
+            handler.sliderValueText = Child(handler.valueHolder, "Value").AddComponent<TextMeshProUGUI>();
+            handler.sliderValueTextTop = Child(handler.valueHolder, "ValueTop").AddComponent<TextMeshProUGUI>();
+            handler.sliderTitle = Child(go, "Title").AddComponent<TextMeshProUGUI>();
+            handler.sliderImages = Child(go, "Images");
+            handler.sliderCanvasGroup = go.AddComponent<CanvasGroup>();
+            go.SetActive(true);
+            return handler;
+        }
+
+        /// <summary>A dropdown of the LED page: its item selector, current item text, title, logo and buttons; its items are
+        /// made from a prefab (an asset) when there are any.</summary>
+        private static DropDownMenuHandler Dropdown(GameObject parent, string name)
+        {
+            var go = Child(parent, name);
+            go.SetActive(false); // woken with its fields set
+            var dropdown = go.AddComponent<DropDownMenuHandler>();
+            dropdown.dropDownItemSelector = (RectTransform)Child(go, "ItemSelector").transform;
+            dropdown.currentMenuItemText = Child(go, "CurrentItem").AddComponent<TextMeshProUGUI>();
+            dropdown.title = Child(go, "Title").AddComponent<TextMeshProUGUI>();
+            dropdown.miniLogo = Child(go, "MiniLogo");
+            dropdown.dropDownAddButton = Child(go, "Add").AddComponent<Button>();
+            dropdown.dropDownEditButton = Child(go, "Edit").AddComponent<Button>();
+            dropdown.dropDownTrashButton = Child(go, "Trash").AddComponent<Button>();
+            dropdown.toolTipClickArea = Child(go, "ToolTipClickArea");
+            dropdown.toolTipIconTrash = Child(go, "ToolTipTrash");
+            dropdown.toolTipIconEdit = Child(go, "ToolTipEdit");
+            dropdown.toolTipButtonAdd = Child(go, "ToolTipAdd");
+            dropdown.disableAddButton = dropdown.disableEditButton = dropdown.disableTrashButton = true;
+            go.SetActive(true);
+            return dropdown;
+        }
+
+        /// <summary>The highlight of a device tab: its text coloured by style, its selection line.</summary>
+        private static ToggleHighlighter Highlighter(GameObject tab, Toggle toggle, TextMeshProUGUI text)
+        {
+            var highlighter = Child(tab, "Highlighter").AddComponent<ToggleHighlighter>();
+            highlighter.toggleBtn = toggle;
+            highlighter.textField = text;
+            highlighter.uIColor = text.gameObject.AddComponent<UIColorObjectSetGenericTextSingle>();
+            EngineHost.SetField(highlighter.uIColor, "text", text);
+            highlighter.selectionLineImage = Child(tab, "SelectionLine").AddComponent<Image>();
+            return highlighter;
+        }
+
+        private static T On<T>(Action<T> set = null) where T : MonoBehaviour
+        {
+            var manager = new GameObject(typeof(T).Name).AddComponent<T>();
+            set?.Invoke(manager);
+            return manager;
+        }
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+    }
+}
