@@ -141,6 +141,7 @@ namespace RaceHub.Start
                 m.OnBeforeSerialize();
             });
             On<UIBus>();
+            On<FeatureManagementService>();
             On<StartUpHandler>(m =>
             {
                 var blackout = new GameObject("Blackout");
@@ -174,6 +175,7 @@ namespace RaceHub.Start
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
             LedScene.Build();
+            DevicePagesScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

@@ -1,0 +1,196 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Mediators.Handbrake;
+using Handlers.Handbrake;
+using Mediators.Handlers.Pedals;
+using Mediators.Pedals;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.XML;
+using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.Services.Analog;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+
+namespace RaceHub.Start
+{
+    /// <summary>
+    /// The main scene's device pages that come up without assets: the pedal page (its master with the calibration sub-panel,
+    /// a calibration bar per pedal, and the pedal maps sub-panel's toggle) and the handbrake page (its master with the
+    /// calibration sub-panel, its bar and input mode controls, and the handbrake map's toggle). The pages are active, as at the
+    /// scene's load (no menu handler closes them here); nothing is drawn. The pedal and handbrake map graphs (their graph
+    /// editor) and the product pictures are not built.
+    /// </summary>
+    public static class DevicePagesScene
+    {
+        public static void Build()
+        {
+            PedalPage();
+            HandbrakePage();
+        }
+
+        private static void PedalPage()
+        {
+            var page = new GameObject("PedalPage");
+            var calibrationPanel = Child(page, "CalibrationPanel");
+            var mapsPanel = Child(page, "PedalMapsPanel");
+            var master = new GameObject(nameof(MediatorPedalsMaster)).AddComponent<MediatorPedalsMaster>();
+            EngineHost.SetField(master, "pedalTitle", Child<Text>(page, "Title"));
+            var calibration = Field<MediatorPedalsCalibration>(master, "mediatorPedalsCalibration");
+            calibration.subPanel = calibrationPanel;
+            EngineHost.SetField(calibration, "listCalibrationHandlers", new[] { PedalPin.Throttle, PedalPin.Brake, PedalPin.Clutch }.Select(pin =>
+            {
+                var handler = new PedalCalibrationDataHandler();
+                EngineHost.SetField(handler, "calibrationBarHandler", CalibrationBar(calibrationPanel, pin.ToString()));
+                return new SerializableKeyValuePair<PedalPin, PedalCalibrationDataHandler> { Key = pin, Value = handler };
+            }).ToList());
+            EngineHost.SetField(calibration, "calibrationBarValueEndString", "%");
+            // no calibration values for the variants: the default range
+            EngineHost.SetField(calibration, "BrakeVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalBrakeVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "ThrottleVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalThrottleVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "ClutchVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalClutchVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "toggleCalibrationMode", Toggle(calibrationPanel, "ToggleCalibrationMode"));
+            EngineHost.SetField(calibration, "autoCalSaveTimerDebug", Child<TextMeshProUGUI>(calibrationPanel, "AutoCalTimer"));
+            var maps = Field<MediatorPedalMaps>(master, "mediatorPedalMaps");
+            maps.subPanel = mapsPanel;
+            EngineHost.SetField(maps, "toggleButton", Toggle(mapsPanel, "TogglePedalMaps"));
+            EngineHost.SetField(maps, "listPedalMaps", new List<SerializableKeyValuePair<PedalPin, PedalMapDataHandler>>());
+            ExtrasMenu(master, "contextMenuSetup", UIIdentifier.PedalMenuExtrasTopDropdownMenuItem);
+        }
+
+        private static void HandbrakePage()
+        {
+            var page = new GameObject("HandbrakePage");
+            var calibrationPanel = Child(page, "CalibrationPanel");
+            var master = new GameObject(nameof(MediatorHandbrakeMaster)).AddComponent<MediatorHandbrakeMaster>();
+            var calibration = Field<MediatorHandbrakeCalibration>(master, "mediatorHandbrakeCalibration");
+            calibration.subPanel = calibrationPanel;
+            var handler = new HandbrakeCalibrationDataHandler();
+            EngineHost.SetField(handler, "calibrationBarHandler", CalibrationBar(calibrationPanel, "Handbrake"));
+            EngineHost.SetField(calibration, "listCalibrationHandlers", new List<SerializableKeyValuePair<PedalPin, HandbrakeCalibrationDataHandler>>
+            {
+                new() { Key = PedalPin.Throttle, Value = handler },
+            });
+            EngineHost.SetField(calibration, "BrakeVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalBrakeVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "ThrottleVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalThrottleVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "ClutchVariantCalibrationValuesPairs", new List<SerializableKeyValuePair<PedalClutchVariant, CalibrationValuesContainer>>());
+            EngineHost.SetField(calibration, "calibrationBarValueEndString", "%");
+            var button = new HandbrakeButtonDataHandler();
+            EngineHost.SetField(button, "buttonHandler", Toggle(calibrationPanel, "HandbrakeButton"));
+            EngineHost.SetField(calibration, "buttonDataHandler", button);
+            EngineHost.SetField(calibration, "calibrationCanvasGroups", new List<CanvasGroup> { calibrationPanel.AddComponent<CanvasGroup>() });
+            EngineHost.SetField(calibration, "calibrationButtonCanvasGroups", new List<CanvasGroup>());
+            EngineHost.SetField(calibration, "radioInputModes", Child<RadioButtonGroup>(calibrationPanel, "InputModes"));
+            EngineHost.SetField(calibration, "analogInputObjects", Child(calibrationPanel, "AnalogInput"));
+            EngineHost.SetField(calibration, "buttonInputObjects", Child(calibrationPanel, "ButtonInput"));
+            EngineHost.SetField(calibration, "toggleHandbrakeInput", Toggle(calibrationPanel, "ToggleHandbrakeInput"));
+            var map = Field<MediatorHandbrakeMap>(master, "mediatorHandbrakeMap");
+            map.subPanel = Child(page, "HandbrakeMapPanel");
+            // the handbrake map graph (its graph editor) is not built: the map sub-panel only has its toggle
+            EngineHost.SetField(map, "handbrakeMapDataHandler", null);
+            EngineHost.SetField(map, "toggleButton", Toggle(map.subPanel, "ToggleHandbrakeMap"));
+            EngineHost.SetField(map, "canvasGroup", map.subPanel.AddComponent<CanvasGroup>());
+            ExtrasMenu(master, "contextMenuSetup", UIIdentifier.HandbrakeMenuExtrasTopDropdownMenuItem);
+        }
+
+        /// <summary>A toggle of a device page without its own texts.</summary>
+        private static ToggleButtonHandler Toggle(GameObject parent, string name)
+        {
+            var button = Child<Button>(parent, name);
+            var toggle = button.gameObject.AddComponent<ToggleButtonHandler>();
+            toggle.useText = false;
+            toggle.button = button;
+            toggle.toggleGraphicsOn = Child(button.gameObject, "On");
+            toggle.toggleGraphicsOff = Child(button.gameObject, "Off");
+            return toggle;
+        }
+
+        /// <summary>A calibration bar as a device page holds it: the two deadzone sliders (low and top), the input and max
+        /// calibration sliders, the value texts, the areas, the calibrate and cancel buttons and the message.</summary>
+        private static CalibrationBarHandler CalibrationBar(GameObject parent, string name)
+        {
+            var go = Child(parent, "CalibrationBar" + name);
+            var bar = go.AddComponent<CalibrationBarHandler>();
+            var low = Child<Slider>(go, "SliderDeadzoneLow");
+            var top = Child<Slider>(go, "SliderDeadzoneTop");
+            foreach (var deadzoneSlider in new[] { low, top })
+            {
+                deadzoneSlider.maxValue = 100;
+                deadzoneSlider.wholeNumbers = true;
+            }
+            EngineHost.SetField(bar, "slider", low);
+            EngineHost.SetField(bar, "sliderTop", top);
+            EngineHost.SetField(bar, "sliderInput", Child<Slider>(go, "SliderInput"));
+            EngineHost.SetField(bar, "sliderCurrentMaxCalibration", Child<Slider>(go, "SliderCurrentMaxCalibration"));
+            EngineHost.SetField(bar, "valueText", Child<TextMeshProUGUI>(low.gameObject, "Value"));
+            EngineHost.SetField(bar, "valueTextTop", Child<TextMeshProUGUI>(top.gameObject, "Value"));
+            EngineHost.SetField(bar, "valueTextInput", Child<TextMeshProUGUI>(go, "InputValue"));
+            bar.valueInputSliderText = Child<TextMeshProUGUI>(go, "InputSliderValue");
+            bar.subTitleInputText = Child<TextMeshProUGUI>(go, "SubTitle");
+            bar.currentMaxCalibrationText = Child<TextMeshProUGUI>(go, "CurrentMaxCalibration");
+            var content = Child(go, "Content");
+            EngineHost.SetField(bar, "contentArea", (RectTransform)content.transform);
+            EngineHost.SetField(bar, "primaryArea", (RectTransform)Child(content, "PrimaryArea").transform);
+            var template = Child(content, "AreaTemplate");
+            Child<Image>(template, "Fill").gameObject.AddComponent<UIColorObjectSetGenericImageSingle>();
+            template.SetActive(false);
+            EngineHost.SetField(bar, "templateArea", template);
+            EngineHost.SetField(bar, "extendedArea", Child<Image>(go, "ExtendedArea"));
+            EngineHost.SetField(bar, "sliderHandle", (RectTransform)Child(low.gameObject, "Handle").transform);
+            EngineHost.SetField(bar, "sliderHandleTop", (RectTransform)Child(top.gameObject, "Handle").transform);
+            foreach (var buttonName in new[] { "buttonCalibration", "buttonCancel" })
+            {
+                var button = Child<Button>(go, buttonName);
+                button.gameObject.AddComponent<ButtonSerializedValues>().buttonText = Child<TextMeshProUGUI>(button.gameObject, "Text");
+                EngineHost.SetField(bar, buttonName, button);
+            }
+            EngineHost.SetField(bar, "canvasGroup", go.AddComponent<CanvasGroup>());
+            bar.toolTipSlider = Child(go, "ToolTipSlider");
+            bar.toolTipSliderText = Child(go, "ToolTipSliderText");
+            bar.toolTipSliderTop = Child(go, "ToolTipSliderTop");
+            bar.toolTipSliderTopText = Child(go, "ToolTipSliderTopText");
+            bar.toolTipTitleText = Child(go, "ToolTipTitle");
+            bar.pedalMapsWarning = Child(go, "PedalMapsWarning");
+            var message = Child<CalibrationWarningMessageHandler>(go, "CalibrationMessage");
+            message.titleText = Child<TextMeshProUGUI>(message.gameObject, "Title");
+            message.messageText = Child<TextMeshProUGUI>(message.gameObject, "Message");
+            bar.calibrationMessageHandler = message;
+            bar.enableSecondSliderOnInit = true;
+            return bar;
+        }
+
+        /// <summary>A device page's extras menu (import, export, firmware status) as its master holds it: one dropdown item each.</summary>
+        private static void ExtrasMenu(MonoBehaviour master, string fieldName, UIIdentifier itemIdentifier)
+        {
+            var field = master.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+            var setup = Activator.CreateInstance(field.FieldType);
+            var buttons = field.FieldType.GetGenericArguments()[1];
+            var pairType = typeof(SerializableKeyValuePair<,>).MakeGenericType(buttons, typeof(UIButtonGroupHandlerButtonInfo));
+            var list = (IList)field.FieldType.GetField("buttonsToSpawnWithEnum").GetValue(setup);
+            foreach (var button in Enum.GetValues(buttons))
+            {
+                var pair = Activator.CreateInstance(pairType);
+                pairType.GetField("Key").SetValue(pair, button);
+                pairType.GetField("Value").SetValue(pair, new UIButtonGroupHandlerButtonInfo { buttonText = new LocalizedString(), identifier = itemIdentifier });
+                list.Add(pair);
+            }
+            field.SetValue(master, setup);
+        }
+
+        private static T Field<T>(object owner, string field) =>
+            (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        private static T Child<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go;
+        }
+    }
+}
