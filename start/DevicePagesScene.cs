@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Mediators.Display;
 using Mediators.Handbrake;
 using Handlers.Handbrake;
 using Mediators.Handlers.Pedals;
@@ -11,6 +12,7 @@ using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.Services.Analog;
+using ServicesAndManagers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -19,11 +21,11 @@ using UnityEngine.UI;
 namespace RaceHub.Start
 {
     /// <summary>
-    /// The main scene's device pages that come up without assets: the pedal page (its master with the calibration sub-panel,
+    /// The main scene's device masters that come up without assets: the pedal page (its master with the calibration sub-panel,
     /// a calibration bar per pedal, and the pedal maps sub-panel's toggle) and the handbrake page (its master with the
     /// calibration sub-panel, its bar and input mode controls, and the handbrake map's toggle). The pages are active, as at the
     /// scene's load (no menu handler closes them here); nothing is drawn. The pedal and handbrake map graphs (their graph
-    /// editor) and the product pictures are not built.
+    /// editor) and the product pictures are not built. The display master comes up too (without its render camera).
     /// </summary>
     public static class DevicePagesScene
     {
@@ -31,6 +33,10 @@ namespace RaceHub.Start
         {
             PedalPage();
             HandbrakePage();
+            // the display master: the display's image comes from its render camera, which the camera renderer does not hold
+            // (a render texture); its touch input service as the scene serializes it, with no display yet
+            var display = new GameObject(nameof(MediatorDisplayMaster)).AddComponent<MediatorDisplayMaster>();
+            EngineHost.SetField(display, "touchInputService", new TouchInputService(null));
         }
 
         private static void PedalPage()
