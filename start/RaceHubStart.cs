@@ -47,7 +47,9 @@ namespace RaceHub.Start
             Debug.Log($"Ran {Time.frameCount} frames, {Time.time:F1} s; scene '{SceneManager.GetActiveScene().name}'");
             PrintState();
             Debug.Log("Quitting");
+            float quitStart = Time.realtimeSinceStartup;
             EngineHost.Shutdown(10f);
+            Debug.Log($"Quit after {Time.realtimeSinceStartup - quitStart:F1} s");
             // the player ends the process when it quits: threads the program left running (device readers) end with it
             Environment.Exit(EngineHost.ExitCode);
             return EngineHost.ExitCode;
