@@ -23,10 +23,11 @@ namespace RaceHub.Start
 {
     /// <summary>
     /// The main scene's LED part: the LED master with its four sub-panel mediators and the objects it calls (the LED effect
-    /// service, the profile managers, the frame rate target, the device rendering director and the camera renderer), their
-    /// serialized fields as the scene holds them; the controls are the UI components, of which nothing is drawn. The scene's
-    /// cameras (with their render textures), the LED layout prefabs and the idle effects (LED layouts too) are assets the
-    /// commit does not hold: the camera renderer holds no camera, the LED menu no item, the idle mode no effect.
+    /// service, the profile managers, the frame rate target, the device rendering director, the camera renderer, the wheelbase
+    /// page's mediator and the steering wheel's green flag lights), their serialized fields as the scene holds them; the
+    /// controls are the UI components, of which nothing is drawn. The scene's cameras (with their render textures), the LED
+    /// menu item prefab and the idle effects (LED layouts) are assets the commit does not hold: the camera renderer holds no
+    /// camera, the LED menu no item, the idle mode no effect.
     /// </summary>
     public static class LedScene
     {
@@ -46,6 +47,8 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "_profileBuilderDisplay", displayLayouts);
             });
 
+            // the wheelbase page's mediator, which the LED page's device tabs ask for the wheelbase: its start's controls and its
+            // wheel graphics (none); the rest of the wheelbase page is not built, so with a wheelbase its set-up stops at its toggles
             On<WheelbaseDataMediator>(m =>
             {
                 m.buttonDownloadPresets = Child(m.gameObject, "DownloadPresets").AddComponent<Button>();
@@ -64,11 +67,11 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "ledMediatorBase", BaseMediator(menu));
                 EngineHost.SetField(m, "ledMediatorBrightness", BrightnessMediator(menu));
                 EngineHost.SetField(m, "ledMediatorCarAssists", CarAssistsMediator(menu));
-                var idleMode = IdleModeMediator(menu);
-                EngineHost.SetField(m, "ledMediatorIdleMode", idleMode);
+                EngineHost.SetField(m, "ledMediatorIdleMode", IdleModeMediator(menu));
                 EngineHost.SetField(m, "useLEDRenderingInBuild", true);
                 EngineHost.SetField(m, "idleEffects", new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>());
                 EngineHost.SetField(m, "idleModeBrightnessSlider", Slider(menu, "IdleModeBrightness"));
+                // LED effects allowed for every device class
                 EngineHost.SetField(m, "deviceClassesLedAllowed", new List<SimDeviceClass>((SimDeviceClass[])Enum.GetValues(typeof(SimDeviceClass))));
                 EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>());
             });
