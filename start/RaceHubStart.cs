@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Race_Hub_Scripts.Services;
@@ -13,6 +14,8 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Localization;
+using GameDataIdentifier = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier;
 
 namespace RaceHub.Start
 {
@@ -44,7 +47,9 @@ namespace RaceHub.Start
             Debug.Log($"Ran {Time.frameCount} frames, {Time.time:F1} s; scene '{SceneManager.GetActiveScene().name}'");
             PrintState();
             Debug.Log("Quitting");
+            float quitStart = Time.realtimeSinceStartup;
             EngineHost.Shutdown(10f);
+            Debug.Log($"Quit after {Time.realtimeSinceStartup - quitStart:F1} s");
             // the player ends the process when it quits: threads the program left running (device readers) end with it
             Environment.Exit(EngineHost.ExitCode);
             return EngineHost.ExitCode;
@@ -138,6 +143,7 @@ namespace RaceHub.Start
                 m.OnBeforeSerialize();
             });
             On<UIBus>();
+            On<FeatureManagementService>();
             On<StartUpHandler>(m =>
             {
                 var blackout = new GameObject("Blackout");
@@ -149,7 +155,15 @@ namespace RaceHub.Start
             On<ServiceStartupManager>();
             On<DeviceChangedManager>();
             On<GameDataManager>(m => m.enableGameData = true);
-            On<GameDataMediator>();
+            On<GameDataMediator>(m =>
+            {
+                // the game data names are data of the scene file, which the commit does not hold: the green flag's, which
+                // names the steering wheel's green flag lights (LedScene), as its localised string
+                EngineHost.SetField(m, "listGameDataNames", new List<SerializableKeyValuePair<GameDataIdentifier, LocalizedString>>
+                {
+                    new() { Key = GameDataIdentifier.FlagGreen, Value = new LocalizedString("GameData", "Green flag") },
+                });
+            });
             On<HIODeviceFactory>();
             On<WheelbaseProfileManager>(m => EngineHost.SetField(m, "_autoImport", true));
             On<PedalProfileManager>(m =>
@@ -162,6 +176,8 @@ namespace RaceHub.Start
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
+            LedScene.Build();
+            DevicePagesScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input
