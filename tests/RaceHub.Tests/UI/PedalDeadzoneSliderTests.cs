@@ -181,8 +181,9 @@ namespace RaceHub.Tests.UI
 
                 brake.low.value = moved; // the user drags the brake's low deadzone slider
 
-                Assert.True(DeviceFixture.RunUntil(() => fixture.Pedals.Pins[(int)PedalPin.Brake].DeadzoneMin == deadzone));
-                Assert.Equal(deadzone, pedals.AnalogSettings.AnalogPins[(int)PedalPin.Brake].DeadzoneMin);
+                // the stand-in has it, and the program sets its own copy on its device thread
+                Assert.True(DeviceFixture.RunUntil(() => fixture.Pedals.Pins[(int)PedalPin.Brake].DeadzoneMin == deadzone
+                    && pedals.AnalogSettings.AnalogPins[(int)PedalPin.Brake].DeadzoneMin == deadzone));
                 Assert.Equal(deadzone + "%", brake.lowText.text);
                 Assert.Equal(deadzone, brake.low.value);
             }
