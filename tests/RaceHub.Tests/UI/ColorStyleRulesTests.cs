@@ -30,7 +30,8 @@ namespace RaceHub.Tests.UI
             });
         }
 
-        static void Clear() { SetInstance<ColorStyleUtil>(null); SetInstance<LogFileManager>(null); }
+        // the log file manager stays: threads of other tests (devices, readers) may still log through it
+        static void Clear() => SetInstance<ColorStyleUtil>(null);
 
         [Theory]
         [InlineData(ColorStyleNames.ACCENT, ColorStyleOffsets.NONE, 1f, 0.5f, 0f, 1f)]                  // the style's own colour
