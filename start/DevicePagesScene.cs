@@ -39,7 +39,8 @@ namespace RaceHub.Start
             EngineHost.SetField(display, "touchInputService", new TouchInputService(null));
         }
 
-        private static void PedalPage()
+        /// <summary>The pedal page with its master, which it hands back.</summary>
+        internal static MediatorPedalsMaster PedalPage()
         {
             var page = new GameObject("PedalPage");
             var calibrationPanel = Child(page, "CalibrationPanel");
@@ -66,6 +67,7 @@ namespace RaceHub.Start
             EngineHost.SetField(maps, "toggleButton", Toggle(mapsPanel, "TogglePedalMaps"));
             EngineHost.SetField(maps, "listPedalMaps", new List<SerializableKeyValuePair<PedalPin, PedalMapDataHandler>>());
             ExtrasMenu(master, "contextMenuSetup", UIIdentifier.PedalMenuExtrasTopDropdownMenuItem);
+            return master;
         }
 
         private static void HandbrakePage()
@@ -117,7 +119,7 @@ namespace RaceHub.Start
 
         /// <summary>A calibration bar as a device page holds it: the two deadzone sliders (low and top), the input and max
         /// calibration sliders, the value texts, the areas, the calibrate and cancel buttons and the message.</summary>
-        private static CalibrationBarHandler CalibrationBar(GameObject parent, string name)
+        internal static CalibrationBarHandler CalibrationBar(GameObject parent, string name)
         {
             var go = Child(parent, "CalibrationBar" + name);
             var bar = go.AddComponent<CalibrationBarHandler>();

@@ -1,5 +1,7 @@
 using Mediators.Handlers.Pedals;
 using Race_Hub_Scripts.MelteNo.DataObjects;
+using RaceHub.Start;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -21,7 +23,8 @@ namespace RaceHub.Tests.UI
         {
             var panel = new GameObject("CalibrationPanel");
             panel.SetActive(false);
-            var (bar, _, _, input) = PedalDeadzoneSliderTests.CalibrationBar(panel, PedalPin.Throttle);
+            var bar = DevicePagesScene.CalibrationBar(panel, PedalPin.Throttle.ToString());
+            var input = PedalDeadzoneSliderTests.Field<TextMeshProUGUI>(bar, "valueTextInput");
             var handler = new PedalCalibrationDataHandler();
             EngineHost.SetField(handler, "calibrationBarHandler", bar);
             try
