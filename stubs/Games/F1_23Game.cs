@@ -3,7 +3,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
 
@@ -130,18 +129,7 @@ namespace RaceHub.Stubs.Games
 
         private void Send<T>(T packet) where T : struct
         {
-            int size = Marshal.SizeOf<T>();
-            var bytes = new byte[size];
-            IntPtr ptr = Marshal.AllocHGlobal(size);
-            try
-            {
-                Marshal.StructureToPtr(packet, ptr, false);
-                Marshal.Copy(ptr, bytes, 0, size);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(ptr);
-            }
+            byte[] bytes = StructUtil.Serialize(packet);
             udp.Send(bytes, bytes.Length, target);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 using Assets.Race_Hub_Scripts.Services.SimData.SimClasses.WF_2UDPFormat;
 using Race_Hub_Scripts.Services.SimData;
@@ -32,18 +31,7 @@ namespace RaceHub.Tests.SimData
                     tires = new Tire[4],
                 },
             };
-            var bytes = new byte[Marshal.SizeOf<Main>()];
-            IntPtr ptr = Marshal.AllocHGlobal(bytes.Length);
-            try
-            {
-                Marshal.StructureToPtr(main, ptr, false);
-                Marshal.Copy(ptr, bytes, 0, bytes.Length);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(ptr);
-            }
-            return bytes;
+            return StructUtil.Serialize(main);
         }
 
         [Fact]
