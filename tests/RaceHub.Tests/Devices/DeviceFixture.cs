@@ -92,7 +92,7 @@ namespace RaceHub.Tests.Devices
 
         private static T SceneSingleton<T>(T component) where T : MonoBehaviour
         {
-            typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, component);
+            RaceHub.Tests.UI.SceneObjects.SetInstance(component);
             return component;
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Manager;
@@ -33,8 +32,7 @@ namespace RaceHub.Tests.Services
                 new() { Key = new FeatureManagerDeviceData { device = RaceHubFeatureType.DeviceWheelbase }, Value = SimDeviceType.Wheelbase },
             });
             EngineHost.SetField(scene.AddComponent<FeatureManagerHandler>(), "featureManagerDeviceAdded", deviceAdded);
-            typeof(SingletonMonoBehaviour<FeatureManagementService>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, features);
+            RaceHub.Tests.UI.SceneObjects.SetInstance(features);
             scene.SetActive(true);
             // a control of the UI that shows while a wheelbase is there
             var control = new ControlFeatureInfoHandler();

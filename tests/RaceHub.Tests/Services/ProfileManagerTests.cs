@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Display.Profile;
 using ProfileManagement;
 using ServicesAndManagers;
@@ -34,7 +33,7 @@ namespace RaceHub.Tests.Services
             EngineHost.SetField(handler, "_LED", Manager<DisplayLayoutElementIdentifierSerializables, DefaultLEDSerializables>(folder + " LED"));
             EngineHost.SetField(handler, "_display", Manager<DisplayLayoutIdentifier, DefaultDisplaySerializables>(folder + " Display"));
             EngineHost.SetField(handler, "_profileBuilderDisplay", go.AddComponent<DisplayLayoutService>());
-            typeof(SingletonMonoBehaviour<ProfileManagerHandler>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, handler);
+            RaceHub.Tests.UI.SceneObjects.SetInstance(handler);
             go.SetActive(true);
             return go;
         }

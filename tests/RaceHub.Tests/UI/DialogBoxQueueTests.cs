@@ -1,4 +1,3 @@
-using System.Reflection;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -15,8 +14,7 @@ namespace RaceHub.Tests.UI
             EngineHost.Reset();
             var manager = new GameObject("DialogBoxManager").AddComponent<DialogBoxManager>();
             // the scene's singleton manager finds the instance in the scene
-            typeof(SingletonMonoBehaviour<DialogBoxManager>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, manager);
+            SceneObjects.SetInstance(manager);
             UIBuilderFrame Dialog(string name)
             {
                 var go = new GameObject(name);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Display;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
@@ -14,21 +13,15 @@ namespace RaceHub.Tests.UI
     [Collection("Engine")]
     public class DisplayLayoutElementTextTests
     {
-        private static void SceneSingleton<T>() where T : MonoBehaviour
-        {
-            var found = EngineHost.Prefab(typeof(T).Name, go => go.AddComponent<T>()).GetComponent<T>();
-            typeof(SingletonMonoBehaviour<T>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
-        }
-
         /// <summary>The GameDataMediator scene with the singletons GlobalData's start asks for: Gear and the red flag
         /// mapped to the game's data, with the further game values given.</summary>
         internal static void GameDataScene(Dictionary<GameDataIdentifier, KeyShort> further = null, Dictionary<GameDataIdentifier, FIA_Flags> furtherFlags = null)
         {
             EngineHost.Reset();
             // the scene's log file manager, version holder and quit manager, which GlobalData's static start asks for
-            SceneSingleton<LogFileManager>();
-            SceneSingleton<GetSWVersion>();
-            SceneSingleton<ApplicationQuitManager>();
+            SceneObjects.Holder<LogFileManager>();
+            SceneObjects.Holder<GetSWVersion>();
+            SceneObjects.Holder<ApplicationQuitManager>();
             // the GameDataMediator scene: Gear read from the game's KeyShort.Gear (fields set before its Awake; the
             // stand-in's Instantiate does not copy the generic enum pair lists)
             var mediatorObject = new GameObject("GameDataMediator");
@@ -54,8 +47,7 @@ namespace RaceHub.Tests.UI
                 EngineHost.SetField(m, "gameDataHandlerTime", new List<GameDataHandlerTime>());
             }
             mediatorObject.SetActive(true);
-            typeof(SingletonMonoBehaviour<GameDataMediator>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, mediatorObject.GetComponent<GameDataMediator>());
+            SceneObjects.SetInstance(mediatorObject.GetComponent<GameDataMediator>());
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -34,8 +33,7 @@ namespace RaceHub.Tests.UI
             };
             var sorter = new GameObject("DisplayLayoutSorter").AddComponent<DisplayLayoutSorter>();
             EngineHost.SetField(sorter, "supportedLayouts", layouts);
-            typeof(SingletonMonoBehaviour<DisplayLayoutSorter>).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, sorter);
+            SceneObjects.SetInstance(sorter);
 
             EngineHost.Frame(); // Start sorts
 
