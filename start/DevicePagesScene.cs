@@ -17,6 +17,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
+using static RaceHub.Start.RaceHubStart;
 
 namespace RaceHub.Start
 {
@@ -191,14 +192,5 @@ namespace RaceHub.Start
 
         private static T Field<T>(object owner, string field) =>
             (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
-        private static T Child<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
     }
 }

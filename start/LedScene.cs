@@ -17,6 +17,7 @@ using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;
 using Display;
 using UI.LEDConfiguration;
+using static RaceHub.Start.RaceHubStart;
 using GameDataIdentifier = Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.GameDataIdentifier;
 
 namespace RaceHub.Start
@@ -259,20 +260,6 @@ namespace RaceHub.Start
             EngineHost.SetField(highlighter.uIColor, "text", text);
             highlighter.selectionLineImage = Child(tab, "SelectionLine").AddComponent<Image>();
             return highlighter;
-        }
-
-        private static T On<T>(Action<T> set = null) where T : MonoBehaviour
-        {
-            var manager = new GameObject(typeof(T).Name).AddComponent<T>();
-            set?.Invoke(manager);
-            return manager;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
         }
     }
 }

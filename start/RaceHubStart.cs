@@ -200,18 +200,20 @@ namespace RaceHub.Start
         }
 
         /// <summary>A manager on a GameObject of its own, its serialized fields set by set.</summary>
-        private static T On<T>(Action<T> set = null) where T : MonoBehaviour
+        internal static T On<T>(Action<T> set = null) where T : MonoBehaviour
         {
             var manager = new GameObject(typeof(T).Name).AddComponent<T>();
             set?.Invoke(manager);
             return manager;
         }
 
-        private static T Child<T>(GameObject parent, string name) where T : Component
+        internal static T Child<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+        internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform);
-            return go.AddComponent<T>();
+            return go;
         }
     }
 }
