@@ -23,6 +23,9 @@ namespace RaceHub.Stubs.Devices
         /// <summary>Every report the program wrote to the device, in order.</summary>
         public readonly List<byte[]> ReceivedReports = new List<byte[]>();
 
+        /// <summary>The colour each LED of the device shows, by LED index.</summary>
+        public readonly Dictionary<int, (byte r, byte g, byte b)> LitLeds = new Dictionary<int, (byte r, byte g, byte b)>();
+
         protected StandInDevice(int vid, int pid)
         {
             Vid = vid;
@@ -60,6 +63,22 @@ namespace RaceHub.Stubs.Devices
         {
             lock (ReceivedReports) ReceivedReports.Add(report);
             HandleReport(deviceInterface, report);
+        }
+
+        /// <summary>Lights an LED of the device: one line a change of its colour (device, LED index, colour).</summary>
+        protected void ShowLed(int index, byte r, byte g, byte b)
+        {
+            lock (LitLeds)
+            {
+                if (LitLeds.TryGetValue(index, out var lit) && lit == (r, g, b))
+                {
+                    return;
+                }
+
+                LitLeds[index] = (r, g, b);
+            }
+
+            Console.WriteLine($"device stand-in: {GetType().Name} LED {index} #{r:X2}{g:X2}{b:X2}");
         }
 
         /// <summary>Answers a report the program wrote.</summary>

@@ -109,6 +109,7 @@ namespace RaceHub.Stubs.Devices
                     return;
                 case LedSetRgb:
                     LedColor = (report[3], report[4], report[5]);
+                    ShowLed(0, LedColor.r, LedColor.g, LedColor.b);
                     deviceInterface.Send(Reply(General, new[] { report[1], LedColor.r, LedColor.g, LedColor.b }));
                     return;
                 case LedGet:

@@ -115,6 +115,7 @@ namespace RaceHub.Stubs.Devices
                     break;
                 case WheelbaseUsbCommand.set_all_leds:
                     LedColor = ((byte)(command.value >> 8), (byte)command.value, (byte)command.value2);
+                    ShowLed(0, LedColor.r, LedColor.g, LedColor.b);
                     break;
                 case WheelbaseUsbCommand.get_all_leds:
                     deviceInterface.Send(Reply((byte)WheelbaseReportIDs.incoming, new WheelbaseCommandPacket
