@@ -11,7 +11,7 @@ namespace RaceHub.Stubs.Games
         {
             if (args.Length < 2 || !int.TryParse(args[1], out int port))
             {
-                Console.Error.WriteLine("usage: <game> <port> [seconds]   games: f1-23");
+                Console.Error.WriteLine("usage: <game> <port> [seconds]   games: f1-23, f1-25, fm7, wrc");
                 return 2;
             }
             double seconds = args.Length > 2 ? double.Parse(args[2], CultureInfo.InvariantCulture) : 30;
@@ -21,6 +21,27 @@ namespace RaceHub.Stubs.Games
                     using (var game = new F1_23Game(port))
                     {
                         Console.WriteLine($"F1 23 sending to 127.0.0.1:{port} for {seconds} s");
+                        game.Drive(seconds);
+                    }
+                    return 0;
+                case "f1-25":
+                    using (var game = new F1_25Game(port))
+                    {
+                        Console.WriteLine($"F1 25 sending to 127.0.0.1:{port} for {seconds} s");
+                        game.Drive(seconds);
+                    }
+                    return 0;
+                case "fm7":
+                    using (var game = new Fm7Game(port))
+                    {
+                        Console.WriteLine($"Forza Motorsport 7 sending to 127.0.0.1:{port} for {seconds} s");
+                        game.Drive(seconds);
+                    }
+                    return 0;
+                case "wrc":
+                    using (var game = new WrcGame(port))
+                    {
+                        Console.WriteLine($"EA SPORTS WRC sending to 127.0.0.1:{port} for {seconds} s");
                         game.Drive(seconds);
                     }
                     return 0;
