@@ -1,17 +1,12 @@
 // Stand-in for the game F1 23 (Codemasters/EA): sends its UDP telemetry (packet format 2023) as the game does,
 // built from the program's own packet structs (F12023UDPFormat), to 127.0.0.1.
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
 
 namespace RaceHub.Stubs.Games
 {
-    public sealed class F1_23Game : IDisposable
+    public sealed class F1_23Game : GameSender
     {
-        private readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
-        private readonly IPEndPoint target;
         private readonly ulong sessionUid = (ulong)Environment.TickCount64;
         private uint frame;
 
@@ -19,31 +14,11 @@ namespace RaceHub.Stubs.Games
         public ushort TrackLength { get; set; } = 5300;
         public byte TotalLaps { get; set; } = 5;
 
-        public F1_23Game(int port)
+        public F1_23Game(int port) : base(port)
         {
-            target = new IPEndPoint(IPAddress.Loopback, port);
         }
 
-        /// <summary>Drives the player's car (index 0) for the given time, sending 60 packets a second of each kind
-        /// the program reads most (lap data, telemetry, car status) and a session packet twice a second.</summary>
-        public void Drive(double seconds)
-        {
-            var start = DateTime.UtcNow;
-            double next = 0;
-            while (true)
-            {
-                double t = (DateTime.UtcNow - start).TotalSeconds;
-                if (t > seconds) break;
-                if (t >= next)
-                {
-                    SendAt((float)t);
-                    next += 1d / 60d;
-                }
-                Thread.Sleep(1);
-            }
-        }
-
-        public void SendAt(float sessionTime)
+        public override void SendAt(float sessionTime)
         {
             frame++;
             int lap = (int)(sessionTime / LapSeconds);
@@ -126,13 +101,5 @@ namespace RaceHub.Stubs.Games
             };
             return p;
         }
-
-        private void Send<T>(T packet) where T : struct
-        {
-            byte[] bytes = StructUtil.Serialize(packet);
-            udp.Send(bytes, bytes.Length, target);
-        }
-
-        public void Dispose() => udp.Dispose();
     }
 }

@@ -2,10 +2,7 @@
 // (2026), laid out as the published F1 25 specification, built from the program's own packet structs (F12024UDPFormat,
 // F12025UDPFormat, and F12023UDPFormat for the packets F1 25 keeps), to 127.0.0.1.
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.SimClasses;
 using static Assets.Race_Hub_Scripts.Services.SimData.GameClasses.F12023UDPFormat;
 using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12024UDPFormat;
@@ -13,11 +10,9 @@ using static Assets.Race_Hub_Scripts.Services.SimData.SimClasses.F12025UDPFormat
 
 namespace RaceHub.Stubs.Games
 {
-    public sealed class F1_25Game : IDisposable
+    public sealed class F1_25Game : GameSender
     {
         private const ushort PacketFormat = 2026;
-        private readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
-        private readonly IPEndPoint target;
         private readonly ulong sessionUid = (ulong)Environment.TickCount64;
         private uint frame;
 
@@ -30,31 +25,12 @@ namespace RaceHub.Stubs.Games
         /// <summary>Front left tyre wear (percent) the car damage packet carries.</summary>
         public float TyreWear { get; set; } = 12f;
 
-        public F1_25Game(int port)
+        public F1_25Game(int port) : base(port)
         {
-            target = new IPEndPoint(IPAddress.Loopback, port);
-        }
-
-        /// <summary>Drives the player's car for the given time, 60 frames a second.</summary>
-        public void Drive(double seconds)
-        {
-            var start = DateTime.UtcNow;
-            double next = 0;
-            while (true)
-            {
-                double t = (DateTime.UtcNow - start).TotalSeconds;
-                if (t > seconds) break;
-                if (t >= next)
-                {
-                    SendAt((float)t);
-                    next += 1d / 60d;
-                }
-                Thread.Sleep(1);
-            }
         }
 
         /// <summary>One frame: lap data, telemetry and car status each frame; the session, participants and car damage every half second.</summary>
-        public void SendAt(float sessionTime)
+        public override void SendAt(float sessionTime)
         {
             frame++;
             int lap = (int)(sessionTime / LapSeconds);
@@ -177,13 +153,5 @@ namespace RaceHub.Stubs.Games
             };
             return p;
         }
-
-        private void Send<T>(T packet) where T : struct
-        {
-            byte[] bytes = StructUtil.Serialize(packet);
-            udp.Send(bytes, bytes.Length, target);
-        }
-
-        public void Dispose() => udp.Dispose();
     }
 }

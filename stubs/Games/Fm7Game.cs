@@ -1,46 +1,22 @@
 // Stand-in for the game Forza Motorsport 7 (Turn 10): sends its "Data Out" UDP telemetry in the Car Dash format (Sled
 // followed by Car Dash, 311 bytes), built from the program's own structs (FMS_7), to 127.0.0.1.
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 
 namespace RaceHub.Stubs.Games
 {
-    public sealed class Fm7Game : IDisposable
+    public sealed class Fm7Game : GameSender
     {
-        private readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
-        private readonly IPEndPoint target;
 
         public float LapSeconds { get; set; } = 80f;
         public float TrackLength { get; set; } = 4000f;
 
-        public Fm7Game(int port)
+        public Fm7Game(int port) : base(port)
         {
-            target = new IPEndPoint(IPAddress.Loopback, port);
-        }
-
-        /// <summary>Drives the player's car for the given time, 60 packets a second.</summary>
-        public void Drive(double seconds)
-        {
-            var start = DateTime.UtcNow;
-            double next = 0;
-            while (true)
-            {
-                double t = (DateTime.UtcNow - start).TotalSeconds;
-                if (t > seconds) break;
-                if (t >= next)
-                {
-                    SendAt((float)t);
-                    next += 1d / 60d;
-                }
-                Thread.Sleep(1);
-            }
         }
 
         /// <summary>One packet at the race time t (s): the car laps the track once each LapSeconds.</summary>
-        public void SendAt(float t)
+        public override void SendAt(float t)
         {
             int lap = (int)(t / LapSeconds);
             float inLap = t - lap * LapSeconds;
@@ -64,9 +40,7 @@ namespace RaceHub.Stubs.Games
             var packet = new byte[a.Length + b.Length];
             a.CopyTo(packet, 0);
             b.CopyTo(packet, a.Length);
-            udp.Send(packet, packet.Length, target);
+            Send(packet);
         }
-
-        public void Dispose() => udp.Dispose();
     }
 }

@@ -15,40 +15,25 @@ namespace RaceHub.Stubs.Games
                 return 2;
             }
             double seconds = args.Length > 2 ? double.Parse(args[2], CultureInfo.InvariantCulture) : 30;
+            GameSender game;
+            string name;
             switch (args[0].ToLowerInvariant())
             {
-                case "f1-23":
-                    using (var game = new F1_23Game(port))
-                    {
-                        Console.WriteLine($"F1 23 sending to 127.0.0.1:{port} for {seconds} s");
-                        game.Drive(seconds);
-                    }
-                    return 0;
-                case "f1-25":
-                    using (var game = new F1_25Game(port))
-                    {
-                        Console.WriteLine($"F1 25 sending to 127.0.0.1:{port} for {seconds} s");
-                        game.Drive(seconds);
-                    }
-                    return 0;
-                case "fm7":
-                    using (var game = new Fm7Game(port))
-                    {
-                        Console.WriteLine($"Forza Motorsport 7 sending to 127.0.0.1:{port} for {seconds} s");
-                        game.Drive(seconds);
-                    }
-                    return 0;
-                case "wrc":
-                    using (var game = new WrcGame(port))
-                    {
-                        Console.WriteLine($"EA SPORTS WRC sending to 127.0.0.1:{port} for {seconds} s");
-                        game.Drive(seconds);
-                    }
-                    return 0;
+                case "f1-23": (game, name) = (new F1_23Game(port), "F1 23"); break;
+                case "f1-25": (game, name) = (new F1_25Game(port), "F1 25"); break;
+                case "fm7": (game, name) = (new Fm7Game(port), "Forza Motorsport 7"); break;
+                case "wrc": (game, name) = (new WrcGame(port), "EA SPORTS WRC"); break;
                 default:
                     Console.Error.WriteLine("unknown game " + args[0]);
                     return 2;
             }
+
+            using (game)
+            {
+                Console.WriteLine($"{name} sending to 127.0.0.1:{port} for {seconds} s");
+                game.Drive(seconds);
+            }
+            return 0;
         }
     }
 }

@@ -1,47 +1,23 @@
 // Stand-in for the game EA SPORTS WRC (Codemasters/EA): sends the packet "session_update" of its UDP structure "wrc",
 // built from the program's own struct (WRC.SessionUpdate), to 127.0.0.1.
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
 
 namespace RaceHub.Stubs.Games
 {
-    public sealed class WrcGame : IDisposable
+    public sealed class WrcGame : GameSender
     {
-        private readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
-        private readonly IPEndPoint target;
         private ulong uid;
 
         public double StageLength { get; set; } = 8000;
         public float StageSeconds { get; set; } = 240f;
 
-        public WrcGame(int port)
+        public WrcGame(int port) : base(port)
         {
-            target = new IPEndPoint(IPAddress.Loopback, port);
-        }
-
-        /// <summary>Drives the stage for the given time, 60 packets a second.</summary>
-        public void Drive(double seconds)
-        {
-            var start = DateTime.UtcNow;
-            double next = 0;
-            while (true)
-            {
-                double t = (DateTime.UtcNow - start).TotalSeconds;
-                if (t > seconds) break;
-                if (t >= next)
-                {
-                    SendAt((float)t);
-                    next += 1d / 60d;
-                }
-                Thread.Sleep(1);
-            }
         }
 
         /// <summary>One packet at the stage time t (s): the car covers the stage in StageSeconds, then stands at its end.</summary>
-        public void SendAt(float t)
+        public override void SendAt(float t)
         {
             double phase = t / 4.0 * Math.PI;
             bool done = t >= StageSeconds;
@@ -59,9 +35,7 @@ namespace RaceHub.Stubs.Games
                 stage_current_distance = Math.Min(1.0, t / StageSeconds) * StageLength, stage_length = StageLength,
             };
             byte[] packet = StructUtil.Serialize(u);
-            udp.Send(packet, packet.Length, target);
+            Send(packet);
         }
-
-        public void Dispose() => udp.Dispose();
     }
 }
