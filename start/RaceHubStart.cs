@@ -178,6 +178,8 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            AppServicesScene.Build();
+            MainMenuScene.Build((UIIdentifier.DisplayMenu, DisplayLayoutScene.Build()), (UIIdentifier.SettingsMenu, SettingsScene.Build()));
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

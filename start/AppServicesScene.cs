@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
+using ServicesAndManagers;
+using UI;
+using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.Video;
+using Optimization;
+using Object = UnityEngine.Object;
+using static RaceHub.Start.RaceHubStart;
+
+namespace RaceHub.Start
+{
+    /// <summary>
+    /// The main scene's services that have no page of their own: the keyboard shortcuts, the device input service (the
+    /// connected devices' inputs for the LED and display elements), the file and zip services (with their dialog text), the
+    /// localised device type names, the main canvas, which tooltips are laid out on, and the graphics optimization.
+    /// </summary>
+    public static class AppServicesScene
+    {
+        public static void Build()
+        {
+            On<KeyboardShortcutManager>();
+            // the map is serialized but not read: the service maps input types to device types by their names
+            On<DeviceInputService>(m => EngineHost.SetField(m, "deviceInputTypeToDeviceTypeMap", new List<SerializableEnumPair<DeviceInputType, SimDeviceType>>()));
+            On<FilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
+            On<ZipFilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
+            // each device type named by its localised string (the string tables are assets: the entry is the type's name)
+            On<LocalizationStringManager>(m =>
+            {
+                var items = new List<EnumLocalizerItem<SimDeviceType>>();
+                foreach (SimDeviceType type in Enum.GetValues(typeof(SimDeviceType)))
+                    items.Add(new EnumLocalizerItem<SimDeviceType> { localizerEnum = type, localizedString = new LocalizedString("DeviceTypes", type.ToString()) });
+                var localizer = new EnumLocalizer<SimDeviceType>();
+                EngineHost.SetField(localizer, "localizerItems", items);
+                EngineHost.SetField(m, "simDeviceTypeLocalizer", localizer);
+            });
+            var canvas = new GameObject("MainCanvas").AddComponent<Canvas>();
+            On<MainCanvasService>(m => EngineHost.SetField(m, "mainCanvasRectTransform", (RectTransform)canvas.transform));
+            // the graphics optimization, which pages tell of the window's focus changes: the main canvas is the UI it turns off
+            // while the window is not seen, with the fade shown for that; no videos, no objects to turn off with it
+            On<VideoPlayerUtil>(m => EngineHost.SetField(m, "videoPlayers", new List<VideoPlayer>()));
+            On<GraphicsOptimization>(m =>
+            {
+                EngineHost.SetField(m, "uiTransform", canvas);
+                EngineHost.SetField(m, "optimizationDisabledWarnings", new List<GameObject>());
+                m.fpsTargetScript = Object.FindObjectOfType<FPSTarget>();
+                m.objectsToDisable = new GameObject[0];
+                m.inactiveFade = Child(canvas.gameObject, "InactiveFade");
+            });
+        }
+    }
+}

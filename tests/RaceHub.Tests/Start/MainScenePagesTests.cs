@@ -1,0 +1,112 @@
+using System.Linq;
+using ProfileManagement;
+using ServicesAndManagers;
+using TMPro;
+using UI.Settings;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace RaceHub.Tests.Start
+{
+    // The main scene's pages as the start builds them: the main menu, the settings page and the display page.
+    [Collection("Engine")]
+    public class MainScenePagesTests
+    {
+        private readonly StartFixture _fixture;
+
+        public MainScenePagesTests(StartFixture fixture) => _fixture = fixture;
+
+        private static GameObject Find(string path)
+        {
+            var names = path.Split('/');
+            var found = SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == names[0]).transform;
+            foreach (var name in names.Skip(1)) found = found.Find(name);
+            return found.gameObject;
+        }
+
+        private static void Click(string path)
+        {
+            Find(path).GetComponent<Button>().OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            EngineHost.Step(2);
+        }
+
+        private static ToggleButtonHandler SettingToggle(RaceHubSettingsBool setting) =>
+            Find("SettingsPage/GeneralPanel/Layout").GetComponentsInChildren<SettingExplainerHandler>()
+                .Single(s => s.title.TableEntryReference.ToString() == setting + " title").toggleButtonObject.GetComponent<ToggleButtonHandler>();
+
+        // The display page is open at the start; the main menu's settings button opens the settings page (at its first panel) and
+        // closes the display page, and the settings page's info tab opens the info panel and closes the general panel.
+        [Fact]
+        public void AMenuOpenedThroughItsButtonShowsItsPageAndHidesTheOthers()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            var display = Find("DisplayPage");
+            var settings = Find("SettingsPage");
+            Assert.True(display.activeSelf);
+            Assert.False(settings.activeSelf);
+
+            Click("MainMenu/SettingsMenuButton");
+            Assert.True(settings.activeSelf);
+            Assert.False(display.activeSelf);
+            Assert.True(Find("SettingsPage/GeneralPanel").activeSelf);
+            Assert.False(Find("SettingsPage/InfoPanel").activeSelf);
+
+            Click("SettingsPage/SettingsMenuInfoButton");
+            Assert.True(Find("SettingsPage/InfoPanel").activeSelf);
+            Assert.False(Find("SettingsPage/GeneralPanel").activeSelf);
+            Assert.True(settings.activeSelf);
+        }
+
+        // A setting turned on with its toggle on the settings page is saved, read on the next start and shown by its toggle there.
+        [Fact]
+        public void ASettingChangedOnTheSettingsPageIsReadOnTheNextStart()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            Click("MainMenu/SettingsMenuButton");
+            var toggle = SettingToggle(RaceHubSettingsBool.HideWhenMinimized);
+            Assert.False(toggle.GetButtonState());
+            try
+            {
+                toggle.flipButtonStateOnClick(); // what the toggle's button calls on a click
+                EngineHost.Step(2);
+                Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.HideWhenMinimized));
+
+                _fixture.BootToMainScene();
+                EngineHost.Step(3);
+                Click("MainMenu/SettingsMenuButton");
+                Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.HideWhenMinimized));
+                Assert.True(SettingToggle(RaceHubSettingsBool.HideWhenMinimized).GetButtonState());
+            }
+            finally
+            {
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.HideWhenMinimized, false);
+                EngineHost.Step(2);
+            }
+        }
+
+        // A layout picked in the display page's layout dropdown is made on the display's render canvas in place of the one there,
+        // kept in the display profile, and its text element shows the game data it is bound to (none mapped here: its default).
+        [Fact]
+        public void ADisplayLayoutChosenOnTheDisplayPageIsActive()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            var render = Find("DisplayCanvas/Render").transform;
+            var dropdown = Find("DisplayPage/LayoutPanel/LayoutDropdown").GetComponent<DropDownMenuHandler>();
+            dropdown.DropDownSelectorStateToggle(); // what the dropdown's own button calls on a click: the list opens
+            var item = dropdown.GetComponentsInChildren<DropDownMenuItem>().Single(i => i.menuItemTextString == "Speed");
+            item.button.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            EngineHost.Step(2);
+
+            var layouts = render.GetComponentsInChildren<DisplayLayout>();
+            Assert.Equal("Speed", Assert.Single(layouts).LayoutName);
+            Assert.Equal("Speed", ProfileManagerHandler.Display.GetCurrentProfile().GetSerializablesSingle().layoutName);
+            Assert.Equal("N/A", layouts[0].GetComponentInChildren<TextMeshProUGUI>().text);
+        }
+    }
+}
