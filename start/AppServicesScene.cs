@@ -4,6 +4,7 @@ using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
 using UI;
+using UI.Localization;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Video;
@@ -16,7 +17,7 @@ namespace RaceHub.Start
     /// <summary>
     /// The main scene's services that have no page of their own: the keyboard shortcuts, the device input service (the
     /// connected devices' inputs for the LED and display elements), the file and zip services (with their dialog text), the
-    /// localised device type names, the main canvas, which tooltips are laid out on, and the graphics optimization.
+    /// localised device type names and the program's string library, the main canvas, which tooltips are laid out on, and the graphics optimization.
     /// </summary>
     public static class AppServicesScene
     {
@@ -28,15 +29,9 @@ namespace RaceHub.Start
             On<FilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
             On<ZipFilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
             // each device type named by its localised string (the string tables are assets: the entry is the type's name)
-            On<LocalizationStringManager>(m =>
-            {
-                var items = new List<EnumLocalizerItem<SimDeviceType>>();
-                foreach (SimDeviceType type in Enum.GetValues(typeof(SimDeviceType)))
-                    items.Add(new EnumLocalizerItem<SimDeviceType> { localizerEnum = type, localizedString = new LocalizedString("DeviceTypes", type.ToString()) });
-                var localizer = new EnumLocalizer<SimDeviceType>();
-                EngineHost.SetField(localizer, "localizerItems", items);
-                EngineHost.SetField(m, "simDeviceTypeLocalizer", localizer);
-            });
+            On<LocalizationStringManager>(m => EngineHost.SetField(m, "simDeviceTypeLocalizer", Localizer<SimDeviceType>("DeviceTypes")));
+            // the library of the program's strings by identifier (dialog texts)
+            On<LocalizedStringLibrary>(m => m.identifiers = Localizer<LSIdentifier>("Strings"));
             var canvas = new GameObject("MainCanvas").AddComponent<Canvas>();
             On<MainCanvasService>(m => EngineHost.SetField(m, "mainCanvasRectTransform", (RectTransform)canvas.transform));
             // the graphics optimization, which pages tell of the window's focus changes: the main canvas is the UI it turns off
@@ -50,6 +45,17 @@ namespace RaceHub.Start
                 m.objectsToDisable = new GameObject[0];
                 m.inactiveFade = Child(canvas.gameObject, "InactiveFade");
             });
+        }
+
+        /// <summary>A localised string for each value of the enum, named by the value in the given table.</summary>
+        internal static EnumLocalizer<T> Localizer<T>(string table) where T : Enum
+        {
+            var items = new List<EnumLocalizerItem<T>>();
+            foreach (T value in Enum.GetValues(typeof(T)))
+                items.Add(new EnumLocalizerItem<T> { localizerEnum = value, localizedString = new LocalizedString(table, value.ToString()) });
+            var localizer = new EnumLocalizer<T>();
+            EngineHost.SetField(localizer, "localizerItems", items);
+            return localizer;
         }
     }
 }

@@ -154,11 +154,11 @@ namespace RaceHub.Start
             foreach (DisplayDefaultSettings unit in Enum.GetValues(typeof(DisplayDefaultSettings)))
                 dropdowns.Add(new(unit, Dropdown(panel, unit + "Dropdown")));
             EngineHost.SetField(settings, "dropdowns", dropdowns);
-            settings.distanceUnitsLocalizer = Localizer<DisplaySettingDistanceUnits>();
-            settings.fuelUnitsLocalizer = Localizer<DisplaySettingFuelUnits>();
-            settings.pressureUnitsLocalizer = Localizer<DisplaySettingPressureUnits>();
-            settings.temperatureUnitsLocalizer = Localizer<DisplaySettingTemperatureUnits>();
-            settings.timeUnitsLocalizer = Localizer<DisplaySettingTimeUnits>();
+            settings.distanceUnitsLocalizer = AppServicesScene.Localizer<DisplaySettingDistanceUnits>("DisplayUnits");
+            settings.fuelUnitsLocalizer = AppServicesScene.Localizer<DisplaySettingFuelUnits>("DisplayUnits");
+            settings.pressureUnitsLocalizer = AppServicesScene.Localizer<DisplaySettingPressureUnits>("DisplayUnits");
+            settings.temperatureUnitsLocalizer = AppServicesScene.Localizer<DisplaySettingTemperatureUnits>("DisplayUnits");
+            settings.timeUnitsLocalizer = AppServicesScene.Localizer<DisplaySettingTimeUnits>("DisplayUnits");
             EngineHost.SetField(settings, "unitMapSpeed", new List<SerializableKeyValuePair<DisplaySettingDistanceUnits, Unit_Speed>>
                 { new(DisplaySettingDistanceUnits.Kilometers, Unit_Speed.KPH), new(DisplaySettingDistanceUnits.Miles, Unit_Speed.MPH) });
             EngineHost.SetField(settings, "unitMapFuel", new List<SerializableKeyValuePair<DisplaySettingFuelUnits, Unit_Fuel>>
@@ -169,16 +169,6 @@ namespace RaceHub.Start
             EngineHost.SetField(settings, "unitMapTemperature", new List<SerializableKeyValuePair<DisplaySettingTemperatureUnits, Unit_Temperature>>
                 { new(DisplaySettingTemperatureUnits.Celsius, Unit_Temperature.Celsius) });
             return settings;
-        }
-
-        private static EnumLocalizer<T> Localizer<T>() where T : Enum
-        {
-            var items = new List<EnumLocalizerItem<T>>();
-            foreach (T value in Enum.GetValues(typeof(T)))
-                items.Add(new EnumLocalizerItem<T> { localizerEnum = value, localizedString = new LocalizedString("DisplayUnits", value.ToString()) });
-            var localizer = new EnumLocalizer<T>();
-            EngineHost.SetField(localizer, "localizerItems", items);
-            return localizer;
         }
 
         /// <summary>A display layout prefab: blank, or with a text element showing a game value.</summary>

@@ -1,5 +1,12 @@
+using System;
+using System.IO;
 using System.Linq;
 using ProfileManagement;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Stubs.Devices;
+using RaceHub.Tests.Devices;
+using UI.DeviceInfo;
 using ServicesAndManagers;
 using TMPro;
 using UI.Settings;
@@ -59,6 +66,41 @@ namespace RaceHub.Tests.Start
             Assert.True(Find("SettingsPage/InfoPanel").activeSelf);
             Assert.False(Find("SettingsPage/GeneralPanel").activeSelf);
             Assert.True(settings.activeSelf);
+        }
+
+        // With the device stand-in's wheelbase and pedals connected, the settings page's info panel lists each with its name,
+        // firmware and bootloader versions and serial number.
+        [Fact]
+        public void TheInfoPageListsTheConnectedDevicesWithTheirFirmware()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
+            string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, folder);
+            try
+            {
+                using var devices = new DeviceFolder(folder);
+                var wheelbase = devices.Plug(new StandInWheelbase());
+                var pedals = devices.Plug(new StandInPedals());
+                _fixture.BootToMainScene();
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.Values.Select(d => d.SerialNumber)
+                    .Intersect(new[] { wheelbase.Serial, pedals.Serial }).Count() == 2, 5f));
+                Click("MainMenu/SettingsMenuButton");
+                Click("SettingsPage/SettingsMenuInfoButton");
+
+                var rows = Find("SettingsPage/InfoPanel/DeviceInfo/Layout").GetComponentsInChildren<DeviceInfoItem>()
+                    .Select(r => string.Join(" ", new[] { "deviceType", "deviceVersion", "deviceVersionBootloader", "deviceSerial" }
+                        .Select(t => r.transform.Find(t).GetComponent<TextMeshProUGUI>().text))).ToList();
+                foreach (var device in GlobalDeviceManager.ConnectedMelteNo.Values)
+                    Assert.Contains($"{device.GetDeviceName()} {device.FirmwareVersion.PresentableString} {device.BootloaderVersion.PresentableString} {device.SerialNumber}", rows);
+                Assert.Contains(rows, r => r.StartsWith("Forte Wheelbase ") && r.EndsWith(" " + wheelbase.Serial));
+                Assert.Contains(rows, r => r.StartsWith("Forte Pedals ") && r.EndsWith(" " + pedals.Serial));
+                Assert.False(Find("SettingsPage/InfoPanel/DeviceInfo/NoDevice").activeSelf);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, setting);
+                EngineHost.Reset();
+            }
         }
 
         // A setting turned on with its toggle on the settings page is saved, read on the next start and shown by its toggle there.
