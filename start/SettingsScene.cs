@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ServicesAndManagers;
 using ServicesAndManagers.FeatureManagement.DataObjects;
 using TMPro;
+using UI;
 using UI.DeviceInfo;
 using UI.Settings;
 using UnityEngine;
@@ -92,6 +93,10 @@ namespace RaceHub.Start
                 EngineHost.SetField(deviceInfo, title, new LocalizedString("DeviceInfo", title));
             EngineHost.SetField(deviceInfo, "raceHubVersionText", Child<TextMeshProUGUI>(deviceInfo.gameObject, "RaceHubVersion"));
             EngineHost.SetField(deviceInfo, "noDeviceText", Child(deviceInfo.gameObject, "NoDevice"));
+            // the names of the hardware an upgraded device has become are scene data the commit does not hold: none
+            var names = Child<DeviceNameHandler>(panel, "DeviceNames");
+            EngineHost.SetField(names, "pedalNames", new List<HumanFriendlyPedalName>());
+            EngineHost.SetField(names, "wheelbaseNames", new List<HumanFriendlyWheelbaseName>());
             return panel;
         }
 
