@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Race_Hub_Scripts.Services;
+using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
@@ -24,7 +25,7 @@ namespace RaceHub.Start
     /// its window handler, version text and blackout object; BootUpUI's scene load brings up the main scene with the
     /// managers and services that come up without the scene's assets (SingletonManager creates the singletons they call
     /// that the scene does not hold). Runs for --frames N or --seconds S (3 seconds if neither is given), prints the
-    /// program's log and the devices found, then quits as a closed window does.
+    /// program's log, the devices found and the game played (--game SIM_ID), then quits as a closed window does.
     /// </summary>
     public static class RaceHubStart
     {
@@ -35,11 +36,15 @@ namespace RaceHub.Start
         {
             int? frames = null;
             float seconds = 3f;
+            Sim_ID game = Sim_ID.None;
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1], CultureInfo.InvariantCulture);
                 if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
+                if (args[i] == "--game") game = Enum.Parse<Sim_ID>(args[i + 1]);
             }
+            // --game stands in for the maker's service reporting that the game runs: the program's own way to name a played sim
+            if (game != Sim_ID.None) SceneManager.sceneLoaded += (scene, _) => { if (scene.name == MainSceneName) GlobalData.playBackSim = game; };
 
             Boot();
             if (frames.HasValue) EngineHost.Step(frames.Value);
@@ -88,6 +93,9 @@ namespace RaceHub.Start
                 var why = (e.InnerException?.Message ?? "").Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Distinct();
                 Debug.Log("Devices: none, GlobalDeviceManager did not start: " + string.Join(" ", why));
             }
+            Debug.Log($"Game: {GlobalData.SimRunning}, {GlobalData.ConnectionInfo}, speed {GameDataMediator.GetGameDataFloat(GameDataIdentifier.Speed)}, "
+                + $"gear {GameDataMediator.GetGameDataString(GameDataIdentifier.Gear)}, RPM {GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)}, "
+                + $"lap {GlobalSimData.GetValue_Player_InfoDict(KeyShort.Laps)}");
         }
 
         /// <summary>Registers the two scenes and starts the player with the boot scene.</summary>
@@ -178,6 +186,8 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            GameSettingsScene.Build();
+            GameDataScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

@@ -310,7 +310,7 @@ namespace UnityEngine
                         : ft.IsGenericType || (depth < 7 && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && !(ft.Namespace ?? "").StartsWith("System")) ? Activator.CreateInstance(ft) : null;
                     if (v == null) continue;
                     f.SetValue(o, v);
-                    if (!ft.IsGenericType && !ft.IsArray && ft != typeof(string)) FillSerialized(v, depth + 1);
+                    if (!(v is IList) && ft != typeof(string)) FillSerialized(v, depth + 1);
                 }
         }
         static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
@@ -323,11 +323,12 @@ namespace UnityEngine
                     f.SetValue(to, CloneValue(f.GetValue(from), map, depth));
                 }
         }
+        // Unity (2020.1 on) serializes generic [Serializable] classes too; of the core library's generic types only List<T>.
         static bool Serializable(Type t) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || typeof(Object).IsAssignableFrom(t)
             || (t.IsArray && t.GetArrayRank() == 1 && Serializable(t.GetElementType()))
             || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]))
-            || (!t.IsGenericType && (((t.Attributes & TypeAttributes.Serializable) != 0) || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
+            || ((!t.IsGenericType || t.Assembly != typeof(List<>).Assembly) && (((t.Attributes & TypeAttributes.Serializable) != 0) || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
         static object CloneValue(object v, Dictionary<Object, Object> map, int depth)
         {
             switch (v)
