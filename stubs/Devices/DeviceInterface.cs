@@ -35,6 +35,7 @@ namespace RaceHub.Stubs.Devices
         public void Open(string socketPath)
         {
             SocketPath = socketPath;
+            _closed = false; // plugged in again
             File.Delete(socketPath);
             _listener = new Socket(AddressFamily.Unix, SocketType.Seqpacket, ProtocolType.Unspecified);
             _listener.Bind(new UnixDomainSocketEndPoint(socketPath));

@@ -1,6 +1,7 @@
 // Stand-in for a pedal set: answers firmware version, hardware id and game profile id (pedal collection), product
 // serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour, reset into the bootloader (on which
-// it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids), and the analog commands of the
+// it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids, which plugs the pedals in again
+// with the version of the firmware written to it), and the analog commands of the
 // general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response curve and its
 // state, per pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
 using System;
@@ -45,6 +46,14 @@ namespace RaceHub.Stubs.Devices
         /// <summary>The bootloader device plugged in when the pedals were reset into their bootloader.</summary>
         public StandInBootloader Bootloader { get; private set; }
 
+        /// <summary>Started by the bootloader with the firmware written: its version stands at the image's start (the stand-in's
+        /// firmware images begin with their FW_VERSION_STRUCT); the pedals plug in again with it.</summary>
+        private void StartFirmware(byte[] firmware)
+        {
+            if (firmware != null) FirmwareVersion = Read<FW_VERSION_STRUCT>(firmware);
+            Folder.Plug(this);
+        }
+
         /// <summary>A pedal set on the HID collection 2 of the given ids (by default Forte pedals), with its gamepad on collection 1.</summary>
         public StandInPedals(int vid = 0x243B, int pid = 0xF101) : base(vid, pid)
         {
@@ -68,7 +77,7 @@ namespace RaceHub.Stubs.Devices
                 && report.Length > 2 && report[2] == (byte)EmbeddedResetLocation.BOOT_LOADER)
             {
                 Folder.Unplug(this);
-                Bootloader = Folder.Plug(new StandInBootloader(BootloaderVid, BootloaderPid));
+                Bootloader = Folder.Plug(new StandInBootloader(BootloaderVid, BootloaderPid, StartFirmware));
                 return;
             }
 

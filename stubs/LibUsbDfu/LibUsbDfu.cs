@@ -1,9 +1,14 @@
 // Stand-in for LibUsbDfu (namespaces LibUsbDfu, DeviceProgramming, DeviceProgramming.Memory), the USB DFU
-// firmware download library on LibUsbDotNet. A download writes the segments into the registered device's memory.
+// firmware download library on LibUsbDotNet. A device is opened through the socket of its interface in the device
+// stand-in's folder (LibUsbDotNet's registry entry), one control request a packet: the request, its value (2 bytes,
+// little endian), then its data. A download is DfuSe's: for each segment the address pointer is set (DFU_DNLOAD block 0,
+// command 0x21 and the address), then the data goes in blocks of TransferSize from block 2 on; the manifestation is the
+// download of no data, after which the device leaves its bootloader (it detaches, closing the connection).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Net.Sockets;
 using DeviceProgramming.Memory;
 using LibUsbDotNet.Main;
 
@@ -52,16 +57,31 @@ namespace LibUsbDfu
 
     public class Device : IDisposable
     {
-        private readonly UsbRegistry _registry;
-        private bool _closed;
+        public const byte DfuDownload = 1;
+        public const byte SetAddressPointer = 0x21;
+        /// <summary>The data of one download block.</summary>
+        public const int TransferSize = 512;
+        private const uint GenericWrite = 0x40000000;
+
+        private readonly Socket _socket;
 
         public DeviceInfo Info { get; }
         public event EventHandler<ProgressChangedEventArgs> DownloadProgressChanged;
 
         private Device(UsbRegistry registry)
         {
-            _registry = registry;
             Info = new DeviceInfo((ushort)registry.Vid, (ushort)registry.Pid);
+            _socket = new Socket(AddressFamily.Unix, SocketType.Seqpacket, ProtocolType.Unspecified);
+            try
+            {
+                _socket.Connect(new UnixDomainSocketEndPoint(registry.SocketPath));
+                _socket.Send(BitConverter.GetBytes(GenericWrite)); // the access the interface is opened with
+            }
+            catch (SocketException e)
+            {
+                _socket.Dispose();
+                throw new InvalidOperationException($"DFU device {registry.Vid:X4}:{registry.Pid:X4} could not be opened", e);
+            }
         }
 
         public static Device OpenFirst(IEnumerable<UsbRegistry> devices, int vid, int pid)
@@ -73,24 +93,58 @@ namespace LibUsbDfu
 
         public void DownloadFirmware(RawMemory memory)
         {
-            if (_closed) throw new ObjectDisposedException(nameof(Device));
             var total = memory.Segments.Sum(s => s.Data.Length);
             var done = 0;
             foreach (var segment in memory.Segments)
             {
-                _registry.Memory[segment.StartAddress] = (byte[])segment.Data.Clone();
-                done += segment.Data.Length;
-                DownloadProgressChanged?.Invoke(this, new ProgressChangedEventArgs(total == 0 ? 100 : done * 100 / total, null));
+                Download(0, new[] { SetAddressPointer }.Concat(BitConverter.GetBytes((uint)segment.StartAddress)).ToArray());
+                for (int offset = 0, block = 2; offset < segment.Data.Length; offset += TransferSize, block++)
+                {
+                    var data = segment.Data.Skip(offset).Take(TransferSize).ToArray();
+                    Download((ushort)block, data);
+                    done += data.Length;
+                    DownloadProgressChanged?.Invoke(this, new ProgressChangedEventArgs(total == 0 ? 100 : done * 100 / total, null));
+                }
             }
         }
 
+        /// <summary>Starts the manifestation and waits (at most 5 s) until the device has left its bootloader.</summary>
         public void Manifest()
         {
-            if (_closed) throw new ObjectDisposedException(nameof(Device));
-            _registry.Manifested = true;
+            Download(0, Array.Empty<byte>());
+            _socket.ReceiveTimeout = 5000;
+            try
+            {
+                while (_socket.Receive(new byte[64]) > 0) { }
+            }
+            catch (SocketException e) when (e.SocketErrorCode is SocketError.TimedOut or SocketError.WouldBlock)
+            {
+                throw new InvalidOperationException($"DFU device {Info.VendorId:X4}:{Info.ProductId:X4} did not leave its bootloader", e);
+            }
+            catch (SocketException)
+            {
+                // detached
+            }
         }
 
-        public void Close() => _closed = true;
-        public void Dispose() => _closed = true;
+        private void Download(ushort block, byte[] data)
+        {
+            var packet = new byte[3 + data.Length];
+            packet[0] = DfuDownload;
+            packet[1] = (byte)block;
+            packet[2] = (byte)(block >> 8);
+            data.CopyTo(packet, 3);
+            try
+            {
+                _socket.Send(packet);
+            }
+            catch (ObjectDisposedException e)
+            {
+                throw new InvalidOperationException("DFU device is closed", e);
+            }
+        }
+
+        public void Close() => _socket.Dispose();
+        public void Dispose() => _socket.Dispose();
     }
 }

@@ -9,7 +9,8 @@ namespace ServicesAndManagers
 {
     public class AzureConnectionManager : SingletonMonoBehaviour<AzureConnectionManager>
     {
-        public const string CALVELIN_BLOB_URI = "https://blob.storagehub.example/";
+        public static readonly string CALVELIN_BLOB_URI = Environment.GetEnvironmentVariable("RACEHUB_AZURE_CONNECTION_STRING") is { } blobSetting
+            ? CloudStorageAccount.Parse(blobSetting).BlobEndpoint.AbsoluteUri.TrimEnd('/') + "/" : "https://blob.storagehub.example/";
         public const string DOWNLOAD_URL_BASE = "https://downloads.storagehub.example/";
         public static readonly string AzureConnectionString = Environment.GetEnvironmentVariable("RACEHUB_AZURE_CONNECTION_STRING") ??
             "BlobEndpoint=https://blob.storagehub.example/" + ";" +
