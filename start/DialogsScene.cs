@@ -30,6 +30,11 @@ namespace RaceHub.Start
     {
         public static void Build()
         {
+            // the singletons that the dialogs and updates reach: the keyboard shortcuts of the dialogs' buttons, the blob paths
+            // (voucher, firmware) and the coroutines run for the voucher and the update check
+            On<KeyboardShortcutManager>();
+            On<AzureConnectionManager>();
+            On<CoroutineHandler>();
             On<UIBuilderSerializedVars>(BuilderPrefabs);
             var canvas = new GameObject("DialogCanvas");
             On<DialogBoxHandler>(m =>

@@ -60,8 +60,14 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // The object called on is always searched; a child when it is active up to that object, as the Unity documentation has it.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            World.Tree(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
+            World.Tree(this).Where(g => includeInactive || ActiveUpTo(g, this)).SelectMany(g => g.GetComponents<T>()).ToArray();
+        static bool ActiveUpTo(GameObject g, GameObject root)
+        {
+            for (var t = g.transform; t.gameObject != root; t = t.parent) if (!t.gameObject.activeSelf) return false;
+            return true;
+        }
         public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
