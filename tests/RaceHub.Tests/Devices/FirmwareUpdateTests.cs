@@ -1,0 +1,168 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.Services.SoftwareUpdate;
+using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Stubs.Devices;
+using RaceHub.Tests.Services;
+using RaceHub.Tests.Start;
+using RaceHub.Tests.UI;
+using ServicesAndManagers;
+using UnityEngine;
+using Xunit;
+
+namespace RaceHub.Tests.Devices
+{
+    // A device firmware update from the running program, as the pedal page asks for it: the main scene with the stand-in pedals
+    // plugged, the download server offering a firmware, the update dialog answered.
+    [Collection("Engine")]
+    public class FirmwareUpdateTests
+    {
+        private const string Newest = "firmware/NewestFirmwareVersions - RaceHub 1.0.0.txt";
+        private const string Supported = "racehub/RaceHub V1.0.0 Supported Firmware Versions.txt";
+        private const string PedalFirmware = "firmware/Calvelin RenroTor Firmware - Pedal - 3.2.0.bin";
+        private const ulong PedalFirmwareAddress = 134250496; // where the pedals' bootloader takes the firmware
+
+        private readonly StartFixture _fixture;
+
+        public FirmwareUpdateTests(StartFixture fixture) => _fixture = fixture;
+
+        // The stand-in firmware begins with its version (3.2.0), which the pedals run after their bootloader took it.
+        private static readonly string Firmware = "\u0003\u0002\u0000\u0000" + string.Concat(Enumerable.Repeat("Forte pedal firmware 3.2.0. ", 40));
+
+        [Fact]
+        public void PedalsOlderThanTheServersFirmwareAreUpdatedThroughTheirBootloaderAndComeBackWithIt()
+        {
+            var server = LocalServers.Download;
+            using var running = new RunningWithPedals(_fixture, () =>
+            {
+                server.Files[Newest] = "Pedal=3.2.0";
+                server.Files[PedalFirmware] = Firmware;
+            });
+            try
+            {
+                Assert.Equal(UpdateState.OutDated, running.Pedals.FirmwareVersion.UpdateState); // 3.1.7
+
+                SoftwareUpdateManager.UpdateDeviceFirmware(running.Pedals);
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Pedals: firmware update") != null, 2f));
+                OpenDialogs.Click(OpenDialogs.Find("Pedals: firmware update"), "Update");
+
+                Assert.True(DeviceFixture.RunUntil(() => PedalsInProgram().Any(p => Version(p) == new Version(3, 2, 0)), 8f));
+                var bootloader = running.StandIn.Bootloader;
+                Assert.Equal(PedalFirmwareAddress, bootloader.FirmwareAddress);
+                Assert.Equal(Encoding.UTF8.GetBytes(Firmware), bootloader.Firmware);
+                var version = running.StandIn.FirmwareVersion;
+                Assert.Equal("3.2.0", $"{version.MAJOR}.{version.MINOR}.{version.BUILD}");
+                var updated = PedalsInProgram().Single();
+                Assert.Equal(UpdateState.Official, updated.FirmwareVersion.UpdateState);
+                Assert.False(SoftwareUpdateService.IsUpdatingFirmware);
+            }
+            finally
+            {
+                server.Files.Clear();
+            }
+        }
+
+        // Pedals with a firmware newer than this program supports are not updated: the dialog says so, and no firmware is
+        // downloaded or written.
+        [Fact]
+        public void PedalsWithAFirmwareNewerThanSupportedAreRefusedWithTheirDialog()
+        {
+            var server = LocalServers.Download;
+            using var running = new RunningWithPedals(_fixture, () =>
+            {
+                server.Files[Newest] = "Pedal=3.2.0";
+                server.Files[Supported] = "Pedal=2.5.2,3.0.0";
+                server.Files[PedalFirmware] = Firmware;
+            });
+            try
+            {
+                Assert.Equal(UpdateState.UnsupportedTooNew, running.Pedals.FirmwareVersion.UpdateState); // 3.1.7
+
+                SoftwareUpdateManager.UpdateDeviceFirmware(running.Pedals);
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Pedals: firmware too new") != null, 2f));
+                OpenDialogs.Click(OpenDialogs.Find("Pedals: firmware too new"), "Ok");
+                EngineHost.Step(5);
+
+                Assert.Null(running.StandIn.Bootloader);
+                Assert.DoesNotContain(PedalFirmware, server.Requested);
+                Assert.Equal(new Version(3, 1, 7), Version(PedalsInProgram().Single()));
+            }
+            finally
+            {
+                // the supported versions that the program holds from here on: those it starts with
+                server.Files.Clear();
+                server.Files[Supported] = "Pedal=2.5.2";
+                RunningWithPedals.CheckForUpdates();
+                server.Files.Clear();
+            }
+        }
+
+        private static RenroTorPedal[] PedalsInProgram() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().ToArray();
+
+        private static Version Version(RenroTorPedal pedals) => ((VersionBasedFirmwareVersion)pedals.FirmwareVersion).Version;
+
+        /// <summary>
+        /// The program started with the stand-in pedals plugged in (a device folder of their own) and its photosensitivity warning
+        /// accepted, so that the next dialog can open; then the download server's files are laid and the update check runs again.
+        /// On dispose the pedals are unplugged, the program lets go of them and the server's firmware versions are read again.
+        /// </summary>
+        private sealed class RunningWithPedals : IDisposable
+        {
+            private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
+            private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+            private readonly DeviceFolder _devices;
+            public readonly StandInPedals StandIn;
+            public RenroTorPedal Pedals => PedalsInProgram().Single();
+
+            public RunningWithPedals(StartFixture fixture, Action serverFiles)
+            {
+                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
+                _devices = new DeviceFolder(_folder);
+                StandIn = _devices.Plug(new StandInPedals());
+                UpdateQueuesAsInANewProcess();
+                fixture.BootToMainScene();
+                Assert.True(DeviceFixture.RunUntil(() => SoftwareUpdateService.Initialized && PedalsInProgram().Length == 1, 5f));
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Photosensitivity warning") != null, 2f));
+                OpenDialogs.Click(OpenDialogs.Find("Photosensitivity warning"), "Ok");
+                EngineHost.Step(2);
+                serverFiles();
+                CheckForUpdates();
+            }
+
+            /// <summary>The service's hourly check for updates (firmware versions, supported versions, the program's version), now.</summary>
+            public static void CheckForUpdates() =>
+                typeof(SoftwareUpdateService).GetMethod("CheckForUpdatesToAppAndDevices", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+
+            /// <summary>The update manager's device queues as a new process has them: empty. Its handlers of the device events stay
+            /// registered from an earlier start in this process and queue the devices of other tests.</summary>
+            private static void UpdateQueuesAsInANewProcess()
+            {
+                foreach (var field in typeof(SoftwareUpdateManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                {
+                    var value = field.GetValue(null);
+                    if (value is IList list) list.Clear();
+                    else if (value?.GetType().GetMethod("Clear", Type.EmptyTypes) is { } clear) clear.Invoke(value, null);
+                    else if (!field.IsInitOnly && field.FieldType != typeof(string)) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+            }
+
+            public void Dispose()
+            {
+                _devices.Dispose();
+                // the devices are gone: one more look lets the program discard them and end their threads
+                new USBDeviceService().CheckUSBDeviceChangesAndUpdateDevices();
+                CheckForUpdates(); // the server's files are gone: no newest firmware versions
+                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
+                try { Directory.Delete(_folder, true); } catch (IOException) { }
+            }
+        }
+    }
+}
