@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -119,6 +120,7 @@ namespace RaceHub.Tests.Devices
             private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
             private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
             private readonly DeviceFolder _devices;
+            private Dictionary<FieldInfo, object> _deviceEventsBefore;
             public readonly StandInPedals StandIn;
             public RenroTorPedal Pedals => PedalsInProgram().Single();
 
@@ -127,14 +129,25 @@ namespace RaceHub.Tests.Devices
                 Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
                 _devices = new DeviceFolder(_folder);
                 StandIn = _devices.Plug(new StandInPedals());
-                UpdateQueuesAsInANewProcess();
-                fixture.BootToMainScene();
-                Assert.True(DeviceFixture.RunUntil(() => SoftwareUpdateService.Initialized && PedalsInProgram().Length == 1, 5f));
-                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Photosensitivity warning") != null, 2f));
-                OpenDialogs.Click(OpenDialogs.Find("Photosensitivity warning"), "Ok");
-                EngineHost.Step(2);
-                serverFiles();
-                CheckForUpdates();
+                try
+                {
+                    UpdateQueuesAsInANewProcess();
+                    SoftwareUpdateService.SoftwareUpdateState = UpdateState.Unknown; // nor is the program's version checked yet
+                    DeviceEventsWithoutDestroyedObjects();
+                    _deviceEventsBefore = DeviceEvents().ToDictionary(field => field, field => field.GetValue(null));
+                    fixture.BootToMainScene();
+                    Assert.True(DeviceFixture.RunUntil(() => SoftwareUpdateService.Initialized && PedalsInProgram().Length == 1, 5f));
+                    Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Photosensitivity warning") != null, 2f));
+                    OpenDialogs.Click(OpenDialogs.Find("Photosensitivity warning"), "Ok");
+                    EngineHost.Step(2);
+                    serverFiles();
+                    CheckForUpdates();
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
             }
 
             /// <summary>The service's hourly check for updates (firmware versions, supported versions, the program's version), now.</summary>
@@ -154,12 +167,37 @@ namespace RaceHub.Tests.Devices
                 }
             }
 
+            /// <summary>The device manager's events (device changes, bootloader devices, the pages' device changes).</summary>
+            private static IEnumerable<FieldInfo> DeviceEvents() => typeof(GlobalDeviceManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic)
+                .Where(field => typeof(Delegate).IsAssignableFrom(field.FieldType));
+
+            /// <summary>The device manager's events lose the handlers of objects that an earlier start in this process destroyed
+            /// (pages that stay subscribed for the program's life): a new process has none, and one that throws keeps the next
+            /// handlers from hearing of a device.</summary>
+            private static void DeviceEventsWithoutDestroyedObjects()
+            {
+                foreach (var field in DeviceEvents())
+                {
+                    if (field.GetValue(null) is not Delegate handlers) continue;
+                    var alive = handlers.GetInvocationList().Where(h => h.Target is not UnityEngine.Object target || target != null);
+                    field.SetValue(null, Delegate.Combine(alive.ToArray()));
+                }
+            }
+
             public void Dispose()
             {
+                EngineHost.Reset(); // the main scene with the pedal page ends here, as the process would
+                // and with it the handlers its pages (the LED master's sub-panels among them) gave the device manager's events
+                foreach (var before in _deviceEventsBefore ?? new Dictionary<FieldInfo, object>()) before.Key.SetValue(null, before.Value);
                 _devices.Dispose();
                 // the devices are gone: one more look lets the program discard them and end their threads
                 new USBDeviceService().CheckUSBDeviceChangesAndUpdateDevices();
                 CheckForUpdates(); // the server's files are gone: no newest firmware versions
+                // what the update wrote to the download folder (whose path joins its parts with '\', part of a name here)
+                string downloads = SoftwareUpdateService.GetDownloadFolder();
+                File.Delete(downloads + @"Firmware\Pedal\Calvelin RenroTor Firmware - Pedal.bin");
+                File.Delete(downloads + "RaceHub V1.0.0 Supported Firmware Versions.txt");
+                if (Directory.Exists(downloads + @"Firmware\Pedal\")) Directory.Delete(downloads + @"Firmware\Pedal\");
                 Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
                 try { Directory.Delete(_folder, true); } catch (IOException) { }
             }

@@ -61,7 +61,10 @@ namespace RaceHub.Tests.Start
                 var singleton = type.BaseType;
                 if (singleton == null || !singleton.IsGenericType || singleton.GetGenericTypeDefinition() != typeof(SingletonMonoBehaviour<>) || singleton.ContainsGenericParameters) continue;
                 var found = UnityEngine.Object.FindObjectOfType(singleton.GetGenericArguments()[0]);
-                if (found != null) singleton.GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
+                if (found == null) continue;
+                singleton.GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, found);
+                // found: the actions that waited for the instance run (as SingletonInstanceCheck has them when it finds it)
+                singleton.GetField("readyToRunActionsToRunWhenInstanced", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
             }
         }
 

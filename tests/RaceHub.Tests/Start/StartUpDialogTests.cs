@@ -4,6 +4,8 @@ using System.Linq;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
 using Newtonsoft.Json;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.Services.SoftwareUpdate;
 using RaceHub.Tests.Devices;
 using RaceHub.Tests.Services;
 using RaceHub.Tests.UI;
@@ -64,6 +66,8 @@ namespace RaceHub.Tests.Start
             try
             {
                 FirstStart();
+                // the program's version not checked yet, as in a new process: no program update dialog comes before the voucher
+                SoftwareUpdateService.SoftwareUpdateState = UpdateState.Unknown;
                 _fixture.BootToMainScene();
                 Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find(Warning) != null, 2f));
                 OpenDialogs.Click(OpenDialogs.Find(Warning), "Ok");
