@@ -60,7 +60,7 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        // The object called on is always searched; a child when it is active up to that object, as the Unity documentation has it.
+        // The object called on is always searched (as the Unity documentation has it), a child when it is active up to that object.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             World.Tree(this).Where(g => includeInactive || ActiveUpTo(g, this)).SelectMany(g => g.GetComponents<T>()).ToArray();
         static bool ActiveUpTo(GameObject g, GameObject root)
