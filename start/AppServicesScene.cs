@@ -15,21 +15,18 @@ using static RaceHub.Start.RaceHubStart;
 namespace RaceHub.Start
 {
     /// <summary>
-    /// The main scene's services that have no page of their own: the keyboard shortcuts, the device input service (the
-    /// connected devices' inputs for the LED and display elements), the file and zip services (with their dialog text), the
-    /// localised device type names and the program's string library, the main canvas, which tooltips are laid out on, and the graphics optimization.
+    /// The main scene's services that have no page of their own: the device input service (the connected devices' inputs for
+    /// the LED and display elements), the file and zip services (with their dialog text), the program's string library, the
+    /// main canvas, which tooltips are laid out on, and the graphics optimization.
     /// </summary>
     public static class AppServicesScene
     {
         public static void Build()
         {
-            On<KeyboardShortcutManager>();
             // the map is serialized but not read: the service maps input types to device types by their names
             On<DeviceInputService>(m => EngineHost.SetField(m, "deviceInputTypeToDeviceTypeMap", new List<SerializableEnumPair<DeviceInputType, SimDeviceType>>()));
             On<FilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
             On<ZipFilesService>(m => EngineHost.SetField(m, "adminPrivilegesText", new LocalizedString("Dialogs", "Admin privileges")));
-            // each device type named by its localised string (the string tables are assets: the entry is the type's name)
-            On<LocalizationStringManager>(m => EngineHost.SetField(m, "simDeviceTypeLocalizer", Localizer<SimDeviceType>("DeviceTypes")));
             // the library of the program's strings by identifier (dialog texts)
             On<LocalizedStringLibrary>(m => m.identifiers = Localizer<LSIdentifier>("Strings"));
             var canvas = new GameObject("MainCanvas").AddComponent<Canvas>();

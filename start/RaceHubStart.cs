@@ -186,6 +186,7 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            DialogsScene.Build();
             AppServicesScene.Build();
             MainMenuScene.Build((UIIdentifier.DisplayMenu, DisplayLayoutScene.Build()), (UIIdentifier.SettingsMenu, SettingsScene.Build()));
             GameSettingsScene.Build();
