@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Race_Hub_Scripts.Patterns;
+using Patterns;
 using Race_Hub_Scripts.Services.DeviceCommunication.DataObjects;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.MelteNo;
