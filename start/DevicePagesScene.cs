@@ -107,7 +107,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A toggle of a device page without its own texts.</summary>
-        private static ToggleButtonHandler Toggle(GameObject parent, string name)
+        internal static ToggleButtonHandler Toggle(GameObject parent, string name)
         {
             var button = Child<Button>(parent, name);
             var toggle = button.gameObject.AddComponent<ToggleButtonHandler>();
@@ -173,7 +173,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A device page's extras menu (import, export, firmware status) as its master holds it: one dropdown item each.</summary>
-        private static void ExtrasMenu(MonoBehaviour master, string fieldName, UIIdentifier itemIdentifier)
+        internal static void ExtrasMenu(MonoBehaviour master, string fieldName, UIIdentifier itemIdentifier)
         {
             var field = master.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
             var setup = Activator.CreateInstance(field.FieldType);

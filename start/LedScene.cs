@@ -208,7 +208,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A slider of the LED page: the UI slider under its handler, its handle and fill gradient, its value texts.</summary>
-        private static SliderHandler Slider(GameObject parent, string name)
+        internal static SliderHandler Slider(GameObject parent, string name)
         {
             var go = Child(parent, name);
             go.SetActive(false); // woken with its fields set
@@ -229,7 +229,7 @@ namespace RaceHub.Start
 
         /// <summary>A dropdown of the LED page: its item selector, current item text, title, logo and buttons; its items are
         /// made from a prefab (an asset) when there are any.</summary>
-        private static DropDownMenuHandler Dropdown(GameObject parent, string name)
+        internal static DropDownMenuHandler Dropdown(GameObject parent, string name)
         {
             var go = Child(parent, name);
             go.SetActive(false); // woken with its fields set

@@ -41,6 +41,9 @@ namespace RaceHub.Start
                 if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
             }
 
+            // the player's version (its settings, which the commit does not hold): past 4.0.3, the last version whose steering wheel
+            // profiles the program converts when it reads them, as it takes the profiles it writes for its own
+            EngineHost.Version = "4.0.4";
             Boot();
             if (frames.HasValue) EngineHost.Step(frames.Value);
             else EngineHost.RunFor(seconds);
@@ -178,6 +181,7 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            SteeringWheelScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

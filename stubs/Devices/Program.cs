@@ -1,7 +1,6 @@
 // Runs the device stand-in on its own: opens the device folder given as first argument (or by the setting
 // RACEHUB_USB_DEVICES), plugs in one device of each kind and answers the program until stopped or, with a
-// second argument, for that many seconds. --without-wheel leaves the steering wheel out (the program cannot make it
-// without its PCB layout, Unity assets that it does not have here, and its failure stops the making of the others).
+// second argument, for that many seconds. --without-wheel leaves the steering wheel out.
 using System;
 using System.Threading;
 using Race_Hub_Scripts.Services.USBHandler;

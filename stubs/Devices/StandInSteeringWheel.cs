@@ -1,10 +1,12 @@
 // Stand-in for a steering wheel: answers the commands of the general collection that the program's
 // SteeringWheelCommunicationService sends (firmware version, status, product serial, HID descriptor type, LED state and
-// LED data, button and rotary settings, launch of the bootloader), decoded with the program's command structs. Its
-// gamepad collection (1), where it has one, sends no reports.
+// LED data, button and rotary settings, launch of the bootloader), decoded with the program's command structs; it lights its
+// LEDs from the LED sequences, printing each change of colour. Its gamepad collection (1), where it has one, sends no reports.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Text;
+using RaceHub.Start;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.Services.DeviceCommunication;
@@ -25,6 +27,9 @@ namespace RaceHub.Stubs.Devices
         public readonly Dictionary<int, byte> RotaryModes = new Dictionary<int, byte>();
         public readonly Dictionary<int, byte> PushButtonModes = new Dictionary<int, byte>();
         public readonly List<byte[]> LedSequences = new List<byte[]>();
+
+        /// <summary>The wheel's LEDs: the Forte GT's, as its PCB layout in the program's start has them.</summary>
+        public int LedCount = ForteGtPcbLayout.FlagLed + 1;
 
         /// <summary>Pid of the bootloader the wheel restarts into.</summary>
         public int BootloaderPid = 45568;
@@ -112,7 +117,20 @@ namespace RaceHub.Stubs.Devices
                     break;
                 case LedCommands.Led_Sequence:
                     lock (LedSequences) LedSequences.Add(report);
+                    ShowSequence(report);
                     break;
+            }
+        }
+
+        /// <summary>Lights the LEDs of an LED sequence: from the index of its first LED (the first data byte shifted right by one),
+        /// one colour a LED, up to the wheel's last LED.</summary>
+        private void ShowSequence(byte[] report)
+        {
+            int size = Marshal.SizeOf<COLOR_LED_STRUCT_NO_INTENSITY_TYPE>();
+            for (int index = report[3] >> 1, offset = 4; index < LedCount && offset + size <= report.Length; index++, offset += size)
+            {
+                var colour = Read<COLOR_LED_STRUCT_NO_INTENSITY_TYPE>(report, offset);
+                ShowLed(index, colour.R, colour.G, colour.B);
             }
         }
 

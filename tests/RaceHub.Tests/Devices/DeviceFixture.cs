@@ -6,6 +6,7 @@ using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;

@@ -17,6 +17,7 @@ using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
+using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using ServicesAndManagers.ProfileManagers;
 using Xunit;

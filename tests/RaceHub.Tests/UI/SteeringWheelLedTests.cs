@@ -13,6 +13,7 @@ using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using RaceHub.Tests.Devices;
 using ServicesAndManagers;

@@ -6,10 +6,11 @@ using Race_Hub_Scripts.Services.CsvService;
 using ServicesAndManagers;
 using UnityEngine;
 
-namespace RaceHub.Tests.Devices
+namespace RaceHub.Start
 {
-    /// <summary>The Forte GT wheel's PCB layout as its prefab in Resources/ConfiguredDevices holds it: five shift lights and a
-    /// flag light. HIODeviceFactory builds the wheel's inputs and LEDs from it when it wakes.</summary>
+    /// <summary>The Forte GT wheel's PCB layout as its prefab in the player's Resources/ConfiguredDevices holds it, in its plainest
+    /// form: the size, five shift lights and a flag light (the prefab, with its BOM positions, is an asset the commit does not hold;
+    /// which LEDs the wheel has is this layout's choice). HIODeviceFactory builds the wheel's inputs and LEDs from it when it wakes.</summary>
     public static class ForteGtPcbLayout
     {
         public const int RpmLeds = 5;
