@@ -15,7 +15,6 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.Services.USBHandler;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
-using RaceHub.Tests.Devices;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -100,6 +99,8 @@ namespace RaceHub.Tests.UI
             });
             EngineHost.Start();
             DebugManager.IsPlaying = true; // as the scene's DebugManager sets it on Awake
+            // the LED profile's brightness of the shift and flag lights: full (a start run before leaves its own profile's)
+            LedMediatorSteeringWheel.brightnessRpmLeds = LedMediatorSteeringWheel.brightnessFlagLeds = 1f;
             var standIn = _devices.Plug(new StandInSteeringWheel());
             string path = Win32Native.ReadDeviceFolder().Single().DevicePath;
             // opened as USBDevicesService opens a found wheel, and made by GlobalDeviceManager

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.Services.SoftwareUpdate;
+using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Start;
+using RaceHub.Stubs.Devices;
+using RaceHub.Tests.Devices;
+using ServicesAndManagers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace RaceHub.Tests.Start
+{
+    // The start with every device the stand-in plays plugged in: the wheel made from the start's PCB layout, the devices found
+    // after it made too, and the steering wheel page taking the wheel when it comes and letting it go when it is unplugged.
+    [Collection("Engine")]
+    public class SteeringWheelPageTests : IDisposable
+    {
+        private readonly StartFixture _fixture;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-wheel-" + Guid.NewGuid().ToString("N")[..8]);
+        private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+        private readonly DeviceFolder _devices;
+
+        public SteeringWheelPageTests(StartFixture fixture)
+        {
+            _fixture = fixture;
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
+            _devices = StandInSet.PlugAll(new DeviceFolder(_folder));
+        }
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            EngineHost.Version = "1.0.0";
+            _devices.Dispose();
+            // the devices are gone: one more look lets the program discard them and end their threads
+            new USBDeviceService().CheckUSBDeviceChangesAndUpdateDevices();
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void TheWheelIsMadeFromTheStartsLayoutWithTheDevicesAfterItAndThePageFollowsIt()
+        {
+            _fixture.BootToMainScene();
+            // the program's version as the start's Main sets it (the wheel's profile, which the page's profile manager writes, is
+            // then read as its own), before the devices are made; the update service reads the version once a process, at the
+            // stand-in's, as its tests expect
+            RuntimeHelpers.RunClassConstructor(typeof(SoftwareUpdateService).TypeHandle);
+            EngineHost.Version = "4.0.4";
+            SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true); // the LEDs may light
+            var standIn = _devices.Devices.OfType<StandInSteeringWheel>().Single();
+
+            Assert.True(DeviceFixture.RunUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() != null, 5f));
+            var wheel = Assert.IsType<RenroTorSteeringWheelForteGT>(MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel());
+            Assert.Equal((ForteGtPcbLayout.RpmLeds, 1), (wheel.LedCountUsedRev, wheel.LedCountUsedFlag));
+            Assert.Equal(standIn.Serial, wheel.SerialNumber);
+            // the devices of the same USB check after it: the bootloader (and the wheelbase and pedals beside it)
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Count == 1 && GlobalDeviceManager.ConnectedMelteNo.Count == 3));
+            Assert.Single(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorWheelbase>());
+            Assert.Single(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorPedal>());
+            // the page shows the wheel, its shift light row has the wheel's shift lights, and its LED mediator lights the wheel
+            var master = UnityEngine.Object.FindObjectOfType<MediatorSteeringWheelMaster>();
+            var title = (Text)typeof(MediatorSteeringWheelMaster).GetField("panelMenuText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(master);
+            Assert.Equal(wheel.GetDeviceUiName(), title.text);
+            var rpmRow = UnityEngine.Object.FindObjectsOfType<LEDSelectorGroup>().Single(g => g.name == "RpmLeds");
+            Assert.Equal(ForteGtPcbLayout.RpmLeds, rpmRow.GetLEDSelectorHandlers().Count);
+            Assert.True(DeviceFixture.RunUntil(() => { lock (standIn.LitLeds) return standIn.LitLeds.Count == ForteGtPcbLayout.FlagLed + 1; }));
+
+            _devices.Unplug(standIn);
+
+            Assert.True(DeviceFixture.RunUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null, 3f));
+            Assert.Empty(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorSteeringWheel>());
+        }
+    }
+}
