@@ -27,6 +27,7 @@ namespace RaceHub.Tests.Start
         private readonly StartFixture _fixture;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-wheel-" + Guid.NewGuid().ToString("N")[..8]);
         private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+        private readonly string _previousVersion = EngineHost.Version;
         private readonly DeviceFolder _devices;
 
         public SteeringWheelPageTests(StartFixture fixture)
@@ -39,7 +40,7 @@ namespace RaceHub.Tests.Start
         public void Dispose()
         {
             EngineHost.Reset();
-            EngineHost.Version = "1.0.0";
+            EngineHost.Version = _previousVersion;
             _devices.Dispose();
             // the devices are gone: one more look lets the program discard them and end their threads
             new USBDeviceService().CheckUSBDeviceChangesAndUpdateDevices();
