@@ -46,6 +46,9 @@ namespace RaceHub.Start
             // --game stands in for the maker's service reporting that the game runs: the program's own way to name a played sim
             if (game != Sim_ID.None) SceneManager.sceneLoaded += (scene, _) => { if (scene.name == MainSceneName) GlobalData.playBackSim = game; };
 
+            // the player's version (its settings, which the commit does not hold): past 4.0.3, the last version whose steering wheel
+            // profiles the program converts when it reads them, as it takes the profiles it writes for its own
+            EngineHost.Version = "4.0.4";
             Boot();
             if (frames.HasValue) EngineHost.Step(frames.Value);
             else EngineHost.RunFor(seconds);
@@ -186,6 +189,7 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            SteeringWheelScene.Build();
             DialogsScene.Build();
             AppServicesScene.Build();
             MainMenuScene.Build((UIIdentifier.DisplayMenu, DisplayLayoutScene.Build()), (UIIdentifier.SettingsMenu, SettingsScene.Build()));
