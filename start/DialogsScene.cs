@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Humanizer;
 using MenuHandling.DialogBoxes;
@@ -9,6 +11,7 @@ using ServicesAndManagers;
 using TMPro;
 using UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
@@ -214,8 +217,21 @@ namespace RaceHub.Start
             }
         }
 
-        /// <summary>Prints each dialog that opens at its spawn location: a dialog by its title (the name of its frame holds it), a
-        /// notification by its text.</summary>
+        /// <summary>The user's answers to the dialogs, typed on the console a line each: the text of a button of an open dialog,
+        /// clicked when a dialog with that button is open (there is no mouse here).</summary>
+        private static readonly ConcurrentQueue<string> Answers = new ConcurrentQueue<string>();
+
+        /// <summary>Takes the user's answers from the console, for as long as it gives lines.</summary>
+        public static void ReadAnswers(TextReader console)
+        {
+            new System.Threading.Thread(() =>
+            {
+                for (string line; (line = console.ReadLine()) != null;) Answers.Enqueue(line.Trim());
+            }) { IsBackground = true, Name = "Dialog answers" }.Start();
+        }
+
+        /// <summary>Prints each dialog that opens at its spawn location: a dialog by its title (the name of its frame holds it) and
+        /// its buttons, a notification by its text; clicks the button of an open dialog that the user answered with.</summary>
         private class DialogPrinter : MonoBehaviour
         {
             public string kind;
@@ -225,12 +241,22 @@ namespace RaceHub.Start
             {
                 foreach (Transform child in transform)
                 {
-                    if (!child.gameObject.activeSelf || !_printed.Add(child.gameObject)) continue;
-                    string name = child.gameObject.name;
-                    int quote = name.IndexOf('\'');
-                    string shown = quote >= 0 && name.EndsWith("'") ? name.Substring(quote + 1, name.Length - quote - 2)
-                        : string.Join(" ", child.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0));
-                    Debug.Log($"{kind}: {shown}");
+                    if (!child.gameObject.activeSelf) continue;
+                    var buttons = child.GetComponentsInChildren<ButtonSerializedValues>();
+                    if (_printed.Add(child.gameObject))
+                    {
+                        string name = child.gameObject.name;
+                        int quote = name.IndexOf('\'');
+                        string shown = quote >= 0 && name.EndsWith("'") ? name.Substring(quote + 1, name.Length - quote - 2)
+                            : string.Join(" ", child.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0));
+                        Debug.Log($"{kind}: {shown}" + string.Concat(buttons.Select(b => $" [{b.buttonText.text}]")));
+                    }
+                    if (Answers.TryPeek(out string answer) && buttons.FirstOrDefault(b => b.buttonText.text == answer) is { } answered)
+                    {
+                        Answers.TryDequeue(out _);
+                        Debug.Log($"{kind} answered: {answer}");
+                        answered.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                    }
                 }
 
                 _printed.RemoveWhere(go => go == null);

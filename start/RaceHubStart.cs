@@ -49,6 +49,7 @@ namespace RaceHub.Start
             // the player's version (its settings, which the commit does not hold): past 4.0.3, the last version whose steering wheel
             // profiles the program converts when it reads them, as it takes the profiles it writes for its own
             EngineHost.Version = "4.0.4";
+            DialogsScene.ReadAnswers(Console.In);
             Boot();
             if (frames.HasValue) EngineHost.Step(frames.Value);
             else EngineHost.RunFor(seconds);
