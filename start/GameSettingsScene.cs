@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using static RaceHub.Start.RaceHubStart;
+using static RaceHub.Start.DevicePagesScene;
 
 namespace RaceHub.Start
 {
@@ -83,18 +84,6 @@ namespace RaceHub.Start
             item.inputFieldPortIn = Child<TMP_InputField>(root, "PortIn");
             item.inputFieldPortOut = Child<TMP_InputField>(root, "PortOut");
         });
-
-        /// <summary>A toggle of an item without its own texts.</summary>
-        private static ToggleButtonHandler Toggle(GameObject parent, string name)
-        {
-            var button = Child<Button>(parent, name);
-            var toggle = button.gameObject.AddComponent<ToggleButtonHandler>();
-            toggle.useText = false;
-            toggle.button = button;
-            toggle.toggleGraphicsOn = Child(button.gameObject, "On");
-            toggle.toggleGraphicsOff = Child(button.gameObject, "Off");
-            return toggle;
-        }
 
         internal static LocalizedString Text(string key) => new LocalizedString("GameSettings", key);
 
