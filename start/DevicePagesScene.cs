@@ -13,6 +13,7 @@ using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.Services.Analog;
 using ServicesAndManagers;
+using ServicesAndManagers.ProfileManagers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -73,6 +74,11 @@ namespace RaceHub.Start
 
         private static void HandbrakePage()
         {
+            // the handbrake's profiles, imported from its profile folder at the start; no default profiles (scene data the
+            // commit does not hold), as for the pedals
+            var profiles = new GameObject(nameof(HandbrakeProfileManager)).AddComponent<HandbrakeProfileManager>();
+            EngineHost.SetField(profiles, "_autoImport", true);
+            EngineHost.SetField(profiles, "_defaultProfiles", new HandbrakeDefaultProfileXmlContainer[0]);
             var page = new GameObject("HandbrakePage");
             var calibrationPanel = Child(page, "CalibrationPanel");
             var master = new GameObject(nameof(MediatorHandbrakeMaster)).AddComponent<MediatorHandbrakeMaster>();
@@ -107,7 +113,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A toggle of a device page without its own texts.</summary>
-        private static ToggleButtonHandler Toggle(GameObject parent, string name)
+        internal static ToggleButtonHandler Toggle(GameObject parent, string name)
         {
             var button = Child<Button>(parent, name);
             var toggle = button.gameObject.AddComponent<ToggleButtonHandler>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CameraRendering;
 using LEDHandling;
@@ -37,7 +38,26 @@ namespace RaceHub.Start
             On<SliderHandleUtil>(m => EngineHost.SetField(m, "sliderHandles", HandleStyles()));
             On<FPSTarget>(m => EngineHost.SetField(m, "debugMenu", Child(m.gameObject, "DebugMenu")));
             On<DeviceRenderingDirector>();
-            On<CameraRenderer>(m => EngineHost.SetField(m, "cameras", new List<CameraRendererCamera>()));
+            On<CameraRenderer>(m => EngineHost.SetField(m, "cameras", new List<CameraRendererCamera>
+            {
+                // the device LEDs' cameras and render textures: a row each for the pedals, the handbrake and the shifter (the
+                // pedals' strip is the widest), a strip's row for each side of the wheelbase
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTPedals, 33, 3),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseLeft, 26, 1),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseRight, 26, 1),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseTop, 26, 1),
+            }));
+            On<CameraRendererCheckerPedalShifterHandbrake>();
+            On<RTT3DCameraUtil>(m =>
+            {
+                // the product views' 3D camera and its effects camera, off until something renders a frame
+                m.RTT3DCamera = Child(m.gameObject, "RTT3DCamera");
+                m.RTT3DCamera.AddComponent<Camera>();
+                m.RTT3DCamera.SetActive(false);
+                m.RTT3DCameraEffects = Child(m.gameObject, "RTT3DCameraEffects");
+                m.RTT3DCameraEffects.SetActive(false);
+                m.RTT3DLayers = new GameObject[0];
+            });
             var effects = On<LEDEffectService>();
             var displayLayouts = On<DisplayLayoutService>();
             On<ProfileManagerHandler>(m =>
@@ -60,6 +80,7 @@ namespace RaceHub.Start
                 EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
             });
             WheelFlagLights();
+            DeviceLedMediators();
 
             var menu = new GameObject("LedMenu");
             menu.SetActive(false); // the LED page, closed until the user opens it
@@ -74,7 +95,11 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "idleModeBrightnessSlider", Slider(menu, "IdleModeBrightness"));
                 // LED effects allowed for every device class
                 EngineHost.SetField(m, "deviceClassesLedAllowed", new List<SimDeviceClass>((SimDeviceClass[])Enum.GetValues(typeof(SimDeviceClass))));
-                EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>());
+                EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>
+                {
+                    CameraRendererCameraIdentifier.RTTPedals, CameraRendererCameraIdentifier.RTTWheelbaseLeft,
+                    CameraRendererCameraIdentifier.RTTWheelbaseRight, CameraRendererCameraIdentifier.RTTWheelbaseTop,
+                });
             });
         }
 
@@ -89,6 +114,77 @@ namespace RaceHub.Start
             EngineHost.SetField(green, "data", new List<GameDataIdentifier> { GameDataIdentifier.FlagGreen });
             EngineHost.SetField(green, "simDeviceType", SimDeviceType.SteeringWheel);
             EngineHost.SetField(green, "objectsToSetStateOn", new List<GameObject> { Child(green.gameObject, "Lights") });
+        }
+
+        /// <summary>A render camera of the camera renderer with its render texture (blank: nothing draws into it here), rendered on
+        /// the rendering director's tick.</summary>
+        private static CameraRendererCamera RenderCamera(GameObject parent, CameraRendererCameraIdentifier identifier, int width, int height)
+        {
+            var camera = new CameraRendererCamera { identifier = identifier, renderTexture = new RenderTexture(width, height, 0), renderMode = RenderMethod.TICK };
+            EngineHost.SetField(camera, "camera", Child<Camera>(parent, identifier.ToString()));
+            return camera;
+        }
+
+        /// <summary>The LED mediators of the pedals, the wheelbase, the shifter and the handbrake, each with the device's colour
+        /// picker, LED toggle and default colour button on the LED page, and the materials of its LED view (blank). Which LEDs
+        /// the shifter's gear patterns light the commit does not say: all nine in both.</summary>
+        private static void DeviceLedMediators()
+        {
+            DeviceLedMediator<LedMediatorPedals>(m => Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch"));
+            DeviceLedMediator<LedMediatorWheelbase>(m =>
+                Materials(m, "materialrenderVizualizationLeft", "materialrenderVizualizationTop", "materialrenderVizualizationRight"));
+            DeviceLedMediator<LedMediatorHandbrake>(m => Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch"));
+            DeviceLedMediator<LedMediatorShifter>(m =>
+            {
+                Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch");
+                EngineHost.SetField(m, "ledShifterHPattern", Enumerable.Repeat(true, 9).ToList());
+                EngineHost.SetField(m, "ledShifterSequential", Enumerable.Repeat(true, 9).ToList());
+            });
+        }
+
+        private static void DeviceLedMediator<T>(Action<T> set) where T : MonoBehaviour
+        {
+            On<T>(m =>
+            {
+                // the device's panel of the LED page, on a canvas
+                var panel = Child(m.gameObject, "LedPanel");
+                panel.AddComponent<Canvas>();
+                EngineHost.SetField(m, "_colorPickerHSV", ColorPicker(panel));
+                EngineHost.SetField(m, "_ColorPickerCanvasGroup", panel.AddComponent<CanvasGroup>());
+                EngineHost.SetField(m, "_BrightnessSliderCanvasGroup", Child<CanvasGroup>(panel, "Brightness"));
+                EngineHost.SetField(m, "_toggleButtonHandler", DevicePagesScene.Toggle(panel, "LedToggle"));
+                EngineHost.SetField(m, "_defaultColorButton", Child<Button>(panel, "DefaultColor"));
+                if (m.GetType().GetField("pedalLEDRenderer", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+                {
+                    EngineHost.SetField(m, "pedalLEDRenderer", new MeshRenderer[0]);
+                    EngineHost.SetField(m, "pedalLEDGlow", new MeshRenderer[0]);
+                }
+                set(m);
+            });
+        }
+
+        private static void Materials(MonoBehaviour mediator, params string[] fields)
+        {
+            foreach (string field in fields) EngineHost.SetField(mediator, field, new Material(Shader.Find("Unlit/Texture")));
+        }
+
+        /// <summary>A colour picker of the LED page: its frame, cursor, black circle and brightness slider.</summary>
+        private static LEDColorPickerHSV ColorPicker(GameObject parent)
+        {
+            var go = Child(parent, "ColorPicker");
+            go.SetActive(false); // woken with its fields set
+            var picker = go.AddComponent<LEDColorPickerHSV>();
+            // its size on the page and the cursor's range (a tenth to a half of its width) are scene data the commit does not hold
+            ((RectTransform)go.transform).sizeDelta = new Vector2(200, 200);
+            picker.minDistanceCompensationPercentage = 0.1f;
+            picker.maxDistanceCompensationPercentage = 0.5f;
+            picker.frame = Child(go, "Frame");
+            picker.pickerObj = Child(go, "Picker");
+            picker.gameObjectBlackCircle = Child(go, "BlackCircle");
+            picker.brightnessSliderHandler = Slider(go, "Brightness");
+            picker.brightnessSlider = picker.brightnessSliderHandler.slider;
+            go.SetActive(true);
+            return picker;
         }
 
         /// <summary>The slider handle styles, one for each handle type; their sprites are assets the commit does not hold.</summary>
@@ -208,7 +304,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A slider of the LED page: the UI slider under its handler, its handle and fill gradient, its value texts.</summary>
-        private static SliderHandler Slider(GameObject parent, string name)
+        internal static SliderHandler Slider(GameObject parent, string name)
         {
             var go = Child(parent, name);
             go.SetActive(false); // woken with its fields set

@@ -178,6 +178,7 @@ namespace RaceHub.Start
             On<MediatorShifterMaster>();
             LedScene.Build();
             DevicePagesScene.Build();
+            ShifterPageScene.Build();
             On<InputLockerManager>(m =>
             {
                 // the input locker overlay: off until something locks the input

@@ -1,5 +1,5 @@
 // Stand-in for a pedal set: answers firmware version, hardware id and game profile id (pedal collection), product
-// serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour, reset into the bootloader (on which
+// serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour and each LED's colour, reset into the bootloader (on which
 // it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids), and the analog commands of the
 // general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response curve and its
 // state, per pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
@@ -19,7 +19,7 @@ namespace RaceHub.Stubs.Devices
     {
         private const byte General = (byte)DeviceCollection.General;
         private const byte SetAnalog = 0x30, GetAnalog = 0x31;
-        private const byte GetPeripheralAttachmentState = 0x42, GetFactoryDefaults = 103, LedSetRgb = 18, LedGet = 19;
+        private const byte GetPeripheralAttachmentState = 0x42, GetFactoryDefaults = 103, LedSetRgb = 18, LedGet = 19, LedColors = 0x14;
         private const byte CalibrationMin = 0x03, CalibrationMax = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
             CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F;
 
@@ -114,6 +114,11 @@ namespace RaceHub.Stubs.Devices
                     return;
                 case LedGet:
                     deviceInterface.Send(Reply(General, new[] { report[1], LedColor.r, LedColor.g, LedColor.b }));
+                    return;
+                case LedColors:
+                    // the number of LEDs in the packet, the first one's index (big-endian), then one colour (R, G, B) a LED
+                    for (int i = 0; i < report[2] && 7 + 3 * i < report.Length; i++)
+                        ShowLed((report[3] << 8 | report[4]) + i, report[5 + 3 * i], report[6 + 3 * i], report[7 + 3 * i]);
                     return;
             }
 

@@ -7,6 +7,8 @@ namespace RaceHub.Stubs.Devices
         {
             folder.Plug(new StandInWheelbase());
             folder.Plug(new StandInPedals());
+            folder.Plug(new StandInHandbrake());
+            folder.Plug(new StandInShifter());
             folder.Plug(new StandInBootloader(9267, 45312));
             // last: off the maker's Unity assets the program cannot make a wheel (it builds it from its PCB layout), and the
             // failure ends that USB check's making of the devices found after it

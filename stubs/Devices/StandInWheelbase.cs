@@ -1,6 +1,6 @@
 // Stand-in for a wheelbase: answers the commands of the outgoing report that the program's
 // WheelbaseCommunicationService sends (status, hardware status with firmware versions and serial number, profile
-// store header, profiles in parts, drive parameters, settings, LED colour and sequences), decoded and answered
+// store header, profiles in parts, drive parameters, settings, LED colour and sequences, each LED's colour shown), decoded and answered
 // with the program's wheelbase packets.
 using System;
 using System.Collections.Generic;
@@ -126,7 +126,15 @@ namespace RaceHub.Stubs.Devices
                     break;
                 case WheelbaseUsbCommand.set_led_sequence:
                     lock (LedSequences) LedSequences.Add(report);
-                    if (Read<WheelbaseSetLedSequencePacket>(report).ledLightSequence.refreshLeds == 1)
+                    var sequence = Read<WheelbaseSetLedSequencePacket>(report);
+                    // 8-bit colours (value1 2): R, G, B a LED from the first LED's index; 16-bit ones are kept as received
+                    for (int i = 0; sequence.value1 == 2 && i < sequence.ledLightSequence.ledCount && i < 18; i++)
+                    {
+                        byte* colors = sequence.ledLightSequence.colors;
+                        ShowLed(sequence.ledLightSequence.firstLedIndex + i, colors[3 * i], colors[3 * i + 1], colors[3 * i + 2]);
+                    }
+
+                    if (sequence.ledLightSequence.refreshLeds == 1)
                     {
                         deviceInterface.Send(Reply((byte)WheelbaseReportIDs.incoming, new WheelbaseCommandPacket
                         {

@@ -69,6 +69,8 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
+        /// <summary>The texture's pixels, row by row from the bottom, as a GPU readback gives them.</summary>
+        internal virtual Color32[] Pixels32() => new Color32[width * height];
     }
 
     public class Texture2D : Texture
@@ -84,11 +86,15 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
         public void Apply(bool updateMipmaps = true) { }
         public bool Reinitialize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; return true; }
+        internal override Color32[] Pixels32() => Array.ConvertAll(_pixels, c => (Color32)c);
     }
 
+    // A render texture keeps its pixels; nothing draws into it here (a camera's render leaves it as it is), so it stays blank.
     public class RenderTexture : Texture
     {
+        Color32[] _pixels;
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        internal override Color32[] Pixels32() => _pixels is { } p && p.Length == width * height ? p : _pixels = new Color32[width * height];
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }

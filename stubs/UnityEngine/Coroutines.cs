@@ -37,11 +37,22 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
+    // The wait starts when it is first asked and starts over once it is over, so that one instance can be yielded again.
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
+        float _until = -1f;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (_until < 0f) _until = Time.realtimeSinceStartup + waitTime;
+                if (Time.realtimeSinceStartup < _until) return true;
+                _until = -1f;
+                return false;
+            }
+        }
     }
 
     public sealed class WaitUntil : CustomYieldInstruction

@@ -320,7 +320,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 			}
 
 			var returnPackage =
-				StructUtil.Deserialize<UsbCommandPacketHid>(returnData);
+				StructUtil.Deserialize<UsbCommandPacketHid>(returnData, 1);
 
 
 			HandbrakeInputModes returnMode = (HandbrakeInputModes)returnPackage.data.FixedElementField;

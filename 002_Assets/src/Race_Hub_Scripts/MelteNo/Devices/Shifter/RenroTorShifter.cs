@@ -80,7 +80,12 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Shifter
 			analogSettings = new AnalogSettings(NUMBER_OF_ANALOG_PINS, this);
 			analogService = new PedalAnalogService(DeviceCommunicator, AnalogSettings, this);
 			LedService = new LEDService(DeviceCommunicator, this);
+			// nine LEDs, as its LED mediator's base layer and gear patterns hold them
 			Leds = new List<SimDeviceLed>();
+			for (var i = 0; i < 9; i++)
+			{
+				Leds.Add(new SimDeviceLed(i));
+			}
 		}
 
 		protected override void PostInitialize()
