@@ -179,7 +179,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>A device page's extras menu (import, export, firmware status) as its master holds it: one dropdown item each.</summary>
-        private static void ExtrasMenu(MonoBehaviour master, string fieldName, UIIdentifier itemIdentifier)
+        internal static void ExtrasMenu(MonoBehaviour master, string fieldName, UIIdentifier itemIdentifier)
         {
             var field = master.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
             var setup = Activator.CreateInstance(field.FieldType);

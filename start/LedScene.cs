@@ -25,11 +25,10 @@ namespace RaceHub.Start
 {
     /// <summary>
     /// The main scene's LED part: the LED master with its four sub-panel mediators and the objects it calls (the LED effect
-    /// service, the profile managers, the frame rate target, the device rendering director, the camera renderer, the wheelbase
-    /// page's mediator and the steering wheel's green flag lights), their serialized fields as the scene holds them; the
-    /// controls are the UI components, of which nothing is drawn. The scene's cameras (with their render textures), the LED
-    /// menu item prefab and the idle effects (LED layouts) are assets the commit does not hold: the camera renderer holds no
-    /// camera, the LED menu no item, the idle mode no effect.
+    /// service, the profile managers, the frame rate target, the device rendering director, the camera renderer with the device
+    /// LEDs' cameras and render textures, the pedal camera's checker, the device LED mediators and the steering wheel's green
+    /// flag lights), their serialized fields as the scene holds them; the controls are the UI components, of which nothing is
+    /// drawn, and the render textures stay blank.
     /// </summary>
     public static class LedScene
     {
@@ -68,18 +67,9 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "_profileBuilderDisplay", displayLayouts);
             });
 
-            // the wheelbase page's mediator, which the LED page's device tabs ask for the wheelbase: its start's controls and its
-            // wheel graphics (none); the rest of the wheelbase page is not built, so with a wheelbase its set-up stops at its toggles
-            On<WheelbaseDataMediator>(m =>
-            {
-                m.buttonDownloadPresets = Child(m.gameObject, "DownloadPresets").AddComponent<Button>();
-                EngineHost.SetField(m.centerCalibrationHandler, "wheelGraphics", new Image[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "rotationObjects", new List<WheelbaseRotationObject>());
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTexts", new TextMeshProUGUI[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsEnd", new TextMeshProUGUI[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
-            });
             WheelFlagLights();
+            On<LedPrefabFactory>(m => EngineHost.SetField(m, "LEDMenuItemPrefab", LedMenuItemPrefab()));
+            On<DeviceInputService>(); // the devices' inputs, which the programmed LED effects show
             DeviceLedMediators();
 
             var menu = new GameObject("LedMenu");
@@ -91,7 +81,7 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "ledMediatorCarAssists", CarAssistsMediator(menu));
                 EngineHost.SetField(m, "ledMediatorIdleMode", IdleModeMediator(menu));
                 EngineHost.SetField(m, "useLEDRenderingInBuild", true);
-                EngineHost.SetField(m, "idleEffects", new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>());
+                EngineHost.SetField(m, "idleEffects", IdleEffects(m.gameObject));
                 EngineHost.SetField(m, "idleModeBrightnessSlider", Slider(menu, "IdleModeBrightness"));
                 // LED effects allowed for every device class
                 EngineHost.SetField(m, "deviceClassesLedAllowed", new List<SimDeviceClass>((SimDeviceClass[])Enum.GetValues(typeof(SimDeviceClass))));
@@ -100,6 +90,61 @@ namespace RaceHub.Start
                     CameraRendererCameraIdentifier.RTTPedals, CameraRendererCameraIdentifier.RTTWheelbaseLeft,
                     CameraRendererCameraIdentifier.RTTWheelbaseRight, CameraRendererCameraIdentifier.RTTWheelbaseTop,
                 });
+            });
+        }
+
+        /// <summary>The idle effects, an LED layout each, off until the idle mode runs one. What their layouts draw the commit does
+        /// not hold (assets): each is an empty layout, one for each idle mode, named as it.</summary>
+        private static List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>> IdleEffects(GameObject parent)
+        {
+            var effects = new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>();
+            foreach (DeviceIdleModeEffect effect in Enum.GetValues(typeof(DeviceIdleModeEffect)))
+            {
+                var layout = Child(parent, "IdleEffect" + effect);
+                layout.SetActive(false);
+                effects.Add(new SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>
+                {
+                    Key = effect, Value = new GameObjectAndName { gameObject = layout, displayName = effect.ToString() },
+                });
+            }
+
+            return effects;
+        }
+
+        /// <summary>The LED menu item prefab: its title, button, tooltip, the LED selectors of its colours and a toggle for each
+        /// device type (None the one for all devices).</summary>
+        private static GameObject LedMenuItemPrefab()
+        {
+            var selectorPrefab = EngineHost.Prefab("LEDSelector", root =>
+            {
+                var selector = root.AddComponent<LEDSelectorHandler>();
+                EngineHost.SetField(selector, "LEDSelectorImage", Child<Image>(root, "Image"));
+                EngineHost.SetField(selector, "LEDSelectorFillImage", Child<Image>(root, "Fill"));
+                EngineHost.SetField(selector, "LEDSelectorContent", Child(root, "Content").transform);
+                EngineHost.SetField(selector, "variants", new List<LEDSelectorVariant>());
+                var button = root.AddComponent<Button>();
+                EngineHost.SetField(selector, "button", button);
+                EngineHost.SetField(selector, "colorButtonSelected", new ColorButton { button = button });
+                EngineHost.SetField(selector, "colorButtonNormal", new ColorButton { button = button });
+            });
+            return EngineHost.Prefab("LedMenuItem", root =>
+            {
+                var item = root.AddComponent<LedMenuItemHandler>();
+                item.menuItemTitle = Child<TextMeshProUGUI>(root, "Title");
+                item.ledMenuItemBtn = root.AddComponent<Button>();
+                item.ToolTipInstantiator = Child<ToolTipInstantiator>(root, "ToolTip");
+                item.ToolTipInstantiator.toolTipInstantiatorImage = item.ToolTipInstantiator.gameObject.AddComponent<Image>();
+                item.ledSelectorGroup = Child<LEDSelectorGroup>(root, "LedSelectors");
+                EngineHost.SetField(item.ledSelectorGroup, "selectorHandlerPrefab", selectorPrefab);
+                EngineHost.SetField(item.ledSelectorGroup, "layoutGroup", item.ledSelectorGroup.gameObject.AddComponent<GridLayoutGroup>());
+                item.listOfToggles = new List<SerializableKeyValuePair<SimDeviceType, ToggleButtonHandler>>();
+                foreach (SimDeviceType type in Enum.GetValues(typeof(SimDeviceType)))
+                {
+                    item.listOfToggles.Add(new SerializableKeyValuePair<SimDeviceType, ToggleButtonHandler>
+                    {
+                        Key = type, Value = DevicePagesScene.Toggle(root, type + "Toggle"),
+                    });
+                }
             });
         }
 
@@ -215,18 +260,12 @@ namespace RaceHub.Start
         private static LedMediatorBase BaseMediator(GameObject menu)
         {
             var panel = Child(menu, "StaticPanel");
-            var group = Child(panel, "DeviceTabs").AddComponent<ToggleGroupHandler>();
-            group.toggleGrp = group.gameObject.AddComponent<ToggleGroup>();
+            var types = new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake };
+            var group = TabGroup(panel, "DeviceTabs", types.Select(type => type.ToString()));
             var tabs = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
             var panels = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
-            foreach (var type in new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake })
+            foreach (var type in types)
             {
-                var tab = Child(group.gameObject, type + "Tab").AddComponent<ToggleButtonBigHandlerV2>();
-                tab.toggleButton = tab.gameObject.AddComponent<Toggle>();
-                tab.toggleButton.group = group.toggleGrp;
-                tab.textField = Child(tab.gameObject, "Text").AddComponent<TextMeshProUGUI>();
-                tab.toggleHighlighter = Highlighter(tab.gameObject, tab.toggleButton, tab.textField);
-                group.toggleButtonHandlers.Add(tab);
                 tabs.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Button") });
                 panels.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Panel") });
             }
@@ -323,14 +362,22 @@ namespace RaceHub.Start
             return handler;
         }
 
-        /// <summary>A dropdown of the LED page: its item selector, current item text, title, logo and buttons; its items are
-        /// made from a prefab (an asset) when there are any.</summary>
-        private static DropDownMenuHandler Dropdown(GameObject parent, string name)
+        /// <summary>A dropdown of a page: its item selector with the scroll view of its items, current item text, title, logo and
+        /// buttons, and the prefab of its items. How many items it shows and holds is scene data the commit does not hold: ten
+        /// shown, twenty at most.</summary>
+        internal static DropDownMenuHandler Dropdown(GameObject parent, string name)
         {
             var go = Child(parent, name);
             go.SetActive(false); // woken with its fields set
             var dropdown = go.AddComponent<DropDownMenuHandler>();
             dropdown.dropDownItemSelector = (RectTransform)Child(go, "ItemSelector").transform;
+            dropdown.dropDownScrollView = (RectTransform)Child(dropdown.dropDownItemSelector.gameObject, "ScrollView").transform;
+            dropdown.dropDownScrollViewContent = (RectTransform)Child(dropdown.dropDownScrollView.gameObject, "Content").transform;
+            dropdown.dropDownMenuItemPrefab = (RectTransform)DropdownItemPrefab().transform;
+            dropdown.maxMenuItems = 10;
+            dropdown.maxMenuItemsAllowedInScroll = 20;
+            dropdown.editedString = new LocalizedString();
+            dropdown.clickOutsideAreaObjects = new GameObject[0];
             dropdown.currentMenuItemText = Child(go, "CurrentItem").AddComponent<TextMeshProUGUI>();
             dropdown.title = Child(go, "Title").AddComponent<TextMeshProUGUI>();
             dropdown.miniLogo = Child(go, "MiniLogo");
@@ -344,6 +391,38 @@ namespace RaceHub.Start
             dropdown.disableAddButton = dropdown.disableEditButton = dropdown.disableTrashButton = true;
             go.SetActive(true);
             return dropdown;
+        }
+
+        /// <summary>The prefab of a dropdown's item: its text, trash and edit icons, logo, background, button and side line.</summary>
+        private static GameObject DropdownItemPrefab() => EngineHost.Prefab("DropDownMenuItem", root =>
+        {
+            var item = root.AddComponent<DropDownMenuItem>();
+            item.rectTransform = (RectTransform)root.transform;
+            item.menuItemText = Child<TextMeshProUGUI>(root, "Text");
+            item.menuItemTrash = Child(root, "Trash");
+            item.menuItemEdit = Child(root, "Edit");
+            item.menuItemLogo = Child(root, "Logo");
+            item.background = Child(root, "Background");
+            item.button = root.AddComponent<Button>();
+            item.leftSideLine = Child<Image>(root, "LeftSideLine");
+        });
+
+        /// <summary>A group of tabs (toggles), one a name, in that order.</summary>
+        internal static ToggleGroupHandler TabGroup(GameObject parent, string name, IEnumerable<string> tabNames)
+        {
+            var group = Child(parent, name).AddComponent<ToggleGroupHandler>();
+            group.toggleGrp = group.gameObject.AddComponent<ToggleGroup>();
+            foreach (string tabName in tabNames)
+            {
+                var tab = Child(group.gameObject, tabName + "Tab").AddComponent<ToggleButtonBigHandlerV2>();
+                tab.toggleButton = tab.gameObject.AddComponent<Toggle>();
+                tab.toggleButton.group = group.toggleGrp;
+                tab.textField = Child(tab.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+                tab.toggleHighlighter = Highlighter(tab.gameObject, tab.toggleButton, tab.textField);
+                group.toggleButtonHandlers.Add(tab);
+            }
+
+            return group;
         }
 
         /// <summary>The highlight of a device tab: its text coloured by style, its selection line.</summary>

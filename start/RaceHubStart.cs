@@ -176,6 +176,8 @@ namespace RaceHub.Start
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
+            ProductGraphicsScene.Build();
+            WheelbasePageScene.Build();
             LedScene.Build();
             DevicePagesScene.Build();
             ShifterPageScene.Build();

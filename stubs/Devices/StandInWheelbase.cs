@@ -16,7 +16,7 @@ namespace RaceHub.Stubs.Devices
         private const int ProfileNameLength = 24;
         private const int ByteStorePartLength = WheelbaseProfile.ByteStoreSize / 2;
 
-        public FW_VERSION_STRUCT_UINT FirmwareVersion = new FW_VERSION_STRUCT_UINT { MAJOR = 1, MINOR = 8, BUILD = 3 };
+        public FW_VERSION_STRUCT_UINT FirmwareVersion = new FW_VERSION_STRUCT_UINT { MAJOR = 1, MINOR = 21, BUILD = 240 }; // the program supports 1.21.233 on
         public FW_VERSION_STRUCT_UINT BootloaderVersion = new FW_VERSION_STRUCT_UINT { MAJOR = 1, MINOR = 1, BUILD = 0 };
         public string Serial = "WB00054321";
         public ushort ActiveProfile;

@@ -318,16 +318,17 @@ namespace UnityEngine
             for (var t = from.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !Serializable(f.FieldType)) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || !Serializable(f.FieldType, true)) continue;
                     if (!(t.Assembly == Stubs || f.IsPublic || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference)))) continue;
                     f.SetValue(to, CloneValue(f.GetValue(from), map, depth));
                 }
         }
-        static bool Serializable(Type t) =>
+        // generics: a copy keeps the project's [Serializable] generic classes too (a list of key-value pairs), as Unity's serializer does
+        static bool Serializable(Type t, bool generics = false) =>
             t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || typeof(Object).IsAssignableFrom(t)
-            || (t.IsArray && t.GetArrayRank() == 1 && Serializable(t.GetElementType()))
-            || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]))
-            || (!t.IsGenericType && (((t.Attributes & TypeAttributes.Serializable) != 0) || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
+            || (t.IsArray && t.GetArrayRank() == 1 && Serializable(t.GetElementType(), generics))
+            || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0], generics))
+            || ((!t.IsGenericType || generics && !(t.Namespace ?? "").StartsWith("System")) && (((t.Attributes & TypeAttributes.Serializable) != 0) || (t.IsValueType && t.Namespace == "UnityEngine")) && !typeof(Delegate).IsAssignableFrom(t));
         static object CloneValue(object v, Dictionary<Object, Object> map, int depth)
         {
             switch (v)

@@ -86,7 +86,7 @@ namespace RaceHub.Tests.Devices
             var wheel = Wheel;
             var pedals = Pedals;
 
-            Assert.Equal(new System.Version(1, 8, 3), Version(wheelbase.FirmwareVersion));
+            Assert.Equal(new System.Version(1, 21, 240), Version(wheelbase.FirmwareVersion));
             Assert.Equal(new System.Version(1, 1, 0), Version(wheelbase.BootloaderVersion));
             Assert.Equal("WB00054321", wheelbase.SerialNumber);
             Assert.Equal(WheelbaseSystemStatus.operational, wheelbase.SystemStatus);

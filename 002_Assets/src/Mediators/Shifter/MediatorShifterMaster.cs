@@ -72,7 +72,14 @@ namespace Mediators.Shifter
             {
                 return;
             }
+            // the device threads announce it: the shifter is taken on the main thread, where the mediator event is sent
+            CoroutineHandler.StartCoroutineExternalWithAction(CO_GetActiveShifter());
+        }
+
+        private IEnumerator CO_GetActiveShifter()
+        {
             GetActiveShifter();
+            yield break;
         }
 
         private void GetActiveShifter()
