@@ -112,11 +112,12 @@ namespace RaceHub.Start
             ExtrasMenu(master, "contextMenuSetup", UIIdentifier.HandbrakeMenuExtrasTopDropdownMenuItem);
         }
 
-        /// <summary>A toggle of a device page without its own texts.</summary>
+        /// <summary>A toggle of a device page without its own texts; a click on its button flips it, as the scene wires it.</summary>
         internal static ToggleButtonHandler Toggle(GameObject parent, string name)
         {
             var button = Child<Button>(parent, name);
             var toggle = button.gameObject.AddComponent<ToggleButtonHandler>();
+            button.onClick.AddListener(toggle.flipButtonStateOnClick);
             toggle.useText = false;
             toggle.button = button;
             toggle.toggleGraphicsOn = Child(button.gameObject, "On");

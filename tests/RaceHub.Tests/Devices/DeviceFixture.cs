@@ -28,6 +28,7 @@ namespace RaceHub.Tests.Devices
         public readonly StandInWheelbase Wheelbase;
         public readonly StandInPedals Pedals;
         public readonly StandInSteeringWheel Wheel;
+        public readonly StandInHandbrake Handbrake;
         public readonly ConcurrentQueue<DeviceChangedEventArgs> Changes = new ConcurrentQueue<DeviceChangedEventArgs>();
         public readonly ConcurrentQueue<DeviceChangedEventArgs> BootloaderChanges = new ConcurrentQueue<DeviceChangedEventArgs>();
 
@@ -44,6 +45,8 @@ namespace RaceHub.Tests.Devices
             Wheelbase = Devices.Plug(new StandInWheelbase());
             Pedals = Devices.Plug(new StandInPedals());
             Wheel = Devices.Plug(new StandInSteeringWheel(gamepad: true) { LedTimerCount = 25 });
+            Handbrake = Devices.Plug(new StandInHandbrake());
+            Handbrake.Pins[0].DeadzoneMax = 40;
             GlobalDeviceManager.DeviceChangedEvent += OnDeviceChanged;
             GlobalDeviceManager.BootloaderDeviceAddedEvent += OnBootloaderChanged;
 
@@ -66,6 +69,11 @@ namespace RaceHub.Tests.Devices
             EngineHost.SetField(pedalProfiles, "_autoImport", true);
             // no default profiles: applying one turns its pedal maps into curves through the pedal UI (MediatorPedalsMaster)
             EngineHost.SetField(pedalProfiles, "_defaultProfiles", new PedalDefaultProfileXmlContainer[0]);
+            // the feature settings and the handbrake's profiles, which the handbrake asks for while it starts (no default profiles)
+            SceneSingleton(_scene.AddComponent<FeatureManagementService>());
+            var handbrakeProfiles = _scene.AddComponent<HandbrakeProfileManager>();
+            EngineHost.SetField(handbrakeProfiles, "_autoImport", true);
+            EngineHost.SetField(handbrakeProfiles, "_defaultProfiles", new HandbrakeDefaultProfileXmlContainer[0]);
             _scene.AddComponent<XMLImportExportService>();
             SceneSingleton(_scene.AddComponent<ServiceStartupManager>());
             EngineHost.SetField(SceneSingleton(_scene.AddComponent<DeviceChangedManager>()), "OutOfFocusDeviceCheckWaitTimeSec", 0.1f);
@@ -76,7 +84,8 @@ namespace RaceHub.Tests.Devices
             typeof(SingletonMonoBehaviour<CoroutineHandler>).GetMethod("SingletonInstanceCheck", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { false });
             RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.RenroTorWheelbase>().Count > 0
                 && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.Pedals.RenroTorPedal>().Count > 0
-                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.SteeringWheel.RenroTorSteeringWheel>().Count > 0, 3f);
+                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.SteeringWheel.RenroTorSteeringWheel>().Count > 0
+                && GlobalDeviceManager.GetAllDevicesOfType<Race_Hub_Scripts.MelteNo.Devices.Handbrake.RenroTorHandbrake>().Count > 0, 3f);
         }
 
         private void OnDeviceChanged(object sender, DeviceChangedEventArgs e) => Changes.Enqueue(e);

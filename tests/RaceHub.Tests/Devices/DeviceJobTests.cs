@@ -8,6 +8,7 @@ using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices;
+using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
@@ -17,6 +18,7 @@ using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
+using Race_Hub_Scripts.MelteNo.XML.Handbrake;
 using RaceHub.Stubs.Devices;
 using ServicesAndManagers.ProfileManagers;
 using Xunit;
@@ -186,6 +188,29 @@ namespace RaceHub.Tests.Devices
             Assert.Equal("My profile", read.name);
             Assert.Equal(900, read.ToWheelbaseProfile().Settings[WheelbaseProfileSettings.addr_max_angle]);
             Assert.Equal(xml.guid, new System.Guid(read.byteStore[..16]));
+            File.Delete(path);
+        }
+
+        // The handbrake is found and made on its pedal electronics; a profile made from it is written to XML and read back by
+        // the handbrake's profile manager, with the deadzone and input mode the handbrake reported.
+        [Fact]
+        public void HandbrakeIsFoundAndItsProfileWrittenToXmlIsReadBack()
+        {
+            var handbrake = Assert.IsType<RenroTorHandBrakeForte>(GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>().Single());
+            Assert.True(handbrake.Initialized);
+            Assert.Equal(_fixture.Handbrake.Serial, handbrake.SerialNumber);
+            Assert.Equal(new System.Version(2, 3, 1), Version(handbrake.FirmwareVersion));
+            var xml = new RenroTorHandbrakeProfileXML(handbrake);
+            string path = XMLImportExportService.GetDefaultDirectoryForDeviceType(SimDeviceType.Handbrake) + "\\" + xml.DefaultFileName + ".xml";
+
+            Assert.True(XMLImportExportService.ExportXmlToPath(xml, path, false));
+            XMLImportExportService.ImportFromPath(path, false, false);
+
+            var read = HandbrakeProfileManager.GetProfile(xml.guid);
+            Assert.NotSame(xml, read);
+            Assert.Equal(40, read.brake.deadzoneMaximum);
+            Assert.Equal(HandbrakeInputModes.Analog, read.inputMode);
+            Assert.Equal(SimDeviceClass.Forte, read.DeviceClass);
             File.Delete(path);
         }
 

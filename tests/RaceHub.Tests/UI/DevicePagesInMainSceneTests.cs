@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using Mediators.LedRendering;
+using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.Utils;
+using RaceHub.Tests.Devices;
+using RaceHub.Tests.Start;
+using UnityEngine;
+using UtilsGeneric;
+using Xunit;
+
+namespace RaceHub.Tests.UI
+{
+    // The main scene of the start with the stand-in devices plugged in: the device LED mediators render the LED cameras' (blank)
+    // textures and send their colours to the devices, and the wheelbase page's toggles reach the wheelbase.
+    [Collection("Engine")]
+    public class DevicePagesInMainSceneTests
+    {
+        private readonly StartFixture _start;
+
+        public DevicePagesInMainSceneTests(StartFixture start) => _start = start;
+
+        /// <summary>Runs the main scene with the devices of a device fixture (found before the scene comes up), then disposes both.</summary>
+        private void WithDevicesInMainScene(Action<DeviceFixture> test)
+        {
+            var devices = new DeviceFixture();
+            try
+            {
+                _start.BootToMainScene();
+                // the coroutine handler, which the scene's SingletonManager makes when a process first asks for it: this
+                // process made it for the device fixture's scene
+                SceneObjects.Live<CoroutineHandler>(_ => { });
+                test(devices);
+            }
+            finally
+            {
+                devices.Dispose();
+                EngineHost.Reset();
+            }
+        }
+
+        [Fact]
+        public void PedalLedColoursFromTheirMediatorReachThePedals()
+        {
+            WithDevicesInMainScene(devices =>
+            {
+                var pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Single();
+                // the user accepts the photosensitivity warning: the device LEDs are rendered from then on
+                SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true);
+
+                // every LED of the strip, not only the pedals' one colour (LED 0): the mediator's colours, sent LED by LED
+                Assert.True(DeviceFixture.RunUntil(() => { lock (devices.Pedals.LitLeds) return devices.Pedals.LitLeds.Count == pedals.Leds.Count; }, 3f));
+                var colour = ConverterUtil.ConvertUnityColorToSystemColor(
+                    ColorUnityColorToLEDConversionUtil.GetLEDColor(LedMediatorPedals.BaseColor * LedMediatorPedals.BrightnessLeds));
+                lock (devices.Pedals.LitLeds)
+                    Assert.All(devices.Pedals.LitLeds.Values, lit => Assert.Equal((colour.R, colour.G, colour.B), lit));
+            });
+        }
+
+        [Fact]
+        public void AWheelbasePageToggleReachesTheWheelbase()
+        {
+            WithDevicesInMainScene(devices =>
+            {
+                Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase() != null, 3f));
+                var toggle = UnityEngine.Object.FindObjectsOfType<ToggleButtonHandler>().Single(t => t.name == "NotificationResonanceReduction");
+
+                toggle.button.onClick.Invoke(); // the user turns the resonance reduction on
+
+                const uint flag = 1u << (int)WheelbaseSimucubeOptionFlags.resonanceReductionFlag;
+                Assert.True(DeviceFixture.RunUntil(() =>
+                {
+                    lock (devices.Wheelbase.Parameters)
+                        return devices.Wheelbase.Parameters.TryGetValue((ushort)WheelbaseHardwareSettings.addr_simucube_options, out int options)
+                            && (options & flag) != 0;
+                }));
+                Assert.True(WheelbaseDataMediator.GetCurrentRenroTorWheelbase().ResonanceReductionEnabled);
+            });
+        }
+    }
+}
