@@ -1,8 +1,8 @@
 // Stand-in for a pedal set: answers firmware version, hardware id and game profile id (pedal collection), product
-// serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour and each LED's colour, reset into the bootloader (on which
-// it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids), and the analog commands of the
-// general collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response curve and its
-// state, per pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
+// serial, mechanical overrides and layout, ABS settings, clutch connection, LED colour and each LED's colour, reset into
+// the bootloader (on which it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids), and
+// the analog commands of the general collection that the program's AnalogUtilPIC builds (calibration values, deadzones,
+// response curve and its state, per pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,7 +1,7 @@
 // Stand-in for a wheelbase: answers the commands of the outgoing report that the program's
 // WheelbaseCommunicationService sends (status, hardware status with firmware versions and serial number, profile
-// store header, profiles in parts, drive parameters, settings, LED colour and sequences, each LED's colour shown), decoded and answered
-// with the program's wheelbase packets.
+// store header, profiles in parts, drive parameters, settings, LED colour and sequences, each LED's colour shown),
+// decoded and answered with the program's wheelbase packets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
