@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CameraRendering;
 using LEDHandling;
@@ -24,11 +25,10 @@ namespace RaceHub.Start
 {
     /// <summary>
     /// The main scene's LED part: the LED master with its four sub-panel mediators and the objects it calls (the LED effect
-    /// service, the profile managers, the frame rate target, the device rendering director, the camera renderer, the wheelbase
-    /// page's mediator and the steering wheel's green flag lights), their serialized fields as the scene holds them; the
-    /// controls are the UI components, of which nothing is drawn. The scene's cameras (with their render textures), the LED
-    /// menu item prefab and the idle effects (LED layouts) are assets the commit does not hold: the camera renderer holds no
-    /// camera, the LED menu no item, the idle mode no effect.
+    /// service, the profile managers, the frame rate target, the device rendering director, the camera renderer with the device
+    /// LEDs' cameras and render textures, the pedal camera's checker, the device LED mediators and the steering wheel's green
+    /// flag lights), their serialized fields as the scene holds them; the controls are the UI components, of which nothing is
+    /// drawn, and the render textures stay blank.
     /// </summary>
     public static class LedScene
     {
@@ -37,7 +37,26 @@ namespace RaceHub.Start
             On<SliderHandleUtil>(m => EngineHost.SetField(m, "sliderHandles", HandleStyles()));
             On<FPSTarget>(m => EngineHost.SetField(m, "debugMenu", Child(m.gameObject, "DebugMenu")));
             On<DeviceRenderingDirector>();
-            On<CameraRenderer>(m => EngineHost.SetField(m, "cameras", new List<CameraRendererCamera>()));
+            On<CameraRenderer>(m => EngineHost.SetField(m, "cameras", new List<CameraRendererCamera>
+            {
+                // the device LEDs' cameras and render textures: a row each for the pedals, the handbrake and the shifter (the
+                // pedals' strip is the widest), a strip's row for each side of the wheelbase
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTPedals, 33, 3),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseLeft, 26, 1),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseRight, 26, 1),
+                RenderCamera(m.gameObject, CameraRendererCameraIdentifier.RTTWheelbaseTop, 26, 1),
+            }));
+            On<CameraRendererCheckerPedalShifterHandbrake>();
+            On<RTT3DCameraUtil>(m =>
+            {
+                // the product views' 3D camera and its effects camera, off until something renders a frame
+                m.RTT3DCamera = Child(m.gameObject, "RTT3DCamera");
+                m.RTT3DCamera.AddComponent<Camera>();
+                m.RTT3DCamera.SetActive(false);
+                m.RTT3DCameraEffects = Child(m.gameObject, "RTT3DCameraEffects");
+                m.RTT3DCameraEffects.SetActive(false);
+                m.RTT3DLayers = new GameObject[0];
+            });
             var effects = On<LEDEffectService>();
             var displayLayouts = On<DisplayLayoutService>();
             On<ProfileManagerHandler>(m =>
@@ -48,18 +67,9 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "_profileBuilderDisplay", displayLayouts);
             });
 
-            // the wheelbase page's mediator, which the LED page's device tabs ask for the wheelbase: its start's controls and its
-            // wheel graphics (none); the rest of the wheelbase page is not built, so with a wheelbase its set-up stops at its toggles
-            On<WheelbaseDataMediator>(m =>
-            {
-                m.buttonDownloadPresets = Child(m.gameObject, "DownloadPresets").AddComponent<Button>();
-                EngineHost.SetField(m.centerCalibrationHandler, "wheelGraphics", new Image[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "rotationObjects", new List<WheelbaseRotationObject>());
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTexts", new TextMeshProUGUI[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsEnd", new TextMeshProUGUI[0]);
-                EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
-            });
             WheelFlagLights();
+            On<LedPrefabFactory>(m => EngineHost.SetField(m, "LEDMenuItemPrefab", LedMenuItemPrefab()));
+            DeviceLedMediators();
 
             var menu = new GameObject("LedMenu");
             menu.SetActive(false); // the LED page, closed until the user opens it
@@ -70,11 +80,70 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "ledMediatorCarAssists", CarAssistsMediator(menu));
                 EngineHost.SetField(m, "ledMediatorIdleMode", IdleModeMediator(menu));
                 EngineHost.SetField(m, "useLEDRenderingInBuild", true);
-                EngineHost.SetField(m, "idleEffects", new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>());
+                EngineHost.SetField(m, "idleEffects", IdleEffects(m.gameObject));
                 EngineHost.SetField(m, "idleModeBrightnessSlider", Slider(menu, "IdleModeBrightness"));
                 // LED effects allowed for every device class
                 EngineHost.SetField(m, "deviceClassesLedAllowed", new List<SimDeviceClass>((SimDeviceClass[])Enum.GetValues(typeof(SimDeviceClass))));
-                EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>());
+                EngineHost.SetField(m, "ledRenderCameras", new List<CameraRendererCameraIdentifier>
+                {
+                    CameraRendererCameraIdentifier.RTTPedals, CameraRendererCameraIdentifier.RTTWheelbaseLeft,
+                    CameraRendererCameraIdentifier.RTTWheelbaseRight, CameraRendererCameraIdentifier.RTTWheelbaseTop,
+                });
+            });
+        }
+
+        /// <summary>The idle effects, an LED layout each, off until the idle mode runs one. What their layouts draw the commit does
+        /// not hold (assets): each is an empty layout, one for each idle mode, named as it.</summary>
+        private static List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>> IdleEffects(GameObject parent)
+        {
+            var effects = new List<SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>>();
+            foreach (DeviceIdleModeEffect effect in Enum.GetValues(typeof(DeviceIdleModeEffect)))
+            {
+                var layout = Child(parent, "IdleEffect" + effect);
+                layout.SetActive(false);
+                effects.Add(new SerializableKeyValuePair<DeviceIdleModeEffect, GameObjectAndName>
+                {
+                    Key = effect, Value = new GameObjectAndName { gameObject = layout, displayName = effect.ToString() },
+                });
+            }
+
+            return effects;
+        }
+
+        /// <summary>The LED menu item prefab: its title, button, tooltip, the LED selectors of its colours and a toggle for each
+        /// device type (None the one for all devices).</summary>
+        private static GameObject LedMenuItemPrefab()
+        {
+            var selectorPrefab = EngineHost.Prefab("LEDSelector", root =>
+            {
+                var selector = root.AddComponent<LEDSelectorHandler>();
+                EngineHost.SetField(selector, "LEDSelectorImage", Child<Image>(root, "Image"));
+                EngineHost.SetField(selector, "LEDSelectorFillImage", Child<Image>(root, "Fill"));
+                EngineHost.SetField(selector, "LEDSelectorContent", Child(root, "Content").transform);
+                EngineHost.SetField(selector, "variants", new List<LEDSelectorVariant>());
+                var button = root.AddComponent<Button>();
+                EngineHost.SetField(selector, "button", button);
+                EngineHost.SetField(selector, "colorButtonSelected", new ColorButton { button = button });
+                EngineHost.SetField(selector, "colorButtonNormal", new ColorButton { button = button });
+            });
+            return EngineHost.Prefab("LedMenuItem", root =>
+            {
+                var item = root.AddComponent<LedMenuItemHandler>();
+                item.menuItemTitle = Child<TextMeshProUGUI>(root, "Title");
+                item.ledMenuItemBtn = root.AddComponent<Button>();
+                item.ToolTipInstantiator = Child<ToolTipInstantiator>(root, "ToolTip");
+                item.ToolTipInstantiator.toolTipInstantiatorImage = item.ToolTipInstantiator.gameObject.AddComponent<Image>();
+                item.ledSelectorGroup = Child<LEDSelectorGroup>(root, "LedSelectors");
+                EngineHost.SetField(item.ledSelectorGroup, "selectorHandlerPrefab", selectorPrefab);
+                EngineHost.SetField(item.ledSelectorGroup, "layoutGroup", item.ledSelectorGroup.gameObject.AddComponent<GridLayoutGroup>());
+                item.listOfToggles = new List<SerializableKeyValuePair<SimDeviceType, ToggleButtonHandler>>();
+                foreach (SimDeviceType type in Enum.GetValues(typeof(SimDeviceType)))
+                {
+                    item.listOfToggles.Add(new SerializableKeyValuePair<SimDeviceType, ToggleButtonHandler>
+                    {
+                        Key = type, Value = DevicePagesScene.Toggle(root, type + "Toggle"),
+                    });
+                }
             });
         }
 
@@ -89,6 +158,77 @@ namespace RaceHub.Start
             EngineHost.SetField(green, "data", new List<GameDataIdentifier> { GameDataIdentifier.FlagGreen });
             EngineHost.SetField(green, "simDeviceType", SimDeviceType.SteeringWheel);
             EngineHost.SetField(green, "objectsToSetStateOn", new List<GameObject> { Child(green.gameObject, "Lights") });
+        }
+
+        /// <summary>A render camera of the camera renderer with its render texture (blank: nothing draws into it here), rendered on
+        /// the rendering director's tick.</summary>
+        private static CameraRendererCamera RenderCamera(GameObject parent, CameraRendererCameraIdentifier identifier, int width, int height)
+        {
+            var camera = new CameraRendererCamera { identifier = identifier, renderTexture = new RenderTexture(width, height, 0), renderMode = RenderMethod.TICK };
+            EngineHost.SetField(camera, "camera", Child<Camera>(parent, identifier.ToString()));
+            return camera;
+        }
+
+        /// <summary>The LED mediators of the pedals, the wheelbase, the shifter and the handbrake, each with the device's colour
+        /// picker, LED toggle and default colour button on the LED page, and the materials of its LED view (blank). Which LEDs
+        /// the shifter's gear patterns light the commit does not say: all nine in both.</summary>
+        private static void DeviceLedMediators()
+        {
+            DeviceLedMediator<LedMediatorPedals>(m => Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch"));
+            DeviceLedMediator<LedMediatorWheelbase>(m =>
+                Materials(m, "materialrenderVizualizationLeft", "materialrenderVizualizationTop", "materialrenderVizualizationRight"));
+            DeviceLedMediator<LedMediatorHandbrake>(m => Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch"));
+            DeviceLedMediator<LedMediatorShifter>(m =>
+            {
+                Materials(m, "materialrenderVizualization", "materialrenderVizualizationClutch");
+                EngineHost.SetField(m, "ledShifterHPattern", Enumerable.Repeat(true, 9).ToList());
+                EngineHost.SetField(m, "ledShifterSequential", Enumerable.Repeat(true, 9).ToList());
+            });
+        }
+
+        private static void DeviceLedMediator<T>(Action<T> set) where T : MonoBehaviour
+        {
+            On<T>(m =>
+            {
+                // the device's panel of the LED page, on a canvas
+                var panel = Child(m.gameObject, "LedPanel");
+                panel.AddComponent<Canvas>();
+                EngineHost.SetField(m, "_colorPickerHSV", ColorPicker(panel));
+                EngineHost.SetField(m, "_ColorPickerCanvasGroup", panel.AddComponent<CanvasGroup>());
+                EngineHost.SetField(m, "_BrightnessSliderCanvasGroup", Child<CanvasGroup>(panel, "Brightness"));
+                EngineHost.SetField(m, "_toggleButtonHandler", DevicePagesScene.Toggle(panel, "LedToggle"));
+                EngineHost.SetField(m, "_defaultColorButton", Child<Button>(panel, "DefaultColor"));
+                if (m.GetType().GetField("pedalLEDRenderer", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+                {
+                    EngineHost.SetField(m, "pedalLEDRenderer", new MeshRenderer[0]);
+                    EngineHost.SetField(m, "pedalLEDGlow", new MeshRenderer[0]);
+                }
+                set(m);
+            });
+        }
+
+        private static void Materials(MonoBehaviour mediator, params string[] fields)
+        {
+            foreach (string field in fields) EngineHost.SetField(mediator, field, new Material(Shader.Find("Unlit/Texture")));
+        }
+
+        /// <summary>A colour picker of the LED page: its frame, cursor, black circle and brightness slider.</summary>
+        private static LEDColorPickerHSV ColorPicker(GameObject parent)
+        {
+            var go = Child(parent, "ColorPicker");
+            go.SetActive(false); // woken with its fields set
+            var picker = go.AddComponent<LEDColorPickerHSV>();
+            // its size on the page and the cursor's range (a tenth to a half of its width) are scene data the commit does not hold
+            ((RectTransform)go.transform).sizeDelta = new Vector2(200, 200);
+            picker.minDistanceCompensationPercentage = 0.1f;
+            picker.maxDistanceCompensationPercentage = 0.5f;
+            picker.frame = Child(go, "Frame");
+            picker.pickerObj = Child(go, "Picker");
+            picker.gameObjectBlackCircle = Child(go, "BlackCircle");
+            picker.brightnessSliderHandler = Slider(go, "Brightness");
+            picker.brightnessSlider = picker.brightnessSliderHandler.slider;
+            go.SetActive(true);
+            return picker;
         }
 
         /// <summary>The slider handle styles, one for each handle type; their sprites are assets the commit does not hold.</summary>
@@ -119,18 +259,12 @@ namespace RaceHub.Start
         private static LedMediatorBase BaseMediator(GameObject menu)
         {
             var panel = Child(menu, "StaticPanel");
-            var group = Child(panel, "DeviceTabs").AddComponent<ToggleGroupHandler>();
-            group.toggleGrp = group.gameObject.AddComponent<ToggleGroup>();
+            var types = new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake };
+            var group = TabGroup(panel, "DeviceTabs", types.Select(type => type.ToString()));
             var tabs = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
             var panels = new List<SerializableKeyValuePair<SimDeviceType, GameObject>>();
-            foreach (var type in new[] { SimDeviceType.Wheelbase, SimDeviceType.Pedal, SimDeviceType.GearShifter, SimDeviceType.Handbrake })
+            foreach (var type in types)
             {
-                var tab = Child(group.gameObject, type + "Tab").AddComponent<ToggleButtonBigHandlerV2>();
-                tab.toggleButton = tab.gameObject.AddComponent<Toggle>();
-                tab.toggleButton.group = group.toggleGrp;
-                tab.textField = Child(tab.gameObject, "Text").AddComponent<TextMeshProUGUI>();
-                tab.toggleHighlighter = Highlighter(tab.gameObject, tab.toggleButton, tab.textField);
-                group.toggleButtonHandlers.Add(tab);
                 tabs.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Button") });
                 panels.Add(new SerializableKeyValuePair<SimDeviceType, GameObject> { Key = type, Value = Child(panel, type + "Panel") });
             }
@@ -227,14 +361,22 @@ namespace RaceHub.Start
             return handler;
         }
 
-        /// <summary>A dropdown of the LED page: its item selector, current item text, title, logo and buttons; its items are
-        /// made from a prefab (an asset) when there are any.</summary>
+        /// <summary>A dropdown of a page: its item selector with the scroll view of its items, current item text, title, logo and
+        /// buttons, and the prefab of its items. How many items it shows and holds is scene data the commit does not hold: ten
+        /// shown, twenty at most.</summary>
         internal static DropDownMenuHandler Dropdown(GameObject parent, string name)
         {
             var go = Child(parent, name);
             go.SetActive(false); // woken with its fields set
             var dropdown = go.AddComponent<DropDownMenuHandler>();
             dropdown.dropDownItemSelector = (RectTransform)Child(go, "ItemSelector").transform;
+            dropdown.dropDownScrollView = (RectTransform)Child(dropdown.dropDownItemSelector.gameObject, "ScrollView").transform;
+            dropdown.dropDownScrollViewContent = (RectTransform)Child(dropdown.dropDownScrollView.gameObject, "Content").transform;
+            dropdown.dropDownMenuItemPrefab = (RectTransform)DropdownItemPrefab().transform;
+            dropdown.maxMenuItems = 10;
+            dropdown.maxMenuItemsAllowedInScroll = 20;
+            dropdown.editedString = new LocalizedString();
+            dropdown.clickOutsideAreaObjects = new GameObject[0];
             dropdown.currentMenuItemText = Child(go, "CurrentItem").AddComponent<TextMeshProUGUI>();
             dropdown.title = Child(go, "Title").AddComponent<TextMeshProUGUI>();
             dropdown.miniLogo = Child(go, "MiniLogo");
@@ -248,6 +390,38 @@ namespace RaceHub.Start
             dropdown.disableAddButton = dropdown.disableEditButton = dropdown.disableTrashButton = true;
             go.SetActive(true);
             return dropdown;
+        }
+
+        /// <summary>The prefab of a dropdown's item: its text, trash and edit icons, logo, background, button and side line.</summary>
+        private static GameObject DropdownItemPrefab() => EngineHost.Prefab("DropDownMenuItem", root =>
+        {
+            var item = root.AddComponent<DropDownMenuItem>();
+            item.rectTransform = (RectTransform)root.transform;
+            item.menuItemText = Child<TextMeshProUGUI>(root, "Text");
+            item.menuItemTrash = Child(root, "Trash");
+            item.menuItemEdit = Child(root, "Edit");
+            item.menuItemLogo = Child(root, "Logo");
+            item.background = Child(root, "Background");
+            item.button = root.AddComponent<Button>();
+            item.leftSideLine = Child<Image>(root, "LeftSideLine");
+        });
+
+        /// <summary>A group of tabs (toggles), one a name, in that order.</summary>
+        internal static ToggleGroupHandler TabGroup(GameObject parent, string name, IEnumerable<string> tabNames)
+        {
+            var group = Child(parent, name).AddComponent<ToggleGroupHandler>();
+            group.toggleGrp = group.gameObject.AddComponent<ToggleGroup>();
+            foreach (string tabName in tabNames)
+            {
+                var tab = Child(group.gameObject, tabName + "Tab").AddComponent<ToggleButtonBigHandlerV2>();
+                tab.toggleButton = tab.gameObject.AddComponent<Toggle>();
+                tab.toggleButton.group = group.toggleGrp;
+                tab.textField = Child(tab.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+                tab.toggleHighlighter = Highlighter(tab.gameObject, tab.toggleButton, tab.textField);
+                group.toggleButtonHandlers.Add(tab);
+            }
+
+            return group;
         }
 
         /// <summary>The highlight of a device tab: its text coloured by style, its selection line.</summary>

@@ -188,8 +188,11 @@ namespace RaceHub.Start
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
+            ProductGraphicsScene.Build();
+            WheelbasePageScene.Build();
             LedScene.Build();
             DevicePagesScene.Build();
+            ShifterPageScene.Build();
             SteeringWheelScene.Build();
             DialogsScene.Build();
             AppServicesScene.Build();

@@ -7,6 +7,8 @@ namespace RaceHub.Stubs.Devices
         {
             folder.Plug(new StandInWheelbase());
             folder.Plug(new StandInPedals());
+            folder.Plug(new StandInHandbrake());
+            folder.Plug(new StandInShifter());
             folder.Plug(new StandInBootloader(9267, 45312));
             if (wheel) folder.Plug(new StandInSteeringWheel(gamepad: true));
             return folder;

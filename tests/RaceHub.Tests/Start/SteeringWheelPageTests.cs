@@ -64,8 +64,8 @@ namespace RaceHub.Tests.Start
             var wheel = Assert.IsType<RenroTorSteeringWheelForteGT>(MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel());
             Assert.Equal((ForteGtPcbLayout.RpmLeds, 1), (wheel.LedCountUsedRev, wheel.LedCountUsedFlag));
             Assert.Equal(standIn.Serial, wheel.SerialNumber);
-            // the devices of the same USB check after it: the bootloader (and the wheelbase and pedals beside it)
-            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Count == 1 && GlobalDeviceManager.ConnectedMelteNo.Count == 3));
+            // the devices of the same USB check after it: the bootloader (and the wheelbase, pedals, handbrake and shifter beside it)
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Count == 1 && GlobalDeviceManager.ConnectedMelteNo.Count == 5));
             Assert.Single(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorWheelbase>());
             Assert.Single(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorPedal>());
             // the page shows the wheel, its shift light row has the wheel's shift lights, and its LED mediator lights the wheel
