@@ -13,6 +13,7 @@ namespace RaceHub.Stubs.Games
         public float LapSeconds { get; set; } = 90f;
         public ushort TrackLength { get; set; } = 5300;
         public byte TotalLaps { get; set; } = 5;
+        private const ushort IdleRpm = 4000, MaxRpm = 12500;
 
         public F1_23Game(int port) : base(port)
         {
@@ -82,6 +83,8 @@ namespace RaceHub.Stubs.Games
             ref var car = ref p.m_carTelemetryData[0];
             car.m_speed = (ushort)(200 + 90 * Math.Sin(phase));
             car.m_engineRPM = (ushort)(9000 + 2500 * Math.Sin(phase * 3));
+            // the rev lights as the game shows them: the revs' share of the range from idle to the car's highest revs
+            car.m_revLightsPercent = (byte)(100 * (car.m_engineRPM - IdleRpm) / (MaxRpm - IdleRpm));
             car.m_gear = (sbyte)(4 + (int)(3 * Math.Sin(phase)));
             car.m_throttle = (float)(0.5 + 0.5 * Math.Sin(phase));
             car.m_brake = (float)Math.Max(0, -Math.Sin(phase));
@@ -96,7 +99,7 @@ namespace RaceHub.Stubs.Games
             p.m_carStatusData[0] = new CarStatusData23
             {
                 m_tractionControl = 1, m_antiLockBrakes = 0, m_fuelMix = 1, m_frontBrakeBias = 56, m_fuelInTank = 40f - t / 100f,
-                m_fuelCapacity = 110f, m_fuelRemainingLaps = 20f, m_maxRPM = 12500, m_idleRPM = 4000, m_maxGears = 8,
+                m_fuelCapacity = 110f, m_fuelRemainingLaps = 20f, m_maxRPM = MaxRpm, m_idleRPM = IdleRpm, m_maxGears = 8,
                 m_visualTyreCompound = 16, m_actualTyreCompound = 16, m_ersStoreEnergy = 2_000_000f, m_ersDeployMode = 1,
             };
             return p;

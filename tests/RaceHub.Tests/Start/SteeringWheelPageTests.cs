@@ -11,7 +11,10 @@ using Race_Hub_Scripts.Services.SoftwareUpdate;
 using Race_Hub_Scripts.Services.USBHandler;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
+using Race_Hub_Scripts.Services.SimData;
+using RaceHub.Stubs.Games;
 using RaceHub.Tests.Devices;
+using RaceHub.Tests.SimData;
 using ServicesAndManagers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,7 +23,8 @@ using Xunit;
 namespace RaceHub.Tests.Start
 {
     // The start with every device the stand-in plays plugged in: the wheel made from the start's PCB layout, the devices found
-    // after it made too, and the steering wheel page taking the wheel when it comes and letting it go when it is unplugged.
+    // after it made too, the steering wheel page taking the wheel when it comes, its shift lights lit from a game's revs, and
+    // the page letting the wheel go when it is unplugged.
     [Collection("Engine")]
     public class SteeringWheelPageTests : IDisposable
     {
@@ -75,6 +79,20 @@ namespace RaceHub.Tests.Start
             var rpmRow = UnityEngine.Object.FindObjectsOfType<LEDSelectorGroup>().Single(g => g.name == "RpmLeds");
             Assert.Equal(ForteGtPcbLayout.RpmLeds, rpmRow.GetLEDSelectorHandlers().Count);
             Assert.True(DeviceFixture.RunUntil(() => { lock (standIn.LitLeds) return standIn.LitLeds.Count == ForteGtPcbLayout.FlagLed + 1; }));
+
+            // F1 23 plays (its stand-in sending to the program's port for it): the shift lights follow the game's rev lights, lit
+            // from the sides to the middle, the two beside the middle at high revs (1.875 s into a lap) and not at low (5.625 s)
+            using (var udp = UdpGame.Start(Sim_ID.F1_2023, 20130))
+            using (var game = new F1_23Game(udp.Port))
+            {
+                bool Shows(float time, params bool[] lit) => DeviceFixture.RunUntil(() =>
+                {
+                    game.SendAt(time);
+                    lock (standIn.LitLeds) return lit.Select((on, i) => standIn.LitLeds[i] != (0, 0, 0) == on).All(x => x);
+                }, 5f);
+                Assert.True(Shows(1.875f, true, true, false, true, true));
+                Assert.True(Shows(5.625f, true, false, false, false, true));
+            }
 
             _devices.Unplug(standIn);
 
