@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using Mediators;
+using Mediators.DeviceUpgrade;
+using Race_Hub_Scripts.MelteNo;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.XML;
 using ServicesAndManagers;
 using ServicesAndManagers.FeatureManagement.DataObjects;
 using TMPro;
@@ -16,7 +21,8 @@ namespace RaceHub.Start
     /// The settings page: its menu (a tab each for general settings and info, whose panels the page's menu handler opens), the general settings
     /// as toggles made from the setting explainer prefab, and the info page with the connected devices' names, firmware and
     /// serial numbers and Race Hub's version. Which settings the general page lists is scene data the commit does not hold:
-    /// the bool settings of the program's window and rendering. The page's game setup and upgrade panels are not built here.
+    /// the bool settings of the program's window and rendering. The device upgrade part is in the general panel, the settings
+    /// menu entry that the upgrade mediator's code names. The page's game setup panel is not built here.
     /// </summary>
     public static class SettingsScene
     {
@@ -24,7 +30,9 @@ namespace RaceHub.Start
         public static GameObject Build()
         {
             var page = new GameObject("SettingsPage");
-            var general = GeneralPanel(page);
+            var explainerPrefab = SettingExplainerPrefab();
+            var general = GeneralPanel(page, explainerPrefab);
+            UpgradePanel(general, explainerPrefab);
             var info = InfoPanel(page);
             MainMenuScene.MenuButton(page, UIIdentifier.SettingsMenuGeneral);
             MainMenuScene.MenuButton(page, UIIdentifier.SettingsMenuInfo);
@@ -38,7 +46,7 @@ namespace RaceHub.Start
             return page;
         }
 
-        private static GameObject GeneralPanel(GameObject page)
+        private static GameObject GeneralPanel(GameObject page, GameObject explainerPrefab)
         {
             var panel = Child(page, "GeneralPanel");
             var settings = panel.AddComponent<GeneralSettingsHandler>();
@@ -54,19 +62,73 @@ namespace RaceHub.Start
             }
             EngineHost.SetField(settings, "settingsListBools", items);
             EngineHost.SetField(settings, "layout", Child(panel, "Layout").transform);
-            EngineHost.SetField(settings, "SettingsExplainerPrefab", EngineHost.Prefab("SettingExplainer", go =>
-            {
-                var explainer = go.AddComponent<SettingExplainerHandler>();
-                EngineHost.SetField(explainer, "titleLabel", Child<TextMeshProUGUI>(go, "Title"));
-                EngineHost.SetField(explainer, "textLabel", Child<TextMeshProUGUI>(go, "Text"));
-                var toggle = Child<ToggleButtonHandler>(go, "Toggle");
-                toggle.useText = false;
-                toggle.button = toggle.gameObject.AddComponent<Button>();
-                toggle.toggleGraphicsOn = Child(toggle.gameObject, "On");
-                toggle.toggleGraphicsOff = Child(toggle.gameObject, "Off");
-                explainer.toggleButtonObject = toggle.gameObject;
-            }));
+            EngineHost.SetField(settings, "SettingsExplainerPrefab", explainerPrefab);
             return panel;
+        }
+
+        /// <summary>A setting with its title, text and its input, a toggle or a dropdown.</summary>
+        private static GameObject SettingExplainerPrefab() => EngineHost.Prefab("SettingExplainer", go =>
+        {
+            var explainer = go.AddComponent<SettingExplainerHandler>();
+            EngineHost.SetField(explainer, "titleLabel", Child<TextMeshProUGUI>(go, "Title"));
+            EngineHost.SetField(explainer, "textLabel", Child<TextMeshProUGUI>(go, "Text"));
+            var toggle = Child<ToggleButtonHandler>(go, "Toggle");
+            toggle.useText = false;
+            toggle.button = toggle.gameObject.AddComponent<Button>();
+            toggle.toggleGraphicsOn = Child(toggle.gameObject, "On");
+            toggle.toggleGraphicsOff = Child(toggle.gameObject, "Off");
+            explainer.toggleButtonObject = toggle.gameObject;
+            explainer.dropdownObject = LedScene.Dropdown(go, "Dropdown");
+        });
+
+        /// <summary>The general panel's device upgrade part: the upgrade mediator, whose dropdown handlers (pedals, wheelbases,
+        /// steering wheels) make a dropdown from the setting explainer prefab in its content holder for a connected device that
+        /// may be upgraded. Which hardware a device may become is scene data the commit does not hold: none, with no upgrade
+        /// overrides and no slew rates of upgraded wheelbases. The pedals' and the wheelbases' handlers hold one restriction
+        /// each as a new list entry is (the hardware type's default value, no upgrade): a handler without restrictions makes no
+        /// dropdown for its connected device, whose update then fails on it; a device of other hardware finds no restriction
+        /// and its dropdown is removed. The mediator is on an object of its own, always active (it takes the device changes in
+        /// its Update), as the singleton look-up finds it.</summary>
+        private static void UpgradePanel(GameObject general, GameObject explainerPrefab)
+        {
+            On<DeviceUpgradeMediator>(m =>
+            {
+                m.contentPanel = Child(general, "UpgradePanel");
+                EngineHost.SetField(m, "contentHolder", Child(m.contentPanel, "Layout").transform);
+                EngineHost.SetField(m, "settingExplainerPrefab", explainerPrefab);
+                foreach (var (field, text) in new[] { ("upgradeErrorTitle", "Upgrade failed"), ("upgradeError", "The upgrade failed. Code {0}"),
+                             ("upgradeNotificationSuccess", "{0} is upgraded to {1}"), ("upgradeNotificationSuccessRevert", "{0} is back to its hardware"),
+                             ("noUpgradeString", "No upgrade") })
+                    EngineHost.SetField(m, field, new LocalizedString("DeviceUpgrade", text));
+                EngineHost.SetField(m, "upgradablePedals", Upgrades(SimDeviceType.Pedal, RenroTorPedalHardwareId.Default));
+                EngineHost.SetField(m, "upgradableWheelbases", Upgrades(SimDeviceType.Wheelbase, WheelbaseHardwareType.None));
+                EngineHost.SetField(m, "upgradableSteeringWheels", Upgrades<SimDeviceClass>(SimDeviceType.SteeringWheel));
+                EngineHost.SetField(m, "upgradeOverridesPedalDefault", new PedalUpgradeOverride());
+                EngineHost.SetField(m, "upgradeOverridesPedal", new List<PedalUpgradeOverride>());
+                EngineHost.SetField(m, "upgradeOverridesWheelbase", new List<WheelbaseUpgradeOverride>());
+                EngineHost.SetField(m, "upgradedSlewRateValues", new List<SerializableKeyValuePair<WheelbaseHardwareType, float>>());
+            });
+        }
+
+        /// <summary>A device type's upgrade dropdown handler with its texts and a restriction for each hardware type given, each
+        /// offering no upgrade.</summary>
+        private static DeviceUpgradeUIHandler<T> Upgrades<T>(SimDeviceType deviceType, params T[] hardware)
+        {
+            var handler = new DeviceUpgradeUIHandler<T>();
+            EngineHost.SetField(handler, "deviceType", deviceType);
+            foreach (var field in new[] { "upgradeDescriptionTitle", "upgradeDescription", "upgradeResetWarningTitle", "upgradeResetWarning",
+                         "upgradeWarningTitle", "upgradeWarning", "upgradeYesButtonText", "revertYesButtonText" })
+                EngineHost.SetField(handler, field, new LocalizedString("DeviceUpgrade", field));
+            var restrictions = new List<DeviceUpgradeRestriction<T>>();
+            foreach (var type in hardware)
+            {
+                var restriction = new DeviceUpgradeRestriction<T>();
+                EngineHost.SetField(restriction, "deviceEnum", type);
+                EngineHost.SetField(restriction, "upgradableTo", new List<T>());
+                restrictions.Add(restriction);
+            }
+            EngineHost.SetField(handler, "deviceUpgradeRestrictions", restrictions);
+            return handler;
         }
 
         /// <summary>The info page: its photosensitivity warning and voucher buttons (the voucher button shown while a voucher is

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using ProfileManagement;
 using Race_Hub_Scripts.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.USBHandler;
 using RaceHub.Stubs.Devices;
 using RaceHub.Tests.Devices;
@@ -95,6 +96,34 @@ namespace RaceHub.Tests.Start
                 Assert.Contains(rows, r => r.StartsWith("Forte Wheelbase ") && r.EndsWith(" " + wheelbase.Serial));
                 Assert.Contains(rows, r => r.StartsWith("Forte Pedals ") && r.EndsWith(" " + pedals.Serial));
                 Assert.False(Find("SettingsPage/InfoPanel/DeviceInfo/NoDevice").activeSelf);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, setting);
+                EngineHost.Reset();
+            }
+        }
+
+        // The stand-in wheelbase and pedals are Forte hardware, for which the scene offers no upgrade: once their pages have them, the
+        // settings page's upgrade panel lists neither with an upgrade dropdown, and the upgrade feature stays off.
+        [Fact]
+        public void TheUpgradePanelListsNoConnectedDeviceWithoutAnUpgrade()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
+            string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, folder);
+            try
+            {
+                using var devices = new DeviceFolder(folder);
+                var wheelbase = devices.Plug(new StandInWheelbase());
+                var pedals = devices.Plug(new StandInPedals());
+                _fixture.BootToMainScene();
+                Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase()?.SerialNumber == wheelbase.Serial
+                    && MediatorPedalsMaster.CurrentPedal?.SerialNumber == pedals.Serial && MediatorPedalsMaster.pedalFound, 5f));
+                EngineHost.Step(3);
+
+                Assert.Empty(Find("SettingsPage/GeneralPanel/UpgradePanel/Layout").GetComponentsInChildren<SettingExplainerHandler>(true));
+                Assert.False(FeatureManagementService.GetSetting(RaceHubFeatureType.DeviceUpgradeSupport));
             }
             finally
             {
