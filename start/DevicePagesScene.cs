@@ -196,8 +196,5 @@ namespace RaceHub.Start
             }
             field.SetValue(master, setup);
         }
-
-        private static T Field<T>(object owner, string field) =>
-            (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
     }
 }

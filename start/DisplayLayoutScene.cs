@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using CameraRendering;
 using Display;
 using Display.Profile;
@@ -60,8 +59,7 @@ namespace RaceHub.Start
             var camera = Child<Camera>(canvas, "DisplayCamera");
             var displayCamera = new CameraRendererCamera { identifier = CameraRendererCameraIdentifier.RTTDisplay, renderTexture = new RenderTexture(800, 480, 0) };
             EngineHost.SetField(displayCamera, "camera", camera);
-            var cameras = typeof(CameraRenderer).GetField("cameras", BindingFlags.Instance | BindingFlags.NonPublic);
-            ((List<CameraRendererCamera>)cameras.GetValue(Object.FindObjectOfType<CameraRenderer>())).Add(displayCamera);
+            LedScene.AddRenderCamera(displayCamera);
             On<DisplayRaycastManager>(m =>
             {
                 EngineHost.SetField(m, "raycaster", canvas.AddComponent<GraphicRaycaster>());
@@ -209,23 +207,12 @@ namespace RaceHub.Start
         private static DropDownMenuHandler Dropdown(GameObject parent, string name)
         {
             var dropdown = LedScene.Dropdown(parent, name);
-            dropdown.dropDownScrollView = (RectTransform)Child(dropdown.dropDownItemSelector.gameObject, "ScrollView").transform;
-            dropdown.dropDownScrollViewContent = (RectTransform)Child(dropdown.dropDownScrollView.gameObject, "Content").transform;
             dropdown.dropdownCanvasGroup = dropdown.gameObject.AddComponent<CanvasGroup>();
-            dropdown.dropDownMenuItemPrefab = (RectTransform)EngineHost.Prefab("DropDownMenuItem", go =>
+            dropdown.dropDownMenuItemPrefab = (RectTransform)LedScene.DropdownItemPrefab(item =>
             {
-                var item = go.AddComponent<DropDownMenuItem>();
-                item.rectTransform = (RectTransform)go.transform;
-                item.menuItemText = Child<TextMeshProUGUI>(go, "Text");
-                item.menuItemTrash = Child(go, "Trash");
-                item.menuItemEdit = Child(go, "Edit");
-                item.menuItemLogo = Child(go, "Logo");
-                item.background = Child(go, "Background");
-                item.button = go.AddComponent<Button>();
-                go.AddComponent<ToolTipInstantiator>();
-                item.leftSideLine = Child<Image>(go, "LeftSideLine");
-                item.EditToolTip = Child<ToolTipInstantiator>(go, "EditToolTip");
-                item.trashToolTip = Child<ToolTipInstantiator>(go, "TrashToolTip");
+                item.gameObject.AddComponent<ToolTipInstantiator>();
+                item.EditToolTip = Child<ToolTipInstantiator>(item.gameObject, "EditToolTip");
+                item.trashToolTip = Child<ToolTipInstantiator>(item.gameObject, "TrashToolTip");
             }).transform;
             return dropdown;
         }

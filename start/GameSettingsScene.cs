@@ -41,10 +41,10 @@ namespace RaceHub.Start
                 EngineHost.SetField(m, "RHSettingsWarningIcon", Child<Image>(m.gameObject, "SettingsWarning"));
                 EngineHost.SetField(m, "gameDetectedlocalizedStr", Text("detected"));
                 EngineHost.SetField(m, "gameDetectedStatuslocalizedStr", Text("Status:"));
-                EngineHost.SetField(m, "pluginResultLocalizer", Localizer<is_enabled>());
-                EngineHost.SetField(m, "pluginUninstallResultLocalizer", Localizer<is_enabled>());
-                EngineHost.SetField(m, "portResultLocalizer", Localizer<PortResult>());
-                EngineHost.SetField(m, "connectionStateLocalizer", Localizer<ConnectionState>());
+                EngineHost.SetField(m, "pluginResultLocalizer", AppServicesScene.Localizer<is_enabled>("GameSettings"));
+                EngineHost.SetField(m, "pluginUninstallResultLocalizer", AppServicesScene.Localizer<is_enabled>("GameSettings"));
+                EngineHost.SetField(m, "portResultLocalizer", AppServicesScene.Localizer<PortResult>("GameSettings"));
+                EngineHost.SetField(m, "connectionStateLocalizer", AppServicesScene.Localizer<ConnectionState>("GameSettings"));
             });
         }
 
@@ -86,16 +86,5 @@ namespace RaceHub.Start
         });
 
         internal static LocalizedString Text(string key) => new LocalizedString("GameSettings", key);
-
-        /// <summary>An enum localizer holding each of the enum's values under its name.</summary>
-        internal static EnumLocalizer<T> Localizer<T>() where T : Enum
-        {
-            var items = new List<EnumLocalizerItem<T>>();
-            foreach (T value in Enum.GetValues(typeof(T)))
-                items.Add(new EnumLocalizerItem<T> { localizerEnum = value, localizedString = Text(value.ToString()) });
-            var localizer = new EnumLocalizer<T>();
-            EngineHost.SetField(localizer, "localizerItems", items);
-            return localizer;
-        }
     }
 }

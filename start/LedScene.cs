@@ -162,6 +162,10 @@ namespace RaceHub.Start
 
         /// <summary>A render camera of the camera renderer with its render texture (blank: nothing draws into it here), rendered on
         /// the rendering director's tick.</summary>
+        /// <summary>Adds the camera of another page (the wheel's, the display's) to the camera renderer's cameras.</summary>
+        internal static void AddRenderCamera(CameraRendererCamera camera) =>
+            Field<List<CameraRendererCamera>>(UnityEngine.Object.FindObjectOfType<CameraRenderer>(true), "cameras").Add(camera);
+
         private static CameraRendererCamera RenderCamera(GameObject parent, CameraRendererCameraIdentifier identifier, int width, int height)
         {
             var camera = new CameraRendererCamera { identifier = identifier, renderTexture = new RenderTexture(width, height, 0), renderMode = RenderMethod.TICK };
@@ -393,7 +397,7 @@ namespace RaceHub.Start
         }
 
         /// <summary>The prefab of a dropdown's item: its text, trash and edit icons, logo, background, button and side line.</summary>
-        private static GameObject DropdownItemPrefab() => EngineHost.Prefab("DropDownMenuItem", root =>
+        internal static GameObject DropdownItemPrefab(Action<DropDownMenuItem> more = null) => EngineHost.Prefab("DropDownMenuItem", root =>
         {
             var item = root.AddComponent<DropDownMenuItem>();
             item.rectTransform = (RectTransform)root.transform;
@@ -404,6 +408,7 @@ namespace RaceHub.Start
             item.background = Child(root, "Background");
             item.button = root.AddComponent<Button>();
             item.leftSideLine = Child<Image>(root, "LeftSideLine");
+            more?.Invoke(item);
         });
 
         /// <summary>A group of tabs (toggles), one a name, in that order.</summary>

@@ -230,6 +230,10 @@ namespace RaceHub.Start
 
         internal static T Child<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
+        /// <summary>A serialized field of a scene object that is not public (a sub-mediator, a list the scene fills).</summary>
+        internal static T Field<T>(object owner, string field) =>
+            (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+
         internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);

@@ -76,12 +76,9 @@ namespace RaceHub.Start
         /// LED map); the render texture is an asset of the scene: a small blank one.</summary>
         private static void WheelCamera()
         {
-            var renderer = Object.FindObjectOfType<CameraRenderer>(true);
-            var cameras = (List<CameraRendererCamera>)typeof(CameraRenderer).GetField("cameras", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(renderer);
-            if (cameras.Any(c => c.identifier == CameraRendererCameraIdentifier.RTTWheel)) return;
             var camera = new CameraRendererCamera { renderTexture = new RenderTexture(64, 16, 0), identifier = CameraRendererCameraIdentifier.RTTWheel };
-            EngineHost.SetField(camera, "camera", Child<Camera>(renderer.gameObject, "WheelCamera"));
-            cameras.Add(camera);
+            EngineHost.SetField(camera, "camera", Child<Camera>(Object.FindObjectOfType<CameraRenderer>(true).gameObject, "WheelCamera"));
+            LedScene.AddRenderCamera(camera);
         }
 
         /// <summary>The button configuration sub-panel: the wheel button selector, the paddle calibration bars and toggles, the
@@ -187,8 +184,5 @@ namespace RaceHub.Start
             EngineHost.SetField(selector, "panels", new List<SubPanelHandler<T>>());
             return selector;
         }
-
-        private static T Field<T>(object owner, string field) =>
-            (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
     }
 }
