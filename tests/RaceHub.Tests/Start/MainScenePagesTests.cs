@@ -41,6 +41,28 @@ namespace RaceHub.Tests.Start
             EngineHost.Step(2);
         }
 
+        /// <summary>Runs a test on the main scene booted with the stand-in wheelbase and pedals plugged into a device folder of
+        /// their own; the device folder setting and the player are put back afterwards.</summary>
+        private void WithStandInWheelbaseAndPedals(Action<StandInWheelbase, StandInPedals> test)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
+            string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
+            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, folder);
+            try
+            {
+                using var devices = new DeviceFolder(folder);
+                var wheelbase = devices.Plug(new StandInWheelbase());
+                var pedals = devices.Plug(new StandInPedals());
+                _fixture.BootToMainScene();
+                test(wheelbase, pedals);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, setting);
+                EngineHost.Reset();
+            }
+        }
+
         private static ToggleButtonHandler SettingToggle(RaceHubSettingsBool setting) =>
             Find("SettingsPage/GeneralPanel/Layout").GetComponentsInChildren<SettingExplainerHandler>()
                 .Single(s => s.title.TableEntryReference.ToString() == setting + " title").toggleButtonObject.GetComponent<ToggleButtonHandler>();
@@ -72,65 +94,35 @@ namespace RaceHub.Tests.Start
         // With the device stand-in's wheelbase and pedals connected, the settings page's info panel lists each with its name,
         // firmware and bootloader versions and serial number.
         [Fact]
-        public void TheInfoPageListsTheConnectedDevicesWithTheirFirmware()
+        public void TheInfoPageListsTheConnectedDevicesWithTheirFirmware() => WithStandInWheelbaseAndPedals((wheelbase, pedals) =>
         {
-            string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
-            string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, folder);
-            try
-            {
-                using var devices = new DeviceFolder(folder);
-                var wheelbase = devices.Plug(new StandInWheelbase());
-                var pedals = devices.Plug(new StandInPedals());
-                _fixture.BootToMainScene();
-                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.Values.Select(d => d.SerialNumber)
-                    .Intersect(new[] { wheelbase.Serial, pedals.Serial }).Count() == 2, 5f));
-                Click("MainMenu/SettingsMenuButton");
-                Click("SettingsPage/SettingsMenuInfoButton");
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.Values.Select(d => d.SerialNumber)
+                .Intersect(new[] { wheelbase.Serial, pedals.Serial }).Count() == 2, 5f));
+            Click("MainMenu/SettingsMenuButton");
+            Click("SettingsPage/SettingsMenuInfoButton");
 
-                var rows = Find("SettingsPage/InfoPanel/DeviceInfo/Layout").GetComponentsInChildren<DeviceInfoItem>()
-                    .Select(r => string.Join(" ", new[] { "deviceType", "deviceVersion", "deviceVersionBootloader", "deviceSerial" }
-                        .Select(t => r.transform.Find(t).GetComponent<TextMeshProUGUI>().text))).ToList();
-                foreach (var device in GlobalDeviceManager.ConnectedMelteNo.Values)
-                    Assert.Contains($"{device.GetDeviceName()} {device.FirmwareVersion.PresentableString} {device.BootloaderVersion.PresentableString} {device.SerialNumber}", rows);
-                Assert.Contains(rows, r => r.StartsWith("Forte Wheelbase ") && r.EndsWith(" " + wheelbase.Serial));
-                Assert.Contains(rows, r => r.StartsWith("Forte Pedals ") && r.EndsWith(" " + pedals.Serial));
-                Assert.False(Find("SettingsPage/InfoPanel/DeviceInfo/NoDevice").activeSelf);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, setting);
-                EngineHost.Reset();
-            }
-        }
+            var rows = Find("SettingsPage/InfoPanel/DeviceInfo/Layout").GetComponentsInChildren<DeviceInfoItem>()
+                .Select(r => string.Join(" ", new[] { "deviceType", "deviceVersion", "deviceVersionBootloader", "deviceSerial" }
+                    .Select(t => r.transform.Find(t).GetComponent<TextMeshProUGUI>().text))).ToList();
+            foreach (var device in GlobalDeviceManager.ConnectedMelteNo.Values)
+                Assert.Contains($"{device.GetDeviceName()} {device.FirmwareVersion.PresentableString} {device.BootloaderVersion.PresentableString} {device.SerialNumber}", rows);
+            Assert.Contains(rows, r => r.StartsWith("Forte Wheelbase ") && r.EndsWith(" " + wheelbase.Serial));
+            Assert.Contains(rows, r => r.StartsWith("Forte Pedals ") && r.EndsWith(" " + pedals.Serial));
+            Assert.False(Find("SettingsPage/InfoPanel/DeviceInfo/NoDevice").activeSelf);
+        });
 
         // The stand-in wheelbase and pedals are Forte hardware, for which the scene offers no upgrade: once their pages have them, the
         // settings page's upgrade panel lists neither with an upgrade dropdown, and the upgrade feature stays off.
         [Fact]
-        public void TheUpgradePanelListsNoConnectedDeviceWithoutAnUpgrade()
+        public void TheUpgradePanelListsNoConnectedDeviceWithoutAnUpgrade() => WithStandInWheelbaseAndPedals((wheelbase, pedals) =>
         {
-            string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
-            string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, folder);
-            try
-            {
-                using var devices = new DeviceFolder(folder);
-                var wheelbase = devices.Plug(new StandInWheelbase());
-                var pedals = devices.Plug(new StandInPedals());
-                _fixture.BootToMainScene();
-                Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase()?.SerialNumber == wheelbase.Serial
-                    && MediatorPedalsMaster.CurrentPedal?.SerialNumber == pedals.Serial && MediatorPedalsMaster.pedalFound, 5f));
-                EngineHost.Step(3);
+            Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase()?.SerialNumber == wheelbase.Serial
+                && MediatorPedalsMaster.CurrentPedal?.SerialNumber == pedals.Serial && MediatorPedalsMaster.pedalFound, 5f));
+            EngineHost.Step(3);
 
-                Assert.Empty(Find("SettingsPage/GeneralPanel/UpgradePanel/Layout").GetComponentsInChildren<SettingExplainerHandler>(true));
-                Assert.False(FeatureManagementService.GetSetting(RaceHubFeatureType.DeviceUpgradeSupport));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, setting);
-                EngineHost.Reset();
-            }
-        }
+            Assert.Empty(Find("SettingsPage/GeneralPanel/UpgradePanel/Layout").GetComponentsInChildren<SettingExplainerHandler>(true));
+            Assert.False(FeatureManagementService.GetSetting(RaceHubFeatureType.DeviceUpgradeSupport));
+        });
 
         // A setting turned on with its toggle on the settings page is saved, read on the next start and shown by its toggle there.
         [Fact]
