@@ -242,8 +242,10 @@ namespace RaceHub.Start
                 foreach (Transform child in transform)
                 {
                     if (!child.gameObject.activeSelf) continue;
+                    bool opened = _printed.Add(child.gameObject), answered = Answers.TryPeek(out string answer);
+                    if (!opened && !answered) continue; // its buttons are looked up only when there is something to do
                     var buttons = child.GetComponentsInChildren<ButtonSerializedValues>();
-                    if (_printed.Add(child.gameObject))
+                    if (opened)
                     {
                         string name = child.gameObject.name;
                         int quote = name.IndexOf('\'');
@@ -251,11 +253,11 @@ namespace RaceHub.Start
                             : string.Join(" ", child.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t.Length > 0));
                         Debug.Log($"{kind}: {shown}" + string.Concat(buttons.Select(b => $" [{b.buttonText.text}]")));
                     }
-                    if (Answers.TryPeek(out string answer) && buttons.FirstOrDefault(b => b.buttonText.text == answer) is { } answered)
+                    if (answered && buttons.FirstOrDefault(b => b.buttonText.text == answer) is { } button)
                     {
                         Answers.TryDequeue(out _);
                         Debug.Log($"{kind} answered: {answer}");
-                        answered.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                        button.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
                     }
                 }
 
