@@ -31,7 +31,7 @@ namespace RaceHub.Start
     /// </summary>
     public static class DevicePagesScene
     {
-        public static void Build()
+        public static (GameObject pedals, GameObject handbrake) Build()
         {
             PedalPage();
             HandbrakePage();
@@ -39,6 +39,7 @@ namespace RaceHub.Start
             // (a render texture); its touch input service as the scene serializes it, with no display yet
             var display = new GameObject(nameof(MediatorDisplayMaster)).AddComponent<MediatorDisplayMaster>();
             EngineHost.SetField(display, "touchInputService", new TouchInputService(null));
+            return (GameObject.Find("PedalPage"), GameObject.Find("HandbrakePage"));
         }
 
         /// <summary>The pedal page with its master, which it hands back.</summary>

@@ -218,8 +218,8 @@ namespace RaceHub.Start
         }
 
         /// <summary>The user's answers to the dialogs, typed on the console a line each: the text of a button of an open dialog,
-        /// clicked when a dialog with that button is open (there is no mouse here).</summary>
-        private static readonly ConcurrentQueue<string> Answers = new ConcurrentQueue<string>();
+        /// clicked when a dialog with that button is open (there is no mouse here), or a menu (MainMenuScene).</summary>
+        internal static readonly ConcurrentQueue<string> Answers = new ConcurrentQueue<string>();
 
         /// <summary>Takes the user's answers from the console, for as long as it gives lines.</summary>
         public static void ReadAnswers(TextReader console)

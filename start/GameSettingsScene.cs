@@ -15,15 +15,17 @@ using static RaceHub.Start.DevicePagesScene;
 namespace RaceHub.Start
 {
     /// <summary>
-    /// The main scene's game settings page: the game setting mediator with its game handler, which makes an item of the item
-    /// prefab for each supported game (its port fields, plugin, drive file and patch buttons, 360 Hz toggle and state icons), and
-    /// the supported game data service that an item's supported effects button asks. The string tables are not in the commit:
-    /// each localized string is its own key (an enum localizer holds each value under its name); the games the scene lists as
-    /// legacy mode or guide override are none; art is blank.
+    /// The main scene's game settings page, the settings page's game tab: the game setting mediator with its game handler, which
+    /// makes an item of the item prefab for each supported game (its port fields, plugin, drive file and patch buttons, 360 Hz
+    /// toggle and state icons), and the supported game data service that an item's supported effects button asks. The handler,
+    /// the text of the game detected and the warning icon are on the tab's panel; the mediator is on an object of its own, always
+    /// active (its coroutines build the items and follow the game played while the tab is closed). The string tables are not in
+    /// the commit: each localized string is its own key (an enum localizer holds each value under its name); the games the scene
+    /// lists as legacy mode or guide override are none; art is blank.
     /// </summary>
     public static class GameSettingsScene
     {
-        public static void Build()
+        public static void Build(GameObject panel)
         {
             On<GameDataSupportedService>(m =>
             {
@@ -32,13 +34,13 @@ namespace RaceHub.Start
             });
             On<GameSettingMediator>(m =>
             {
-                var games = Child<GameSettingGameHandler>(m.gameObject, "Games");
+                var games = Child<GameSettingGameHandler>(panel, "Games");
                 EngineHost.SetField(games, "gameSettingItemParent", Child(games.gameObject, "Detected").transform);
                 EngineHost.SetField(games, "gameSettingItemParentInactive", Child(games.gameObject, "NotDetected").transform);
                 EngineHost.SetField(games, "gameSettingItemPrefab", ItemPrefab());
                 EngineHost.SetField(m, "gameHandler", games);
-                EngineHost.SetField(m, "gameDetectedText", Child<TextMeshProUGUI>(m.gameObject, "GameDetected"));
-                EngineHost.SetField(m, "RHSettingsWarningIcon", Child<Image>(m.gameObject, "SettingsWarning"));
+                EngineHost.SetField(m, "gameDetectedText", Child<TextMeshProUGUI>(panel, "GameDetected"));
+                EngineHost.SetField(m, "RHSettingsWarningIcon", Child<Image>(panel, "SettingsWarning"));
                 EngineHost.SetField(m, "gameDetectedlocalizedStr", Text("detected"));
                 EngineHost.SetField(m, "gameDetectedStatuslocalizedStr", Text("Status:"));
                 EngineHost.SetField(m, "pluginResultLocalizer", AppServicesScene.Localizer<is_enabled>("GameSettings"));

@@ -32,7 +32,7 @@ namespace RaceHub.Start
     /// </summary>
     public static class LedScene
     {
-        public static void Build()
+        public static GameObject Build()
         {
             On<SliderHandleUtil>(m => EngineHost.SetField(m, "sliderHandles", HandleStyles()));
             On<FPSTarget>(m => EngineHost.SetField(m, "debugMenu", Child(m.gameObject, "DebugMenu")));
@@ -90,6 +90,7 @@ namespace RaceHub.Start
                     CameraRendererCameraIdentifier.RTTWheelbaseRight, CameraRendererCameraIdentifier.RTTWheelbaseTop,
                 });
             });
+            return menu;
         }
 
         /// <summary>The idle effects, an LED layout each, off until the idle mode runs one. What their layouts draw the commit does
@@ -341,6 +342,8 @@ namespace RaceHub.Start
             var mediator = new LedMediatorIdleMode { subPanel = panel };
             EngineHost.SetField(mediator, "idlePanelSettingsExplainer", explainer);
             mediator.idleMenuButton = Dropdown(menu, "IdleMenuButton");
+            // the page's opening makes it interactable while a connected device has LEDs, through its canvas group
+            mediator.idleMenuButton.dropdownCanvasGroup = mediator.idleMenuButton.gameObject.AddComponent<CanvasGroup>();
             EngineHost.SetField(mediator, "simHubEnabledWarning", Child(panel, "SimHubWarning"));
             return mediator;
         }

@@ -7,6 +7,7 @@ using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
+using ServicesAndManagers.FeatureManagement;
 using ServicesAndManagers.ProfileManagers;
 using Race_Hub_Scripts.MelteNo.XML;
 using Mediators.Shifter;
@@ -156,6 +157,7 @@ namespace RaceHub.Start
             });
             On<UIBus>();
             On<FeatureManagementService>();
+            On<FeatureManagerHandler>(MainMenuScene.DeviceFeatures);
             On<StartUpHandler>(m =>
             {
                 var blackout = new GameObject("Blackout");
@@ -189,15 +191,18 @@ namespace RaceHub.Start
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
             ProductGraphicsScene.Build();
-            WheelbasePageScene.Build();
-            LedScene.Build();
-            DevicePagesScene.Build();
-            ShifterPageScene.Build();
-            SteeringWheelScene.Build();
+            var wheelbasePage = WheelbasePageScene.Build();
+            var ledPage = LedScene.Build();
+            var (pedalPage, handbrakePage) = DevicePagesScene.Build();
+            var shifterPage = ShifterPageScene.Build();
+            var steeringWheelPage = SteeringWheelScene.Build();
             DialogsScene.Build();
             AppServicesScene.Build();
-            MainMenuScene.Build((UIIdentifier.DisplayMenu, DisplayLayoutScene.Build()), (UIIdentifier.SettingsMenu, SettingsScene.Build()));
-            GameSettingsScene.Build();
+            MainMenuScene.Build((UIIdentifier.DisplayMenu, DisplayLayoutScene.Build(), RaceHubFeatureType.None),
+                (UIIdentifier.PedalMenu, pedalPage, RaceHubFeatureType.DevicePedals), (UIIdentifier.WheelbaseMenu, wheelbasePage, RaceHubFeatureType.DeviceWheelbase),
+                (UIIdentifier.SteeringWheelMenu, steeringWheelPage, RaceHubFeatureType.DeviceSteeringWheel), (UIIdentifier.LEDMenu, ledPage, RaceHubFeatureType.DeviceLED),
+                (UIIdentifier.ShifterMenu, shifterPage, RaceHubFeatureType.DeviceShifter), (UIIdentifier.HandbrakeMenu, handbrakePage, RaceHubFeatureType.DeviceHandbrake),
+                (UIIdentifier.SettingsMenu, SettingsScene.Build(), RaceHubFeatureType.None));
             GameDataScene.Build();
             On<InputLockerManager>(m =>
             {

@@ -18,11 +18,11 @@ using static RaceHub.Start.RaceHubStart;
 namespace RaceHub.Start
 {
     /// <summary>
-    /// The settings page: its menu (a tab each for general settings and info, whose panels the page's menu handler opens), the general settings
-    /// as toggles made from the setting explainer prefab, and the info page with the connected devices' names, firmware and
-    /// serial numbers and Race Hub's version. Which settings the general page lists is scene data the commit does not hold:
-    /// the bool settings of the program's window and rendering. The device upgrade part is in the general panel, the settings
-    /// menu entry that the upgrade mediator's code names. The page's game setup panel is not built here.
+    /// The settings page: its menu (a tab each for general settings, games and info, whose panels the page's menu handler opens),
+    /// the general settings as toggles made from the setting explainer prefab, and the info page with the connected devices'
+    /// names, firmware and serial numbers and Race Hub's version. Which settings the general page lists is scene data the commit
+    /// does not hold: the bool settings of the program's window and rendering. The device upgrade part is in the general panel,
+    /// the settings menu entry that the upgrade mediator's code names. The game tab is the game settings page (GameSettingsScene).
     /// </summary>
     public static class SettingsScene
     {
@@ -33,14 +33,18 @@ namespace RaceHub.Start
             var explainerPrefab = SettingExplainerPrefab();
             var general = GeneralPanel(page, explainerPrefab);
             UpgradePanel(general, explainerPrefab);
+            var game = Child(page, "GamePanel");
+            GameSettingsScene.Build(game);
             var info = InfoPanel(page);
             MainMenuScene.MenuButton(page, UIIdentifier.SettingsMenuGeneral);
+            MainMenuScene.MenuButton(page, UIIdentifier.SettingsMenuGameSetup);
             MainMenuScene.MenuButton(page, UIIdentifier.SettingsMenuInfo);
             var menu = page.AddComponent<UIMenuHandler>();
             EngineHost.SetField(menu, "_parentMenuIdentifier", UIIdentifier.SettingsMenu);
             EngineHost.SetField(menu, "menus", new List<UIMenuHandlerMenuInfo>
             {
                 new() { identifier = UIIdentifier.SettingsMenuGeneral, menuGameObject = general, featureType = new ControlFeatureInfoHandler() },
+                new() { identifier = UIIdentifier.SettingsMenuGameSetup, menuGameObject = game, featureType = new ControlFeatureInfoHandler() },
                 new() { identifier = UIIdentifier.SettingsMenuInfo, menuGameObject = info, featureType = new ControlFeatureInfoHandler() },
             });
             return page;

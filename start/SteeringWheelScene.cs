@@ -20,14 +20,15 @@ namespace RaceHub.Start
     /// <summary>
     /// The main scene's steering wheel part: the wheel's PCB layout in the player's Resources, the steering wheel page (its
     /// master with the button configuration and shift light sub-panels, their serialized controls), the wheel's profile manager,
-    /// the shift light presets, and the wheel's LED mediator with the wheel's render camera. The page is active, as at the scene's
-    /// load; nothing is drawn. The scene's lists of choices (shift light dropdown items, radio buttons, colour mode tabs, sub-panel
-    /// and paddle set-up objects) and the wheel's button selector buttons are data of assets the commit does not hold: the
-    /// dropdowns and radio groups hold no item, the selector of the Forte GT no button (its layout has no inputs).
+    /// the shift light presets, and the wheel's LED mediator with the wheel's render camera. The page is active at the scene's
+    /// load, handed back for the main menu, which closes it; nothing is drawn. The scene's lists of choices (shift light dropdown
+    /// items, radio buttons, colour mode tabs, sub-panel and paddle set-up objects) and the wheel's button selector buttons are
+    /// data of assets the commit does not hold: the dropdowns and radio groups hold no item, the selector of the Forte GT no
+    /// button (its layout has no inputs).
     /// </summary>
     public static class SteeringWheelScene
     {
-        public static void Build()
+        public static GameObject Build()
         {
             ForteGtPcbLayout.AddToResources();
             On<SteeringWheelProfileManager>(m => EngineHost.SetField(m, "_autoImport", true));
@@ -55,7 +56,7 @@ namespace RaceHub.Start
                 });
             });
 
-            var page = new GameObject("SteeringWheelPage"); // active, as at the scene's load (no menu handler closes it here)
+            var page = new GameObject("SteeringWheelPage"); // active, as at the scene's load (the main menu closes it)
             var master = new GameObject(nameof(MediatorSteeringWheelMaster));
             master.SetActive(false); // woken with its fields set
             var mediator = master.AddComponent<MediatorSteeringWheelMaster>();
@@ -70,6 +71,7 @@ namespace RaceHub.Start
             ButtonConfiguration(mediator, Child(page, "ButtonConfigurationPanel"));
             ShiftLights(mediator, Child(page, "ShiftLightsPanel"));
             master.SetActive(true);
+            return page;
         }
 
         /// <summary>The wheel's render camera, whose texture the wheel's LED mediator reads its LED colours from (its size and its

@@ -20,7 +20,7 @@ namespace RaceHub.Start
     /// </summary>
     public static class WheelbasePageScene
     {
-        public static void Build()
+        public static GameObject Build()
         {
             var page = new GameObject("WheelbasePage");
             On<WheelbaseDataMediator>(m =>
@@ -69,6 +69,7 @@ namespace RaceHub.Start
                 EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
                 DevicePagesScene.ExtrasMenu(m, "contextMenuSetup", UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuItem);
             });
+            return page;
         }
 
         private static ToggleButtonDataHandler Toggle(GameObject page, string name)

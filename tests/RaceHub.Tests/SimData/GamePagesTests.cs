@@ -7,6 +7,8 @@ using RaceHub.Tests.Start;
 using TMPro;
 using UI.GameSettingItem;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RaceHub.Tests.SimData
@@ -19,13 +21,18 @@ namespace RaceHub.Tests.SimData
 
         public GamePagesTests(StartFixture fixture) => _fixture = fixture;
 
-        // Assetto Corsa Competizione's item: its drive file buttons turn the game's broadcasting output off and on, which
-        // DataOutputConfig keeps in the game's own config under the user's documents (off, moved aside as a backup).
+        // Assetto Corsa Competizione's item on the settings page's game tab: its drive file buttons turn the game's broadcasting output
+        // off and on, which DataOutputConfig keeps in the game's own config under the user's documents (off, moved aside as a backup).
         [Fact]
         public void AGamesOutputTurnsOffAndOnThroughItsItem()
         {
             _fixture.BootToMainScene();
             EngineHost.Step(3);
+            foreach (string menu in new[] { "SettingsMenuButton", "SettingsMenuGameSetupButton" }) // the user opens the game tab
+            {
+                UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.name == menu).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+                EngineHost.Step(2);
+            }
             var acc = UnityEngine.Object.FindObjectsOfType<GameSettingItemHandler>().Single(item => item.game.simID == Sim_ID.ACC);
             string config = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + @"\Assetto Corsa Competizione\Config\";
 

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ProfileManagement;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.USBHandler;
+using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using RaceHub.Tests.Devices;
 using UI.DeviceInfo;
@@ -19,7 +21,7 @@ using Xunit;
 
 namespace RaceHub.Tests.Start
 {
-    // The main scene's pages as the start builds them: the main menu, the settings page and the display page.
+    // The main scene's pages as the start builds them: the main menu, the settings page, the display page and a device page.
     [Collection("Engine")]
     public class MainScenePagesTests
     {
@@ -43,7 +45,7 @@ namespace RaceHub.Tests.Start
 
         /// <summary>Runs a test on the main scene booted with the stand-in wheelbase and pedals plugged into a device folder of
         /// their own; the device folder setting and the player are put back afterwards.</summary>
-        private void WithStandInWheelbaseAndPedals(Action<StandInWheelbase, StandInPedals> test)
+        private void WithStandInWheelbaseAndPedals(Action<StandInWheelbase, StandInPedals, DeviceFolder> test)
         {
             string folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
             string setting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
@@ -54,7 +56,7 @@ namespace RaceHub.Tests.Start
                 var wheelbase = devices.Plug(new StandInWheelbase());
                 var pedals = devices.Plug(new StandInPedals());
                 _fixture.BootToMainScene();
-                test(wheelbase, pedals);
+                test(wheelbase, pedals, devices);
             }
             finally
             {
@@ -94,7 +96,7 @@ namespace RaceHub.Tests.Start
         // With the device stand-in's wheelbase and pedals connected, the settings page's info panel lists each with its name,
         // firmware and bootloader versions and serial number.
         [Fact]
-        public void TheInfoPageListsTheConnectedDevicesWithTheirFirmware() => WithStandInWheelbaseAndPedals((wheelbase, pedals) =>
+        public void TheInfoPageListsTheConnectedDevicesWithTheirFirmware() => WithStandInWheelbaseAndPedals((wheelbase, pedals, _) =>
         {
             Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.Values.Select(d => d.SerialNumber)
                 .Intersect(new[] { wheelbase.Serial, pedals.Serial }).Count() == 2, 5f));
@@ -114,7 +116,7 @@ namespace RaceHub.Tests.Start
         // The stand-in wheelbase and pedals are Forte hardware, for which the scene offers no upgrade: once their pages have them, the
         // settings page's upgrade panel lists neither with an upgrade dropdown, and the upgrade feature stays off.
         [Fact]
-        public void TheUpgradePanelListsNoConnectedDeviceWithoutAnUpgrade() => WithStandInWheelbaseAndPedals((wheelbase, pedals) =>
+        public void TheUpgradePanelListsNoConnectedDeviceWithoutAnUpgrade() => WithStandInWheelbaseAndPedals((wheelbase, pedals, _) =>
         {
             Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase()?.SerialNumber == wheelbase.Serial
                 && MediatorPedalsMaster.CurrentPedal?.SerialNumber == pedals.Serial && MediatorPedalsMaster.pedalFound, 5f));
@@ -122,6 +124,36 @@ namespace RaceHub.Tests.Start
 
             Assert.Empty(Find("SettingsPage/GeneralPanel/UpgradePanel/Layout").GetComponentsInChildren<SettingExplainerHandler>(true));
             Assert.False(FeatureManagementService.GetSetting(RaceHubFeatureType.DeviceUpgradeSupport));
+        });
+
+        // The wheelbase page's menu typed on the console clicks its menu button: typed before the plugged wheelbase is found, it waits
+        // for it, then the page opens (its master's OnPanelEnable runs) and the display page closes; once the wheelbase is unplugged
+        // its page closes, and the menu is refused.
+        [Fact]
+        public void ADevicePageOpensThroughItsMenuButtonWhileItsDeviceIsPlugged() => WithStandInWheelbaseAndPedals((wheelbase, _, devices) =>
+        {
+            var printed = new List<string>();
+            Application.LogCallback log = (line, _, _) => printed.Add(line);
+            Application.logMessageReceived += log;
+            try
+            {
+                DialogsScene.Answers.Enqueue("WheelbaseMenu");
+                Assert.True(DeviceFixture.RunUntil(() => printed.Contains("Menu: WheelbaseMenu open"), 5f));
+                Assert.True(Find("WheelbasePage").activeSelf);
+                Assert.True(WheelbaseDataMediator.WheelbaseUiActive);
+                Assert.False(Find("DisplayPage").activeSelf);
+
+                devices.Unplug(wheelbase);
+                Assert.True(DeviceFixture.RunUntil(() => !Find("WheelbasePage").activeSelf, 5f));
+                DialogsScene.Answers.Enqueue("WheelbaseMenu");
+                Assert.True(DeviceFixture.RunUntil(() => printed.Contains("Menu: WheelbaseMenu refused")));
+                Assert.False(Find("WheelbasePage").activeSelf);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                DialogsScene.Answers.Clear();
+            }
         });
 
         // A setting turned on with its toggle on the settings page is saved, read on the next start and shown by its toggle there.

@@ -76,7 +76,7 @@ namespace RaceHub.Tests.Start
             var master = UnityEngine.Object.FindObjectOfType<MediatorSteeringWheelMaster>();
             var title = (Text)typeof(MediatorSteeringWheelMaster).GetField("panelMenuText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(master);
             Assert.Equal(wheel.GetDeviceUiName(), title.text);
-            var rpmRow = UnityEngine.Object.FindObjectsOfType<LEDSelectorGroup>().Single(g => g.name == "RpmLeds");
+            var rpmRow = UnityEngine.Object.FindObjectsOfType<LEDSelectorGroup>(true).Single(g => g.name == "RpmLeds");
             Assert.Equal(ForteGtPcbLayout.RpmLeds, rpmRow.GetLEDSelectorHandlers().Count);
             Assert.True(DeviceFixture.RunUntil(() => { lock (standIn.LitLeds) return standIn.LitLeds.Count == ForteGtPcbLayout.FlagLed + 1; }));
 

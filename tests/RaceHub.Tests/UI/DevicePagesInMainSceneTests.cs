@@ -65,7 +65,7 @@ namespace RaceHub.Tests.UI
             WithDevicesInMainScene(devices =>
             {
                 Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase() != null, 3f));
-                var toggle = UnityEngine.Object.FindObjectsOfType<ToggleButtonHandler>().Single(t => t.name == "NotificationResonanceReduction");
+                var toggle = UnityEngine.Object.FindObjectsOfType<ToggleButtonHandler>(true).Single(t => t.name == "NotificationResonanceReduction");
 
                 toggle.button.onClick.Invoke(); // the user turns the resonance reduction on
 
