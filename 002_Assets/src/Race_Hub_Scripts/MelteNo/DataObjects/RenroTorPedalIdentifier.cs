@@ -27,6 +27,8 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 
 		public override bool Equals(RenroTorDeviceIdentifier other)
 		{
+			// a handbrake on the pedal electronics has a plain device identifier: matched by its device type, class and maker
+			if (other?.GetType() == typeof(RenroTorDeviceIdentifier)) return new RenroTorDeviceIdentifier(DeviceType, DeviceClass, DeviceManufacturer).Equals(other);
 			return base.Equals(other) && other is RenroTorPedalIdentifier pedal && IsSingles == pedal.IsSingles && PedalHardwareId == pedal.PedalHardwareId;
 		}
 
