@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using AwesomeCharts;
 using Mediators.Display;
 using Mediators.Handbrake;
 using Handlers.Handbrake;
@@ -11,10 +12,14 @@ using Mediators.Pedals;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.MelteNo.Devices.Pedals;
+using Race_Hub_Scripts.MelteNo.XML.Handbrake;
+using Race_Hub_Scripts.MelteNo.XML.Pedals;
 using Race_Hub_Scripts.Services.Analog;
 using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using TMPro;
+using UI.Button;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
@@ -24,10 +29,11 @@ namespace RaceHub.Start
 {
     /// <summary>
     /// The main scene's device masters that come up without assets: the pedal page (its master with the calibration sub-panel,
-    /// a calibration bar per pedal, and the pedal maps sub-panel's toggle) and the handbrake page (its master with the
-    /// calibration sub-panel, its bar and input mode controls, and the handbrake map's toggle). The pages are active, as at the
-    /// scene's load (no menu handler closes them here); nothing is drawn. The pedal and handbrake map graphs (their graph
-    /// editor) and the product pictures are not built. The display master comes up too (without its render camera).
+    /// a calibration bar per pedal, and the pedal maps sub-panel with its toggle and a map per pedal) and the handbrake page (its
+    /// master with the calibration sub-panel, its bar and input mode controls, and the handbrake map with its toggle). A map is
+    /// its graph editor on two line charts (the points the user moves, and the curve drawn through them), its preset buttons and
+    /// its input and output bars. The pages are active, as at the scene's load (no menu handler closes them here); nothing is
+    /// drawn. The product pictures are not built. The display master comes up too (without its render camera).
     /// </summary>
     public static class DevicePagesScene
     {
@@ -45,6 +51,8 @@ namespace RaceHub.Start
         internal static MediatorPedalsMaster PedalPage()
         {
             var page = new GameObject("PedalPage");
+            // the canvas scaler above the page (the main canvas's in the scene), from which the map graphs read their scale
+            page.AddComponent<CanvasScaler>();
             var calibrationPanel = Child(page, "CalibrationPanel");
             var mapsPanel = Child(page, "PedalMapsPanel");
             var master = new GameObject(nameof(MediatorPedalsMaster)).AddComponent<MediatorPedalsMaster>();
@@ -66,20 +74,28 @@ namespace RaceHub.Start
             EngineHost.SetField(calibration, "autoCalSaveTimerDebug", Child<TextMeshProUGUI>(calibrationPanel, "AutoCalTimer"));
             var maps = Field<MediatorPedalMaps>(master, "mediatorPedalMaps");
             maps.subPanel = mapsPanel;
-            EngineHost.SetField(maps, "toggleButton", Toggle(mapsPanel, "TogglePedalMaps"));
-            EngineHost.SetField(maps, "listPedalMaps", new List<SerializableKeyValuePair<PedalPin, PedalMapDataHandler>>());
+            var mapsToggle = Toggle(mapsPanel, "TogglePedalMaps");
+            EngineHost.SetField(maps, "toggleButton", mapsToggle);
+            EngineHost.SetField(maps, "canvasGroup", mapsPanel.AddComponent<CanvasGroup>());
+            // a map for each pin, in the pins' order (the maps are also looked up by the pin's number)
+            EngineHost.SetField(maps, "listPedalMaps", new[] { PedalPin.Throttle, PedalPin.Brake, PedalPin.Clutch }.Select(pin =>
+                new SerializableKeyValuePair<PedalPin, PedalMapDataHandler> { Key = pin, Value = PedalMap(mapsPanel, "PedalMap" + pin, mapsToggle) }).ToList());
             ExtrasMenu(master, "contextMenuSetup", UIIdentifier.PedalMenuExtrasTopDropdownMenuItem);
             return master;
         }
 
         private static void HandbrakePage()
         {
-            // the handbrake's profiles, imported from its profile folder at the start; no default profiles (scene data the
-            // commit does not hold), as for the pedals
+            // the handbrake's profiles, imported from its profile folder at the start, and its default profile (scene data the
+            // commit does not hold): one for the Forte handbrake, in its plainest form, as for the pedals
             var profiles = new GameObject(nameof(HandbrakeProfileManager)).AddComponent<HandbrakeProfileManager>();
             EngineHost.SetField(profiles, "_autoImport", true);
-            EngineHost.SetField(profiles, "_defaultProfiles", new HandbrakeDefaultProfileXmlContainer[0]);
+            var handbrakeDefault = new HandbrakeDefaultProfileXmlContainer { guidStr = "3e83f6f2-a264-4324-9285-dd247fdd4293" };
+            EngineHost.SetField(handbrakeDefault, "identifier", new RenroTorPedalIdentifier(SimDeviceType.Handbrake, SimDeviceClass.Forte, SimDeviceManufacturer.Calvelin, false));
+            EngineHost.SetField(handbrakeDefault, "profileXML", new RenroTorHandbrakeProfileXML { brake = new PedalAxisXML() });
+            EngineHost.SetField(profiles, "_defaultProfiles", new[] { handbrakeDefault });
             var page = new GameObject("HandbrakePage");
+            page.AddComponent<CanvasScaler>();
             var calibrationPanel = Child(page, "CalibrationPanel");
             var master = new GameObject(nameof(MediatorHandbrakeMaster)).AddComponent<MediatorHandbrakeMaster>();
             var calibration = Field<MediatorHandbrakeCalibration>(master, "mediatorHandbrakeCalibration");
@@ -105,11 +121,76 @@ namespace RaceHub.Start
             EngineHost.SetField(calibration, "toggleHandbrakeInput", Toggle(calibrationPanel, "ToggleHandbrakeInput"));
             var map = Field<MediatorHandbrakeMap>(master, "mediatorHandbrakeMap");
             map.subPanel = Child(page, "HandbrakeMapPanel");
-            // the handbrake map graph (its graph editor) is not built: the map sub-panel only has its toggle
-            EngineHost.SetField(map, "handbrakeMapDataHandler", null);
-            EngineHost.SetField(map, "toggleButton", Toggle(map.subPanel, "ToggleHandbrakeMap"));
+            var mapToggle = Toggle(map.subPanel, "ToggleHandbrakeMap");
+            EngineHost.SetField(map, "handbrakeMapDataHandler", PedalMap(map.subPanel, "HandbrakeMap", mapToggle));
+            EngineHost.SetField(map, "toggleButton", mapToggle);
             EngineHost.SetField(map, "canvasGroup", map.subPanel.AddComponent<CanvasGroup>());
             ExtrasMenu(master, "contextMenuSetup", UIIdentifier.HandbrakeMenuExtrasTopDropdownMenuItem);
+        }
+
+        /// <summary>The pedals' default profiles (scene data the commit does not hold): one for the Forte pedals, in its plainest
+        /// form: a fixed id, no deadzones (each axis at its own defaults) and the profile's own defaults for the rest (the maps
+        /// off, with the straight curve that the profile gives a map it does not hold, no brake variant).</summary>
+        internal static PedalDefaultProfileXmlContainer[] PedalDefaultProfiles()
+        {
+            var forte = new PedalDefaultProfileXmlContainer { guidStr = "9b58d80c-e8c0-484e-8fec-ec2162a35d58" };
+            EngineHost.SetField(forte, "identifier", new RenroTorPedalIdentifier(SimDeviceType.Pedal, SimDeviceClass.Forte, SimDeviceManufacturer.Calvelin, false, RenroTorPedalHardwareId.Forte));
+            EngineHost.SetField(forte, "profileXML", new RenroTorPedalProfileXML { throttle = new PedalAxisXML(), brake = new PedalAxisXML(), clutch = new PedalAxisXML() });
+            return new[] { forte };
+        }
+
+        /// <summary>A pedal map as the pedal and handbrake pages hold it: its data handler with the input and output bars (shown
+        /// while the maps' toggle is on), the warning of a curve that does not reach the top, the three preset buttons, and the
+        /// graph: the editor's line chart of the points that the user moves (with its wrapper, the shadow point and the dashed
+        /// lines) and the line chart of the curve through them. The data point buttons of the charts are art: none here.</summary>
+        internal static PedalMapDataHandler PedalMap(GameObject parent, string name, ToggleButtonHandler mapsToggle)
+        {
+            var go = Child(parent, name);
+            var map = go.AddComponent<PedalMapDataHandler>();
+            map.toggleBtn = mapsToggle;
+            EngineHost.SetField(map, "pedalMapWarning", Child(go, "PedalMapWarning"));
+            EngineHost.SetField(map, "_presetHandlers", Enum.GetValues(typeof(PedalMapPreset)).Cast<PedalMapPreset>().Select(preset =>
+            {
+                var button = Child<Button>(go, "Preset" + preset);
+                var handler = button.gameObject.AddComponent<ButtonPedalMapPresetHandler>();
+                EngineHost.SetField(handler, "_button", button);
+                EngineHost.SetField(handler, "_activeObject", Child(button.gameObject, "Active"));
+                EngineHost.SetField(handler, "_inactiveObject", Child(button.gameObject, "Inactive"));
+                EngineHost.SetField(handler, "_presetEnum", preset);
+                return handler;
+            }).ToList());
+            var bars = Child(go, "Bars");
+            map.barParentRect = (RectTransform)bars.transform;
+            EngineHost.SetField(map, "inputBarRect", Child<Image>(bars, "InputBar").rectTransform);
+            EngineHost.SetField(map, "outputBarRect", Child<Image>(bars, "OutputBar").rectTransform);
+            EngineHost.SetField(map, "arrowRect", (RectTransform)Child(bars, "Arrow").transform);
+
+            var graph = Child(go, "Graph");
+            var componentHandler = graph.AddComponent<PedalMapComponentHandler>();
+            EngineHost.SetField(map, "componentHandler", componentHandler);
+            var line = Child<LineChart>(graph, "LineChart");
+            var lineGraph = line.gameObject.AddComponent<GraphComponentLineChart>();
+            EngineHost.SetField(lineGraph, "lineChart", line);
+            var points = Child<LineChart>(graph, "GraphEditor");
+            var wrapper = points.gameObject.AddComponent<LineChartWrapper>();
+            EngineHost.SetField(wrapper, "_lineChartGraph", points);
+            EngineHost.SetField(wrapper, "_inputValue", Child<TextMeshProUGUI>(graph, "InputValue"));
+            EngineHost.SetField(wrapper, "_outputValue", Child<TextMeshProUGUI>(graph, "OutputValue"));
+            var editor = points.gameObject.AddComponent<GraphEditorComponentPoint>();
+            EngineHost.SetField(editor, "graphComponent", lineGraph);
+            EngineHost.SetField(editor, "lineChart", points);
+            EngineHost.SetField(editor, "lineGraph", line);
+            EngineHost.SetField(editor, "lineChartWrapper", wrapper);
+            // the editor gives the shadow point its button and image, and the dashed lines their buttons
+            EngineHost.SetField(editor, "Shadowpoint", Child<LineEntryIdicator>(points.gameObject, "ShadowPoint"));
+            foreach (var dashedLine in new[] { "inputDashedLine", "outputDashedLine" })
+            {
+                var indicator = Child<LineEntryIdicator>(points.gameObject, dashedLine);
+                indicator.image = indicator.gameObject.AddComponent<Image>();
+                EngineHost.SetField(editor, dashedLine, indicator);
+            }
+            EngineHost.SetField(componentHandler, "graphEditor", editor);
+            return map;
         }
 
         /// <summary>A toggle of a device page without its own texts; a click on its button flips it, as the scene wires it.</summary>

@@ -181,8 +181,8 @@ namespace RaceHub.Start
             On<PedalProfileManager>(m =>
             {
                 EngineHost.SetField(m, "_autoImport", true);
-                // the default pedal profiles are data of the scene file, which the commit does not hold
-                EngineHost.SetField(m, "_defaultProfiles", new PedalDefaultProfileXmlContainer[0]);
+                // the default pedal profiles are data of the scene file, which the commit does not hold: the pedal page's
+                EngineHost.SetField(m, "_defaultProfiles", DevicePagesScene.PedalDefaultProfiles());
             });
             On<XMLImportExportService>();
             On<DialogBoxManager>();

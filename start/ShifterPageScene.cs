@@ -7,7 +7,7 @@ namespace RaceHub.Start
     /// <summary>
     /// The main scene's shifter page beside its master (which the start places): the shifter's profile manager, importing the
     /// shifter profiles from their folder at the start. The default profiles are scene data the commit does not hold: none, as
-    /// for the pedals and the handbrake.
+    /// nothing of the scene reads one (the shifter's settings sub-panel, which saves to it, is not in the scene).
     /// </summary>
     public static class ShifterPageScene
     {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -8,7 +7,6 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Services.SoftwareUpdate;
-using Race_Hub_Scripts.Services.USBHandler;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using Race_Hub_Scripts.Services.SimData;
@@ -26,43 +24,23 @@ namespace RaceHub.Tests.Start
     // after it made too, the steering wheel page taking the wheel when it comes, its shift lights lit from a game's revs, and
     // the page letting the wheel go when it is unplugged.
     [Collection("Engine")]
-    public class SteeringWheelPageTests : IDisposable
+    public class SteeringWheelPageTests : EveryStandInDevicePlugged
     {
-        private readonly StartFixture _fixture;
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-wheel-" + Guid.NewGuid().ToString("N")[..8]);
-        private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
-        private readonly string _previousVersion = EngineHost.Version;
-        private readonly DeviceFolder _devices;
-
-        public SteeringWheelPageTests(StartFixture fixture)
+        public SteeringWheelPageTests(StartFixture fixture) : base(fixture)
         {
-            _fixture = fixture;
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _folder);
-            _devices = StandInSet.PlugAll(new DeviceFolder(_folder));
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            EngineHost.Version = _previousVersion;
-            _devices.Dispose();
-            // the devices are gone: one more look lets the program discard them and end their threads
-            new USBDeviceService().CheckUSBDeviceChangesAndUpdateDevices();
-            Environment.SetEnvironmentVariable(Win32Native.DeviceFolderSetting, _previousSetting);
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
         [Fact]
         public void TheWheelIsMadeFromTheStartsLayoutWithTheDevicesAfterItAndThePageFollowsIt()
         {
-            _fixture.BootToMainScene();
+            Fixture.BootToMainScene();
             // the program's version as the start's Main sets it (the wheel's profile, which the page's profile manager writes, is
             // then read as its own), before the devices are made; the update service reads the version once a process, at the
             // stand-in's, as its tests expect
             RuntimeHelpers.RunClassConstructor(typeof(SoftwareUpdateService).TypeHandle);
             EngineHost.Version = "4.0.4";
             SettingsManager.SetBoolSetting(RaceHubSettingsBool.PhotosensitivityWarningAccepted, true); // the LEDs may light
-            var standIn = _devices.Devices.OfType<StandInSteeringWheel>().Single();
+            var standIn = Plugged.Devices.OfType<StandInSteeringWheel>().Single();
 
             Assert.True(DeviceFixture.RunUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() != null, 5f));
             var wheel = Assert.IsType<RenroTorSteeringWheelForteGT>(MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel());
@@ -94,7 +72,7 @@ namespace RaceHub.Tests.Start
                 Assert.True(Shows(5.625f, true, false, false, false, true));
             }
 
-            _devices.Unplug(standIn);
+            Plugged.Unplug(standIn);
 
             Assert.True(DeviceFixture.RunUntil(() => MediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel() == null, 3f));
             Assert.Empty(GlobalDeviceManager.ConnectedMelteNo.Values.OfType<RenroTorSteeringWheel>());
