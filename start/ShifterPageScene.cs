@@ -7,8 +7,8 @@ namespace RaceHub.Start
     /// <summary>
     /// The main scene's shifter page beside its master (which the start places): the shifter's profile manager, importing the
     /// shifter profiles from their folder at the start. The default profiles are scene data the commit does not hold: none, as
-    /// for the pedals and the handbrake. The page that the main menu opens holds nothing the master reads (its settings
-    /// sub-panel, which no master holds, is left out): an empty page, handed back for the menu.
+    /// nothing of the scene reads one (the shifter's settings sub-panel, which saves to it, is not in the scene). The page that
+    /// the main menu opens holds nothing the master reads: an empty page, handed back for the menu.
     /// </summary>
     public static class ShifterPageScene
     {
