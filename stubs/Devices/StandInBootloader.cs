@@ -1,11 +1,14 @@
 // Stand-in for a device in its bootloader: a WinUSB device with the bootloader's ids, found by the program
 // through the WinUSB device list, that takes a firmware by DfuSe download (the control requests of the LibUsbDfu
 // stand-in): the address pointer, the data blocks written from it, and the manifestation, on which it leaves the
-// bootloader and starts the firmware written (or, with no device to start, comes back as itself).
+// bootloader and starts the firmware written (or, with no device to start, comes back as itself). A pedal bootloader
+// with no pedals behind it (pedals with no firmware yet) comes back as itself until it has taken a firmware, then leaves
+// as pedals running it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using LibUsbDfu;
+using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 
 namespace RaceHub.Stubs.Devices
 {
@@ -26,6 +29,17 @@ namespace RaceHub.Stubs.Devices
         {
             _start = start;
             AddWinUsbInterface().ReportReceived = OnRequest;
+        }
+
+        /// <summary>A pedal bootloader (the pedals' bootloader ids) with no pedals behind it: once it has taken a firmware, it
+        /// leaves as pedals of the given serial running that firmware's version, as the pedals' own bootloader does.</summary>
+        public StandInBootloader(string pedalSerial) : this(9267, 45312)
+        {
+            _start = firmware =>
+            {
+                if (firmware == null) Folder.Plug(this);
+                else Folder.Plug(new StandInPedals { Serial = pedalSerial, FirmwareVersion = Read<FW_VERSION_STRUCT>(firmware) });
+            };
         }
 
         private void OnRequest(DeviceInterface deviceInterface, byte[] request)

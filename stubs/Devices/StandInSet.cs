@@ -9,7 +9,7 @@ namespace RaceHub.Stubs.Devices
             folder.Plug(new StandInPedals());
             folder.Plug(new StandInHandbrake());
             folder.Plug(new StandInShifter());
-            folder.Plug(new StandInBootloader(9267, 45312));
+            folder.Plug(new StandInBootloader(pedalSerial: "PD00011223"));
             if (wheel) folder.Plug(new StandInSteeringWheel(gamepad: true));
             return folder;
         }

@@ -71,6 +71,33 @@ namespace RaceHub.Tests.Devices
             }
         }
 
+        // A pedal bootloader with no pedals behind it is offered the server's firmware; once written, it leaves as pedals running it.
+        [Fact]
+        public void APedalBootloaderFoundIsUpdatedAndLeavesAsPedalsRunningTheFirmware()
+        {
+            var server = LocalServers.Download;
+            using var running = new RunningWithPedals(_fixture, () =>
+            {
+                server.Files[Newest] = "Pedal=3.2.0";
+                server.Files[PedalFirmware] = Firmware;
+            });
+            try
+            {
+                running.Devices.Plug(new StandInBootloader(pedalSerial: "PD00011223"));
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Pedals in update mode") != null, 2f));
+                OpenDialogs.Click(OpenDialogs.Find("Pedals in update mode"), "Update");
+
+                Assert.True(DeviceFixture.RunUntil(() => PedalsInProgram().Any(p => p.SerialNumber == "PD00011223"), 8f));
+                var updated = PedalsInProgram().Single(p => p.SerialNumber == "PD00011223");
+                Assert.Equal(new Version(3, 2, 0), Version(updated));
+                Assert.Empty(GlobalDeviceManager.BootloaderDevices);
+            }
+            finally
+            {
+                server.Files.Clear();
+            }
+        }
+
         // Pedals with a firmware newer than this program supports are not updated: the dialog says so, and no firmware is
         // downloaded or written.
         [Fact]
@@ -120,6 +147,7 @@ namespace RaceHub.Tests.Devices
             private readonly string _folder = Path.Combine(Path.GetTempPath(), "racehub-usb-" + Guid.NewGuid().ToString("N")[..8]);
             private readonly string _previousSetting = Environment.GetEnvironmentVariable(Win32Native.DeviceFolderSetting);
             private readonly DeviceFolder _devices;
+            public DeviceFolder Devices => _devices;
             private Dictionary<FieldInfo, object> _deviceEventsBefore;
             public readonly StandInPedals StandIn;
             public RenroTorPedal Pedals => PedalsInProgram().Single();
