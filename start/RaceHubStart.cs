@@ -39,9 +39,14 @@ namespace RaceHub.Start
             Sim_ID game = Sim_ID.None;
             for (int i = 0; i + 1 < args.Length; i++)
             {
-                if (args[i] == "--frames") frames = int.Parse(args[i + 1], CultureInfo.InvariantCulture);
-                if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
-                if (args[i] == "--game") game = Enum.Parse<Sim_ID>(args[i + 1]);
+                // a value that cannot be read: one line saying which argument and what it takes, and a non-zero exit
+                string takes = null;
+                if (args[i] == "--frames") { if (int.TryParse(args[i + 1], CultureInfo.InvariantCulture, out int n)) frames = n; else takes = "a whole number of frames"; }
+                if (args[i] == "--seconds") { if (float.TryParse(args[i + 1], CultureInfo.InvariantCulture, out float s)) seconds = s; else takes = "a number of seconds (e.g. 3 or 2.5)"; }
+                if (args[i] == "--game") { if (Enum.TryParse(args[i + 1], out Sim_ID g)) game = g; else takes = "a Sim_ID name (e.g. F1_2023, F1_2025, FMS_7, WRC)"; }
+                if (takes == null) continue;
+                Console.Error.WriteLine($"RaceHub: cannot read {args[i]} {args[i + 1]}: it takes {takes}");
+                return 2;
             }
             // --game stands in for the maker's service reporting that the game runs: the program's own way to name a played sim
             if (game != Sim_ID.None) SceneManager.sceneLoaded += (scene, _) => { if (scene.name == MainSceneName) GlobalData.playBackSim = game; };

@@ -17,6 +17,24 @@ namespace RaceHub.Tests.Start
 
         public StartTests(StartFixture fixture) => _fixture = fixture;
 
+        // A value that the start cannot read ends it before the boot, with a line naming the argument and what it takes.
+        [Fact]
+        public void AnArgumentThatCannotBeReadEndsTheStartWithItsLine()
+        {
+            var error = new StringWriter();
+            TextWriter before = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                Assert.Equal(2, RaceHubStart.Main(new[] { "--seconds", "abc" }));
+            }
+            finally
+            {
+                Console.SetError(before);
+            }
+            Assert.Contains("RaceHub: cannot read --seconds abc: it takes a number of seconds", error.ToString());
+        }
+
         [Fact]
         public void BootSceneBringsUpTheMainSceneAndTheBootResolutionChangeEnds()
         {
