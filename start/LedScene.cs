@@ -160,12 +160,12 @@ namespace RaceHub.Start
             EngineHost.SetField(green, "objectsToSetStateOn", new List<GameObject> { Child(green.gameObject, "Lights") });
         }
 
-        /// <summary>A render camera of the camera renderer with its render texture (blank: nothing draws into it here), rendered on
-        /// the rendering director's tick.</summary>
         /// <summary>Adds the camera of another page (the wheel's, the display's) to the camera renderer's cameras.</summary>
         internal static void AddRenderCamera(CameraRendererCamera camera) =>
             Field<List<CameraRendererCamera>>(UnityEngine.Object.FindObjectOfType<CameraRenderer>(true), "cameras").Add(camera);
 
+        /// <summary>A render camera of the camera renderer with its render texture (blank: nothing draws into it here), rendered on
+        /// the rendering director's tick.</summary>
         private static CameraRendererCamera RenderCamera(GameObject parent, CameraRendererCameraIdentifier identifier, int width, int height)
         {
             var camera = new CameraRendererCamera { identifier = identifier, renderTexture = new RenderTexture(width, height, 0), renderMode = RenderMethod.TICK };
