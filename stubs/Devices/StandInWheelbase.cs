@@ -1,6 +1,6 @@
 // Stand-in for a wheelbase: answers the commands of the outgoing report that the program's
-// WheelbaseCommunicationService sends (status, hardware status with firmware versions and serial number, profile
-// store header, profiles in parts, drive parameters, settings, LED colour and sequences, each LED's colour shown),
+// WheelbaseCommunicationService sends (status with its motor faults, hardware status with firmware versions and serial
+// number, profile store header, profiles in parts, drive parameters, settings, LED colour and sequences, each LED's colour shown),
 // decoded and answered with the program's wheelbase packets.
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,7 @@ namespace RaceHub.Stubs.Devices
         public ushort DefaultProfile;
         public byte DefaultProfilesCount = 2;
         public uint StatusBits;
+        public uint MotorFaults; // the WheelbaseMotorFaultBits that the status reports, one bit a fault
         public (byte r, byte g, byte b) LedColor = (255, 123, 0);
         public readonly Dictionary<ushort, int> Parameters = new Dictionary<ushort, int>();
         public readonly List<(string name, int[] settings, byte[] byteStore)> Profiles = new List<(string, int[], byte[])>();
@@ -50,7 +51,7 @@ namespace RaceHub.Stubs.Devices
                     deviceInterface.Send(Reply((byte)WheelbaseReportIDs.incoming, new WheelbaseStatusReplyPacket
                     {
                         reportID = (byte)WheelbaseReportIDs.incoming, command = (byte)WheelbaseUsbCommand.reply_status,
-                        SimuCubeStatus = (byte)WheelbaseSystemStatus.operational, simucubeStatusBits = StatusBits,
+                        SimuCubeStatus = (byte)WheelbaseSystemStatus.operational, simucubeStatusBits = StatusBits, motorfaults = MotorFaults,
                         activeProfileIndex = ActiveProfile, defaultProfileIndex = DefaultProfile,
                         numberofprofiles = (ushort)Profiles.Count, defaultProfilesCount = DefaultProfilesCount
                     }));
