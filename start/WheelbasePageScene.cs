@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Mediators.Handlers;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
+using Race_Hub_Scripts.MelteNo.XML;
 using TMPro;
 using UI;
 using UnityEngine;
@@ -15,8 +18,9 @@ namespace RaceHub.Start
     /// The main scene's wheelbase page: its mediator with the high torque, advanced torque (simple or advanced tabs) and
     /// notification toggles, the custom profile dropdown, the save, copy, reset, default preset and presets download buttons,
     /// the slider panels, the range indicator, the center calibration's wheel graphics (none) and the extras menu. The texts
-    /// are empty localised strings (the string tables are assets). Which sliders the page holds, and which warnings, the
-    /// commit does not say: none.
+    /// are empty localised strings (the string tables are assets). Which sliders the page holds the commit does not say: none.
+    /// Which warnings it holds it does not say either: one for each motor fault and SMP fault of the wheelbase, its text the
+    /// fault's name as a string key.
     /// </summary>
     public static class WheelbasePageScene
     {
@@ -56,11 +60,12 @@ namespace RaceHub.Start
                 m.sliderDataHandlersMultiProfileSimple = new SliderDataHandlerMultiHolderWithIdenfication<WheelbaseProfileSettings, WheelbaseProfile.SimpleUISetting>[0];
                 EngineHost.SetField(m, "sliderDataHandlerSafetySettings", new SliderDataHandlerMultiHolder<SafetySliderSetting>[0]);
                 m.sliderDataHandlersOverallForce = new SliderDataHandlerMultiHolder<WheelbaseProfileSettings>[0];
-                m.warningMotorFaults = new List<WarningUIObject<WheelbaseMotorFaultBits>>();
-                m.warningSMPFaults = new List<WarningUIObject<WheelbaseSMPFaults>>();
+                m.warningMotorFaults = FaultWarnings<WheelbaseMotorFaultBits>();
+                m.warningSMPFaults = FaultWarnings<WheelbaseSMPFaults>();
                 m.warningSystemFaults = new List<WarningUIObject<WheelbaseSystemStatus>>();
                 m.warningStatusBits = new List<WarningUIObject<WheelbaseSimucubeStatusBits>>();
                 m.warningStatusBitsHighTorque = new List<WarningUIObject<WheelbaseSimucubeStatusBits>>();
+                Warnings(page);
                 EngineHost.SetField(m, "rangeIndicator", RangeIndicator(page));
                 EngineHost.SetField(m.centerCalibrationHandler, "wheelGraphics", new Image[0]);
                 EngineHost.SetField(m.centerCalibrationHandler, "rotationObjects", new List<WheelbaseRotationObject>());
@@ -69,6 +74,43 @@ namespace RaceHub.Start
                 EngineHost.SetField(m.centerCalibrationHandler, "degreesTextsStart", new TextMeshProUGUI[0]);
                 DevicePagesScene.ExtrasMenu(m, "contextMenuSetup", UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuItem);
             });
+        }
+
+        /// <summary>A warning of the page for each fault of a fault enum: an error, its text the fault's name as a string key.
+        /// (The status bits, standby, high torque and unsaved settings, are states that the page shows otherwise: no warning.)</summary>
+        private static List<WarningUIObject<T>> FaultWarnings<T>() where T : Enum =>
+            Enum.GetValues(typeof(T)).Cast<T>().Select(fault => new WarningUIObject<T>
+            {
+                warningIdentifier = fault, warningtype = WarningType.Error, warningMessage = new LocalizedString("Wheelbase", fault.ToString()),
+                warningSubText = new LocalizedString(), errorIdsToIgnore = new List<uint>(),
+            }).ToList();
+
+        /// <summary>The page's warning (WarningUIHandlerGen2) with the colour of each warning type, as the dialog box handler colours
+        /// its notifications, and the start's printer of the warning it shows. The handler publishes a warning only in a colour
+        /// other than the last one's, so the scene's colour styles (ColorStyleUtil, which otherwise SingletonManager makes empty:
+        /// every style clear) hold these colours; the commit holds no palette: white, yellow and red.</summary>
+        private static void Warnings(GameObject page)
+        {
+            On<ColorStyleUtil>(m =>
+            {
+                m.colorStyles = new[]
+                {
+                    new ColorStyle { colorStyle = ColorStyleNames.INFONORMAL, color = Color.white },
+                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORMINOR, color = Color.yellow },
+                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORSEVERE, color = Color.red },
+                };
+                m.colorStylesDisplay = new ColorStyleDisplay[0];
+                m.colorStyleOffsets = new ColorStyleOffset[0];
+                EngineHost.SetField(m, "themes", new ColorStyleTheme[0]);
+            });
+            var warning = Child(page, "Warning");
+            EngineHost.SetField(warning.AddComponent<WarningUIHandlerGen2>(), "warningColors", new List<SerializableKeyValuePair<WarningType, ColorStyleNames>>
+            {
+                new() { Key = WarningType.Info, Value = ColorStyleNames.INFONORMAL },
+                new() { Key = WarningType.Warning, Value = ColorStyleNames.INFOERRORMINOR },
+                new() { Key = WarningType.Error, Value = ColorStyleNames.INFOERRORSEVERE },
+            });
+            warning.AddComponent<WarningPrinter>().identifier = UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuWarning;
         }
 
         private static ToggleButtonDataHandler Toggle(GameObject page, string name)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Mediators.LedRendering;
 using Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
@@ -6,6 +7,7 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.Utils;
 using RaceHub.Tests.Devices;
+using RaceHub.Stubs.Devices;
 using RaceHub.Tests.Start;
 using UnityEngine;
 using UtilsGeneric;
@@ -14,7 +16,8 @@ using Xunit;
 namespace RaceHub.Tests.UI
 {
     // The main scene of the start with the stand-in devices plugged in: the device LED mediators render the LED cameras' (blank)
-    // textures and send their colours to the devices, and the wheelbase page's toggles reach the wheelbase.
+    // textures and send their colours to the devices, the wheelbase page's toggles reach the wheelbase and its warning shows the
+    // wheelbase's fault.
     [Collection("Engine")]
     public class DevicePagesInMainSceneTests
     {
@@ -77,6 +80,26 @@ namespace RaceHub.Tests.UI
                             && (options & flag) != 0;
                 }));
                 Assert.True(WheelbaseDataMediator.GetCurrentRenroTorWheelbase().ResonanceReductionEnabled);
+            });
+        }
+
+        [Fact]
+        public void AFaultOfTheWheelbaseIsShownByTheWheelbasePagesWarning()
+        {
+            WithDevicesInMainScene(devices =>
+            {
+                List<string> shown = null; // the texts of the page's warning, as its control gets them from the UI bus
+                UIBus.SubscribeToDataStateChange(new ControlWrapperInfo(UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuWarning),
+                    state => shown = state.GetState<List<string>>() ?? shown);
+                Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase() != null, 3f));
+                Assert.Null(shown);
+
+                // the wheelbase's status is read as it starts (a Forte's LED updates ask for none): one that overheats is plugged in
+                devices.Devices.Unplug(devices.Wheelbase);
+                devices.Devices.Plug(new StandInWheelbase { MotorFaults = 1u << (int)WheelbaseMotorFaultBits.FLT_OVERTEMP });
+
+                Assert.True(DeviceFixture.RunUntil(() => shown != null, 5f));
+                Assert.Equal("FLT_OVERTEMP", shown[0]);
             });
         }
     }
