@@ -1,6 +1,6 @@
 // Stand-in for a handbrake (by default a Forte handbrake): the pedal electronics with one analog pin, answering the
 // commands of the program's HandbrakeGeneralFunctions and PedalAnalogService for a handbrake (firmware version,
-// serial, game profile id, input mode, calibration mode and calibration in progress, analog inputs, and the
+// serial, game profile id, input mode, calibration mode and calibration in progress, and the analog inputs and the
 // calibration, deadzone and response curve commands that the pedals answer too), decoded and answered with the
 // program's command structs, and showing the LED colours the program's LED service sends it.
 using System;
@@ -9,7 +9,6 @@ using System.Linq;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
-using Race_Hub_Scripts.Services.Analog;
 using Race_Hub_Scripts.Services.DeviceCommunication;
 
 namespace RaceHub.Stubs.Devices
@@ -18,15 +17,13 @@ namespace RaceHub.Stubs.Devices
     {
         private const byte General = (byte)DeviceCollection.General, Pedals = (byte)DeviceCollection.Pedals;
         private const byte SetOptions = (byte)PedalSubFunctions.Set_Analog_Options, GetOptions = (byte)PedalSubFunctions.Get_Analog_Options;
-        private const byte LedColors = 0x14, AnalogInputs = 0x31, AnalogInputsExtended = 0x10;
+        private const byte LedColors = 0x14;
 
         public new FW_VERSION_STRUCT_UINT FirmwareVersion = new FW_VERSION_STRUCT_UINT { MAJOR = 2, MINOR = 3, BUILD = 1 };
         public new FW_VERSION_STRUCT_UINT BootloaderVersion = new FW_VERSION_STRUCT_UINT { MAJOR = 1, MINOR = 0, BUILD = 0 };
         public HandbrakeInputModes InputMode = HandbrakeInputModes.Analog;
         public byte CalibrationMode;
         public bool CalibrationInProgress;
-        /// <summary>The analog values it reports for its pin (raw, filtered, calibrated, ...).</summary>
-        public PedalAnalogValues Input = new PedalAnalogValues { raw = 1200, filtered = 1200, calibrated = 0, sensorMin = 1000, sensorMax = 3000 };
 
         /// <summary>A handbrake on the HID collection 2 of the given ids (by default a Forte handbrake), with its gamepad on collection 1.</summary>
         public StandInHandbrake(int vid = 9267, int pid = 62721) : base(vid, pid)
@@ -62,12 +59,6 @@ namespace RaceHub.Stubs.Devices
                     ShowLed(led, report[2 + 3 * led], report[3 + 3 * led], report[4 + 3 * led]);
                 }
 
-                return true;
-            }
-
-            if (report[0] == General && report[1] == AnalogInputs && report[2] == AnalogInputsExtended)
-            {
-                deviceInterface.Send(Reply(General, new[] { report[1] }.Concat(Bytes(Input)).ToArray()));
                 return true;
             }
 

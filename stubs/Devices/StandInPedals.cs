@@ -3,9 +3,11 @@
 // the bootloader (on which it unplugs itself and plugs in its bootloader, a WinUSB device with the bootloader's ids, which
 // plugs the pedals in again with the version of the firmware written to it), and the analog commands of the general
 // collection that the program's AnalogUtilPIC builds (calibration values, deadzones, response curve and its state, per
-// pin), decoded with the program's command structs. Its gamepad collection (1) sends no reports.
+// pin; the analog inputs, which it works out from each pin's sensor value through those), decoded with the program's
+// command structs. Its gamepad collection (1) sends no reports.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
@@ -22,12 +24,16 @@ namespace RaceHub.Stubs.Devices
         private const byte SetAnalog = 0x30, GetAnalog = 0x31;
         private const byte GetPeripheralAttachmentState = 0x42, GetFactoryDefaults = 103, LedSetRgb = 18, LedGet = 19, LedColors = 0x14;
         private const byte CalibrationMin = 0x03, CalibrationMax = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
-            CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F;
+            CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F, AnalogInputs = 0x10, AnalogInputsExtended = 0x04;
 
         public FW_VERSION_STRUCT FirmwareVersion = new FW_VERSION_STRUCT { MAJOR = 3, MINOR = 1, BUILD = 7 };
         public BL_VERSION_STRUCT BootloaderVersion = new BL_VERSION_STRUCT { MAJOR = 1, MINOR = 0 };
         public string Serial = "PD00067890";
         public readonly AnalogPin[] Pins = { new AnalogPin(), new AnalogPin(), new AnalogPin() };
+        /// <summary>Each pin's response curve as the device keeps it: the output in percent at each point of the travel (straight at first).</summary>
+        public readonly byte[][] ResponseCurves = new byte[3][];
+        /// <summary>Each pin's sensor value (the pedal's travel), from which it works out its analog inputs.</summary>
+        public readonly ushort[] Raw = new ushort[3];
         public RenroTorPedalHardwareId HardwareId = RenroTorPedalHardwareId.Forte;
         public PedalMechOverrides Overrides;
         public PedalMechLayout Layout = new PedalMechLayout
@@ -57,6 +63,8 @@ namespace RaceHub.Stubs.Devices
         /// <summary>A pedal set on the HID collection 2 of the given ids (by default Forte pedals), with its gamepad on collection 1.</summary>
         public StandInPedals(int vid = 0x243B, int pid = 0xF101) : base(vid, pid)
         {
+            for (int pin = 0; pin < ResponseCurves.Length; pin++)
+                ResponseCurves[pin] = Enumerable.Range(0, AnalogPin.ResponseCurvePointCount).Select(i => (byte)(100 * i / (AnalogPin.ResponseCurvePointCount - 1))).ToArray();
             AddHidInterface(2);
             AddHidInterface(1);
         }
@@ -141,6 +149,12 @@ namespace RaceHub.Stubs.Devices
                 return;
             }
 
+            if (report[1] == GetAnalog && report.Length > 3 && report[2] == AnalogInputs)
+            {
+                deviceInterface.Send(Reply(General, AnalogInputValues(report[0], report[3] == AnalogInputsExtended)));
+                return;
+            }
+
             if ((report[1] == SetAnalog || report[1] == GetAnalog) && report.Length > 3 && report[3] < Pins.Length)
             {
                 deviceInterface.Send(Reply(General, HandleAnalog(report)));
@@ -170,6 +184,7 @@ namespace RaceHub.Stubs.Devices
         private byte[] HandleAnalog(byte[] report)
         {
             AnalogPin pin = Pins[report[3]];
+            byte[] curve = ResponseCurves[report[3]];
             byte[] reply = new byte[63];
             Array.Copy(report, reply, 4);
             ushort value = report.Length > 5 ? (ushort)((report[4] << 8) | report[5]) : (ushort)0;
@@ -204,15 +219,63 @@ namespace RaceHub.Stubs.Devices
                     reply[4] = Convert.ToByte(pin.ResponseCurveActive);
                     break;
                 case ResponseCurve when set:
-                    pin.ResponseCurve[report[4]] = report[5];
+                    if (report[4] < curve.Length) curve[report[4]] = report[5];
                     break;
                 case ResponseCurve:
-                    for (int i = 0; i < report[5] && report[4] + i < pin.ResponseCurve.Length; i++)
-                        reply[6 + i] = (byte)pin.ResponseCurve[report[4] + i];
+                    for (int i = 0; i < report[5] && report[4] + i < curve.Length; i++)
+                        reply[6 + i] = curve[report[4] + i];
                     break;
             }
 
             return reply;
+        }
+
+        /// <summary>The analog inputs of every pin after the command's collection: extended, each pin's values one after the
+        /// other; else each value of the pins in turn (raw, calibrated, deadzone, response curve, linear), and no ABS running.</summary>
+        private byte[] AnalogInputValues(byte collection, bool extended)
+        {
+            PedalAnalogValues[] values = Enumerable.Range(0, Pins.Length).Select(Values).ToArray();
+            if (extended) return new[] { collection }.Concat(values.SelectMany(Bytes)).ToArray();
+            byte[] reply = new byte[34];
+            reply[0] = collection;
+            for (int i = 0; i < values.Length; i++)
+            {
+                Write(reply, 1 + 2 * i, values[i].raw);
+                Write(reply, 7 + 2 * i, values[i].calibrated);
+                Write(reply, 13 + 2 * i, values[i].deadzone);
+                Write(reply, 19 + 2 * i, values[i].mapped);
+                Write(reply, 25 + 2 * i, values[i].linear);
+            }
+
+            return reply;
+        }
+
+        /// <summary>A pin's values at its sensor value, 0..65535 each: calibrated to its calibration range, its deadzones (percent
+        /// of the travel) taken off, then mapped through its response curve while that is active (straight between its points).</summary>
+        private PedalAnalogValues Values(int index)
+        {
+            AnalogPin pin = Pins[index];
+            double calibrated = Math.Clamp((Raw[index] - pin.CalibrationMin) / (double)Math.Max(1, pin.CalibrationMax - pin.CalibrationMin), 0, 1);
+            double deadzone = Math.Clamp((100 * calibrated - pin.DeadzoneMin) / Math.Max(1, 100 - pin.DeadzoneMin - pin.DeadzoneMax), 0, 1);
+            double mapped = deadzone;
+            if (pin.ResponseCurveActive)
+            {
+                byte[] curve = ResponseCurves[index];
+                double at = deadzone * (curve.Length - 1);
+                int point = Math.Min((int)at, curve.Length - 2);
+                mapped = (curve[point] + (curve[point + 1] - curve[point]) * (at - point)) / 100;
+            }
+
+            return new PedalAnalogValues
+            {
+                raw = Raw[index], filtered = Raw[index], calibrated = Scale(calibrated), linear = Scale(calibrated), deadzone = Scale(deadzone),
+                mapped = Scale(mapped), sensorMin = pin.CalibrationMin, sensorMax = pin.CalibrationMax
+            };
+        }
+
+        private static ushort Scale(double value)
+        {
+            return (ushort)Math.Round(value * ushort.MaxValue);
         }
 
         private static void Write(byte[] data, int index, ushort value)

@@ -32,9 +32,9 @@ namespace RaceHub.Tests.Devices
 
             Assert.Equal(4, axis.deadzoneMinimum);
             Assert.Equal(7, axis.deadzoneMaximum);
-            Assert.Equal(AnalogPin.ResponseCurvePointCount, mapRead.Count);
-            Assert.Equal(50f, mapRead.Last().Value);
-            Assert.Equal(100f, mapRead.Last().Position);
+            Assert.Equal(AnalogPin.DefaultResponseCurveEntries.Count, mapRead.Count);
+            Assert.Equal(0.5f, mapRead.Last().Value);
+            Assert.Equal(1f, mapRead.Last().Position);
         }
 
         [Fact]

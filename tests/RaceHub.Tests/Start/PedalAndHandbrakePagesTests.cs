@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using AwesomeCharts;
 using Mediators.Handbrake;
@@ -7,19 +8,41 @@ using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Manager;
 using RaceHub.Stubs.Devices;
 using RaceHub.Tests.Devices;
+using Race_Hub_Scripts.MelteNo.XML;
+using ServicesAndManagers;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Optimization;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace RaceHub.Tests.Start
 {
-    // The start with every stand-in device: the pedal and handbrake pages opened as the main menu opens them (their menu's state
-    // on the UI bus) show their device's default profile in their maps, and a point of a map moved on the page reaches the device.
+    // The start with every stand-in device: the pedal and handbrake pages opened through the main menu's buttons show their
+    // device's default profile in their maps, and a point of the brake's map moved on the page gives the stand-in pedals the
+    // curve drawn.
     [Collection("Engine")]
     public class PedalAndHandbrakePagesTests : EveryStandInDevicePlugged
     {
         public PedalAndHandbrakePagesTests(StartFixture fixture) : base(fixture)
         {
+        }
+
+        /// <summary>Opens a page through the main menu's button, once its device's page has taken the device (its feature on).</summary>
+        private static void Open(string page, RaceHubFeatureType feature)
+        {
+            Assert.True(DeviceFixture.RunUntil(() => FeatureManagementService.GetSetting(feature)));
+            Click(page.Replace("Page", "Menu") + "Button");
+            Assert.NotNull(GameObject.Find(page));
+        }
+
+        /// <summary>Clicks a button of the open pages by its name, as the user does.</summary>
+        private static void Click(string button)
+        {
+            GameObject.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+            EngineHost.Step(2);
         }
 
         /// <summary>The line chart of the points the user moves, of the page's map of the given name.</summary>
@@ -29,7 +52,7 @@ namespace RaceHub.Tests.Start
         private static (float, float)[] Points(System.Collections.Generic.List<LineEntry> entries) => entries.Select(e => (e.Position, e.Value)).ToArray();
 
         [Fact]
-        public void APointOfTheBrakesMapMovedOnThePageReachesThePedalsResponseCurve()
+        public void APointOfTheBrakesMapMovedOnThePageGivesThePedalsTheCurveDrawn()
         {
             Fixture.BootToMainScene();
             var standIn = Plugged.Devices.OfType<StandInPedals>().Single(d => d.GetType() == typeof(StandInPedals));
@@ -38,27 +61,28 @@ namespace RaceHub.Tests.Start
             var profile = PedalProfileManager.GetDefaultProfileForPedal(pedals);
             Assert.True(DeviceFixture.RunUntil(() => pedals.currentProfileGuid == profile.guid)); // the pedals run their default profile
 
-            UIBus.PublishControlValue(UIIdentifier.PedalMenu, true); // the main menu opens the pedal page
-
-            // the brake's map shows the brake map of the pedals' default profile, and the page has sent it to the pedals as their curve
-            var points = MapPoints("PedalMap" + PedalPin.Brake);
+            Open("PedalPage", RaceHubFeatureType.DevicePedals);
+            // the brake's map shows the brake map of the pedals' default profile; the user turns the maps on
+            var map = Object.FindObjectsOfType<PedalMapDataHandler>().Single(m => m.name == "PedalMap" + PedalPin.Brake);
+            var points = MapPoints(map.name);
             Assert.Equal(Points(profile.brakeMapData.GetLineEntries()), Points(points.data.DataSets[0].Entries));
-            var brake = standIn.Pins[(int)PedalPin.Brake];
-            Assert.True(DeviceFixture.RunUntil(() => brake.ResponseCurveActive, 3f));
-            var brakeBefore = brake.ResponseCurve.ToArray();
-            var throttleBefore = standIn.Pins[(int)PedalPin.Throttle].ResponseCurve.ToArray();
+            Click("TogglePedalMaps");
 
-            // the user drags the map's second point to the bottom (the chart's wrapper sets it on the chart and tells the chart),
-            // then lets it go
+            // the user drags the map's second point (at a tenth of the travel) to the bottom (the chart's wrapper sets it on the
+            // chart and tells the chart), then lets it go
             points.data.DataSets[0].Entries[1].Value = 0f;
             points.OnConfigChanged();
             points.GetComponent<LineChartWrapper>().InteractionEndedActions.RunActionList();
+            Assert.Equal(0f, map.GetYValueFromUI(0.1f));
 
-            // the brake's new curve is on the pedals as the program holds it; the throttle's is as it was
-            var programsBrake = pedals.AnalogSettings.AnalogPins[(int)PedalPin.Brake];
-            Assert.True(DeviceFixture.RunUntil(() => !brake.ResponseCurve.SequenceEqual(brakeBefore) && brake.ResponseCurve.SequenceEqual(programsBrake.ResponseCurve), 3f));
-            Assert.Equal(throttleBefore, standIn.Pins[(int)PedalPin.Throttle].ResponseCurve);
-            Assert.Equal(0f, programsBrake.responseCurveUiData[1].Value);
+            // the brake pressed halfway from the moved point to the next, then to the moved point: the pedals give the output drawn
+            // there (to the percent that they keep a curve in), which the page reads from them while the window has the focus
+            Assert.True(DeviceFixture.RunUntil(() => GraphicsOptimization.currentFocus, 6f));
+            foreach (var travel in new[] { 0.15f, 0.1f })
+            {
+                standIn.Raw[(int)PedalPin.Brake] = (ushort)(travel * ushort.MaxValue + 0.5f);
+                Assert.True(DeviceFixture.RunUntil(() => Math.Abs(pedals.GetPedalInputHolder(PedalPin.Brake).responseCurve / 65535f - map.GetYValueFromUI(travel)) < 0.005f));
+            }
         }
 
         [Fact]
@@ -73,7 +97,7 @@ namespace RaceHub.Tests.Start
             Assert.NotNull(profile);
             Assert.True(DeviceFixture.RunUntil(() => handbrake.currentProfileGuid == profile.guid && standIn.GameProfileId == profile.guid));
 
-            UIBus.PublishControlValue(UIIdentifier.HandbrakeMenu, true); // the main menu opens the handbrake page
+            Open("HandbrakePage", RaceHubFeatureType.DeviceHandbrake);
 
             // the page shows the profile's map
             Assert.Equal(Points(profile.brakeMapData.GetLineEntries()), Points(MapPoints("HandbrakeMap").data.DataSets[0].Entries));

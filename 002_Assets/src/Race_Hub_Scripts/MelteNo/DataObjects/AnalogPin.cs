@@ -7,26 +7,27 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 {
 	/// <summary>
 	/// One analog input of a pedal set, handbrake or shifter as the device keeps it: calibration range in sensor
-	/// units, deadzones in percent of the travel (as the deadzone commands take them), its response curve (output percent at evenly spaced points of the travel) and
+	/// units, deadzones in percent of the travel (as the deadzone commands take them), its response curve (the output at each of the
+	/// 101 evenly spaced points of the travel that the page's map draws, 0..65535 as the map gives it) and
 	/// whether the curve is used, and where the pedal sits.
 	/// </summary>
 	public class AnalogPin
 	{
-		public const int ResponseCurvePointCount = 11;
+		public const int ResponseCurvePointCount = 101;
 
 		/// <summary>Index of the pin on its device.</summary>
 		public int pinNumber;
 
-		/// <summary>The straight response curve the editor shows for a pin without its own.</summary>
+		/// <summary>The straight response curve the editor shows for a pin without its own: a point at each tenth of the
+		/// travel, on the chart's 0..1 scale.</summary>
 		public static List<LineEntry> DefaultResponseCurveEntries
 		{
 			get
 			{
 				var entries = new List<LineEntry>();
-				for (var i = 0; i < ResponseCurvePointCount; i++)
+				for (var i = 0; i <= 10; i++)
 				{
-					float percent = 100f * i / (ResponseCurvePointCount - 1);
-					entries.Add(new LineEntry { Position = percent, Value = percent });
+					entries.Add(new LineEntry { Position = i / 10f, Value = i / 10f });
 				}
 
 				return entries;
@@ -52,7 +53,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 		{
 			for (var i = 0; i < ResponseCurvePointCount; i++)
 			{
-				ResponseCurve[i] = (ushort)(100 * i / (ResponseCurvePointCount - 1));
+				ResponseCurve[i] = (ushort)(ushort.MaxValue * i / (ResponseCurvePointCount - 1));
 			}
 		}
 

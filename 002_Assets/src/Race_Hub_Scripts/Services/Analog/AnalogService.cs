@@ -91,25 +91,24 @@ namespace Race_Hub_Scripts.Services.Analog
 			});
 		}
 
-		/// <summary>Writes every point of a response curve (output percent a point); with <paramref name="activate"/> the pin then uses it.</summary>
-		public void SetFullResponseCurveWithAction(int pinNum, ushort[] curve, bool activate = false)
+		/// <summary>Writes every point of a response curve (0..65535 a point, as the page's map gives it) as the device keeps
+		/// it, output percent a point, and holds what the device then has. The page's maps pass <paramref name="fromPage"/>
+		/// true, which their code gives no other meaning: the maps' toggle, not a curve written, turns the curve on and off.</summary>
+		public void SetFullResponseCurveWithAction(int pinNum, ushort[] curve, bool fromPage = false)
 		{
 			DAO.AddToQueue(() =>
 			{
 				var pin = analogSettings.AnalogPins[pinNum];
 				for (var i = 0; i < curve.Length && i < pin.ResponseCurve.Length; i++)
 				{
-					if (SendAndCheck(AnalogUtilPIC.CreateSetResponseCurveValueDataPackage(pinNum, i, curve[i])) == null) return;
-					pin.ResponseCurve[i] = (ushort)Math.Clamp((int)curve[i], 0, 100);
+					var percent = (int)Math.Round(curve[i] * 100.0 / ushort.MaxValue);
+					if (SendAndCheck(AnalogUtilPIC.CreateSetResponseCurveValueDataPackage(pinNum, i, percent)) == null) return;
+					pin.ResponseCurve[i] = FromPercent(percent);
 				}
 			});
-			if (activate)
-			{
-				SetResponseCurveActiveState(pinNum, true);
-			}
 		}
 
-		/// <summary>Reads the response curve of a pin (one byte of output percent a point).</summary>
+		/// <summary>Reads the response curve of a pin (one byte of output percent a point), on the page's map's scale.</summary>
 		public void GetResponseCurveWithAction(int pinNum)
 		{
 			DAO.AddToQueue(() =>
@@ -120,7 +119,7 @@ namespace Race_Hub_Scripts.Services.Analog
 					var size = Math.Min(ResponseCurveChunkSize, pin.ResponseCurve.Length - start);
 					var reply = SendAndCheck(AnalogUtilPIC.CreateGetResponseCurveChunkValuesDataPackage(pinNum, start, size));
 					if (reply == null) return;
-					for (var i = 0; i < size; i++) pin.ResponseCurve[start + i] = reply[ReplyValuesIndex + 2 + i];
+					for (var i = 0; i < size; i++) pin.ResponseCurve[start + i] = FromPercent(reply[ReplyValuesIndex + 2 + i]);
 				}
 			});
 		}
@@ -137,6 +136,12 @@ namespace Race_Hub_Scripts.Services.Analog
 			}
 
 			return reply;
+		}
+
+		/// <summary>A point of a curve from its output percent, as the page's map turns a point of its 0..1 curve into 0..65535.</summary>
+		private static ushort FromPercent(int percent)
+		{
+			return (ushort)(percent / 100f * 65535 + 0.5f);
 		}
 
 		private static ushort ReadUShort(byte[] data, int index)
