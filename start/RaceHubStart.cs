@@ -195,6 +195,21 @@ namespace RaceHub.Start
             On<DialogBoxManager>();
             On<InternetConnectionService>(m => EngineHost.SetField(m, "addressToPing", "127.0.0.1"));
             On<MediatorShifterMaster>();
+            // the scene's colour styles: the warning styles that the wheelbase page's warning shows its warning types in (it
+            // publishes a warning only in a colour other than the last one's; without them SingletonManager makes it empty: every
+            // style clear); the commit holds no palette: white, yellow and red
+            On<ColorStyleUtil>(m =>
+            {
+                m.colorStyles = new[]
+                {
+                    new ColorStyle { colorStyle = ColorStyleNames.INFONORMAL, color = Color.white },
+                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORMINOR, color = Color.yellow },
+                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORSEVERE, color = Color.red },
+                };
+                m.colorStylesDisplay = new ColorStyleDisplay[0];
+                m.colorStyleOffsets = new ColorStyleOffset[0];
+                EngineHost.SetField(m, "themes", new ColorStyleTheme[0]);
+            });
             ProductGraphicsScene.Build();
             var wheelbasePage = WheelbasePageScene.Build();
             var ledPage = LedScene.Build();

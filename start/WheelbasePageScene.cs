@@ -86,24 +86,11 @@ namespace RaceHub.Start
                 warningSubText = new LocalizedString(), errorIdsToIgnore = new List<uint>(),
             }).ToList();
 
-        /// <summary>The page's warning (WarningUIHandlerGen2) with the colour of each warning type, as the dialog box handler colours
-        /// its notifications, and the start's printer of the warning it shows. The handler publishes a warning only in a colour
-        /// other than the last one's, so the scene's colour styles (ColorStyleUtil, which otherwise SingletonManager makes empty:
-        /// every style clear) hold these colours; the commit holds no palette: white, yellow and red.</summary>
+        /// <summary>The page's warning (WarningUIHandlerGen2) with the colour style of each warning type, as the dialog box handler
+        /// colours its notifications (the scene's colour styles hold them: RaceHubStart), and the start's printer of the warning
+        /// it shows.</summary>
         private static void Warnings(GameObject page)
         {
-            On<ColorStyleUtil>(m =>
-            {
-                m.colorStyles = new[]
-                {
-                    new ColorStyle { colorStyle = ColorStyleNames.INFONORMAL, color = Color.white },
-                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORMINOR, color = Color.yellow },
-                    new ColorStyle { colorStyle = ColorStyleNames.INFOERRORSEVERE, color = Color.red },
-                };
-                m.colorStylesDisplay = new ColorStyleDisplay[0];
-                m.colorStyleOffsets = new ColorStyleOffset[0];
-                EngineHost.SetField(m, "themes", new ColorStyleTheme[0]);
-            });
             var warning = Child(page, "Warning");
             EngineHost.SetField(warning.AddComponent<WarningUIHandlerGen2>(), "warningColors", new List<SerializableKeyValuePair<WarningType, ColorStyleNames>>
             {
