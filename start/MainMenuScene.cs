@@ -84,8 +84,9 @@ namespace RaceHub.Start
         /// <summary>The menus typed on the console (there is no mouse): a line that names a menu of a menu handler (the main menu's
         /// pages, the settings page's tabs) by its identifier clicks that menu's button, and the page opened or refused is printed
         /// (`Menu: PedalMenu open`). Lines are taken in their order: a dialog answer before it waits for its dialog. A menu is taken
-        /// once the devices plugged in are set up, as a user sees them in the window: none is initializing, and the page of each
-        /// connected one has taken it (its device feature is on).</summary>
+        /// once its menu handler has set up its page (a page active in the scene has started and taken its first state, so that the
+        /// state printed is the page's after the click) and the devices plugged in are set up, as a user sees them in the window: none is initializing, and the page of each connected one has
+        /// taken it (its device feature is on).</summary>
         private class MenuLines : MonoBehaviour
         {
             private void Update()
@@ -93,7 +94,7 @@ namespace RaceHub.Start
                 if (!DialogsScene.Answers.TryPeek(out string line) || !Enum.TryParse(line, out UIIdentifier menu) || menu.ToString() != line) return;
                 var page = FindObjectsOfType<UIMenuHandlerMenu>(true).FirstOrDefault(m => m.Identifier == menu);
                 var button = FindObjectsOfType<ButtonWrapper>(true).FirstOrDefault(b => b.Identifier == menu);
-                if (page == null || button == null || !DevicesSetUp()) return;
+                if (page == null || button == null || (!page.Initialized && page.gameObject.activeInHierarchy) || !DevicesSetUp()) return;
                 DialogsScene.Answers.TryDequeue(out _);
                 try
                 {

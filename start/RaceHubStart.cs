@@ -60,7 +60,8 @@ namespace RaceHub.Start
             if (frames.HasValue) EngineHost.Step(frames.Value);
             else EngineHost.RunFor(seconds);
             Debug.Log($"Ran {Time.frameCount} frames, {Time.time:F1} s; scene '{SceneManager.GetActiveScene().name}'");
-            PrintState();
+            // a program that quits before its main scene (a second RaceHub) has started no services to print
+            if (SceneManager.GetActiveScene().name == MainSceneName) PrintState();
             Debug.Log("Quitting");
             float quitStart = Time.realtimeSinceStartup;
             EngineHost.Shutdown(10f);

@@ -156,6 +156,29 @@ namespace RaceHub.Tests.Start
             }
         });
 
+        // A menu typed before the main menu is up is taken once the menu handler has set up its pages: without its device, a device
+        // page is refused and stays closed.
+        [Fact]
+        public void ADevicePageMenuTypedBeforeTheMainMenuIsUpIsRefusedWithoutItsDevice()
+        {
+            _fixture.BootToMainScene(); // the main scene loaded, its objects not yet started
+            var printed = new List<string>();
+            Application.LogCallback log = (line, _, _) => printed.Add(line);
+            Application.logMessageReceived += log;
+            try
+            {
+                DialogsScene.Answers.Enqueue("PedalMenu");
+                Assert.True(DeviceFixture.RunUntil(() => printed.Any(line => line.StartsWith("Menu: PedalMenu")), 5f));
+                Assert.Contains("Menu: PedalMenu refused", printed);
+                Assert.False(Find("PedalPage").activeSelf);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                DialogsScene.Answers.Clear();
+            }
+        }
+
         // A setting turned on with its toggle on the settings page is saved, read on the next start and shown by its toggle there.
         [Fact]
         public void ASettingChangedOnTheSettingsPageIsReadOnTheNextStart()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Mediators.LedRendering;
 using RaceHub.Start;
@@ -33,6 +34,24 @@ namespace RaceHub.Tests.Start
                 Console.SetError(before);
             }
             Assert.Contains("RaceHub: cannot read --seconds abc: it takes a number of seconds", error.ToString());
+        }
+
+        // A second start while RaceHub runs (here, booted in this process) quits in the boot scene with the program's warning, as a
+        // quit ends: no exception and the exit code of a quit.
+        [Fact]
+        public void ASecondStartWhileOneRunsQuitsWithItsWarning()
+        {
+            _fixture.BootToMainScene();
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var arg in new[] { typeof(RaceHubStart).Assembly.Location, "--frames", "5" }) start.ArgumentList.Add(arg);
+            using var second = Process.Start(start);
+            var error = second.StandardError.ReadToEndAsync();
+            string output = second.StandardOutput.ReadToEnd();
+            second.WaitForExit();
+
+            Assert.Contains("RaceHub is already running", output);
+            Assert.DoesNotContain("Exception", output + error.Result);
+            Assert.Equal(0, second.ExitCode);
         }
 
         [Fact]
