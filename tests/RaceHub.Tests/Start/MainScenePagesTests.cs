@@ -131,11 +131,7 @@ namespace RaceHub.Tests.Start
         // its page closes, and the menu is refused.
         [Fact]
         public void ADevicePageOpensThroughItsMenuButtonWhileItsDeviceIsPlugged() => WithStandInWheelbaseAndPedals((wheelbase, _, devices) =>
-        {
-            var printed = new List<string>();
-            Application.LogCallback log = (line, _, _) => printed.Add(line);
-            Application.logMessageReceived += log;
-            try
+            WithPrintedLines(printed =>
             {
                 DialogsScene.Answers.Enqueue("WheelbaseMenu");
                 Assert.True(DeviceFixture.RunUntil(() => printed.Contains("Menu: WheelbaseMenu open"), 5f));
@@ -148,13 +144,7 @@ namespace RaceHub.Tests.Start
                 DialogsScene.Answers.Enqueue("WheelbaseMenu");
                 Assert.True(DeviceFixture.RunUntil(() => printed.Contains("Menu: WheelbaseMenu refused")));
                 Assert.False(Find("WheelbasePage").activeSelf);
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-                DialogsScene.Answers.Clear();
-            }
-        });
+            }));
 
         // A menu typed before the main menu is up is taken once the menu handler has set up its pages: without its device, a device
         // page is refused and stays closed.
@@ -162,15 +152,24 @@ namespace RaceHub.Tests.Start
         public void ADevicePageMenuTypedBeforeTheMainMenuIsUpIsRefusedWithoutItsDevice()
         {
             _fixture.BootToMainScene(); // the main scene loaded, its objects not yet started
-            var printed = new List<string>();
-            Application.LogCallback log = (line, _, _) => printed.Add(line);
-            Application.logMessageReceived += log;
-            try
+            WithPrintedLines(printed =>
             {
                 DialogsScene.Answers.Enqueue("PedalMenu");
                 Assert.True(DeviceFixture.RunUntil(() => printed.Any(line => line.StartsWith("Menu: PedalMenu")), 5f));
                 Assert.Contains("Menu: PedalMenu refused", printed);
                 Assert.False(Find("PedalPage").activeSelf);
+            });
+        }
+
+        /// <summary>Runs a test of typed lines with the lines the start prints meanwhile; the lines it left untaken are dropped.</summary>
+        private static void WithPrintedLines(Action<List<string>> test)
+        {
+            var printed = new List<string>();
+            Application.LogCallback log = (line, _, _) => printed.Add(line);
+            Application.logMessageReceived += log;
+            try
+            {
+                test(printed);
             }
             finally
             {
