@@ -473,7 +473,7 @@ namespace Race_Hub_Scripts.DataGraph
             {
                 if (disposed)
                     return;
-                bool recording = State != RecorderState.Idle;
+                bool recording = State == RecorderState.Recording;
                 double tMin = Now - BufferSeconds;
                 if (recording)
                     TrimAll(tMin);
