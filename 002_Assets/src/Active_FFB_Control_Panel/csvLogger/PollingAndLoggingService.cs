@@ -68,7 +68,10 @@ public class PollingAndLoggingService : MonoBehaviour
     string           savingName;
     int              incrementNumber;    //Incrementor to keep track of CSV files
 
-    bool             isWriting2File = false;
+    volatile bool    isWriting2File = false;
+    readonly object  writeLock      = new object();
+    int              currentPollAddIndex    = 0; //Indices for the poll buffers, kept apart from the event buffers
+    int              currentPollWriteIndex  = 0;
     int              currentAddIndex     = 0; //0 and 1, 2 arrays to jungle with, when on is writing, the othe recieves new data //Polling is Async
     int              currentWriteIndex   = 0; //0 and 1, 2 arrays to jungle with, when on is writing, the othe recieves new data //Pedal Events are async
 
@@ -162,6 +165,7 @@ public class PollingAndLoggingService : MonoBehaviour
                 Thread.Sleep(5);
             }
             CSVWritePolls();
+            CSVWriteEvents();
 
             if (isSignedUpForEvent)
             {
@@ -206,9 +210,9 @@ public class PollingAndLoggingService : MonoBehaviour
                         pollItem.winValue[i] = pedalInputHolders[i].gamepad;
                 }
 
-                csvPollArray[currentAddIndex].Add(pollItem);
+                csvPollArray[currentPollAddIndex].Add(pollItem);
 
-                if (csvPollArray[currentAddIndex].Count > linesPerFile)
+                if (csvPollArray[currentPollAddIndex].Count > linesPerFile)
                 {
                     CSVWritePolls();
                 }
@@ -480,7 +484,7 @@ public class PollingAndLoggingService : MonoBehaviour
                     break;
                 Thread.Sleep(5);
             }
-            CSVWriteEvents();
+            CSVWritePolls();
 
             if (isSignedUpForEvent)
                 _pedalInvicta.PropertyChangedEvent -= OnPropertyChanged;
@@ -588,29 +592,32 @@ public class PollingAndLoggingService : MonoBehaviour
 
     private void CSVWritePolls()
     {
-        if (isWriting2File)
-            return;
+        lock (writeLock)
+        {
+            if (isWriting2File)
+                return;
 
-        isWriting2File = true;
+            isWriting2File = true;
+        }
 
-        if (csvPollArray[currentWriteIndex].Count < linesPerFile && currMode != Mode.Off)    //Not enough lines have been added since last save
+        if (csvPollArray[currentPollWriteIndex].Count < linesPerFile && currMode != Mode.Off)    //Not enough lines have been added since last save
         {
             isWriting2File = false;                                 //Abort saving process, go back to what we were doing
             return;                                                 //Abort saving process, go back to what we were doing
         }
 
-        if (csvPollArray[currentWriteIndex].Count <= 0)             //Count is zero
+        if (csvPollArray[currentPollWriteIndex].Count <= 0)             //Count is zero
         {
             isWriting2File = false;                                 //Abort saving process, go back to what we were doing
             return;
         }
 
-        if (currentWriteIndex == 0)                                 
-            currentAddIndex     = 1;
+        if (currentPollWriteIndex == 0)                                 
+            currentPollAddIndex     = 1;
         else
-            currentAddIndex     = 0;
+            currentPollAddIndex     = 0;
         
-        List<PollItem> pollItemArr  = csvPollArray[currentWriteIndex];
+        List<PollItem> pollItemArr  = csvPollArray[currentPollWriteIndex];
 
         if (!savingDir.EndsWith(@"\"))
             savingDir += @"\";
@@ -670,22 +677,25 @@ public class PollingAndLoggingService : MonoBehaviour
         }
 
         incrementNumber++;
-        csvPollArray[currentWriteIndex].Clear();                    //All lines have been written to disk and can be cleared from memory
+        csvPollArray[currentPollWriteIndex].Clear();                    //All lines have been written to disk and can be cleared from memory
 
-        if (currentWriteIndex == 0)
-            currentWriteIndex = 1;
+        if (currentPollWriteIndex == 0)
+            currentPollWriteIndex = 1;
         else
-            currentWriteIndex = 0;
+            currentPollWriteIndex = 0;
         
         isWriting2File = false;                                     //Done save to csv, thread is open for next round
     }
 
     private void CSVWriteEvents()
     {
-        if (isWriting2File)
-            return;
+        lock (writeLock)
+        {
+            if (isWriting2File)
+                return;
 
-        isWriting2File = true;
+            isWriting2File = true;
+        }
 
         if (csvEventsArray[currentWriteIndex].Count < linesPerFile && currMode != Mode.Off)    //Not enough lines have been added since last save
         {
