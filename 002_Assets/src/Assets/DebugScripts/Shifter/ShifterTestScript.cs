@@ -85,6 +85,10 @@ namespace DebugScripts.Shifter
                 shifter.PropertyChangedEvent -= OnPropertyChanged;
             }
             shifter = (RenroTorShifter)GlobalDeviceManager.ConnectedMelteNo[args.deviceId];
+            if (shifter != null)
+            {
+                shifter.PropertyChangedEvent += OnPropertyChanged;
+            }
         }
 
         private void OnPropertyChanged(object sender, DevicePropertyEventArgs args)
@@ -207,7 +211,7 @@ namespace DebugScripts.Shifter
                 for (int calType = 0; calType < 2; calType++)
                 {
                     int inputHolderIndex = gear + 3;
-                    sb.Append(GetGearString(RenroTorShifter.ShiftHpatternAdcvalMask[RenroTorShifter.ShiftHpatternAdcvalMask.Length - (2 - gear)]) + " ");
+                    sb.Append(GetGearString(RenroTorShifter.ShiftHpatternAdcvalMask.Length - (2 - gear)) + " ");
                     sb.Append(string.Format(" {0}: ", calTypesS[calType]));
                     sb.Append(string.Format("{0}", GetShifterCalValue(calTypesS[calType], inputHolderIndex)));
                     sb.AppendLine();
