@@ -71,7 +71,7 @@ namespace Display
 
                 if (pipGuideHandler.SubPipPerPip > 0)
                 {
-                    var remain = amountOfPips / (pipGuideHandler.SubPipPerPip + 1);
+                    var remain = pipGuideHandler.SubPipPerPip + 1;
                     if (remain > 0)
                     {
                         var rest = amountOfPips % remain;
