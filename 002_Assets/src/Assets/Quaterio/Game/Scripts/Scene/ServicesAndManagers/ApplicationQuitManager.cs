@@ -143,11 +143,15 @@ namespace ServicesAndManagers
                 }
                 
                 // Exit while loop if all devices have been disposed
-                if (devices.All(x => x.disposed))
+                lock (devices)
                 {
-                    break;
+                    if (devices.All(x => x.disposed))
+                    {
+                        break;
+                    }
                 }
                 
+                lock (devices)
                 for (int i = 0; i < devices.Count; i++)
                 {
                     RenroTorDevice device = devices[i];
@@ -165,7 +169,10 @@ namespace ServicesAndManagers
                                 Task.Run(() =>
                                 {
                                     device.Dispose();
-                                    devices.Remove(device);
+                                    lock (devices)
+                                    {
+                                        devices.Remove(device);
+                                    }
                                 });
                             }
                         }
@@ -181,7 +188,7 @@ namespace ServicesAndManagers
             }
             
             
-            while (devices.Any(x => x.disposeRunning))
+            while (AnyDisposeRunning(devices))
             {
                 yield return waitForEndOfFrame;
             }
@@ -323,6 +330,14 @@ namespace ServicesAndManagers
                 return false;
 
             return pedal == MediatorPedalsMaster.CurrentPedal && MediatorPedalsMaster.IsSaving;
+        }
+
+        private static bool AnyDisposeRunning(List<RenroTorDevice> devices)
+        {
+            lock (devices)
+            {
+                return devices.Any(x => x.disposeRunning);
+            }
         }
 
         public static void Quit()
