@@ -55,7 +55,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 				var result = deviceUsbCommunicator.SendDataWithReturn(
 					GeneralFunctionsUtilPIC.GetProductSerial());
 
-				if (result[0] == (byte)CommunicationResult.Success)
+				if (result != null && result[0] == (byte)CommunicationResult.Success)
 				{
 					string serial =
 						System.Text.Encoding.ASCII.GetString(result[2..12]);
@@ -214,7 +214,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 
 			byte[] returnMessage = deviceUsbCommunicator.SendDataWithReturn(commandPackage,
 				DeviceCollection.Pedals);
-			if (returnMessage[0] != (byte)CommunicationResult.Success)
+			if (returnMessage == null || returnMessage[0] != (byte)CommunicationResult.Success)
 			{
 				ErrorInformer.AddErrorMessage("Failed to get pedal analog inputs");
 				return;
