@@ -98,7 +98,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 						}
 					}
 
-					variableData.Add(dataRow);
+					if (availability != null) variableData.Add(dataRow);
 
 
 					///////////////////////////////////////////     Led       /////////////////////////////////////
@@ -133,7 +133,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 						}
 					}
 
-					columnLedData.Add(dataRow);
+					if (availableledEvents != null) columnLedData.Add(dataRow);
 
 					/////////////////////////////////////////    FIA Flags     ///////////////////////////////////////
 					dataRow = new();
@@ -167,7 +167,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 						}
 					}
 
-					columnFlagData.Add(dataRow);
+					if (availabeFIA != null) columnFlagData.Add(dataRow);
 				}
 			}
 
