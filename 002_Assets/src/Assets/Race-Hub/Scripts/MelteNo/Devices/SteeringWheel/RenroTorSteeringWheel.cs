@@ -357,7 +357,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
                 paddleClutches[0].SetMode(profileXML.clutchModeLeft);
                 paddleClutches[0].SetBitePointRaw(profileXML.clutchBitepointLeft);
                 paddleClutches[1].SetMode(profileXML.clutchModeRight);
-                paddleClutches[1].SetBitePointRaw(profileXML.clutchBitepointLeft);
+                paddleClutches[1].SetBitePointRaw(profileXML.clutchBitepointRight);
             }
             try
             {
