@@ -255,7 +255,7 @@ namespace QuavaVex.Services.RaceLCD
                 int remainder = 12 - asciiFilename.Length;
                 for (int i = 2; i < 2 + 12; i++)
                 {
-                    if (i > remainder)
+                    if (i - 2 >= remainder)
                     {
                         packet[i + 1] = asciiFilename[i - remainder - 2];
                     }
@@ -270,7 +270,7 @@ namespace QuavaVex.Services.RaceLCD
                 remainder = 12 - asciiFilename.Length;
                 for (int i = 14; i < 14 + 12; i++)
                 {
-                    if (i > remainder)
+                    if (i - 14 >= remainder)
                     {
                         packet[i + 1] = asciiFilename[i - remainder - 14];
                     }
@@ -392,7 +392,10 @@ namespace QuavaVex.Services.RaceLCD
 
                 received_bytes = DAO.SendDataWithReturn(packet);
                 if (received_bytes[0] == 0x06)
+                {
+                    EnablePadData();
                     return new byte[] { };
+                }
                 if ((received_bytes[0] == 0x02) && (received_bytes[1] == 0x02) && (received_bytes[2] == 0x00))
                 {
                     timesFailed = 0;
@@ -521,6 +524,7 @@ namespace QuavaVex.Services.RaceLCD
                 {
                     if (received_bytes[0] == 0x06)
                     {
+                        EnablePadData();
                         return new byte[] { };
                     }
 
@@ -593,7 +597,7 @@ namespace QuavaVex.Services.RaceLCD
                 }
                 else if (result[0] == 0x06)
                 {
-                    return fileSize;
+                    break;
                 }
                 //Failed: Decrement reties and sleep
                 retries--;
