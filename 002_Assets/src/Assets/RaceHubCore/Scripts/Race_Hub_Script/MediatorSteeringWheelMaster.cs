@@ -572,9 +572,9 @@ public partial class MediatorSteeringWheelMaster : SingletonMonoBehaviour<Mediat
         {
             dummy = true;
         });
-        yield return new WaitUntil(() => dummy);
+        yield return new WaitUntil(() => dummy || renroTorSteeringWheel?.CommunicationService == null);
 
-        if (renroTorSteeringWheel == null) { yield break; }
+        if (renroTorSteeringWheel == null || !dummy) { saveRoutineRunning = false; yield break; }
 
         SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
 
