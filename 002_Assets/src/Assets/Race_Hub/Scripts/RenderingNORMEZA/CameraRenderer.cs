@@ -45,6 +45,8 @@ namespace CameraRendering
         
         private void OnDestroy()
         {
+            Camera.onPostRender -= RunRenderDoneActions;
+            SettingsManager.RaceHubSettingChangedEvent -= SettingUpdated;
             foreach (var cam in cameras)
             {
                 cam.OnApplicationQuit();
