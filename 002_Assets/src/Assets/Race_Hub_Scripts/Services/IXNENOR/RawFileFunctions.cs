@@ -83,6 +83,8 @@ namespace Assets.Race_Hub_Scripts.Services.IXNENOR
                 catch
                 {
                     toc.Add(null);
+                    i++;
+                    continue;
                 }
 
                 toc.Add(curFile);
