@@ -597,6 +597,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         if (lastPacketSessionDataNew != null && packetSessionDataNew.sessionData2021.m_sessionType != lastPacketSessionDataNew.sessionData2021.m_sessionType)
                         {                            
                             Reset_All_Data();
+                            packetSessionDataNew = F12022UDPFormat.ToSessionDataNew(data);
                         }
                         ProcessPacketSessionDataNew();
                         break;
