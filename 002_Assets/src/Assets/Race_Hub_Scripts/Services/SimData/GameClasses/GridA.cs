@@ -102,7 +102,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 else
                 {
                     flashback = true;//flashback used
-                    flashbackTime += oldElapsedTime;//store how much time has gone by the user has flashbacked, to add to elapsed time shown
+                    flashbackTime += oldElapsedTime - data.timeElapsed;//store how much time has gone by the user has flashbacked, to add to elapsed time shown
                 }
             }
             else //can clear the flashback bool
