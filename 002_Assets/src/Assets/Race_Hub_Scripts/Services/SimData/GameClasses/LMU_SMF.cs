@@ -222,8 +222,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddCurrentSector(playerID, new CustomTimes(split), currentSector - 1);
                 sector = currentSector;
             }
-            // mInPits, mPitState 4 = stopped
-            PitState pitState = map[vehicle + 457] == 4 ? PitState.Box : map[vehicle + 198] != 0 ? PitState.FastLane : PitState.None;
+            // mInPits, mPitState 3 = stopped
+            PitState pitState = map[vehicle + 457] == 3 ? PitState.Box : map[vehicle + 198] != 0 ? PitState.FastLane : PitState.None;
             GlobalSimData.UpdateCurrentLapTime(playerID, new CustomTimes(Math.Max(0, Double(vehicle + 464)), false, 1), currentSector, fraction, pitState);
             GlobalSimData.UpdateFuel(Double(telem + 524), Double(telem + 608), completedLaps, fraction);
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Pos, new CustomInt(map[vehicle + 199], false));
