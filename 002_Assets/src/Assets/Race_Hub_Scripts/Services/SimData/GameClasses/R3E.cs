@@ -26,6 +26,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         int completedLaps;
         int trackSector;
         bool started;
+        bool lapInvalid;
         int lastABS = -2, lastTC = -2, lastEngineMap = -2;
         float lastBBias = -2;
 
@@ -159,12 +160,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 completedLaps = data.CompletedLaps;
                 if (data.LapTimePreviousSelf > 0)
                 {
-                    var lapTime = new CustomTimes((double)data.LapTimePreviousSelf, invalid);
-                    var lastSector = new CustomTimes((double)(data.LapTimePreviousSelf - data.SectorTimesPreviousSelf.Sector2), invalid);
+                    var lapTime = new CustomTimes((double)data.LapTimePreviousSelf, lapInvalid);
+                    var lastSector = new CustomTimes((double)(data.LapTimePreviousSelf - data.SectorTimesPreviousSelf.Sector2), lapInvalid);
                     GlobalSimData.AddLap(playerID, lapTime, lastSector, completedLaps);
                 }
                 trackSector = 1;
             }
+            lapInvalid = invalid;
             // sector 1 or 2 done
             if (data.TrackSector > trackSector && data.TrackSector <= 3)
             {
@@ -246,7 +248,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         // ABS, TC, engine map and brake bias, each announced when it changes
         private void ProcessSettings()
         {
-            if (data.AidSettings.Abs != lastABS)
+            if (data.AidSettings.Abs != 5 && data.AidSettings.Abs != lastABS)
             {
                 bool change = lastABS != -2;
                 lastABS = data.AidSettings.Abs;
