@@ -1746,9 +1746,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             lapData_2020.m_bestLapSector3TimeInMS = bestTimesArray[driveridx].m_bestLapSector3TimeInMS;
             lapData_2020.m_bestOverallSector1TimeInMS = bestTimesArray[driveridx].m_bestOverallSector1TimeInMS;
             lapData_2020.m_bestOverallSector1LapNum = bestTimesArray[driveridx].m_bestOverallSector1LapNum;
-            lapData_2020.m_bestLapSector2TimeInMS = bestTimesArray[driveridx].m_bestLapSector2TimeInMS;
+            lapData_2020.m_bestOverallSector2TimeInMS = bestTimesArray[driveridx].m_bestOverallSector2TimeInMS;
             lapData_2020.m_bestOverallSector2LapNum = bestTimesArray[driveridx].m_bestOverallSector2LapNum;
-            lapData_2020.m_bestLapSector3TimeInMS = bestTimesArray[driveridx].m_bestLapSector3TimeInMS;
+            lapData_2020.m_bestOverallSector3TimeInMS = bestTimesArray[driveridx].m_bestOverallSector3TimeInMS;
             lapData_2020.m_bestOverallSector3LapNum = bestTimesArray[driveridx].m_bestOverallSector3LapNum;
             lapData_2020.m_lapDistance = LapData.m_lapDistance;
             lapData_2020.m_totalDistance = LapData.m_totalDistance;
@@ -1788,8 +1788,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             packetlapData_2020.m_lapData18 = To_2020_LapData(packetlapData.m_lapData18, 17);
             packetlapData_2020.m_lapData19 = To_2020_LapData(packetlapData.m_lapData19, 18);
             packetlapData_2020.m_lapData20 = To_2020_LapData(packetlapData.m_lapData20, 19);
-            packetlapData_2020.m_lapData21 = To_2020_LapData(packetlapData.m_lapData20, 20);
-            packetlapData_2020.m_lapData22 = To_2020_LapData(packetlapData.m_lapData20, 21);
+            packetlapData_2020.m_lapData21 = To_2020_LapData(packetlapData.m_lapData21, 20);
+            packetlapData_2020.m_lapData22 = To_2020_LapData(packetlapData.m_lapData22, 21);
 
             return ByteCaster.GetBytes<F12020UDPFormat.PacketLapData>(packetlapData_2020);
 
@@ -1989,8 +1989,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             packetCarStatusData_2020.m_carStatusData18 = To_2020_CarStatusData(packetstatusData.m_carStatusData18, packetCarDamageData.m_carDamageData_18);
             packetCarStatusData_2020.m_carStatusData19 = To_2020_CarStatusData(packetstatusData.m_carStatusData19, packetCarDamageData.m_carDamageData_19);
             packetCarStatusData_2020.m_carStatusData20 = To_2020_CarStatusData(packetstatusData.m_carStatusData20, packetCarDamageData.m_carDamageData_20);
-            packetCarStatusData_2020.m_carStatusData21 = To_2020_CarStatusData(packetstatusData.m_carStatusData20, packetCarDamageData.m_carDamageData_21);
-            packetCarStatusData_2020.m_carStatusData22 = To_2020_CarStatusData(packetstatusData.m_carStatusData20, packetCarDamageData.m_carDamageData_22);
+            packetCarStatusData_2020.m_carStatusData21 = To_2020_CarStatusData(packetstatusData.m_carStatusData21, packetCarDamageData.m_carDamageData_21);
+            packetCarStatusData_2020.m_carStatusData22 = To_2020_CarStatusData(packetstatusData.m_carStatusData22, packetCarDamageData.m_carDamageData_22);
 
 
             return ByteCaster.GetBytes<F12020UDPFormat.PacketCarStatusData>(packetCarStatusData_2020);
