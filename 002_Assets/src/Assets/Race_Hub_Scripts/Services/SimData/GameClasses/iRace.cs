@@ -918,6 +918,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     Thread.Sleep(1000);
                 }
 
+                if (FileMapView != null)
+                    FileMapView.Dispose();
+                if (iRacingFile != null)
+                    iRacingFile.Dispose();
+                FileMapView = null;
+                iRacingFile = null;
+
                 iRacingFile = MemoryMappedFile.OpenExisting(Defines.MemMapFileName);
                 FileMapView = iRacingFile.CreateViewAccessor();
                 VarHeaderSize = Marshal.SizeOf(typeof(VarHeader));
