@@ -215,7 +215,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.Engine_Off, !Convert.ToBoolean(data.engineRunning)); // Flip These to show as lights ON if sim API works backwards.
             GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.Ignition_Off, !Convert.ToBoolean(data.ignitionLevel));
 
-            GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.Lowfuel, !Convert.ToBoolean(data.lowfuel));
+            GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.Lowfuel, Convert.ToBoolean(data.lowfuel));
 
             updateWheelIdxDict(data.wheelName, data.wheelCount);
 
