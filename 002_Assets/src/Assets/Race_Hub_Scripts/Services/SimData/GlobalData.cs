@@ -456,6 +456,7 @@ namespace Race_Hub_Scripts.Services.SimData
             newSim.udpInfo.UDP_Port = newSim.udpInfo.Standard_UDP_Port;
             newSim.infoPath = CommonDataPath + newSim.ID.ToString() + ".pdf";
             newSim.gameSettingType = GameSettingItem.GameSettingType.PortSetup;
+            simDict.Add(newSim.ID, newSim);
 
 
             // Grid2
