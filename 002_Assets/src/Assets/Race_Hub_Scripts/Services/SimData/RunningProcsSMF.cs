@@ -59,7 +59,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 Initialize();
             }
 
-            byte[] memBuffer = ReadFile_2_Buffer(maxTaskLength * maxNameLength);
+            byte[] memBuffer = ReadFile_2_Buffer(headerSize + maxTaskLength * maxNameLength);
             if (memBuffer == null)
             {
                 return null;
