@@ -617,6 +617,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 timeinseconds = Math.Abs(timeinseconds);
             }
             
+            timeinseconds = Math.Round(timeinseconds * 1000d) / 1000d;
             days = (byte)((double)timeinseconds / 86400);
             if (days > 0)
             {
