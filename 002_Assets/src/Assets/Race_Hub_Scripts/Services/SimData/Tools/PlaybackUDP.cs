@@ -19,6 +19,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
         private static string BinFile = "";
         private static string PLayBackFolder = "";
         private static BackgroundWorker worker;
+        private static ManualResetEvent workerDone = new ManualResetEvent(true);
         private static int CurrentFrame = 0;
         private static double FPS = 60;
         private static int Delta = (int)16.666666666666668;
@@ -36,6 +37,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
         // Stop the playback
         public static void Stop()
         {
+            if (worker != null)
+            {
+                worker.CancelAsync();
+                workerDone.WaitOne();
+            }
             stopWatch.Stop(); // Stop the stopwatch
             stopWatch = null; // Dispose of the stopwatch object
 
@@ -122,6 +128,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             worker.DoWork += new DoWorkEventHandler(DoWorkHandler);
             worker.RunWorkerCompleted +=new RunWorkerCompletedEventHandler(WorkCompletedHandler);
             worker.WorkerSupportsCancellation = true;
+            workerDone.Reset();
             worker.RunWorkerAsync();
 
             ErrorInformer.AddMessage("PlaybackUDP.Start: Started");
@@ -198,6 +205,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                workerDone.Set();
             }
         } // DoWorkHandler
 
