@@ -19,6 +19,7 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
 
         private static List<byte[]>[] forwardBuffers;
         private static int writeIdx = 0;
+        private static readonly object forwardBufferLock = new object();
         private static List<byte[]> outStandingForwardBuffers;
         private static List<byte[]> outStandingConvertingBuffers;
 
@@ -264,7 +265,10 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
         {
             if (isForwarding || isConvertedForwarding)
             {
-                forwardBuffers[writeIdx].Add(Frame);
+                lock (forwardBufferLock)
+                {
+                    forwardBuffers[writeIdx].Add(Frame);
+                }
             }
         }
 
@@ -356,14 +360,18 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
                     && outStandingConvertingBuffers.Count <= 0
                     && forwardBuffers[writeIdx].Count > 0)
                 {
-                    int readIdx = writeIdx;
-                    if (writeIdx == 0)
+                    int readIdx;
+                    lock (forwardBufferLock)
                     {
-                        writeIdx = 1;
-                    }
-                    else
-                    {
-                        writeIdx = 0;
+                        readIdx = writeIdx;
+                        if (writeIdx == 0)
+                        {
+                            writeIdx = 1;
+                        }
+                        else
+                        {
+                            writeIdx = 0;
+                        }
                     }
                     var forwardPackageMissed = false;
                     var convertedPackageMissed = false;
