@@ -43,7 +43,7 @@ public static class ActionUtil
     public static bool TryRunActionList(List<Action> actions)
     {
         bool error = false;
-        foreach (var element in actions)
+        foreach (var element in new List<Action>(actions))
         {
             try
             {
@@ -74,7 +74,7 @@ public static class ActionUtil
     /// <param name="variable">Variable to pass in to the list of actions</param>
     public static void RunActionListWithArguments<T>(this List<Action<T>> actions, T variable)
     {
-        foreach (var element in actions)
+        foreach (var element in new List<Action<T>>(actions))
         {
             if (IsActionNotStaticAndNull(element))
             {
@@ -88,7 +88,7 @@ public static class ActionUtil
 
     public static void RunActionListWithArguments<T, T2>(this List<Action<T, T2>> actions, T variableT, T2 variableT2)
     {
-        foreach (var element in actions)
+        foreach (var element in new List<Action<T, T2>>(actions))
         {
             if (IsActionNotStaticAndNull(element))
             {
@@ -102,7 +102,7 @@ public static class ActionUtil
 
     public static void RunActionListWithArguments<T, T2, T3>(this List<Action<T, T2, T3>> actions, T variableT, T2 variableT2, T3 variableT3)
     {
-        foreach (var element in actions)
+        foreach (var element in new List<Action<T, T2, T3>>(actions))
         {
             if (IsActionNotStaticAndNull(element))
             {
@@ -125,7 +125,7 @@ public static class ActionUtil
     public static bool TryRunActionListWithT<T>(List<Action<T>> actions, T variable)
     {
         bool error = false;
-        foreach (var action in actions)
+        foreach (var action in new List<Action<T>>(actions))
         {
             try
             {
