@@ -22,6 +22,8 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
 
         private static int writeIdx; // BkgrDWorker writes here
 
+        private static readonly object bufferLock = new object();
+
         // The background worker for receiving data
         private static BackgroundWorker bkgrdWorkerReceive;
 
@@ -96,6 +98,8 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
         /// <returns>The data retrieved from the game</returns>
         public static List<byte[]> GetData()
         {
+            lock (bufferLock)
+            {
             //first check if there is available data
             if (receiveBuffers[writeIdx].Count > 0)
             {
@@ -124,6 +128,7 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
             {
                 return null;
             }
+            }
         }
 
         public static int GetReceiveCount()
@@ -133,7 +138,7 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
 
         public static void AddData(byte[] data)
         {
-               receiveBuffers[writeIdx].Add(data);
+               lock (bufferLock) receiveBuffers[writeIdx].Add(data);
         }
 
 
@@ -284,7 +289,7 @@ namespace Race_Hub_Scripts.Services.SimData.UDP
                         #endregion
 
                         /*********add package*************/
-                        receiveBuffers[writeIdx].Add(data);
+                        lock (bufferLock) receiveBuffers[writeIdx].Add(data);
 
                         //Always note as successful data retrieval, either from main or extra PORT
                         successTimeStamp = System.DateTime.Now;
