@@ -143,7 +143,7 @@ namespace UI.WheelButtonSelector
         public void SetShowPressed(bool show)
         {
             showPressed = show;
-            SetButtonColor(colorUnpressed, colorPressed);
+            SetButtonColor(colorUnpressed, colorPressed, !noColor);
         }
 
         public void SetIndicatorGroupIndicatorState(SelectorIndicatorIdentifierInput inputIdentifier, bool state)
