@@ -383,7 +383,7 @@ namespace UI.WheelButtonSelector
             }
             else if (paddles[index].Mode == PaddleMode.Axis)
             {
-                selectorButton.SetIndicatorGroupIndicatorStateAnalog(SelectorIndicatorIdentifierInput.ANALOG, paddles[0].Value);
+                selectorButton.SetIndicatorGroupIndicatorStateAnalog(SelectorIndicatorIdentifierInput.ANALOG, paddles[index].Value);
             }
             else
             {
