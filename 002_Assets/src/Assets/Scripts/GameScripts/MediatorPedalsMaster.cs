@@ -472,6 +472,8 @@ public partial class MediatorPedalsMaster : SingletonMonoBehaviour<MediatorPedal
 
     CurrentPedal = pedals[0];
 
+    CurrentPedal.PropertyChangedEvent -= OnPedalPropertyChangedEvent;
+    CurrentPedal.UpdateStateChangedEvent -= PedalStateChangedEvent;
     CurrentPedal.PropertyChangedEvent += OnPedalPropertyChangedEvent;
     CurrentPedal.UpdateStateChangedEvent += PedalStateChangedEvent;
 
