@@ -41,7 +41,7 @@ namespace LEDHandling
             {
                 float clamped = Mathf.Clamp(currentTimeLeftThisDemo, 0f, fadeTime);
 
-                float time = NormalizationUtil.GetNormalizedValue(Mathf.Clamp(fadeTime - clamped, 0f, 1f), 0f, fadeTime);
+                float time = NormalizationUtil.GetNormalizedValue(Mathf.Clamp(fadeTime - clamped, 0f, fadeTime), 0f, fadeTime);
                 
                 colorFade.a = time;
                 matFadeImage.color = colorFade;
