@@ -273,6 +273,8 @@ namespace ServicesAndManagers
 				if (string.IsNullOrEmpty(path))
 					return;
 				Instance.WriteLogFile();
+				if (File.Exists(path))
+					File.Delete(path);
 				ZipFile.CreateFromDirectory(PathToRaceHubLogsDirectory, path);
 			});
 		}
