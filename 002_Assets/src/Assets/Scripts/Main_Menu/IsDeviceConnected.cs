@@ -57,6 +57,11 @@ public class IsDeviceConnected : MonoBehaviour
         Start();
     }
 
+    private void OnDisable()
+    {
+        GlobalDeviceManager.DeviceChangedEvent -= OnDeviceAddedEvent;
+    }
+
     private void OnDeviceAddedEvent(object sender, DeviceChangedEventArgs args)
     {
         switch (args.eventType)
