@@ -942,6 +942,7 @@ namespace Mediators.SteeringWheel
             {
                 if (steeringWheel == null)
                 {
+                    autoRpmRunning = false;
                     yield break;
                 }
 
