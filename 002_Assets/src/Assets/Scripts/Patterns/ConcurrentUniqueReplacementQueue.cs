@@ -92,7 +92,10 @@ namespace Patterns
 
         public bool ContainsCommand(TKey key)
         {
-            return dictionary.ContainsKey(key);
+            lock (lockObj)
+            {
+                return dictionary.ContainsKey(key);
+            }
         }
 
         public bool DequeueCommandIfExists(TKey key, out TVal element)
