@@ -343,6 +343,7 @@ namespace Race_Hub_Scripts.Services.DirectInput
             else if (signedUpByGuids.Count > 0)
             {
                 // Check for devices which were signedUp  If it is not already polling and add all unpolled devices to polling list
+                guidsSending.RemoveAll(g => !signedUpByGuids.Contains(g));
                 foreach (Guid guid in signedUpByGuids)
                 {
                     if (acticeJoystickDict.ContainsKey(guid) && !guidsSending.Contains(guid))
@@ -363,9 +364,9 @@ namespace Race_Hub_Scripts.Services.DirectInput
             // Start polling backgroundworker if not working and polling needed
             if (guidsSending.Count > 0)
             {
+                stopWorkerPolling = false;
                 if (!backgroundWorkerPolling.IsBusy)
                 {
-                    stopWorkerPolling = false;
                     backgroundWorkerPolling.RunWorkerAsync();
                 }
             }
