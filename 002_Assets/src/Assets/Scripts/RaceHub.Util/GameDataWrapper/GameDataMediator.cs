@@ -875,7 +875,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
                 return true;
             }
 
-            return false;
+            return true;
         }
 
         #region Event Unsubcription
