@@ -419,7 +419,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 b.BaseStream.Position = header.streamPosition;
                 bytes = b.ReadBytes((int)(b.BaseStream.Length - b.BaseStream.Position));
                 text = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-                if (Encoding.UTF8.GetString(bytes, bytes.Length - 2, 2) != "\r\n")
+                if (bytes.Length < 2 || Encoding.UTF8.GetString(bytes, bytes.Length - 2, 2) != "\r\n")
                 {
                     wrongendOffsetCount++;
                     int lastIdx = text.LastIndexOf("\r\n");
@@ -498,6 +498,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             string session_dateString = "01/01/2000";
             string session_timeString = "00:00:00";
             long streamPos = 0;
+            using (FileStream fs = File.OpenRead(tempDataFilePath))
+            {
+                if (fs.Length >= 3 && fs.ReadByte() == 0xEF && fs.ReadByte() == 0xBB && fs.ReadByte() == 0xBF)
+                {
+                    streamPos = 3;
+                }
+            }
             string lineChannelNames = null;
             string lineLastFrame = null;
 
@@ -506,7 +513,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 string text;
                 while ((text = reader.ReadLine()) != null)
                 {
-                    streamPos += text.Length + 2;
+                    streamPos += Encoding.UTF8.GetByteCount(text) + 2;
                     string[] splittedStr = Misc.CustomSplitString(text, seperatorField, true);
                     if (splittedStr.Length < 1)
                     {
@@ -518,7 +525,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         if (splittedStr[0] == "Channels:")
                         {
                             lineChannelNames = reader.ReadLine();
-                            streamPos += lineChannelNames.Length + 2;
+                            streamPos += Encoding.UTF8.GetByteCount(lineChannelNames) + 2;
 
                             lineLastFrame = reader.ReadLine();
                             break;
@@ -676,7 +683,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         continue;
                 }
             }
-            header.startDateTime = DateTime.Parse(session_dateString + " " + session_timeString);
+            header.startDateTime = DateTime.Parse(session_dateString + " " + session_timeString, CultureInfo.InvariantCulture);
 
 
             if (lineLastFrame == null) return header;
