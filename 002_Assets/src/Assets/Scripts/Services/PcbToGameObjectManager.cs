@@ -56,6 +56,8 @@ namespace ServicesAndManagers
 		private void CreateGameObjects()
 		{
 			components.Clear();
+			for (int i = generatedObjectsParent.transform.childCount - 1; i >= 0; i--)
+				DestroyImmediate(generatedObjectsParent.transform.GetChild(i).gameObject);
 			List<BomObject> bomObjects;
 			switch (deviceType)
 			{
