@@ -433,7 +433,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         protected virtual float GetUiString()
         {
-            return Single.Parse(GameDataString);
+            return Single.Parse(GameDataString, CultureInfo.InvariantCulture);
         }
 
         protected float GetUiTime()
