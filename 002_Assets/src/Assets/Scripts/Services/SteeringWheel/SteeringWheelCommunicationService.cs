@@ -237,6 +237,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
 
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("GetAbsoluteRotaryMode - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 var responseStruct = StructUtil.Deserialize<USB_SET_ROTARY_STATE_TYPE>(response, 1);
                 if (csa.HIODevice.AbsoluteEncoders[rotaryIndex].SetMode((AbsoluteEncoderMode) responseStruct.RotaryMode)) {
@@ -270,6 +274,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("SetAbsoluteRotaryMode - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 if (csa.HIODevice.AbsoluteEncoders[rotaryIndex].SetMode(mode)) {
                     csa.OnHioDeviceInputChanged();
@@ -316,6 +324,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("SetPushButtonMode - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 if (hioButton.SetMode(mode)) {
                     csa.OnHioDeviceInputChanged();
@@ -354,6 +366,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("SetRockerSwitchMode - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 if (hioRockerSwitch.SetMode(mode)) {
                     csa.OnHioDeviceInputChanged();
@@ -392,6 +408,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("ActivateVirtualButton - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] != (byte)DeviceCollection.General) {
                 ErrorInformer.AddMessageWithTrace($"ActivateVirtualButton - communication was not successful. Result is {(CommunicationResult)response[0]}", Environment.StackTrace);
             }
@@ -453,6 +473,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
 
             var serializedCommand = StructUtil.Serialize(command, deviceUsbCommunicator.UBufferSize);
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, uint.MaxValue, 5);
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("SetClutchSettings - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 var clutch = csa.HIODevice.Clutches[clutchIndex];
                 clutch.SetConnectionState(connectionState);
@@ -478,6 +502,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
 
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, (DeviceCollection)(byte)DeviceCollection.General);
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("GetLedOverallState - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 var responseStruct = StructUtil.Deserialize<USB_SET_LED_OVERALL_STATE_TYPE>(response, 1);
                 csa.LedOverallState = responseStruct.UsbOverallState;
@@ -504,6 +532,10 @@ namespace Race_Hub_Scripts.Services.SteeringWheel {
 
             var response = deviceUsbCommunicator.SendDataWithReturn(serializedCommand, FuncUtil.CreateUsbValidationFunc((DeviceCollection)(byte)DeviceCollection.General));
 
+            if (response == null) {
+                ErrorInformer.AddMessageWithTrace("SetLedOverallState - no response from device", Environment.StackTrace);
+                return;
+            }
             if (response[0] == (byte)DeviceCollection.General) {
                 csa.LedOverallState = state;
             }
