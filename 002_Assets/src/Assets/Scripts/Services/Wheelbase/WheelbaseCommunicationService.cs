@@ -448,7 +448,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
                             continue;
                         }
 
-                        _wheelbase.Profiles.Add((int) profile.ProfileIndexFw, profile);
+                        _wheelbase.Profiles[(int) profile.ProfileIndexFw] = profile;
                         break;
                     }
                 }
@@ -705,9 +705,9 @@ namespace Race_Hub_Scripts.Services.Wheelbase
             data.addrs.FixedElementField = 6071;
             data.values.FixedElementField = (int)response;
 
-            // resend the challenge response until the device reports high torque mode as active
+            // resend the challenge response until the device reports high torque mode as active, for a limited number of attempts
             var status = _wheelbase[WheelbaseSimucubeStatusBits.HIGH_TORQUE_MODE_BIT].Status;
-            while (!status)
+            for (var attempt = 0; !status && attempt < 5; attempt++)
             {
                 sendDataSuccessful = DAO.SendDataNoRead(data.Serialize(bufferSize), 5);
                 Thread.Sleep(100);
