@@ -186,6 +186,10 @@ namespace ServicesAndManagers
 
         private void SetButtonModeOnVirtualButton(int buttonId, ButtonMode mode)
         {
+            if (_currentDisplayInWheel == null)
+            {
+                return;
+            }
             _currentDisplayInWheel.SteeringWheelWithDisplay.HIODevice.VirtualButtons[buttonId].SetMode(mode);
         }
     }
