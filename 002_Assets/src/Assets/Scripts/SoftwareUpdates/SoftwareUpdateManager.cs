@@ -45,8 +45,8 @@ namespace ServicesAndManagers
         private static DeviceToUpdate _currentlyUpdatingBootloaderDeviceArgs;
         private static IFirmwareUpdateDeviceData _currentlyUpdatingDeviceUpdateData;
         private static bool _applyingDeviceUpdateData;
-        private static readonly ConcurrentBag<DeviceChangedEventArgs> DeviceChangedEventArgsIncoming = new();
-        private static readonly ConcurrentBag<DeviceChangedEventArgs> BootloaderDeviceChangedEventArgsIncoming = new();
+        private static readonly ConcurrentQueue<DeviceChangedEventArgs> DeviceChangedEventArgsIncoming = new();
+        private static readonly ConcurrentQueue<DeviceChangedEventArgs> BootloaderDeviceChangedEventArgsIncoming = new();
         
         [SerializeField] private bool testUpdateDialogs;
         [SerializeField] private bool useFirmwareVersionOverrides;
@@ -115,12 +115,12 @@ namespace ServicesAndManagers
 
         private static void OnDeviceAddedEvent( object sender, DeviceChangedEventArgs args )
         {
-            DeviceChangedEventArgsIncoming.Add( args );
+            DeviceChangedEventArgsIncoming.Enqueue( args );
         }
 
         private static void OnBootloaderDeviceAddedEvent(object sender, DeviceChangedEventArgs args)
         {
-            BootloaderDeviceChangedEventArgsIncoming.Add(args);
+            BootloaderDeviceChangedEventArgsIncoming.Enqueue(args);
         }
 
         public static void UpdateDeviceFirmware(RenroTorDevice device)
@@ -135,7 +135,7 @@ namespace ServicesAndManagers
                 firmwareVersion = device.FirmwareVersion,
                 firmwareIdentifiers = device.GetFirmwareIdentifiers()
             };
-            DeviceChangedEventArgsIncoming.Add(deviceChangedEventArgs);
+            DeviceChangedEventArgsIncoming.Enqueue(deviceChangedEventArgs);
         }
 
         private void Update()
@@ -164,7 +164,7 @@ namespace ServicesAndManagers
 
             while (BootloaderDeviceChangedEventArgsIncoming.Count != 0)
             {
-                if (!BootloaderDeviceChangedEventArgsIncoming.TryTake(out var args))
+                if (!BootloaderDeviceChangedEventArgsIncoming.TryDequeue(out var args))
                 {
                     return;
                 }
@@ -186,7 +186,7 @@ namespace ServicesAndManagers
 
             while ( DeviceChangedEventArgsIncoming.Count != 0 )
             {
-                if ( !DeviceChangedEventArgsIncoming.TryTake( out var args ) )
+                if ( !DeviceChangedEventArgsIncoming.TryDequeue( out var args ) )
                 {
                     return;
                 }
@@ -308,6 +308,7 @@ namespace ServicesAndManagers
             if (deviceToUpdate.ExpectedFirmwareVersion == null)
             {
                 ErrorInformer.AddErrorMessage("No expected firmware could be found! There may be a file missing for this RaceHub version.");
+                RemoveCurrentDeviceFromUpdateList(() => BootloaderDevicesToUpdate.Remove(selectedDevice));
                 return;
             }
 
