@@ -34,6 +34,7 @@ namespace Optimization
         //private
         private List<Action<bool>> focusChangeActions = new List<Action<bool>>();   //Actions that run when focus changes (and animations should pause for saved performance etc...)
         private bool currentlyEnabling;                 //if true, onFocus method (which runs on Update) will not run the focus changes until the graphics mode change has completed
+        private Coroutine inactiveFadeDisableCoroutine; //The currently running disable coroutine, so it can be stopped
 
         public static bool graphicsUpdateNotNeeded = false; //Mostly depricated setting...
         public static bool forceOffscreenMode;              //if true, regardless of focus state, offscreen mode will return. (useful for when the goggles are off)
@@ -152,7 +153,11 @@ namespace Optimization
             {
                 //Clear the empty frame trick item
                 currentlyEnabling = true;
-                StopCoroutine(InactiveFadeDisable1Frame());
+                if (inactiveFadeDisableCoroutine != null)
+                {
+                    StopCoroutine(inactiveFadeDisableCoroutine);
+                    inactiveFadeDisableCoroutine = null;
+                }
 
 
                 if (forceOffscreenMode)
@@ -188,7 +193,7 @@ namespace Optimization
 
                 //Fade out to ensure no graphical issues have anywhere to appear
                 //This also calls onFocus methods of vrSettingsUI
-                StartCoroutine(InactiveFadeDisable1Frame());
+                inactiveFadeDisableCoroutine = StartCoroutine(InactiveFadeDisable1Frame());
 
                 //Indicates that they do not have the ability to interact with the game
                 currentFocus = false;
@@ -259,7 +264,7 @@ namespace Optimization
                     {
                         StartCoroutine(InactiveFadeEnable1Frame());
                         yield return new WaitForEndOfFrame();
-                        StartCoroutine(InactiveFadeDisable1Frame());
+                        inactiveFadeDisableCoroutine = StartCoroutine(InactiveFadeDisable1Frame());
                     }
                 }
             }
