@@ -110,7 +110,7 @@ namespace UI
                 {
                     if (!dragging)
                     {
-                        SendOnPointerDragBegin(objectFound);
+                        SendOnPointerDragBegin(objectFoundClick);
                         dragging = true;
                     }
                     if (dragging)
@@ -126,11 +126,11 @@ namespace UI
                     clicked = true;
                 }
                 
-                if (Input.GetMouseButtonUp(0))
+                if (Input.GetMouseButtonUp(0) && clicked)
                 {
                     if (dragging)
                     {
-                        SendOnPointerDragEnd(objectFound);
+                        SendOnPointerDragEnd(objectFoundClick);
                     }
                 
                     SendOnPointerUp();
