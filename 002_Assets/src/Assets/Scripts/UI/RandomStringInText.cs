@@ -46,6 +46,10 @@ namespace UI
             }
             
             {
+                if (strings.Count == 0)
+                {
+                    return;
+                }
                 var systemRandomString = Random.Range(0, strings.Count);
                 
                 text.text = strings[systemRandomString];
