@@ -68,7 +68,7 @@ namespace UI
             float movement = movementFactorPerSecond * Time.deltaTime;
             if (moveXAxis && moveYAxis)
             {
-                objToMove.position = Vector2.Lerp(
+                objToMove.position = Vector3.Lerp(
                     objToMove.position,
                     destination.position, 
                     movement);
