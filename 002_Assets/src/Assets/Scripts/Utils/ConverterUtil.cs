@@ -73,7 +73,7 @@ public static class ConverterUtil {
   {
     val = clampOverride ? val : Mathf.Clamp(val, 0, 100);
     val *= 1 + Convert.ToInt32(!is0To100Range) * 99;
-    return (ushort)(((ushort)val << 8) + (ushort)((val - (int)val) * 100));
+    return is0To100Range ? (ushort)(((ushort)val << 8) + (ushort)((val - (int)val) * 100)) : (ushort)val;
   }
   
   public static System.Drawing.Color ConvertUnityColorToSystemColor(UnityEngine.Color unityColor) {
