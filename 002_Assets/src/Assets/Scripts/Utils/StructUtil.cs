@@ -35,7 +35,7 @@ public static class StructUtil {
     int structSize = (int)(fixedSize == 0 ? objsize : (int)fixedSize);
 
     if ((fixedSize == 0 && destArray.Length < objsize) || destArray.Length < fixedSize || destArray.Length < objsize) {
-      Array.Resize(ref destArray, structSize);
+      ErrorInformer.AddErrorMessage($"Given array is too small to hold the struct. Required: {structSize} bytes, Available: {destArray.Length} bytes. Data will be truncated.");
     }
     
     IntPtr ptr = Marshal.AllocHGlobal(objsize);
