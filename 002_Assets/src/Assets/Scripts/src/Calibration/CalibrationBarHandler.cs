@@ -464,8 +464,8 @@ public class CalibrationBarHandler : MonoBehaviour
 
     public void SetValueTextActive(bool active, bool topSlider = false)
     {
-        Slider slider = topSlider ? sliderTop : this.slider;
-        slider.gameObject.SetActive(active);
+        TextMeshProUGUI text = topSlider ? valueTextTop : valueText;
+        text.gameObject.SetActive(active);
     }
 
     public void SetInputValueTextActive(bool state)
