@@ -15,6 +15,7 @@ public class LibUsbDfuTest : MonoBehaviour
     public bool     doTest;
     private const ulong StartAddressWheelbase        = 0x90000000L;
     public string       defaultPath                  = "";
+    private string[]    selectedFiles;
 
     // Update is called once per frame
     void Update()
@@ -22,6 +23,7 @@ public class LibUsbDfuTest : MonoBehaviour
         if (doTest)
         {
             doTest = false;
+            selectedFiles = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
             Task.Run(() =>
             {
                 DfuTest();
@@ -43,7 +45,7 @@ public class LibUsbDfuTest : MonoBehaviour
             return;
         }
 
-        string[] arrFile = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
+        string[] arrFile = selectedFiles;
 
         if (arrFile == null || arrFile.Length == 0)
             return;
