@@ -368,6 +368,7 @@ namespace Race_Hub_Scripts.MelteNo.XML
                 string name = FileUtil.GetFileNameFromPath(path);
                 _instance.corruptOrUnknownFileText.Clear();
                 _instance.corruptOrUnknownFileText.Arguments ??= new List<object>();
+                _instance.corruptOrUnknownFileText.Arguments.Clear();
                 _instance.corruptOrUnknownFileText.Arguments.Add(name);
                 DialogBoxHandler.AddToNotificationQueueError(_instance.corruptOrUnknownFileText.GetLocalizedString(), 5f);
             }
