@@ -466,6 +466,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             if(packetSessionDataNew.m_sessionType != lastPacketSessionDataNew.m_sessionType)
                             {
                                 Reset_All_Data(true);
+                                packetSessionDataNew = ToSessionDataNew(SessionData_);
                             }
                         }
                         OldSessionType = packetSessionDataNew.m_sessionType;
@@ -867,7 +868,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                 }
 
-                if (GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars | hasNewData) // update if pos count is changed or new data has been recieved
+                if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) | hasNewData) // update if pos count is changed or new data has been recieved
                 {
                     if (packetSessionDataNew.m_sessionType == SessionType.Race || packetSessionDataNew.m_sessionType == SessionType.Race_2 || packetSessionDataNew.m_sessionType == SessionType.Race_3) 
                     {
