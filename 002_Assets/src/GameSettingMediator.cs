@@ -88,7 +88,7 @@ namespace Mediators
 
         private void Start()
         {
-            while (!GlobalData.IsInitialized())
+            if (!GlobalData.IsInitialized())
             {
                 ErrorInformer.AddMessage("Global Data not initialized!!");
             }
