@@ -179,10 +179,8 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareUpdateDeviceDataHolders
             {
                 ErrorInformer.AddMessage($"Fault while trying to apply data to {device.GetDeviceName()} after FW update");
                 ErrorInformer.AddException(e);
-            }
-            finally
-            {
                 successCallback.Invoke(false);
+                yield break;
             }
 
             var timeProfilesQueued = System.DateTime.Now;
