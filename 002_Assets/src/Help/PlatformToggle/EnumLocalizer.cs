@@ -28,7 +28,7 @@ public class EnumLocalizer<T> where T : Enum
 
     public string GetLocalizedStringToString(T stringEnum)
     {
-        return GetLocalizedString(stringEnum).GetLocalizedString();
+        return GetLocalizedString(stringEnum)?.GetLocalizedString();
     }
 
     public List<string> GetAllLocalizedStringstoStrings()
