@@ -72,6 +72,8 @@ public class RadioButtonGroup : MonoBehaviour
     /// </summary>
     public void RadioButtonSelect(RadioButtonHandler radioButtonToSelect, bool noActions = false)
     {
+        if (radioButtonToSelect == null || !radioButtons.Contains(radioButtonToSelect))
+            currentIndex = -1;
         int index = 0;
         foreach (RadioButtonHandler radioButton in radioButtons)
         {
