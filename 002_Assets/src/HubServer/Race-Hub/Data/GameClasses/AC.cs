@@ -2195,8 +2195,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 LocalOffset += sizeof(Int32);
 
                 //only useable fuel data
-                Data.maxFuel = BitConverter.ToInt32(buffer, LocalOffset);
-                LocalOffset += sizeof(Int32);
+                Data.maxFuel = BitConverter.ToSingle(buffer, LocalOffset);
+                LocalOffset += sizeof(Single);
 
                 // suspension max travel and tyre radius, skipped
                 LocalOffset += sizeof(Single) * 8;
