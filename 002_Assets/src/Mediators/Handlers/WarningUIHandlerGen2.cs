@@ -68,14 +68,17 @@ namespace Mediators.Handlers
                 {
                     foreach (var col in Instance.warningColors)
                     {
-                        if (col.Key == type && Instance.LatestColor != col.Value.GetColorFromStyle())
+                        if (col.Key == type)
                         {
                             UIBus.PublishControlVisibility(identifier, true, UIHandlerType.All);
                             UIBus.PublishControlValue(identifier, newContent, UIHandlerType.All);
 
-                            UIBus.PublishControlValue(identifier, col.Value.GetColorFromStyle(),
-                                UIHandlerType.All);
-                            Instance.LatestColor = col.Value.GetColorFromStyle();
+                            if (Instance.LatestColor != col.Value.GetColorFromStyle())
+                            {
+                                UIBus.PublishControlValue(identifier, col.Value.GetColorFromStyle(),
+                                    UIHandlerType.All);
+                                Instance.LatestColor = col.Value.GetColorFromStyle();
+                            }
                         }
                     }
                 }
