@@ -717,11 +717,14 @@ namespace Mediators.Pedals
                 if (!toggleState)
                 {
                     // Reset deadzone sliders when disabling auto calibration
-                    AnalogPin analogPin = MediatorPedalsMaster.CurrentPedal.analogSettings.AnalogPins[index];
-                    kvp.Value.SetDeadzoneInUI(PedalCalibration.InnerDeadzone,
-                        (ushort)analogPin.DeadzoneMinPercent);
-                    kvp.Value.SetDeadzoneInUI(PedalCalibration.OuterDeadzone,
-                        (ushort)analogPin.DeadzoneMaxPercent);
+                    if (pedal != null)
+                    {
+                        AnalogPin analogPin = pedal.analogSettings.AnalogPins[index];
+                        kvp.Value.SetDeadzoneInUI(PedalCalibration.InnerDeadzone,
+                            (ushort)analogPin.DeadzoneMinPercent);
+                        kvp.Value.SetDeadzoneInUI(PedalCalibration.OuterDeadzone,
+                            (ushort)analogPin.DeadzoneMaxPercent);
+                    }
                     kvp.Value.SetDeadzoneSliderActive(true, false);
                     kvp.Value.SetDeadzoneSliderActive(true, true);
                 }
