@@ -76,6 +76,9 @@ namespace Race_Hub_Scripts.MelteNo.Devices.BootloaderDevices
 
         public string GetDeviceInfoString()
         {
+            if (IsCanDevice)
+                return $"{CanPidVidHolder}";
+
             return
                 $"{PidVidHolder} | Path: {UsbDeviceInfo.DevicePath} " +
                 $"\nManufacturer: {UsbDeviceInfo.Manufacturer} | Description: {UsbDeviceInfo.DeviceDescription}";
