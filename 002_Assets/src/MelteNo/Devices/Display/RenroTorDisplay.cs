@@ -115,9 +115,9 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Display
                     DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
 
                     BacklightState = Brightness > 0;
-                    SteeringWheelWithDisplay.CommunicationService.GetFactoryModeWithAction();
+                    SteeringWheelWithDisplay?.CommunicationService.GetFactoryModeWithAction();
 
-                    SteeringWheelWithDisplay.DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
+                    SteeringWheelWithDisplay?.DeviceCommunicator.WaitForQueueToEmptyAndTasksToFinish();
 
 
                     // Check Display Type
