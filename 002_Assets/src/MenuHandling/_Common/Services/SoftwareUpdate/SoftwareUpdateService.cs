@@ -421,7 +421,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 			{
 				ErrorInformer.AddErrorMessage( "Error while parsing online SW version: " + onlineVersionString );
 				ErrorInformer.AddException( e );
-				throw;
+				return;
 			}
 			
 			ErrorInformer.AddMessage("Local version is : " + CurrentVersion + " Online version is: " + OnlineVersion);
@@ -1063,6 +1063,8 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 				ErrorInformer.AddErrorMessage("Bootloader Update | Starting search for updated bootloader device");
 				openUsbDevice = TryOpenUsbDevice(newSearchIds, bootloaderDeviceInfo.IncompatiblePathIdentifierStrings, out usbDevice);
 			}
+			else
+				return false;
 
 			if (!openUsbDevice || usbDevice == null)
 			{
@@ -1118,6 +1120,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
             {
 	            DialogBoxHandler.AddToNotificationQueueError("Failed to download firmware update.\n\nPlease check your internet connection.", 3, false);
 	            ErrorInformer.AddErrorMessage("Bootloader Update | Failed to download firmware update");
+	            DisableFirmwareUpdateMode();
 	            return false;
             }
 
@@ -1194,7 +1197,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		        {
 			        try
 			        {
-				        usbDevice = Device.OpenFirst(UsbDevice.AllDevices, pidVidHolder.Vid, pidVidHolder.Pid);
+				        usbDevice = Device.OpenFirst(UsbDevice.AllDevices.FindAll(x => !incompatiblePathIdentifierStrings.Any(identifierString => x.DevicePath.ToLowerInvariant().Contains(identifierString))), pidVidHolder.Vid, pidVidHolder.Pid);
 				        openSuccess = true;
 				        ErrorInformer.AddMessage(string.Format("Found device {0:X4}:{1:X4} ", pidVidHolder.Vid, pidVidHolder.Pid) +
 				        String.Format("after {0} ms, and {1} tries", deviceEntryFoundTime, openTryCount));
