@@ -130,10 +130,14 @@ namespace Display
 
         private System.Collections.IEnumerator CO_DeleteRemovedSectorTimes(int sectorTimeIndex)
         {
+            var target = sectorTimesList[sectorTimeIndex];
             yield return new WaitForSeconds(1f);
 
-            Destroy(sectorTimesList[sectorTimeIndex].gameObject);
-            sectorTimesList.RemoveAt(sectorTimeIndex);
+            if (!sectorTimesList.Remove(target))
+            {
+                yield break;
+            }
+            Destroy(target.gameObject);
         }
 
         private void RemoveDeltaSectorTimeData()
