@@ -194,7 +194,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             }
                             else
                             {
-                                TrackLength -= 1;
+                                TrackLength = Convert.ToDouble(data.Tracksize);
                                 TrackName = TrackLength.ToString(CultureInfo.InvariantCulture);
                             }
                         }
