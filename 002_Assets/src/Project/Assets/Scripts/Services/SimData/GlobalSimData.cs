@@ -376,15 +376,16 @@ namespace Race_Hub_Scripts.Services.SimData
             //this will not update engine data later
             if (maxRPM > 1000000)
             {
-                if (maxRPM < 500)
-                {
-                    maxRPM = 500.0;
-                    pushMaxRpm = true;
-                }
-                else
-                {
-                    pushMaxRpm = false;
-                }
+                maxRPM = 0.0;
+            }
+            if (maxRPM < 500)
+            {
+                maxRPM = 500.0;
+                pushMaxRpm = true;
+            }
+            else
+            {
+                pushMaxRpm = false;
             }
 
             currentMaxRPM = maxRPM;
