@@ -22,6 +22,9 @@ namespace Display
         [SerializeField] private float moveTime = 2.0f;
 
         private string currentString = string.Empty;
+        private bool tweeningDisabled = false;
+        private TweenType savedChangeMethod = TweenType.NONE;
+        private float savedDelayTime = 0.0f;
         private float moveTimeCurrent = 0.0f;
         private float moveDelayTimeCurrent = 0.0f;
 
@@ -130,6 +133,12 @@ namespace Display
         {
             newPos = newPosition;
             oldPos = positionObject.transform.position;
+            if (tweeningDisabled)
+            {
+                positionChangeMethod = savedChangeMethod;
+                moveDelayTime = savedDelayTime;
+                tweeningDisabled = false;
+            }
             SetTimer();
         }
 
@@ -140,6 +149,12 @@ namespace Display
             moveDelayTimeCurrent = moveDelayTime;
             if (disableTweeningOnNonLinear)
             {
+                if (!tweeningDisabled)
+                {
+                    savedChangeMethod = positionChangeMethod;
+                    savedDelayTime = moveDelayTime;
+                    tweeningDisabled = true;
+                }
                 positionChangeMethod = TweenType.NONE;
                 moveDelayTime = 0;
             }
