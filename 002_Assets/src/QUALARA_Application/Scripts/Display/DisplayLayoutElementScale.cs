@@ -36,7 +36,7 @@ namespace Display
             
                 if (reverseData)
                 {
-                    normalizedData = normalizationFactorMax - normalizedData;
+                    normalizedData = 1.0f - normalizedData;
                 }
             
                 newScaleX = 1.0f;
