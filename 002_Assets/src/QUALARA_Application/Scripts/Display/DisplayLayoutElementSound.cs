@@ -20,7 +20,7 @@ namespace Display
         private float soundPlayAllowedAutoDisableTimeCurrent = 0.0f;
         private float MinimumDelayBetweenPlaysCurrent = 0.0f;
         private float originalVolume;
-        private bool soundPlayAllowed;
+        private bool soundPlayAllowed = true;
 
         private void OnEnable()
         {
@@ -99,7 +99,7 @@ namespace Display
 
         private void CheckStateAndPlay()
         {
-            if (stateChanged && state)
+            if (state && (stateChanged || playConstant))
             {
                 if (!playConstant && !sound.isPlaying)
                 {
@@ -168,7 +168,7 @@ namespace Display
 
         private void PlaySound(int framesToDefer)
         {
-            if (!soundPlayAllowed || sound.isPlaying || !stringProgression.GetStringProgressionState())
+            if (!soundPlayAllowed || sound.isPlaying || (stringProgression != null && !stringProgression.GetStringProgressionState()))
             {
                 return;
             }
