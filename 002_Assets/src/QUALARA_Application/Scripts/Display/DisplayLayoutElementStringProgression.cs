@@ -67,7 +67,7 @@ namespace Display
                 int newIndex = stringProgression.IndexOf(currentString);
                 if (newIndex == currentStringIndex)
                 {
-                    return true;
+                    return newIndexHigherOrEquals;
                 }
                 newIndexHigherOrEquals = newIndex > currentStringIndex;
                 currentStringIndex = newIndex;
