@@ -1870,12 +1870,12 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                         {
                             if (xommlsubchild.Name == "enabled")
                             {
-                                if (xommlsubchild.Value == "false")
+                                if (xommlsubchild.Value != UDP_Enabled)
                                 {
                                     xommlsubchild.Value = UDP_Enabled;
-                                    foundEnable = true;
                                     changeValue = true;
                                 }
+                                foundEnable = true;
                             }
                             else if (foundEnable)
                             {
@@ -2976,7 +2976,11 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                     lines = File.ReadAllLines(gameIniFile);
                     if (!lines.Contains("[/Script/project_k.UDPManager]"))
                     {
-                        File.Delete(gameIniFile);
+                        if (enable)
+                        {
+                            File.WriteAllLines(gameIniFile, lines.Concat(new string[] { "[/Script/project_k.UDPManager]", "bConfigOverride=True", "OutputEndpoints=" + ip + ":" + port.ToString(), "bEnableOutputStandard=True" }));
+                        }
+                        return ChangeStateResult.Success;
                     }
                 }
 
