@@ -72,7 +72,7 @@ namespace Race_Hub_Scripts.Services.SteeringWheel
 
             var bRecvBufferClearErrorBuffer = deviceUsbCommunicator.SendDataWithReturn(bufferClearErrorBuffer, uint.MaxValue, 5, 100);
 
-            if (bRecvBufferClearErrorBuffer != null && (bRecvBufferClearErrorBuffer[0] == 0x02) && (bRecvBufferClearErrorBuffer[2] == 115))
+            if (bRecvBufferClearErrorBuffer == null || (bRecvBufferClearErrorBuffer[0] != 0x02) || (bRecvBufferClearErrorBuffer[2] != 115))
             {
                 ErrorInformer.AddErrorMessage($"ClearErrorBuffer - Could not clear Error Buffer in wheel");
                 return;
