@@ -342,6 +342,11 @@ namespace Race_Hub_Scripts.Services.USBHandler
                         break;
                     }
                 }
+
+                if (canPidVidHolders.Count > 0 && ReferenceEquals(canPidVidHolders[0], canPidVidHolder))
+                {
+                    canPidVidHolders.RemoveAt(0);
+                }
             }
         }
 
