@@ -39,6 +39,8 @@ namespace Race_Hub_Scripts.Services.CsvService
 
             if (typeof(T) == typeof(RenroTorWheelHardwareId))
                 files = staticSteeringWheelAssets.First(x => x.HardwareId.Equals(HardwareId)).files;
+            else if (typeof(T) == typeof(RenroTorPedalHardwareId))
+                files = staticPedalAssets.First(x => x.HardwareId.Equals(HardwareId)).files;
             else
                 files = new PcbCsvFiles();
 
