@@ -1525,7 +1525,7 @@ public partial class WheelbaseDataMediator : ServicesAndManagers.SingletonMonoBe
         {
             ErrorInformer.AddMessage($"no max current found on wheelbase using fallback");
             maxTorque = renroTorWheelbase.MaxTorqueNm;
-            maxCurrent = renroTorWheelbase.MaxTorqueNm / torqueConstant * 1000f;
+            maxCurrent = renroTorWheelbase.MaxTorqueNm / torqueConstant;
         }
 
         sliderMinTorque = (float) Math.Round((double) (renroTorWheelbase.MinTorqueNm / torqueConstant / maxCurrent * 100), 1);
