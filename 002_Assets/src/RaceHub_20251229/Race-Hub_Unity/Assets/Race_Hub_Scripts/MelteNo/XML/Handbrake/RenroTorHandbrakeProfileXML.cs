@@ -107,10 +107,9 @@ namespace Race_Hub_Scripts.MelteNo.XML.Handbrake
 
             try
             {
-                Version currentVersion = new (FirmwareVersion);
                 Version legacyFirmwareMinVersion = new(1, 7, 24);
 
-                if (currentVersion < legacyFirmwareMinVersion)
+                if (Version.TryParse(FirmwareVersion, out Version currentVersion) && currentVersion < legacyFirmwareMinVersion)
                 {
                     changed = true;
                 }
