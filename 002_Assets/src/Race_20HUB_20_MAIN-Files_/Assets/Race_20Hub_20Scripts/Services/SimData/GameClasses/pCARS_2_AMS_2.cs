@@ -428,7 +428,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 
             #region Switch Sessions
-            if (SessionID != (int)data.header.mSessionState)
+            if (SessionID != (int)data.header.mSessionState &&
+                !(data.header.mSessionState == SessionState.FORMATION_LAP && SessionID == (int)SessionState.RACE))
             {
                 isLaodedP_best = false;
                 SessionID = (int)data.header.mSessionState;
