@@ -329,8 +329,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FL, data.DataNew.TireWearFrontLeft);
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FR, data.DataNew.TireWearFrontRight);
-            GlobalSimData.UpdateTemperatureFahrenheit(KeyShort.Wear_RL, data.DataNew.TireWearRearLeft);
-            GlobalSimData.UpdateTemperatureFahrenheit(KeyShort.Wear_RR, data.DataNew.TireWearRearRight);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RL, data.DataNew.TireWearRearLeft);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RR, data.DataNew.TireWearRearRight);
 
             // Lockups
             GlobalSimData.WheelLockups(data.CarDash.Speed, 
