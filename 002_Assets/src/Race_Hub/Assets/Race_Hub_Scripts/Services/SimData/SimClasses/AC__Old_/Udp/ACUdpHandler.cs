@@ -69,7 +69,7 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
             _thread.Start();
         }
 
-        private async void SetupForListening()
+        private void SetupForListening()
         {
             try
             {
@@ -84,8 +84,9 @@ namespace Race_Hub_Scripts.Services.SimData.SimClasses.AC.Udp
                 _cancellationToken = _cts.Token;
                 while (_udpClient.Client is { Connected: true } && !_cancellationToken.IsCancellationRequested && ServicesAndManagers.DebugManager.IsPlaying)
                 {
-                    var result = await _udpClient.ReceiveAsync();
-                    ParseCarInfoBuffer(result.Buffer);
+                    IPEndPoint remoteEp = null;
+                    var buffer = _udpClient.Receive(ref remoteEp);
+                    ParseCarInfoBuffer(buffer);
                 }
             }
             catch (ObjectDisposedException)
