@@ -307,7 +307,7 @@ namespace MenuHandling.DialogBoxes
 
 		public static UIBuilderFrame SpawnConfirmationDialog(LocalizedString title, LocalizedString text, LocalizedString buttonText = null, Action okAction = null, DialogBoxQueuePriority priority = DialogBoxQueuePriority.Default)
 		{
-			return (buttonText != null) ? SpawnConfirmationDialog(title.GetLocalizedString(), text.GetLocalizedString(), buttonText.GetLocalizedString(), okAction, priority) : SpawnConfirmationDialog(title.GetLocalizedString(), text.GetLocalizedString(), "Ok", null, priority);
+			return (buttonText != null) ? SpawnConfirmationDialog(title.GetLocalizedString(), text.GetLocalizedString(), buttonText.GetLocalizedString(), okAction, priority) : SpawnConfirmationDialog(title.GetLocalizedString(), text.GetLocalizedString(), "Ok", okAction, priority);
 		}
 
 		public static UIBuilderFrame SpawnUserAskDialog(string title, string text, Action yesAction, LocalizedString buttonYesText, LocalizedString buttonCancelText, Action noAction = null, List<string> bulletPoints = null, bool numbered = true, int scrollViewHeight = 256, DialogBoxQueuePriority priority = DialogBoxQueuePriority.Default)
@@ -513,6 +513,7 @@ namespace MenuHandling.DialogBoxes
 			spawnUserConfirmationDialog = true;
 			userConfirmationDialogTitle = titleText;
 			userConfirmationDialogText = dialogText;
+			newDialogFrameAction = null;
 			if (frameSpawnedAction != null)
 			{
 				newDialogFrameAction = frameSpawnedAction;
