@@ -34,7 +34,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 
 		public override int GetHashCode()
 		{
-			return HashCode.Combine(base.GetHashCode(), IsSingles, PedalHardwareId);
+			return base.GetHashCode();
 		}
 	}
 }
