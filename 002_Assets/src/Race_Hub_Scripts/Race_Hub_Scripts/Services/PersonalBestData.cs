@@ -182,7 +182,7 @@ namespace Race_Hub_Scripts.Services.Helpers
                 headerObject.type = TypeFromFile;
                 headerObject.trackID = System.Text.Encoding.UTF8.GetString(buffer, 4 + TypeSize, trackSize);
                 headerObject.sessionType = System.Text.Encoding.UTF8.GetString(buffer, 4 + TypeSize + trackSize, sessionSize);
-                if (headerObject.type.Length != TypeSize || headerObject.trackID.Length != trackSize || headerObject.sessionType.Length != sessionSize) { return null; }
+                if (System.Text.Encoding.UTF8.GetByteCount(headerObject.type) != TypeSize || System.Text.Encoding.UTF8.GetByteCount(headerObject.trackID) != trackSize || System.Text.Encoding.UTF8.GetByteCount(headerObject.sessionType) != sessionSize) { return null; }
                 headerObject.size = headerLength;
             }
             return headerObject;
@@ -673,7 +673,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 
         public static byte[] LapToBytes(PB_LapObjectNoHeader lapObjectNoHeader, bool allowNegative = false)
         {
-            byte[] defaultValue = new byte[6];
+            byte[] defaultValue = new byte[5];
             {
                 defaultValue[0] = 1;
                 defaultValue[1] = 5;
@@ -686,7 +686,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 
         public static byte[] LapToBytes(Lap lap, bool allowNegative = false)
         {
-            byte[] defaultValue = new byte[6];
+            byte[] defaultValue = new byte[5];
             {
                 defaultValue[0] = 1;
                 defaultValue[1] = 5;
@@ -1258,7 +1258,7 @@ namespace Race_Hub_Scripts.Services.Helpers
                         if (PercentMode == false) { tblItem.idx /= 5; }
                         if (tblItem.idx > 0)
                         {
-                            tblItem.time = Convert.ToInt16(split[1]);
+                            tblItem.time = Convert.ToInt32(split[1]);
                             tempList.Add(tblItem);
                         }
                     }
