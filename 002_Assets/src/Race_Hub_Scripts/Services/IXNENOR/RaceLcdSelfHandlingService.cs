@@ -75,6 +75,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
             if (dataBaseSDCard.layoutsDict.Count == 0)
             {
                 ErrorInformer.AddMessageWithTrace("dataBaseSDCard.layoutsDict.Count == 0", "RaceLCDSelfHandlingService");
+                sdCardService.SetSyncing(false);
                 return;
             }
 
