@@ -178,7 +178,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             if (driverLapCount < dataLapCount)
             {
                 GlobalSimData.AddLap(driverIndex, new CustomTimes((double)data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
-                if (data.LapsCompleted >= data.LapsTotal)
+                if (data.LapsTotal > 0 && data.LapsCompleted >= data.LapsTotal)
                     Finished = true;
             }
             else if (driverLapCount != dataLapCount)
