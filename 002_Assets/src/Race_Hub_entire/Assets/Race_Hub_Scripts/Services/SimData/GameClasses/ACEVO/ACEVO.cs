@@ -129,6 +129,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 					if (bNeedLCDUpdate) // Read physics 
 					{
+						ProcessPassiv();
+						ProcessGrafic();
 						ProcessPhysic();
 
 						if (this.refreshLCD)
@@ -1683,7 +1685,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 				Data.maxRpm = BitConverter.ToInt32(buffer, pointer);
 				pointer += 4;
 
-				Data.maxFuel = BitConverter.ToInt32(buffer, pointer);
+				Data.maxFuel = BitConverter.ToSingle(buffer, pointer);
 				pointer += 4;
 
 				pointer += 32;
