@@ -65,7 +65,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
                 if (blobs == null)
                 {
                     ErrorInformer.AddErrorMessage("Failed to get list of presets for type: " + wheelbaseHardwareType.ToString() + ". blobs is null.");
-                    return;
+                    throw new InvalidOperationException("Failed to get list of presets for type: " + wheelbaseHardwareType.ToString());
                 }
                 
                 var fileNames = new List<string>();
@@ -83,6 +83,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
             {
                 ErrorInformer.AddMessageWithTrace("Failed in downloading wheelbase preset or saving zip. Exception: "
                                                   + e, null);
+                throw;
             }
         }
 
