@@ -151,10 +151,10 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions
                 return 1;
             }
             
-            var versionStringComparison = string.Compare(FirmwareString, other.FirmwareString, StringComparison.Ordinal);
-            if (versionStringComparison != default)
+            var dateComparison = Date.CompareTo(other.Date);
+            if (dateComparison != default)
             {
-                return versionStringComparison;
+                return dateComparison;
             }
             
             var debugVersionComparison = IsDebugVersion.CompareTo(other.IsDebugVersion);
@@ -163,7 +163,7 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions
                 return debugVersionComparison;
             }
             
-            return Date.CompareTo(other.Date);
+            return string.Compare(FirmwareString, other.FirmwareString, StringComparison.Ordinal);
         }
 
         public int CompareTo(IFirmwareVersion other)
