@@ -157,6 +157,12 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions
                 return 1;
             }
             
+            var versionComparison = Comparer<Version>.Default.Compare(Version, other.Version);
+            if (versionComparison != default)
+            {
+                return versionComparison;
+            }
+            
             var versionStringComparison = string.Compare(FirmwareString, other.FirmwareString, StringComparison.Ordinal);
             if (versionStringComparison != default)
             {
