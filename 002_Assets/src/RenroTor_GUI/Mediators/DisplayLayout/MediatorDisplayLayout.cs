@@ -346,7 +346,7 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
         if (state)
         {
             var rawBrightness = (ushort)NormalizationUtil.GetRawValue(serializables.displayBrightness, 1f, 1000f, true);
-            display.SetBrightness(rawBrightness);
+            display?.SetBrightness(rawBrightness);
                         
             SpawnCurrentlySelectedLayout();
 
@@ -357,7 +357,7 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
             SetDisplayStateOff();
         }
         
-        display.DisplayCommunicationService.SetDisplayBacklightStateWithAction(state);
+        display?.DisplayCommunicationService.SetDisplayBacklightStateWithAction(state);
     }
 
     private void SetDisplayStateOff()
@@ -849,7 +849,7 @@ public class MediatorDisplayLayout : SingletonMonoBehaviour<MediatorDisplayLayou
     {
         for (int i = 0; i < Instance.displayLayouts.Count; i++)
         {
-            if (Instance.currentDisplayLayout == Instance.displayLayouts[i])
+            if (Instance.currentDisplayLayout != null && Instance.currentDisplayLayout.LayoutName == Instance.displayLayouts[i].LayoutName)
             {
                 return i;
             }
