@@ -64,7 +64,18 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.HumanInterfaceObjects
 
         public override void SetParentOnHIOs()
         {
-            Hat.SetParentComposite(this);
+            switch (HatType)
+            {
+                case HIOHatType.HIDHat:
+                    Hat.SetParentComposite(this);
+                    break;
+                case HIOHatType.HIDButtons:
+                    foreach (var hatButton in HatButtons)
+                    {
+                        hatButton.SetParentComposite(this);
+                    }
+                    break;
+            }
         }
 
         public override Color GetCurrentColor(HIO_LED led)
