@@ -16,12 +16,15 @@ public class UIBuilder
         frame.SetSize(width, 0);
         frame.SetContentSizeFitterState(true);
 
-        var compLayoutGroup = frame.GetLayoutGroup() as VerticalLayoutGroup;
-        compLayoutGroup.padding.left = 24;
-        compLayoutGroup.padding.right = 24;
-        compLayoutGroup.padding.top = 24;
-        compLayoutGroup.padding.bottom = 24;
-        compLayoutGroup.spacing = 8;
+        var compLayoutGroup = frame.GetLayoutGroup() as HorizontalOrVerticalLayoutGroup;
+        if (compLayoutGroup != null)
+        {
+            compLayoutGroup.padding.left = 24;
+            compLayoutGroup.padding.right = 24;
+            compLayoutGroup.padding.top = 24;
+            compLayoutGroup.padding.bottom = 24;
+            compLayoutGroup.spacing = 8;
+        }
 
         frame.SetAnchor(UIBuilderAnchorX.Center, UIBuilderAnchorY.Center);
         frame.SetPivot(UIBuilderPivotX.Center, UIBuilderPivotY.Center);
@@ -93,8 +96,8 @@ public class UIBuilder
         buttonTest.autoInit = false;
         buttonTest.textOn.text = textOn.GetLocalizedString();
         buttonTest.textOnLeft.text = textOn.GetLocalizedString();
-        buttonTest.textOff.text = textOn.GetLocalizedString();
-        buttonTest.textOffLeft.text = textOn.GetLocalizedString();
+        buttonTest.textOff.text = textOff.GetLocalizedString();
+        buttonTest.textOffLeft.text = textOff.GetLocalizedString();
         buttonTest.textOnStringLocalized = textOn;
         buttonTest.textOffStringLocalized = textOff;
         buttonTest.textLeftSide = textLeft;
