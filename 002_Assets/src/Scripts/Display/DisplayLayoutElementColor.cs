@@ -5,6 +5,7 @@ using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using Race_Hub_Scripts.MelteNo;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -154,14 +155,13 @@ namespace Display
                     break;
 
                 case DisplayLayoutColorInterpType.COLORFLOATMATCH:
-                    var value = float.Parse(str);
-                    SetColorsDirect(floatMatcher.GetMatch(value));
+                    if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        SetColorsDirect(floatMatcher.GetMatch(value));
                     break;
             }
 
-            if (converFloat)
+            if (converFloat && float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatdata))
             {
-                var floatdata = float.Parse(str);
                 SetColorWithFloat(floatdata);
             }
 
