@@ -70,6 +70,7 @@ namespace Display
             {
                 StopCoroutine(blinkingCoroutine);
             }
+            playing = false;
             SetDefaultColor();
         }
 
