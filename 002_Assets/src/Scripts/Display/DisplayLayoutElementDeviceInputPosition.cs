@@ -25,7 +25,7 @@ public class DisplayLayoutElementDeviceInputPosition : DisplayLayoutElementDevic
         switch (positionChangeMethod)
         {
             case TweenType.NONE:
-                return currentPos;
+                return positionObject.transform.position;
             case TweenType.LINEAR:
                 t = tweenLinear.TweenValue(tweenTime);
                 break;
