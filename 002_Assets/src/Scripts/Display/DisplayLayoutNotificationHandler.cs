@@ -176,8 +176,14 @@ public class DisplayLayoutNotificationHandler : DisplayLayout
 			return;
 		}
 
-		foreach (Image image in graphics)
+		foreach (Graphic graphic in graphics)
 		{
+			Image image = graphic as Image;
+			if (image == null)
+			{
+				continue;
+			}
+
 			if (image.sprite == null)
 			{
 				image.overrideSprite = sprite;
@@ -192,8 +198,14 @@ public class DisplayLayoutNotificationHandler : DisplayLayout
 			return;
 		}
 
-		foreach (Image image in graphicsNonTint)
+		foreach (Graphic graphic in graphicsNonTint)
 		{
+			Image image = graphic as Image;
+			if (image == null)
+			{
+				continue;
+			}
+
 			if (image.sprite == null)
 			{
 				image.overrideSprite = sprite;
