@@ -36,11 +36,12 @@ public static class NotifyIconWrapper
     {
         if(clickActionsAdded is false)
         {
-            notifyIcon.RightClick += RunClickActions;
+            notifyIcon.Click += RunClickActions;
+            notifyIcon.RightClick += RunRightClickActions;
             clickActionsAdded = true;
         }
         
-        if(clickActions.Contains(action) is false) clickActions.Add(action);
+        if(clickActionsRight.Contains(action) is false) clickActionsRight.Add(action);
     }
 
     private static void RunClickActions(object sender, EventArgs e)
