@@ -51,6 +51,7 @@ public class FadeUpImage : MonoBehaviour
                 image.color = new Color(image.color.r,image.color.g,image.color.b, 0);
                 image.enabled = true;
             }
+            fadeTimeCurrent = 0;
         }
     }
 
