@@ -53,7 +53,8 @@ public class ButtonWrapper : ControlWrapper
             _uiInteractionStateHandler.Init(this, _colorStyleTintHandler);
         
         UpdateControlWithLocalizedStringInternal(ButtonText);
-        UpdateControlWithSpriteInternal(_buttonSprite);
+        if (!supportDataLists || _buttonSprite != null)
+            UpdateControlWithSpriteInternal(_buttonSprite);
         
         if (_buttonImage != null)
             _buttonImage.UpdateControlWithValue(_spriteScale);
