@@ -27,7 +27,7 @@ public class GenericToggleGameobjects : MonoBehaviour
     public float timerTime = 1;
 
     public GameObject[] objects;
-    private static bool isDebugBuild = false;
+    private static bool isDebugBuild => Debug.isDebugBuild;
 
     void Start()
     {   
