@@ -29,6 +29,7 @@ public class ToggleGroupHandler : MonoBehaviour
                 if (state)
                 {
                     int index = toggleButtonHandlers.IndexOf(toggle);
+                    toggleIndex = index;
                     ActionUtil.RunActionListWithArguments(_toggleActionList, index);
                 }
             });
@@ -71,6 +72,7 @@ public class ToggleGroupHandler : MonoBehaviour
         foreach (ToggleButtonBigHandlerV2 button in toggleButtonHandlers)
         {
             bool setState = object.Equals(button.enumType, type);
+            if (setState) toggleIndex = toggleButtonHandlers.IndexOf(button);
             if (withoutNotify)
             {
                 button.toggleButton.SetIsOnWithoutNotify(setState);
