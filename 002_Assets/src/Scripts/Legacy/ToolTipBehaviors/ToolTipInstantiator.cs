@@ -158,14 +158,17 @@ public class ToolTipInstantiator : MonoBehaviour, IPointerEnterHandler, IPointer
             getTextField.GetStringName();
             buttonNameToolTip = true;
         }
-        ToolTipHolder.GetToolTipInstance().SetToolTipString(toolTipLocalizedString);
-        ToolTipHolder.GetToolTipInstance().ToolTipLocalizationEventAdd();
+        if (toolTipLocalizedString != null)
+        {
+            ToolTipHolder.GetToolTipInstance().SetToolTipString(toolTipLocalizedString);
+            ToolTipHolder.GetToolTipInstance().ToolTipLocalizationEventAdd();
+        }
         if (buttonNameToolTip)
         {
             ToolTipHolder.GetToolTipInstance().UpdateToolTipString(getTextField.buttonName);
         }
         ToolTipHolder.GetToolTipInstance().SetMaxWidth(maxWidth);
-        if (toolTipLocalizedString.GetLocalizedString().Length > 100)
+        if (toolTipLocalizedString != null && toolTipLocalizedString.GetLocalizedString().Length > 100)
         {
             ToolTipHolder.GetToolTipInstance().SetMaxWidth(maxWidth*1.5f);
         }
