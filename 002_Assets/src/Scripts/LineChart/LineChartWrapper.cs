@@ -352,9 +352,10 @@ public class LineChartWrapper : MonoBehaviour
         var validatedIndex = 0;
         for (var idx = 0; idx < dataPoints.Count; idx++)
         {
-            if (MergeDataPoints(dataPoints, idx, out _))
+            var countBeforeMerge = dataPoints.Count;
+            if (MergeDataPoints(dataPoints, idx, out var mergedIndex))
             {
-                removeIndexes.Add(validatedIndex);
+                removeIndexes.Add(mergedIndex != idx ? idx - 1 : (idx + 1 == countBeforeMerge - 1 ? idx : idx + 1));
                 idx--;
             }
 
