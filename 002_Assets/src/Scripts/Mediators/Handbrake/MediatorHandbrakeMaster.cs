@@ -180,6 +180,11 @@ namespace Mediators.Handbrake
                     yield break;
                 }
 
+                if (CurrentHandbrake != null)
+                {
+                    CurrentHandbrake.PropertyChangedEvent -= OnHandbrakePropertyChangedEvent;
+                    CurrentHandbrake.UpdateStateChangedEvent -= HandbrakeStateChangedEvent;
+                }
                 CurrentHandbrake = handbrakes[0];
                 HandbrakeFound = true;
                 UIBus.PublishControlValue(UIIdentifier.HandbrakeMenuTitle, CurrentHandbrake.GetDeviceUiName(), UIHandlerType.All);
