@@ -367,7 +367,8 @@ namespace Mediators.Handlers
                     {
                         // This is a hack so the flags is at the back of the list.
                         var i = 4;
-                        LedMenuItemsList[i].Value.Add(ledMenuItemHandler);
+                        if (!LedMenuItemsList[i].Value.Contains(ledMenuItemHandler))
+                            LedMenuItemsList[i].Value.Add(ledMenuItemHandler);
                     }
                 }
             }
