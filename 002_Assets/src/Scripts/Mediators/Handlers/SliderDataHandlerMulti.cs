@@ -73,6 +73,10 @@ namespace Mediators.Handlers
         /// <returns></returns>
         public int GetRawValue(float value)
         {
+            if (usePresetArray)
+            {
+                return presets[(int)NormalizationUtil.GetRawValue(value, 0, presets.Length - 1, true)];
+            }
             return (int)NormalizationUtil.GetRawValue(value, rawRangeMinCustom, rawRangeMaxCustom, true);
         }
 
@@ -84,6 +88,10 @@ namespace Mediators.Handlers
         /// <returns></returns>
         public float GetNormalizeValue(int rawValue)
         {
+            if (usePresetArray)
+            {
+                return NormalizationUtil.GetNormalizedValue(Array.IndexOf(presets, rawValue), 0, presets.Length - 1, false, false);
+            }
             return NormalizationUtil.GetNormalizedValue(rawValue, rawRangeMinCustom, rawRangeMaxCustom, false, false);
         }
     }
