@@ -287,7 +287,7 @@ namespace Mediators.LedRendering
             Instance.currentWheelLedMaps = GetWheelLedMap(steeringWheel.GetSteeringWheelIdentifier());
             Instance.usingDebugWheel = false;
             Instance._ledColorBuffer = Instance._ledColorDoubleBuffer.GetBuffer();
-            Instance.indexMap = Instance.currentWheelLedMaps.indexMap;
+            Instance.indexMap = Instance.currentWheelLedMaps?.indexMap;
 
             Instance.steeringWheel.LedDataHolder.RpmModeChangedEvent += Instance.OnSteeringWheelRpmModeChanged;
             Instance.steeringWheel.LedDataHolder.SmoothTransitionModeChangedEvent += Instance.OnSmoothTransitionModeChanged;
