@@ -478,6 +478,7 @@ namespace Mediators.Handbrake
             handbrakeHandler.SetDeadzoneSliderActive(true, true);
 
             yield return CO_SetCalibrationInProgressStateOnPedal(false);
+            UnSetCalibrationModeInUi(pin);
 
             MediatorHandbrakeMaster.SaveSettingsToCurrentHandbrakeAfterDummyCommand();
         }
