@@ -305,7 +305,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
                             pushButtonLed.inactiveColor.color, 2.2f, 2.2f);
                 }
 
-                for (var i = 0; i < switchLedsLeft.Length; i++)
+                for (var i = 0; i < (switchLedsLeft?.Length ?? 0); i++)
                 {
                     switchLedsLeft[i].activeColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
@@ -321,7 +321,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
                             switchLedsRight[i].inactiveColor.color, 2.2f, 2.2f);
                 }
 
-                for (var i = 0; i < rotaryLeds0.Length; i++)
+                for (var i = 0; i < (rotaryLeds0?.Length ?? 0); i++)
                 {
                     rotaryLeds0[i].activeColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
@@ -329,18 +329,25 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
                     rotaryLeds0[i].inactiveColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
                             rotaryLeds0[i].inactiveColor.color, 2.2f, 2.2f);
+                    if (rotaryLeds1 != null)
+                    {
                     rotaryLeds1[i].activeColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
                             rotaryLeds1[i].activeColor.color, 2.2f, 2.2f);
                     rotaryLeds1[i].inactiveColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
                             rotaryLeds1[i].inactiveColor.color, 2.2f, 2.2f);
+                    }
+
+                    if (rotaryLeds2 != null)
+                    {
                     rotaryLeds2[i].activeColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
                             rotaryLeds2[i].activeColor.color, 2.2f, 2.2f);
                     rotaryLeds2[i].inactiveColor.color =
                         ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(
                             rotaryLeds2[i].inactiveColor.color, 2.2f, 2.2f);
+                    }
                 }
 
                 foreach (var rpmLed in rpmLeds)
@@ -369,7 +376,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
                     }
                 }
 
-                if (rpmLeds[0].blinkLimit > 1)
+                if (rpmLeds.Length > 0 && rpmLeds[0].blinkLimit > 1)
                 {
                     OSPMode = OSPModeType.Off;
                 }
