@@ -12,11 +12,11 @@ public class ProfileManagerProfile<T, K> where T : class where K : class
     [SerializeField]
     public string name = "Default";
     [SerializeField]
-    public List<SerializableKeyValuePair<string, bool>> boolKeys;
+    public List<SerializableKeyValuePair<string, bool>> boolKeys = new List<SerializableKeyValuePair<string, bool>>();
     [SerializeField]
-    public List<SerializableKeyValuePair<string, int>> intKeys;
+    public List<SerializableKeyValuePair<string, int>> intKeys = new List<SerializableKeyValuePair<string, int>>();
     [SerializeField]
-    public List<SerializableKeyValuePair<string, string>> stringKeys;
+    public List<SerializableKeyValuePair<string, string>> stringKeys = new List<SerializableKeyValuePair<string, string>>();
     [SerializeField]
     private List<T> _profileSerializables;
     [SerializeField]
