@@ -49,7 +49,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
             {
                 byte[] payload = deviceUsbCommunicator.SendDataWithReturn(GeneralFunctionsUtilPIC.GetProductSerial(),
                     uint.MaxValue, 5, 100);
-                if (payload[0] == (int)CommunicationResult.Success)
+                if (payload != null && payload[0] == (int)CommunicationResult.Success)
                 {
                     string serial = System.Text.ASCIIEncoding.ASCII.GetString(payload[2..12]);
                     shifter.SetSerialNumber(serial);
@@ -189,6 +189,12 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 
             var ret = deviceUsbCommunicator.SendDataWithReturn(command,
                 FuncUtil.CreateUsbValidationFunc(DeviceCollection.General, PedalSubFunctions.Set_Analog_Options, SetAnalogOptions.Set_Input_Mode));
+            if (ret == null)
+            {
+                ErrorInformer.AddErrorMessage(
+                    $"Set Shifter Input Mode call failed in device {shifter.GetDeviceName()} - return was null");
+                return;
+            }
             if (!((CommunicationResult)ret[0]).Equals(CommunicationResult.Success))
             {
                 ErrorInformer.AddErrorMessage(
