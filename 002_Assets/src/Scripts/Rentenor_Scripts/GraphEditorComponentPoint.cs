@@ -211,7 +211,7 @@ public class GraphEditorComponentPoint : GraphEditorComponentBase
         {
             if (i == lineEntries.Count - 1)
             {
-                return lineEntries.First().Position;
+                return x <= lineEntries.First().Position ? lineEntries.First().Value : lineEntries.Last().Value;
             }
 
             LineEntry dataEntry = lineEntries[i];
