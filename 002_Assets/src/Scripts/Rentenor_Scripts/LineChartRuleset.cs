@@ -47,7 +47,7 @@ public class LineChartRulesetAlignment : LineChartRuleset
             }
         }
 
-        for (int i = 0; i < indexEntry; i++)
+        for (int i = 0; i <= indexEntry; i++)
         {
             // points before 'indexEntry' are lowered to at most the pressed point
             if (dataPointList[indexEntry].Position < dataPointList[indexEntry - i].Position)
