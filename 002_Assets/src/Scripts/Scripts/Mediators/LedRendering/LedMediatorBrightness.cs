@@ -75,6 +75,7 @@ namespace Mediators.LedRendering
             if (shiftlightDemo != null)
             {
                 CoroutineHandler.StopCoroutineExternal(shiftlightDemo);
+                MediatorSteeringWheelMaster.GetShiftLightsMediator().StopAutoRpm();
             }
 
             if (idleModeDemo != null)
