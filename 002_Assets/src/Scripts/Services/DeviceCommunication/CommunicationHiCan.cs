@@ -138,6 +138,11 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
                     }
                 }
             }
+            else
+            {
+                ReadCommunicationThread.Buffer[0] =
+                    (byte)DeviceUsbCommunicatorCanHost.ReadCommunicationThread.CommunicationResult;
+            }
 
             return ReadCommunicationThread.Buffer;
         }
