@@ -20,8 +20,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.
         private void Initialize()
         {
             GlobalData.SimRunningChangedEvent += GlobalDataOnSimRunningChangedEvent;
-            simId = GlobalData.SimRunning;
-            SetSimIsRunning();
+            GlobalDataOnSimRunningChangedEvent(this, GlobalData.SimRunning);
         }
 
         private void GlobalDataOnSimRunningChangedEvent(object sender, Sim_ID e)
