@@ -493,6 +493,10 @@ public class DropDownMenuHandler : MonoBehaviour
         if (dropDownMenuItems.Contains(item))
         {
             dropDownMenuItems.Remove(item);
+            if (dropDownMenuItemCurrent == item)
+            {
+                dropDownMenuItemCurrent = null;
+            }
             Destroy(item.gameObject);
         }
     }
@@ -567,7 +571,7 @@ public class DropDownMenuHandler : MonoBehaviour
 
     public void MenuItemRenameStart(int index)
     {
-        if(index == -1)
+        if(index == -1 && dropDownMenuItemCurrent != null)
         {
             index = dropDownMenuItemCurrent.buttonIndex;
         }
