@@ -13,9 +13,9 @@ public class UIButtonGroupHandler : MonoBehaviour
     [SerializeField] UIbuttonGroupHandlerButtonSetup<ButtonWrapper> setup = null;
     protected void Start()
     {
-        foreach(var child in setup.buttonParent.gameObject.GetComponents<ButtonWrapper>())
+        foreach(Transform child in setup.buttonParent)
         {
-            Destroy(child.gameObject);
+            if (child.GetComponent<ButtonWrapper>()) Destroy(child.gameObject);
         }
 
         UIbuttonGroupUtil.SpawnButtonWrapper(setup);
