@@ -223,6 +223,7 @@ public class UIInteractionStateHandler : MonoBehaviour, UnityEngine.EventSystems
 
     public void OnPointerUp(UnityEngine.EventSystems.PointerEventData eventData)
     {
+        _mousePressed = false;
         if (_getSelectedStateAction == null || _getInteractableStateAction == null)
             return;
         
