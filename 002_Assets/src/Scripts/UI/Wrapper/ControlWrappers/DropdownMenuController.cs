@@ -43,9 +43,9 @@ public class DropdownMenuController: ControlWrapper
 
     public void SetButtonsAsFirstChild()
     {
-        foreach (var controlWrapper in buttonList)
+        for (int i = buttonList.Count - 1; i >= 0; i--)
         {
-            ((ButtonWrapper)controlWrapper).transform.SetAsFirstSibling();
+            ((ButtonWrapper)buttonList[i]).transform.SetAsFirstSibling();
         }
     }
 }
