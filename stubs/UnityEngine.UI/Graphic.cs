@@ -12,7 +12,10 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
+        // As in Unity, a graphic without a material of its own draws with the one default material that all share.
+        static readonly Material s_DefaultMaterial = new Material((Shader)null);
+        public virtual Material defaultMaterial => s_DefaultMaterial;
+        public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
         public virtual Texture mainTexture => null;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public RectTransform rectTransform => transform as RectTransform;

@@ -41,6 +41,13 @@ public class ImageWrapper : ControlWrapper
 
     private void UpdateControlWithTextureInternal(Texture2D value)
     {
+        if (_image.material == _image.defaultMaterial)
+        {
+            UpdateControlWithSpriteInternal(value == null ? null
+                : Sprite.Create(value, new Rect(0.0f, 0.0f, value.width, value.height), new Vector2(0.5f, 0.5f)));
+            return;
+        }
+
         _image.material.mainTexture = value;
     }
 
