@@ -66,7 +66,7 @@ namespace Race_Hub_Scripts.Utils
                 case PedalCalibrationModeType.Manual:
                     return PedalFeatureType.CalibrationModeManual;
                 case PedalCalibrationModeType.Automatic:
-                    return PedalFeatureType.CalibrationModeManual;
+                    return PedalFeatureType.CalibrationModeAutomatic;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(calibrationMode), calibrationMode, null);
             }
