@@ -288,19 +288,31 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 		{
 			if(disposePending || Device?.connected == false) return;
 			isSendingFromQueue = true;
-			currentCommunicatorToExecuteFrom.UniqueReplacementQueue.Dequeue()?.Invoke();
-			isSendingFromQueue = false;
+			try
+			{
+				currentCommunicatorToExecuteFrom.UniqueReplacementQueue.Dequeue()?.Invoke();
+			}
+			finally
+			{
+				isSendingFromQueue = false;
+			}
 		}
 		protected void ExecutePrimaryQueueAction()
 		
 		{
 			if(disposePending || Device?.connected == false) return;
 			isSendingFromQueue = true;
-			if(currentCommunicatorToExecuteFrom.Queue.TryDequeue(out var action) && action != null)
+			try
 			{
-				action.Invoke();
+				if(currentCommunicatorToExecuteFrom.Queue.TryDequeue(out var action) && action != null)
+				{
+					action.Invoke();
+				}
 			}
-			isSendingFromQueue = false;
+			finally
+			{
+				isSendingFromQueue = false;
+			}
 		}
 
 		private void ExecuteLedAction()
