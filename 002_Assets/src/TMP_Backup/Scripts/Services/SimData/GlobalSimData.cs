@@ -46,6 +46,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
             List<int> driverSectorsToUpdate = new List<int>();
             List<int> sessionSectorsToUpdate = new List<int>();
+            List<int> classSectorsToUpdate = new List<int>();
 
             for (int s = fromSector - 1; s < driversDictionary[driverID].laps[lapNum].sectors.Length; s++)
             {
@@ -76,6 +77,11 @@ namespace Race_Hub_Scripts.Services.SimData
                             && classBestSectorsObjDictionary[className][s][k].driverID == driverID)
                         {
                             classBestSectorsObjDictionary[className][s].RemoveAt(k);
+
+                            if (k == 0)
+                            {
+                                classSectorsToUpdate.Add(s);
+                            }
 
                             if (k == 0 && playerID != null)
                             {
@@ -199,6 +205,17 @@ namespace Race_Hub_Scripts.Services.SimData
                 }
             }
 
+            foreach (int s in classSectorsToUpdate)
+            {
+                CustomTimes? classBest = GetClassBestSectorTime(s + 1, className);
+                if (classBest != null && playerID != null && driversDictionary.ContainsKey((int)playerID) && className == driversDictionary[(int)playerID].carClassName)
+                {
+                    dataDictionary[KeyShort.ClassFastestS1 + s + 1] = classBest.Value;
+                }
+
+                FindClassBestSector(s + 1, className);
+            }
+
             if (lapNum == 0)
             {
                 driversDictionary[driverID].sectorCompleted = fromSector - 1;
@@ -272,6 +289,8 @@ namespace Race_Hub_Scripts.Services.SimData
                 }
             }
 
+            bool updateClassBestLap = false;
+
             // class best lap
             if (className != null && classBestLapObjDictionary.ContainsKey(className))
             {
@@ -281,6 +300,11 @@ namespace Race_Hub_Scripts.Services.SimData
                         && classBestLapObjDictionary[className][i].driverID == driverID)
                     {
                         classBestLapObjDictionary[className].RemoveAt(i);
+
+                        if (i == 0)
+                        {
+                            updateClassBestLap = true;
+                        }
 
                         if (i == 0 && playerID != null)
                         {
@@ -511,6 +535,17 @@ namespace Race_Hub_Scripts.Services.SimData
                 }
             }
 
+            if (updateClassBestLap)
+            {
+                CustomTimes? classBest = GetClassBestLapTime(className);
+                if (classBest != null && playerID != null && driversDictionary.ContainsKey((int)playerID) && className == driversDictionary[(int)playerID].carClassName)
+                {
+                    dataDictionary[KeyShort.ClassBestLaptime] = classBest.Value;
+                }
+
+                FindClassBestLap(className);
+            }
+
             // update session best lap
             if (updateSessionBestLap && sessionBestLapObj.Count > 0)
             {
@@ -635,7 +670,7 @@ namespace Race_Hub_Scripts.Services.SimData
                             {
                                 update = true;
 
-                                if (playerID != null && className == driversDictionary[(int)playerID].carClassName)
+                                if (playerID != null && driversDictionary.ContainsKey((int)playerID) && className == driversDictionary[(int)playerID].carClassName)
                                 {
                                     dataDictionary[KeyShort.ClassBestLaptime] = new CustomTimes();
                                 }
@@ -658,7 +693,7 @@ namespace Race_Hub_Scripts.Services.SimData
                                 {
                                     sectorsToCheckClass.Add(s);
 
-                                    if (playerID != null && className == driversDictionary[(int)playerID].carClassName)
+                                    if (playerID != null && driversDictionary.ContainsKey((int)playerID) && className == driversDictionary[(int)playerID].carClassName)
                                     {
                                         dataDictionary[KeyShort.ClassFastestS1 + s + 1] = new CustomTimes();
                                     }
