@@ -55,9 +55,10 @@ namespace UtilsGeneric
                     float g = c.g * (MaxVal5Bit);
                     float b = c.b * (MaxVal5Bit);
                     
-                    var rbit = (ushort)((r + bayerMatrixValue) > MaxVal5Bit ? MaxVal5Bit : r);
-                    var gbit = (ushort)((g + bayerMatrixValue) > MaxVal5Bit ? MaxVal5Bit : g);
-                    var bbit = (ushort)((b + bayerMatrixValue) > MaxVal5Bit ? MaxVal5Bit : b);
+                    float offset = bayerMatrixValue / (float)(MaxVal5Bit + 1);
+                    var rbit = (ushort)((r + offset) > MaxVal5Bit ? MaxVal5Bit : r + offset);
+                    var gbit = (ushort)((g + offset) > MaxVal5Bit ? MaxVal5Bit : g + offset);
+                    var bbit = (ushort)((b + offset) > MaxVal5Bit ? MaxVal5Bit : b + offset);
                     
                     convertedColors[convertedColorsIndex] = (ushort)(
                        (bbit << 11) |(gbit << 6) | (rbit)
