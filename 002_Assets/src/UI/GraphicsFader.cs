@@ -53,6 +53,7 @@ namespace UI
         public void StartFadeIn(bool skipFade)
         {
             StopExistingRoutine(currentFadeInRoutine);
+            StopExistingRoutine(currentFadeOutRoutine);
             
             if (skipFade)
             {
@@ -66,6 +67,7 @@ namespace UI
         public void StartFadeOut(bool skipFade)
         {
             StopExistingRoutine(currentFadeOutRoutine);
+            StopExistingRoutine(currentFadeInRoutine);
             
             if (skipFade)
             {
