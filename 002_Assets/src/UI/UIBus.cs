@@ -79,7 +79,7 @@ public class UIBus : SingletonMonoBehaviour<UIBus>
                 wrapper.UpdateWrapperWithStateChange(uiDataState);
         }
 
-        foreach (var item in dataStateActionsPermanent)
+        foreach (var item in dataStateActionsPermanent.ToList())
         {
             if(item.Key.Equals(uiDataState.controlWrapperInfo))
                 item.Value.RunActions(uiDataState);
@@ -419,7 +419,7 @@ public class UIBus : SingletonMonoBehaviour<UIBus>
 
         UIBus.RunActionWhenInstanceExists(() =>
         {
-            foreach (var action  in ControlWrapperActions)
+            foreach (var action  in ControlWrapperActions.ToList())
             {
                 if(action.Key.Equals(info))
                     action.Value();
@@ -437,7 +437,7 @@ public class UIBus : SingletonMonoBehaviour<UIBus>
 
 		UIBus.RunActionWhenInstanceExists(() =>
 		{
-			foreach (var action in ControlWrapperActionsObject)
+			foreach (var action in ControlWrapperActionsObject.ToList())
             {
                 if (action.Key.Equals(info) && action.Key.valueType == typeof(T))
                     action.Value(value);
