@@ -21,6 +21,7 @@ namespace UI.ProductGraphics
         {
             DisableImageList(productImages);
             DisableImageList(ProductLEDImages);
+            DisableImageList(productBackgroundImages);
             DisableImageList(productLogoImages);
             DisableImageList(productLogoBottomImages);
         }
