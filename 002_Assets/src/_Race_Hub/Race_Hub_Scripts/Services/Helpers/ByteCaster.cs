@@ -35,6 +35,11 @@ namespace Race_Hub_Scripts.Services.Helpers
         {
             try
             {
+                if (bytes == null || bytes.Length < Marshal.SizeOf(typeof(T)))
+                {
+                    structure = default;
+                    return false;
+                }
                 structure = bytes.GetStructure<T>();
                 return true;
             }
