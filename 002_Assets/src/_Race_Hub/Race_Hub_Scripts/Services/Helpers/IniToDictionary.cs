@@ -29,7 +29,7 @@ namespace Race_Hub_Scripts.Services.Helpers
                     {                        
                         try
                         {
-                            double value = Convert.ToDouble(key.Value);
+                            double value = Convert.ToDouble(key.Value, System.Globalization.CultureInfo.InvariantCulture);
                             stringDoubleDict.Add(key.KeyName, value);
                         }
                         catch { } // ignore values that are not numbers
