@@ -681,7 +681,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
       public F12019UDPFormat.PacketHeader m_header;
       [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
       public byte[] m_eventStringCode;
-      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 5)]
       public byte[] m_eventDetails;
     }
 
