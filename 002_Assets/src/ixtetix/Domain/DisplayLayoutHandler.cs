@@ -82,8 +82,11 @@ public class DisplayLayoutHandler : SingletonMonoBehaviour<DisplayLayoutHandler>
         {
             foreach (var pair in Instance.currentDisplayLayouts)
             {
-                action.Invoke(pair.Value.externalLayout);
-                return;
+                if (CompareRenderers(renderer, pair.Key))
+                {
+                    action.Invoke(pair.Value.externalLayout);
+                    return;
+                }
             }
             ErrorInformer.AddErrorWithTrace("Couldn't get external layout for " + renderer);
         });
