@@ -914,7 +914,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 else if (TimeLeft < data.mEventTimeRemaining && TimeLeft != 0)
                     Reset();
             }
-            else
+            if (SessionID == 0 || data.header.mRaceState != RaceState.RACING)
             {
                 if (SessionID != (int)data.header.mSessionState)
                 {
@@ -1097,7 +1097,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         OldLapTime = data.mCurrentTime;
                     }
 
-                    else if (data.mParticipantInfo[currIdx].mLapsCompleted + 1 > GlobalSimData.GetDriversLapCount(currIdx))
+                    else if (data.mParticipantInfo[currIdx].mLapsCompleted + 1 > GlobalSimData.GetDriversLapCount(MyCar_idx))
                     {
                         UpdateDelta = (data.mLastLapTime - OldLapTime);
                         UpdateDelta += data.mCurrentTime;
