@@ -76,21 +76,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (parts.Length == 2)
                 {
                     // Format: mm:ss.mmm
-                    int minutes = int.Parse(parts[0]);
+                    if (!int.TryParse(parts[0], out int minutes)) return 0;
                     string[] secParts = parts[1].Split('.');
-                    int seconds = int.Parse(secParts[0]);
-                    int millis = int.Parse(secParts[1]);
+                    if (secParts.Length < 2 || !int.TryParse(secParts[0], out int seconds) || !int.TryParse(secParts[1], out int millis)) return 0;
 
                     return (minutes * 60000) + (seconds * 1000) + millis;
                 }
                 else if (parts.Length == 3)
                 {
                     // Format: hh:mm:ss.mmm
-                    int hours = int.Parse(parts[0]);
-                    int minutes = int.Parse(parts[1]);
+                    if (!int.TryParse(parts[0], out int hours) || !int.TryParse(parts[1], out int minutes)) return 0;
                     string[] secParts = parts[2].Split('.');
-                    int seconds = int.Parse(secParts[0]);
-                    int millis = int.Parse(secParts[1]);
+                    if (secParts.Length < 2 || !int.TryParse(secParts[0], out int seconds) || !int.TryParse(secParts[1], out int millis)) return 0;
 
                     return (hours * 3600000) + (minutes * 60000) + (seconds * 1000) + millis;
                 }
