@@ -17,6 +17,12 @@ namespace RaceHub.Tests.SimData
         }
 
         [Fact]
+        public void ATimeAHairUnderAWholeSecondCarriesIntoTheSecond()
+        {
+            Assert.Equal("1:24.000", new CustomTimes(83.9996).ToString());
+        }
+
+        [Fact]
         public void ATimeNotYetKnownShowsDashes()
         {
             Assert.Equal("-:--.---", new CustomTimes(TimeType.isLap).ToString());
