@@ -37,6 +37,16 @@ namespace RaceHub.Tests.SimData
             return packet.ToArray();
         }
 
+        // Forza Horizon's Data Out: the same Sled and Car Dash, 12 bytes apart.
+        private static byte[] HorizonPacket(uint ms)
+        {
+            var packet = new MemoryStream();
+            packet.Write(Bytes(new FMS_7.ForzaSledDataStruct { IsRaceOn = 1, TimestampMS = ms, EngineMaxRpm = 8000, CurrentEngineRpm = 6100 }));
+            packet.Write(new byte[12]);
+            packet.Write(Bytes(new FMS_7.ForzaCarDashDataStruct { Speed = 50, DistanceTraveled = 1, Gear = 3, TireTempFrontLeft = 180 }));
+            return packet.ToArray();
+        }
+
         [Fact]
         public void TheReaderTurnsDataOutPacketsIntoLapsAndCarValues()
         {
@@ -56,6 +66,16 @@ namespace RaceHub.Tests.SimData
             Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
             Assert.Equal(90250, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
             Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+        }
+
+        [Fact]
+        public void ForzaHorizon6IsASimWhosePacketsAreRead()
+        {
+            using var game = UdpGame.Start(Sim_ID.FH_6, 20350, names => new FH_6(names), sectors: 0);
+            uint ms = 0;
+            game.SendUntil(() => GlobalSimData.GetValue_DataDictionary(KeyShort.RPM) is CustomInt { val: 6100 }, () => game.Send(HorizonPacket(ms += 50)), 5);
+
+            Assert.Equal(6100, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
         }
     }
 }
