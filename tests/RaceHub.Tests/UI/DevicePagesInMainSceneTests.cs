@@ -102,5 +102,26 @@ namespace RaceHub.Tests.UI
                 Assert.Equal("FLT_OVERTEMP", shown[0]);
             });
         }
+
+        [Fact]
+        public void ALaterFaultOfTheSameTypeReplacesTheShownWarning()
+        {
+            WithDevicesInMainScene(devices =>
+            {
+                List<string> shown = null;
+                UIBus.SubscribeToDataStateChange(new ControlWrapperInfo(UIIdentifier.WheelbaseMenuExtrasTopDropdownMenuWarning),
+                    state => shown = state.GetState<List<string>>() ?? shown);
+                Assert.True(DeviceFixture.RunUntil(() => WheelbaseDataMediator.GetCurrentRenroTorWheelbase() != null, 3f));
+                devices.Devices.Unplug(devices.Wheelbase);
+                var overheating = devices.Devices.Plug(new StandInWheelbase { MotorFaults = 1u << (int)WheelbaseMotorFaultBits.FLT_OVERTEMP });
+                Assert.True(DeviceFixture.RunUntil(() => shown != null, 5f));
+
+                // then one with an encoder fault, an error too (the same colour): its text replaces the first one's
+                devices.Devices.Unplug(overheating);
+                devices.Devices.Plug(new StandInWheelbase { MotorFaults = 1u << (int)WheelbaseMotorFaultBits.FLT_ENCODER });
+
+                Assert.True(DeviceFixture.RunUntil(() => shown[0] == "FLT_ENCODER", 5f));
+            });
+        }
     }
 }
