@@ -22,6 +22,11 @@ namespace CameraRendering
             GlobalDeviceManager.MediatorDeviceChangedEvent += OnDeviceChanged;
         }
 
+        private void OnDestroy()
+        {
+            GlobalDeviceManager.MediatorDeviceChangedEvent -= OnDeviceChanged;
+        }
+
         void OnDeviceChanged(object sender, DeviceChangedEventArgs deviceChangedEventArgs)
         {
             var deviceType = deviceChangedEventArgs.deviceIdentifier.DeviceType;
