@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using AwesomeCharts;
+using UnityEngine;
 using Xunit;
 
 namespace RaceHub.Tests.UI
 {
-    // The pedal map graph: a point dragged past its neighbour changes places with it, and the points keep rising.
+    // The pedal map graph: a point dragged past its neighbour changes places with it, and the points keep rising; the pedals
+    // get the curve through the points.
+    [Collection("Engine")]
     public class PedalMapGraphRulesetTests
     {
         private static List<LineEntry> Map() => new List<LineEntry>
@@ -36,6 +39,24 @@ namespace RaceHub.Tests.UI
             ruleset.AlignDataPoints(map, 2);
 
             Assert.Equal(new float[] { 0, 10, 80, 80, 100 }, map.Select(x => x.Value));
+        }
+
+        [Fact]
+        public void ThePedalsCurveStartsAtTheOutputOfTheFirstPoint()
+        {
+            EngineHost.Reset();
+            try
+            {
+                var editor = new GameObject("GraphEditor").AddComponent<GraphEditorComponentPoint>();
+                var map = new List<LineEntry> { new LineEntry(0, 0.2f), new LineEntry(0.5f, 0.6f), new LineEntry(1, 1) };
+
+                // the pedals' curve is read at evenly spaced travels from the start of the travel on
+                Assert.Equal(0.2f, editor.GetYValuesFromExternalEntries(new[] { 0f, 0.5f, 1f }, map)[0]);
+            }
+            finally
+            {
+                EngineHost.Reset();
+            }
         }
     }
 }
