@@ -42,6 +42,19 @@ namespace RaceHub.Tests.UI
         }
 
         [Fact]
+        public void APointLoweredBelowTheFirstOneLowersTheFirstToo()
+        {
+            var ruleset = new LineChartRulesetAlignment();
+            var map = Map();
+            map[0].Value = 10;
+
+            map[1].Value = 5;
+            ruleset.AlignDataPoints(map, 1);
+
+            Assert.Equal(new float[] { 5, 5, 30, 50, 100 }, map.Select(x => x.Value));
+        }
+
+        [Fact]
         public void ThePedalsCurveStartsAtTheOutputOfTheFirstPoint()
         {
             EngineHost.Reset();
