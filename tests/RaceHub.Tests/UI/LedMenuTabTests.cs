@@ -87,5 +87,29 @@ namespace RaceHub.Tests.UI
                 EngineHost.Reset();
             }
         }
+
+        [Fact]
+        public void AClickWhoseHandlerSubscribesAnotherStillReachesTheClicksOtherHandlers()
+        {
+            EngineHost.Reset();
+            EngineHost.Start(); // the UI bus's subscriptions start empty
+            try
+            {
+                Live<UIBus>(_ => { });
+                var otherHandlerRan = false;
+                // the first handler of the click subscribes to another control's clicks (as a page opened by it does)
+                UIBus.SubscribeToUserInteraction(() => UIBus.SubscribeToUserInteraction(() => { }, UIIdentifier.LEDMenuBrightness, UIHandlerInteraction.Press),
+                    UIIdentifier.LEDMenuIdleMode, UIHandlerInteraction.Press);
+                UIBus.SubscribeToUserInteraction(() => otherHandlerRan = true, UIIdentifier.LEDMenuIdleMode, UIHandlerInteraction.Press);
+
+                UIBus.PublishUserInteraction(new ControlWrapperInfo(UIIdentifier.LEDMenuIdleMode, UIHandlerInteraction.Press, UIHandlerType.All), false);
+
+                Assert.True(otherHandlerRan);
+            }
+            finally
+            {
+                EngineHost.Reset();
+            }
+        }
     }
 }
