@@ -32,10 +32,13 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
 
         private void Awake()
         {
-            Instance = this;
             if (DestroyOnAwake)
             {
                 Destroy(gameObject);
+            }
+            else
+            {
+                Instance = this;
             }
         }
 
