@@ -26,10 +26,13 @@ namespace ServicesAndManagers.ProfileManagers
 
 		private void Awake()
 		{
-			Instance = this;
 			if (DestroyOnAwake)
 			{
 				Destroy(this.gameObject);
+			}
+			else
+			{
+				Instance = this;
 			}
 		}
 
