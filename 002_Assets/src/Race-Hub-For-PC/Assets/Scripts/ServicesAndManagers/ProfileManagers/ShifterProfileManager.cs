@@ -45,9 +45,10 @@ namespace ServicesAndManagers.ProfileManagers
         private string appVersion;
         private void Awake()
         {
-            Instance = this;
             if (DestroyOnAwake)
                 Destroy(gameObject);
+            else
+                Instance = this;
             appVersion = Application.unityVersion;
         }
 
