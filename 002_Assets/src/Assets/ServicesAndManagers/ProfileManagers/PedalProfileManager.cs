@@ -42,10 +42,13 @@ namespace ServicesAndManagers.ProfileManagers
 
         private void Awake()
         {
-            Instance = this;
             if (DestroyOnAwake)
             {
                 Destroy(gameObject);
+            }
+            else
+            {
+                Instance = this;
             }
             appVersion = UnityEngine.Application.unityVersion;
         }
