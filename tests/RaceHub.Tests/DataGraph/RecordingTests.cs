@@ -115,6 +115,22 @@ namespace RaceHub.Tests.DataGraph
         }
 
         [Fact]
+        public void A_pause_longer_than_the_window_keeps_what_was_recorded()
+        {
+            using var rec = new DataRecorder(null, DataRecorder.MinBufferSeconds);
+            rec.StartRecording();
+            StreamHandle s = rec.AddStream("s");
+            s.Push(1f);
+            rec.AddMarker("m");
+            rec.Pause();
+            System.Threading.Thread.Sleep(1500);
+            rec.Flush();
+
+            Assert.Equal(1, s.Count);
+            Assert.True(rec.TryGetDataRange(out _, out _));
+        }
+
+        [Fact]
         public void The_ring_buffer_wraps_and_grows_keeping_time_order()
         {
             using var rec = new DataRecorder(null, 3600);
