@@ -1,4 +1,5 @@
 using Race_Hub_Scripts.Services;
+using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
 using Xunit;
 
@@ -135,6 +136,28 @@ namespace RaceHub.Tests.SimData
 
             GlobalData.SetConnectionState(ConnectionState.Off);
             Assert.False(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.YellowFlag));
+        }
+
+        [Fact]
+        public void APersonalBestFileOfATrackWithANonAsciiNameIsReadBack()
+        {
+            var header = new PersonalBestData.PB_HeaderObject { type = "LapData", trackID = "Nürburgring", sessionType = "Race" };
+
+            PersonalBestData.PB_HeaderObject read = PersonalBestData.GetHeader(PersonalBestData.ToByteArray(header));
+
+            Assert.Equal("Nürburgring", read?.trackID);
+        }
+
+        [Fact]
+        public void APersonalBestLapDataFileWithoutALapTimeGivesBackItsData()
+        {
+            byte[] file = PersonalBestData.PBestLapDataToBytes(new PersonalBestData.PB_LapDataObject
+            {
+                header = new PersonalBestData.PB_HeaderObject { type = "LapData", trackID = "Spa", sessionType = "Race" },
+                dataObjectNoHeader = new PersonalBestData.DataObjectNoHeader { unit = PersonalBestData.Unit.meters, resolution = 5, timesInMS = new[] { 0, 1000, 2000 } },
+            });
+
+            Assert.Equal(new[] { 0, 1000, 2000 }, PersonalBestData.LoadLapData(file)?.dataObjectNoHeader.timesInMS);
         }
     }
 }
