@@ -57,6 +57,24 @@ namespace RaceHub.Tests.Services
             }
         }
 
+        [Fact]
+        public void AnOnlineVersionThatIsNotAVersionEndsTheCheckWithoutAnException()
+        {
+            var server = LocalServers.Download;
+            server.Files["racehubdev/currentswversionfortest.txt"] = "not a version";
+            server.Files["racehubdev/currentbuildnumberfortest.txt"] = "0";
+            using var scene = new ServicesScene(SWVersionType.DEVTEST, typeof(InternetConnectionService));
+            using var made = new MadeFolders(SoftwareUpdateService.GetDownloadFolder());
+            try
+            {
+                Assert.Null(Record.Exception(SoftwareUpdateService.CheckForSoftwareUpdate));
+            }
+            finally
+            {
+                server.Files.Clear();
+            }
+        }
+
         [Theory]
         [InlineData("1.0.0", "0", "1.0.0", UpdateState.Official)]
         [InlineData("0.9.9", "0", "1.0.0", UpdateState.Beta)]
