@@ -91,7 +91,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
                     GeneralFunctionsUtilPIC.GetProductSerial()
                 );
 
-                if (data[0] == (byte)CommunicationResult.Success)
+                if (data != null && data[0] == (byte)CommunicationResult.Success)
                 {
                     string serial = Encoding.ASCII.GetString(data[2..12]);
                     pedal.SetSerialNumber(serial);
