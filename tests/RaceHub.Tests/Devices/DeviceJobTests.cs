@@ -135,6 +135,18 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, _fixture.Wheel.LedOverallState);
         }
 
+        // A queued command that throws (as one that reads a reply it did not get) is logged, and leaves the queue free:
+        // the wait for the device's queue to empty ends.
+        [Fact]
+        public void QueueIsFreeAgainAfterAQueuedCommandThrows()
+        {
+            var pedals = Pedals;
+
+            pedals.analogService.AddDummyCommandToQueue(() => throw new System.InvalidOperationException("no reply"));
+
+            Assert.True(DeviceFixture.RunUntil(() => pedals.DeviceCommunicator.IsQueueEmptyAndTasksDone()));
+        }
+
         [Fact]
         public void PedalDeadzoneIsSentAndCalibrationReadBack()
         {
