@@ -19,6 +19,7 @@ using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
 using Race_Hub_Scripts.MelteNo.XML.Handbrake;
+using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using ServicesAndManagers.ProfileManagers;
@@ -225,6 +226,18 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(HandbrakeInputModes.Analog, read.inputMode);
             Assert.Equal(SimDeviceClass.Forte, read.DeviceClass);
             File.Delete(path);
+        }
+
+        // A profile that an older RaceHub wrote for the wheel (no rotaries, no rocker switches) is brought up to date as the
+        // wheel's profile manager reads it: its RPM limits become fractions.
+        [Fact]
+        public void WheelProfileOfAnOlderRaceHubIsUpdatedWhenRead()
+        {
+            var xml = new RenroTorSteeringWheelProfileXML(Wheel) { RaceHubVersion = "2.2.0" };
+            float limit = xml.rpmLeds[0].activeLimit;
+
+            Assert.True(xml.ValidateValues());
+            Assert.Equal(limit / 100f, xml.rpmLeds[0].activeLimit);
         }
 
         [Fact]
