@@ -461,7 +461,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 Data.maxTorque = BitConverter.ToSingle(buffer, i); i += 4;
                 Data.maxPower = BitConverter.ToSingle(buffer, i); i += 4;
                 Data.maxRpm = BitConverter.ToInt32(buffer, i); i += 4;
-                Data.maxFuel = BitConverter.ToInt32(buffer, i); i += 4;
+                Data.maxFuel = BitConverter.ToSingle(buffer, i); i += 4;
                 i += 32;
 
                 Data.maxTurboBoost = BitConverter.ToSingle(buffer, i); i += 4;
