@@ -916,7 +916,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             if (SessionID == 0 || data.header.mRaceState != RaceState.RACING)
             {
-                if (SessionID != (int)data.header.mSessionState)
+                if (SessionID != (int)data.header.mSessionState &&
+                    !(data.header.mSessionState == SessionState.FORMATION_LAP && SessionID == (int)SessionState.RACE))
                 {
                     isLaodedP_best = false;
                     SessionID = (int)data.header.mSessionState;
