@@ -1634,7 +1634,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             int driversLapLessOneCarIdx = GlobalSimData.GetDriversLapCount(packetSessionHistoryDataNew.m_carIdx);
             if (lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx] < packetSessionHistoryDataNew.m_numLaps) //More laps to add
             {
-                for (int lapCount = lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]; lapCount < packetSessionHistoryDataNew.m_numLaps; lapCount++)
+                for (int lapCount = Math.Max(1, lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]); lapCount < packetSessionHistoryDataNew.m_numLaps; lapCount++)
                 {
                     bool addLap = false;
                     bool currentLap = false;
