@@ -1491,7 +1491,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             if (lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx] < packetSessionHistoryDataNew.m_numLaps)
             {
-                for (int i = lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]; i < packetSessionHistoryDataNew.m_numLaps; i++)
+                for (int i = Math.Max(1, lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]); i < packetSessionHistoryDataNew.m_numLaps; i++)
                 {
                     bool empty_lap_added = false;
                     bool unconfirmedSectorOVERWRITE = false;
