@@ -1131,7 +1131,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             if (!GlobalSimData.GetDriverIDs().Contains(packetSessionHistoryDataNew.m_carIdx)) { return; }
             var driversLapCount = GlobalSimData.GetDriversLapCount(packetSessionHistoryDataNew.m_carIdx);
-            for (int i = lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]; i < packetSessionHistoryDataNew.m_numLaps; i++)
+            for (int i = Math.Max(1, lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]); i < packetSessionHistoryDataNew.m_numLaps; i++)
             {
                 bool isHistoric = false;
                 bool isUnconfirmed = false;
