@@ -124,6 +124,25 @@ namespace RaceHub.Tests.SimData
             Assert.Equal(91000, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
         }
 
+        // The player's 88.0 lap (its sectors 29 and 29) is the class best; the game takes it back (a flashback): the class best is
+        // again the other GT3 car's 90.0 lap (its sectors 30 and 30)
+        [Fact]
+        public void WhenTheClassBestIsTakenBackTheClassBestIsTheNextBestOfTheClass()
+        {
+            GlobalSimData.Clear(3, true);
+            GlobalSimData.AddDriver(1, 0, 1000, "GT3");
+            GlobalSimData.SetPlayerID(1);
+            GlobalSimData.AddDriver(2, 0, 1000, "GT3");
+            Lap(1, 30, 30, 90.0, driverID: 2);
+            Lap(1, 29, 29, 88.0);
+
+            GlobalSimData.RemoveSector(1, 1, 1);
+            Assert.Equal(30000, ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.ClassFastestS1 + 1)).totalTimeInMS);
+
+            GlobalSimData.RemoveLaps(1, 1);
+            Assert.Equal(90000, ((CustomTimes)GlobalSimData.GetValue_DataDictionary(KeyShort.ClassBestLaptime)).totalTimeInMS);
+        }
+
         [Fact]
         public void FlagsShowOnlyWhileTheGameIsConnected()
         {
