@@ -47,6 +47,29 @@ namespace RaceHub.Tests.SimData
             Assert.True(acc.buttonDriveSetupDisable.gameObject.activeSelf);
         }
 
+        // KartKraft's output is a block of the game's own Game.ini under the user's local application data, which the program
+        // turns on by itself where the block is missing: the block is added and the user's other settings in the file stay.
+        [Fact]
+        public void TurningKartKraftsOutputOnKeepsTheUsersOtherGameSettings()
+        {
+            string config = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\project_k\Saved\config\WindowsNoEditor\";
+            Directory.CreateDirectory(config);
+            File.WriteAllLines(config + "Game.ini", new[] { "[/Script/Engine.GameUserSettings]", "FrameRateLimit=60" });
+            try
+            {
+                _fixture.BootToMainScene();
+                GlobalData.SetEnabledState(Sim_ID.KartK, true);
+
+                Assert.Equal(is_enabled.Enabled, GlobalData.GetEnabledState(Sim_ID.KartK).isEnabled);
+                Assert.Contains("FrameRateLimit=60", File.ReadAllLines(config + "Game.ini"));
+            }
+            finally
+            {
+                File.Delete(config + "Game.ini");
+                Directory.Delete(config);
+            }
+        }
+
         // The page's toggle generates test data: SimConnect runs the test sim, whose RPM reaches the page's text; turned off, the
         // sim ends. On the page's first opening its toggle shows on while no data is generated (its Start), so the first click
         // turns it off and the second on.
