@@ -803,7 +803,7 @@ namespace Race_Hub_Scripts.Services.SimData
                             {
                                 isLeader = true;
 
-                                if (playerID.HasValue && driverClass == driversDictionary[playerID.Value].carClassName)
+                                if (playerID.HasValue && driversDictionary.ContainsKey(playerID.Value) && driverClass == driversDictionary[playerID.Value].carClassName)
                                 {
                                     dataDictionary[KeyShort.ClassBestLaptime] = new CustomTimes(TimeType.INVALID);
                                 }
@@ -823,7 +823,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
                                 classBestSectorsObjDictionary[driverClass][i].RemoveAt(ii);
 
-                                if (ii == 0 && playerID.HasValue && (driverClass == driversDictionary[playerID.Value].carClassName)) // we are player class best sector times
+                                if (ii == 0 && playerID.HasValue && driversDictionary.ContainsKey(playerID.Value) && (driverClass == driversDictionary[playerID.Value].carClassName)) // we are player class best sector times
                                 {
                                     sectorsToSearch.Add(i); // we need to search for subsequent bests given removal of us being best
                                     dataDictionary[(KeyShort)(KeyShort.ClassBestSpeed1 + i + 1)] = new CustomTimes();
