@@ -19,6 +19,7 @@ using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.Wheelbase;
 using Race_Hub_Scripts.MelteNo.XML.Handbrake;
+using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using ServicesAndManagers.ProfileManagers;
@@ -135,6 +136,18 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, _fixture.Wheel.LedOverallState);
         }
 
+        // A queued command that throws (as one that reads a reply it did not get) is logged, and leaves the queue free:
+        // the wait for the device's queue to empty ends.
+        [Fact]
+        public void QueueIsFreeAgainAfterAQueuedCommandThrows()
+        {
+            var pedals = Pedals;
+
+            pedals.analogService.AddDummyCommandToQueue(() => throw new System.InvalidOperationException("no reply"));
+
+            Assert.True(DeviceFixture.RunUntil(() => pedals.DeviceCommunicator.IsQueueEmptyAndTasksDone()));
+        }
+
         [Fact]
         public void PedalDeadzoneIsSentAndCalibrationReadBack()
         {
@@ -213,6 +226,18 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(HandbrakeInputModes.Analog, read.inputMode);
             Assert.Equal(SimDeviceClass.Forte, read.DeviceClass);
             File.Delete(path);
+        }
+
+        // A profile that an older RaceHub wrote for the wheel (no rotaries, no rocker switches) is brought up to date as the
+        // wheel's profile manager reads it: its RPM limits become fractions.
+        [Fact]
+        public void WheelProfileOfAnOlderRaceHubIsUpdatedWhenRead()
+        {
+            var xml = new RenroTorSteeringWheelProfileXML(Wheel) { RaceHubVersion = "2.2.0" };
+            float limit = xml.rpmLeds[0].activeLimit;
+
+            Assert.True(xml.ValidateValues());
+            Assert.Equal(limit / 100f, xml.rpmLeds[0].activeLimit);
         }
 
         [Fact]

@@ -597,6 +597,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         if (lastPacketSessionDataNew != null && packetSessionDataNew.sessionData2021.m_sessionType != lastPacketSessionDataNew.sessionData2021.m_sessionType)
                         {                            
                             Reset_All_Data();
+                            packetSessionDataNew = F12022UDPFormat.ToSessionDataNew(data);
                         }
                         ProcessPacketSessionDataNew();
                         break;
@@ -1361,7 +1362,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             if (lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx] < packetSessionHistoryDataNew.m_numLaps)
             {
-                for (int i = lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]; i < packetSessionHistoryDataNew.m_numLaps; i++)
+                for (int i = Math.Max(1, lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx]); i < packetSessionHistoryDataNew.m_numLaps; i++)
                 {
                     bool replace = false;
                     bool updateCurrent = false;
