@@ -62,7 +62,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     {
                         foreach (byte[] result in bytes)
                         {
-                            DoStuff(result);
+                            ProcessPacket(result);
                             ticks = Environment.TickCount;
                             waitcheck = false;
                         }
@@ -80,7 +80,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1, false);
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes is null) return;
             try

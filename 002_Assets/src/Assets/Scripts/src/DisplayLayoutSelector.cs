@@ -21,8 +21,7 @@ public class DisplayLayoutSelector
 
     public void SetCurrentLayoutIndexToMediator()
     {
-        int heyo = MediatorDisplayLayout.GetCurrentLayoutIndex();
-        dropdown.SelectDropDownMenuItem(heyo, true);
+        dropdown.SelectDropDownMenuItem(MediatorDisplayLayout.GetCurrentLayoutIndex(), true);
     }
 
     public void SelectLayoutWithIndex(int index, bool noAction = false)

@@ -107,18 +107,18 @@ namespace Race_Hub_Scripts.Services.Helpers
 								break;
 							}
 
-							List<string> lettuce = GetQuotedString(libLines[k]);
-							if (lettuce.Count != 2)
+							List<string> quotedStrings = GetQuotedString(libLines[k]);
+							if (quotedStrings.Count != 2)
 							{
 								continue;
 							}
 
-							if (lettuce[0] == "")
+							if (quotedStrings[0] == "")
 							{
 								continue;
 							}
 
-							dict[lettuce[0]] = libraryPath;
+							dict[quotedStrings[0]] = libraryPath;
 						}
 					}
 

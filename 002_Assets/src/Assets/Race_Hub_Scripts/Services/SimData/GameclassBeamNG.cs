@@ -148,13 +148,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
 
                     foreach (var bytes in res) // up to 60/sec expected to be collected, no dup checks here, total mayham allowed.
-                        DoStuff(bytes);
+                        ProcessPacket(bytes);
                 }
                 catch (Exception ex) { GlobalSimData.AddException(ex); }
             }
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
                 return;

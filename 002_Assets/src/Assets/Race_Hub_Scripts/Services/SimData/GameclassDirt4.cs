@@ -103,7 +103,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (var bytes in res) // up to 60/sec expected to be collected, no dup checks here, total mayham allowed.
                     {
-                        DoStuff(bytes);
+                        ProcessPacket(bytes);
                         lastreceiveTicks = Environment.TickCount;
                         isPaused = false;
                     }
@@ -112,7 +112,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             GlobalSimData.Clear(); // hub to reset
         }
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
                 return;

@@ -64,7 +64,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] receiveBytes in result)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                         lastreceiveTicks = Environment.TickCount;
                         isPaused = false;
                     }
@@ -78,7 +78,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1);
         }
 
-        void DoStuff(byte[] receiveBytes)
+        void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
             {

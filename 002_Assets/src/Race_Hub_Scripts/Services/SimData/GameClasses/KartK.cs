@@ -46,7 +46,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (var receiveBytes in receiveBytesList)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                     }
                 }
                 catch (System.Exception e)
@@ -56,7 +56,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
             ByteBuffer bb = new(receiveBytes);

@@ -1177,7 +1177,7 @@ namespace Mediators.LedRendering
                 textureMap = wheelMap.indexMap;
             }
 
-            LedColorDoubleBuffer debbi = doubleBuffer ?? Instance._ledColorDoubleBuffer;
+            LedColorDoubleBuffer colorBuffer = doubleBuffer ?? Instance._ledColorDoubleBuffer;
             steeringWheel ??= Instance.steeringWheel;
             List<HIO_LED> leds = steeringWheel.HIODevice.LEDs;
             for (int i = 0; i < leds.Count; i++)
@@ -1214,7 +1214,7 @@ namespace Mediators.LedRendering
                     testColor = Color.black;
                 }
 
-                debbi.SetColorInfo(i, testColor, 100);
+                colorBuffer.SetColorInfo(i, testColor, 100);
             }
         }
 

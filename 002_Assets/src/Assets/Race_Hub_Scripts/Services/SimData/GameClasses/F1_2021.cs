@@ -411,7 +411,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                         foreach (var receiveBytes in dataList)
                         {
-                            DoStuff(receiveBytes);
+                            ProcessPacket(receiveBytes);
                             lastPacketReceivedAt = Environment.TickCount;
                             NoPacket = false;
                         }
@@ -427,7 +427,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddException(e);
             }
         }
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
 

@@ -514,7 +514,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (var receiveBytes in dataPackets)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                         lastDataEntry = Environment.TickCount;
                         idle = false;
                     }
@@ -528,7 +528,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         }
 
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
             {

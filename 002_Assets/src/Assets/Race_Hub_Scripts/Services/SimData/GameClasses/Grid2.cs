@@ -44,7 +44,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] p in receiveBytes)
                     {
-                        DoStuff(p);
+                        ProcessPacket(p);
                         monitorStateTimer = Environment.TickCount;
                         monitorState = false;
                     }
@@ -62,7 +62,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         /// <summary>
         /// processes the bytes extracted from the data stream
         /// </summary>
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
             {

@@ -53,7 +53,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (byte[] receiveBytes in rcvList)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                         timeNow = Environment.TickCount;//update the tick
                         noData = false;
                     }
@@ -65,7 +65,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             GlobalSimData.Clear(driverIndex, false);//we have exited the while loop, so the sim has closed: reset data etc
         }
-        void DoStuff(byte[] receiveBytes)//this method is called many times after receiving data. this is where we process the data
+        void ProcessPacket(byte[] receiveBytes)//this method is called many times after receiving data. this is where we process the data
         {
             if (receiveBytes == null)
             {

@@ -52,7 +52,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] f1Package in ReceivedPackages)
                     {
-                        DoStuff(f1Package);
+                        ProcessPacket(f1Package);
                         EmptyReceiveTickCount = Environment.TickCount;
                         EmptyReceive = false;
                     }
@@ -64,7 +64,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
                 return;

@@ -59,7 +59,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] x in data)
                     {
-                        DoStuff(x);
+                        ProcessPacket(x);
                         timer = Environment.TickCount;
                         timedout = false;
                     }
@@ -71,7 +71,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
             {

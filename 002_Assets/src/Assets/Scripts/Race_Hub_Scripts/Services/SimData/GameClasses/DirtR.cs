@@ -138,7 +138,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     {
                         foreach(byte[] receiveBytes in receiveBytesList)
                         {
-                            DoStuff(receiveBytes);
+                            ProcessPacket(receiveBytes);
                             oldTime = Environment.TickCount;
                             didTimeOut = false;
                         }
@@ -168,7 +168,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1, false, null);
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes != null)
             {

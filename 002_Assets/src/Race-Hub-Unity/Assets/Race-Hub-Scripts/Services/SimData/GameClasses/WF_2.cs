@@ -77,7 +77,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (var rData in work)
                     {
-                        DoStuff(rData);
+                        ProcessPacket(rData);
                         if (isPaused)
                         {
                             if (GlobalData.ConnectionInfo != ConnectionState.Paused)
@@ -101,7 +101,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1, false, null);
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
             {

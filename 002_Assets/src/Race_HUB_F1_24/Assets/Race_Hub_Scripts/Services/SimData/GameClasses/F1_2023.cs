@@ -581,7 +581,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (var pac in packetStack)
                     {
-                        DoStuff(pac);
+                        ProcessPacket(pac);
                         lastreceivedTime = System.Environment.TickCount;
                         notreceivedLongenought = false;
                     }
@@ -710,7 +710,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         }
 
 
-        void DoStuff(byte[] receiveBytes)
+        void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
                 return;
@@ -1334,16 +1334,16 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         OSP = false;
                         GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.OSP, OSP);
                     }
-                    int gajs = 0;
+                    int litRevLeds = 0;
                     for (int i = revPercentLED.Length - 1; i >= 0; i--)
                     {
                         if (revPercentLED[i] < packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_revLightsPercent)
                         {
-                            gajs = i + 1;
+                            litRevLeds = i + 1;
                             break;
                         }
                     }
-                    double k = gajs * 0.0667;
+                    double k = litRevLeds * 0.0667;
                     GlobalSimData.AddorUpdate_DataDictionary(KeyShort.OrigRevPercent, new CustomDouble(k, false, 0));
                 }
 

@@ -62,7 +62,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (byte[] receiveBytes in allRecbytes)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                         lastreceiveTicks = Environment.TickCount;
                         isPaused = false;
                     }
@@ -98,7 +98,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         };
 
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes is null)
             {

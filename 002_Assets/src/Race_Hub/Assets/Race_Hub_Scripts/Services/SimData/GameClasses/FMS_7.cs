@@ -51,7 +51,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     foreach (byte[] receiveBytes in allRecbytes)
                     {
-                        DoStuff(receiveBytes);
+                        ProcessPacket(receiveBytes);
                     }
                 }
                 catch (Exception ex)
@@ -62,7 +62,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1);
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes is null || receiveBytes.Length != packetSize)
             {

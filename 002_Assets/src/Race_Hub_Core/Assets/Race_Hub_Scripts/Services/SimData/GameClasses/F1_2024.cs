@@ -557,7 +557,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] data in receivedPackets)
                     {
-                        DoStuff(data);
+                        ProcessPacket(data);
                         noPackageTimestamp = Environment.TickCount;
                         noPackageReceived = false;
                     }
@@ -636,7 +636,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             return subFolder;
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (null == receiveBytes)
             {

@@ -63,7 +63,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (byte[] item in bytes)
                     {
-                        DoStuff(item);
+                        ProcessPacket(item);
                         now = Environment.TickCount;
                         first = false;
                     }
@@ -75,7 +75,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null)
                 return;

@@ -126,7 +126,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     foreach (var packet in packets)
                     {
-                        DoStuff(packet);
+                        ProcessPacket(packet);
 
                         if (isPaused)
                         {
@@ -152,7 +152,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.Clear(1, false);
         }
 
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
 
