@@ -71,8 +71,8 @@ namespace Race_Hub_Scripts.DataGraph {
         public void WriteManifest(string content) {
             if (_failed) return;
             try {
-                var path = Path.Combine(_directory, "manifest.txt");
-                var tmp = Path.Combine(_directory, "manifest.tmp");
+                var path = Path.Combine(_directory, ManifestFileName);
+                var tmp = Path.Combine(_directory, ManifestTempFileName);
                 File.WriteAllText(tmp, content, Encoding.UTF8);
                 if (File.Exists(path)) File.Replace(tmp, path, null);
                 else File.Move(tmp, path);
@@ -107,12 +107,12 @@ namespace Race_Hub_Scripts.DataGraph {
             if (index != _currentChunk) OpenChunk(index);
             _writer.Write(record.Type);
             switch (record.Type) {
-                case 1: // sample
+                case RecordSample:
                     _writer.Write(record.StreamId);
                     _writer.Write(record.T);
                     _writer.Write(record.V);
                     break;
-                case 2: // marker
+                case RecordMarker:
                     _writer.Write(record.T);
                     WriteString(record.Label);
                     WriteString(record.Category);
@@ -148,8 +148,7 @@ namespace Race_Hub_Scripts.DataGraph {
         }
 
         private void DeleteChunksEndingBefore(double t) {
-            // Each chunk covers 5 seconds.
-            foreach (var index in _chunks.Where(i => (i + 1) * 5d < t).ToList()) {
+            foreach (var index in _chunks.Where(i => (i + 1) * ChunkSeconds < t).ToList()) {
                 if (index == _currentChunk) CloseChunk(); // never delete the open file out from under the writer
                 File.Delete(Path.Combine(_directory, ChunkFileName(index)));
                 _chunks.Remove(index);

@@ -144,7 +144,7 @@ namespace Race_Hub_Scripts.Services.Display
                         transmissionBuffer[indexOutput + 3] = (byte)((i >> 8) & 0xFF);
 
 
-                        var indexTotal = indexOutput - (i * 4);
+                        var indexTotal = indexOutput - (i * ImagePacketHeaderSize);
 
                         int index;
                         if (indexTotal + MaxUsbPacketSizeImage > tempImageBuffer.Length)
@@ -152,7 +152,7 @@ namespace Race_Hub_Scripts.Services.Display
                         else
                             index = MaxUsbPacketSizeImage;
 
-                        Array.Copy(tempImageBuffer, indexTotal, transmissionBuffer, indexOutput + 4, index);
+                        Array.Copy(tempImageBuffer, indexTotal, transmissionBuffer, indexOutput + ImagePacketHeaderSize, index);
                     }
 
                     displayCameraTexture.isBeingTransmitted = false;

@@ -972,12 +972,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 int offset = FileMapView.ReadInt32(((Header.VarHeaderOffset) + i*VarHeaderSize + VarOffsetOffset));
                 int count = FileMapView.ReadInt32(((Header.VarHeaderOffset) + i*VarHeaderSize + VarCountOffset));
 
-                byte[] mem1 = new byte[32];
-                byte[] mem2 = new byte[64];
-                byte[] mem3 = new byte[32];
-                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarNameOffset), mem1, 0, 32);
-                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarDescOffset), mem2, 0, 64);
-                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarUnitOffset), mem3, 0, 32);
+                byte[] mem1 = new byte[Defines.MaxString];
+                byte[] mem2 = new byte[Defines.MaxDesc];
+                byte[] mem3 = new byte[Defines.MaxString];
+                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarNameOffset), mem1, 0, Defines.MaxString);
+                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarDescOffset), mem2, 0, Defines.MaxDesc);
+                FileMapView.ReadArray(((Header.VarHeaderOffset) + i*VarHeaderSize + VarUnitOffset), mem3, 0, Defines.MaxString);
 
                 String name = System.Text.Encoding.Default.GetString(mem1).TrimEnd('\0');
                 String desc = System.Text.Encoding.Default.GetString(mem2).TrimEnd('\0');
