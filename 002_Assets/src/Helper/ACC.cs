@@ -270,7 +270,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 this.reset = true;
             }
             this.SessionID = (int)this.Grafic.Header.ACC_SESSION_TYPE;
-            if ((int)this.Grafic.Header.ACC_SESSION_TYPE == (int)ACC_SESSION_TYPE.ACC_PRACTICE)
+            if (Grafic.Header.ACC_SESSION_TYPE == (int)ACC_SESSION_TYPE.ACC_PRACTICE)
             {
                 this.Session = "Practice";
             }
@@ -569,17 +569,17 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     string carCategory;
                     string carName;
-                    if (modelType_Dict.ContainsKey((int)carinfoNew.CarModelType))
+                    if (modelType_Dict.ContainsKey(carinfoNew.CarModelType))
                     {
-                        if (modelType_Dict[(int)carinfoNew.CarModelType].secondaryClass != null)
+                        if (modelType_Dict[carinfoNew.CarModelType].secondaryClass != null)
                         {
-                            carCategory = modelType_Dict[(int)carinfoNew.CarModelType].secondaryClass;
+                            carCategory = modelType_Dict[carinfoNew.CarModelType].secondaryClass;
                         }
                         else
                         {
-                            carCategory = modelType_Dict[(int)carinfoNew.CarModelType].primaryClass;
+                            carCategory = modelType_Dict[carinfoNew.CarModelType].primaryClass;
                         }
-                        carName = modelType_Dict[(int)carinfoNew.CarModelType].displayName;
+                        carName = modelType_Dict[carinfoNew.CarModelType].displayName;
                     }
                     else
                     {
@@ -769,7 +769,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                         if (num4 > 0)
                                         {
                                             bool flag2 = true;
-                                            CustomTimes customTimes2 = new CustomTimes((int)(customTimes.totalTimeInMS - num4), flag2, 3);
+                                            CustomTimes customTimes2 = new CustomTimes(customTimes.totalTimeInMS - num4, flag2, 3);
                                             GlobalSimData.ConfirmCurrentSector(carID, customTimes2, 1, true);
                                             flag = true;
                                         }
@@ -1488,7 +1488,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         return this.sectorStartPercent;
                     }
                     byte b2 = binaryReader.ReadByte();
-                    if ((int)b2 != this.TrackName.Length)
+                    if (b2 != this.TrackName.Length)
                     {
                         return this.sectorStartPercent;
                     }

@@ -173,14 +173,14 @@ namespace ksBroadcastingNetwork
         {
             var lap = new LapInfo();
             int laptime = br.ReadInt32();
-            lap.LaptimeMS = laptime == int.MaxValue ? (int?)null : laptime;
+            lap.LaptimeMS = laptime == int.MaxValue ? null : laptime;
             lap.CarIndex = br.ReadUInt16();
             lap.DriverIndex = br.ReadUInt16();
             int splitCount = br.ReadByte();
             for (int i = 0; i < splitCount; i++)
             {
                 int split = br.ReadInt32();
-                lap.Splits.Add(split == int.MaxValue ? (int?)null : split);
+                lap.Splits.Add(split == int.MaxValue ? null : split);
             }
             while (lap.Splits.Count < 3) lap.Splits.Add(null);
             lap.IsInvalid = br.ReadByte() > 0;

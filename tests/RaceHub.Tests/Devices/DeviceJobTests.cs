@@ -119,7 +119,7 @@ namespace RaceHub.Tests.Devices
             wheelbase.CommunicationService.GetSmpRegistersWithAction(new List<int> { register });
 
             Assert.True(DeviceFixture.RunUntil(() => wheelbase._smpResultsDict.TryGetValue(register, out int value) && value == 1234));
-            Assert.Equal(1234, _fixture.Wheelbase.Parameters[(ushort)register]);
+            Assert.Equal(1234, _fixture.Wheelbase.Parameters[register]);
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace RaceHub.Tests.Services
             if (taken)
             {
                 Assert.Equal((StandInRaceLCD.FirstPartition, StandInRaceLCD.SecondPartition), (info.Sect_1.ThisPartitionAddress, info.Sect_1.OtherPartitionAddress));
-                Assert.Equal((StandInRaceLCD.FirstPartition + 2, 0), (info.Sect_2.TOC_Address, (int)info.Sect_2.Last_TOC_Entry)); // one file
+                Assert.Equal((StandInRaceLCD.FirstPartition + 2, 0), (info.Sect_2.TOC_Address, info.Sect_2.Last_TOC_Entry)); // one file
             }
         }
     }

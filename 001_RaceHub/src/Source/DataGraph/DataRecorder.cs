@@ -487,7 +487,7 @@ namespace Race_Hub_Scripts.DataGraph
                     w.WriteManifest(SpoolFormat.WriteManifest(ToRecordingData(
                         double.MinValue, double.MaxValue, includeSamples: false)));
                 }
-                w.Flush(recording ? tMin : (double?)null);
+                w.Flush(recording ? tMin : null);
             }
         }
 

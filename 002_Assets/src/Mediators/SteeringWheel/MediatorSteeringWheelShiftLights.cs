@@ -345,7 +345,7 @@ namespace Mediators.SteeringWheel
 
             SetOSPState(valueToSet);
             steeringWheel.LedDataHolder.SetOSPMode(valueToSet);
-            SetOspObjectsInteractable((int)valueToSet != 0);
+            SetOspObjectsInteractable(valueToSet != 0);
         }
 
         void SetOSPState(OSPModeType ospMode)
@@ -1027,7 +1027,7 @@ namespace Mediators.SteeringWheel
                     rpmVal = blinkLimitNormalized;
                 }
 
-                LedMediatorSteeringWheel.RpmLedDemoVal = (float)rpmVal;
+                LedMediatorSteeringWheel.RpmLedDemoVal = rpmVal;
 
                 // Check if we should stop the RPMs from increasing for a bit
                 if (rpmVal >= rpmLedMinMax.Item2 && !wasBlinking && !waitedForMax)

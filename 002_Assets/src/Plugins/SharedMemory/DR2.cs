@@ -235,7 +235,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 if (driver_laps < data.LapsCompleted + 1)
                 {
-                    GlobalSimData.AddLap(playerID, new CustomTimes((double)data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
+                    GlobalSimData.AddLap(playerID, new CustomTimes(data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
                 }
 
                 int secstoset = Convert.ToInt32(data.sector + 1);

@@ -96,11 +96,11 @@ namespace Race_Hub_Scripts.MelteNo
 
         public RenroTorWheelbase(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle,
             uint bufferSize, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles = null) : base(USBPath, writeHandle,
-            readHandle, (uint)((int)WheelbaseReportIDs.joystick), gamepadSafeFileHandles)
+            readHandle, (int)WheelbaseReportIDs.joystick, gamepadSafeFileHandles)
         {
             DictionaryUtil.PopulateMissingEnumEntriesWithDefault<WheelbaseFeatureType, bool>(supportedFeatures);
             deviceCommunicator = new DeviceUsbCommunicatorHidV2(USBPath, writeHandle, readHandle,
-                (uint)((int)WheelbaseReportIDs.joystick), this, bufferSize);
+                (int)WheelbaseReportIDs.joystick, this, bufferSize);
 
             statusBitsDict =
                 DictionaryUtil
@@ -661,7 +661,7 @@ namespace Race_Hub_Scripts.MelteNo
 
             this.SystemStatus = packetSimuCubeStatus;
             InputActual = (short)packet.actualAngle;
-            InputGamepad = (ushort)packet.gamepadAngle;
+            InputGamepad = packet.gamepadAngle;
             CurrentTorque = packet.torqueActual;
 
             if (packet.activeProfileIndex != CurrentProfile)

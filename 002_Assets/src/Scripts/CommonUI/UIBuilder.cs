@@ -164,7 +164,7 @@ public class UIBuilder
         }
 
         //size based on min width taken together with the actual texture width ratio
-        float ratioWidthHeight = (float)sprite.texture.width / (float)sprite.texture.height;
+        float ratioWidthHeight = sprite.texture.width / (float)sprite.texture.height;
 
         int newMinHeight = (int)(minWidth / ratioWidthHeight);
 

@@ -162,7 +162,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR {
                 foreach (FileInfo file in new DirectoryInfo(dir).GetFiles("*.xml")) {
                     Layout layout = LoadSingleLayout(file.FullName);
                     if (layout != null && layout.ID > 0) {
-                        temp[(int)layout.ID] = layout;
+                        temp[layout.ID] = layout;
                     }
                 }
             return temp;

@@ -605,11 +605,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 offset += 4;
 
                 header.plugInVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.backwardsCompatibleVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.sessionState = buffer[offset];
@@ -1077,11 +1077,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 offset += 4;
 
                 header.plugInVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.backwardsCompatibleVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.sessionState = buffer[offset];
@@ -1531,11 +1531,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 offset += 4;
 
                 header.plugInVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.backwardsCompatibleVersion = new Version(
-                    (int)buffer[offset], (int)buffer[offset + 1], (int)buffer[offset + 2], (int)buffer[offset + 3]);
+                    buffer[offset], buffer[offset + 1], buffer[offset + 2], buffer[offset + 3]);
                 offset += 4;
 
                 header.sessionState = buffer[offset];
@@ -2043,15 +2043,15 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 (simID == Sim_ID.LMU && score.data.VehArray[currentPlayerIndex].mVehicleClass.Contains("Hyper")))
             {
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl, new CustomDouble((double)(telemetry.data.mBatteryChargeFraction * 100), false, 1));
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl_Bar, new CustomDouble((double)telemetry.data.mBatteryChargeFraction, false, 0));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl_Bar, new CustomDouble(telemetry.data.mBatteryChargeFraction, false, 0));
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers, new CustomDouble((double)(telemetry.data.mBatteryChargeFraction * 100), false, 1));
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers_Bar, new CustomDouble((double)telemetry.data.mBatteryChargeFraction, false, 0));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers_Bar, new CustomDouble(telemetry.data.mBatteryChargeFraction, false, 0));
             }
             else if (score.data.VehArray[currentPlayerIndex].mVehicleClass.Contains("Formula E"))
             {
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl, new CustomDouble((double)(telemetry.data.mFuel), false, 1));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl, new CustomDouble(telemetry.data.mFuel, false, 1));
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Bat_Lvl_Bar, new CustomDouble((double)(telemetry.data.mFuel/100), false, 0));
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers, new CustomDouble((double)(telemetry.data.mFuel), false, 1));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers, new CustomDouble(telemetry.data.mFuel, false, 1));
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Kers_Bar, new CustomDouble((double)(telemetry.data.mFuel / 100), false, 0));
             }
 
@@ -2095,7 +2095,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, false);
             }
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes((double)(telemetry.data.mElapsedTime), false, 3));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(telemetry.data.mElapsedTime, false, 3));
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Throttle_Bar, telemetry.data.mFilteredThrottle);
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Brake_Bar, telemetry.data.mFilteredBrake);
@@ -2133,10 +2133,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.UpdateTemperatureKelvin(KeyShort.RL_TyreTemp_Inside, telemetry.data.mWheel[2].mTemperature[2]);
             GlobalSimData.UpdateTemperatureKelvin(KeyShort.RR_TyreTemp_Outside, telemetry.data.mWheel[3].mTemperature[2]);
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FL_Bar, new CustomDouble((double)(telemetry.data.mWheel[0].mWear), false, 0));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FR_Bar, new CustomDouble((double)(telemetry.data.mWheel[1].mWear), false, 0));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RL_Bar, new CustomDouble((double)(telemetry.data.mWheel[2].mWear), false, 0));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RR_Bar, new CustomDouble((double)(telemetry.data.mWheel[3].mWear), false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FL_Bar, new CustomDouble(telemetry.data.mWheel[0].mWear, false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FR_Bar, new CustomDouble(telemetry.data.mWheel[1].mWear, false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RL_Bar, new CustomDouble(telemetry.data.mWheel[2].mWear, false, 0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_RR_Bar, new CustomDouble(telemetry.data.mWheel[3].mWear, false, 0));
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FL, new CustomDouble((double)(telemetry.data.mWheel[0].mWear * 100), false, 0));
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Wear_FR, new CustomDouble((double)(telemetry.data.mWheel[1].mWear * 100), false, 0));
@@ -2593,7 +2593,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (lastValues.ABS != physOptions.data.mAntiLockBrakes)
                 {
                     lastValues.ABS = physOptions.data.mAntiLockBrakes;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt((int)lastValues.ABS));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(lastValues.ABS));
 
                     GlobalSimData.ABSChange();
                 }
@@ -2601,7 +2601,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (lastValues.TC != physOptions.data.mTractionControl)
                 {
                     lastValues.TC = physOptions.data.mTractionControl;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt((int)lastValues.TC));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(lastValues.TC));
 
                     GlobalSimData.TCChange();
                 }
@@ -2609,7 +2609,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (lastValues.StbltyAss != physOptions.data.mStabilityControl)
                 {
                     lastValues.StbltyAss = physOptions.data.mStabilityControl;
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomInt((int)lastValues.StbltyAss));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomInt(lastValues.StbltyAss));
 
                     GlobalSimData.StabilityAssistChange();
                 }
@@ -2621,11 +2621,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 lastValues.TC = physOptions.data.mTractionControl;
                 lastValues.StbltyAss = physOptions.data.mStabilityControl;
 
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt((int)lastValues.ABS));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ABS, new CustomInt(lastValues.ABS));
 
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt((int)lastValues.TC));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TC, new CustomInt(lastValues.TC));
 
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomInt((int)lastValues.StbltyAss));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.StbltyAss, new CustomInt(lastValues.StbltyAss));
             }
 
             lastPhysPacketCount = physOptions.data.header.packetCount;

@@ -230,9 +230,9 @@ namespace LEDHandling
                 CalculateBrightnessValue(brightnessSliderHandler.sliderValue);
             }
 
-            colorRGB = Color.HSVToRGB(angle / 360, isAtOffDistance ? 0 : (float) saturationNormalized,
+            colorRGB = Color.HSVToRGB(angle / 360, isAtOffDistance ? 0 : saturationNormalized,
                 isAtOffDistance ? 0 : brightnessValue);
-            colorRGBFullBrightness = Color.HSVToRGB(angle / 360, isAtOffDistance ? 0 : (float) saturationNormalized,
+            colorRGBFullBrightness = Color.HSVToRGB(angle / 360, isAtOffDistance ? 0 : saturationNormalized,
                 isAtOffDistance ? 0 : 1);
             colorRGBCompensated = UtilsGeneric.ColorUnityColorToLEDConversionUtil.GetLEDColor(colorRGB);
 

@@ -825,7 +825,7 @@ public partial class WheelbaseDataMediator : ServicesAndManagers.SingletonMonoBe
             {
                 wheelbaseProfileCopy.SetSetting(setting, wheelbaseProfile.Value.Settings[setting]);
             }
-            copyTo.Add((int) wheelbaseProfileCopy.ProfileIndexFw, wheelbaseProfileCopy);
+            copyTo.Add(wheelbaseProfileCopy.ProfileIndexFw, wheelbaseProfileCopy);
         }
     }
 
@@ -1517,7 +1517,7 @@ public partial class WheelbaseDataMediator : ServicesAndManagers.SingletonMonoBe
 
         if (maxCurrentMilliAmps != 0)
         {
-            maxCurrent = (float)maxCurrentMilliAmps / 1000f;
+            maxCurrent = maxCurrentMilliAmps / 1000f;
             
             maxTorque = maxCurrent * torqueConstant;
         }
@@ -1577,7 +1577,7 @@ public partial class WheelbaseDataMediator : ServicesAndManagers.SingletonMonoBe
             foreach (var dictItem in DeviceUpgradeMediator.GetUpgradeList())
             {
                 if (dictItem.Key == renroTorWheelbase.GetWheelbaseHardwareType(false))
-                    maxVal = (float)dictItem.Value;
+                    maxVal = dictItem.Value;
             }
         }
         

@@ -7,7 +7,7 @@ public static class StructUtil {
   
   public static byte[] Serialize<T>(T sourceStruct, uint fixedSize=0) where T : struct {
     int objsize = Marshal.SizeOf(typeof(T));
-    int structSize = (int)(fixedSize == 0 ? objsize : (int)fixedSize);
+    int structSize = fixedSize == 0 ? objsize : (int)fixedSize;
     byte[] returnArr = new byte[structSize];
 
     IntPtr ptr = Marshal.AllocHGlobal(objsize);
@@ -32,7 +32,7 @@ public static class StructUtil {
       return;
     }
 
-    int structSize = (int)(fixedSize == 0 ? objsize : (int)fixedSize);
+    int structSize = fixedSize == 0 ? objsize : (int)fixedSize;
 
     if ((fixedSize == 0 && destArray.Length < objsize) || destArray.Length < fixedSize || destArray.Length < objsize) {
       ErrorInformer.AddErrorMessage($"Given array is too small to hold the struct. Required: {structSize} bytes, Available: {destArray.Length} bytes. Data will be truncated.");
@@ -88,7 +88,7 @@ public static class StructUtil {
       startIndex = 0;
     }
 
-    int start = startIndex != 0 ? (int)startIndex : 0;
+    int start = startIndex != 0 ? startIndex : 0;
 
     int requiredSize = Marshal.SizeOf(typeof(T));;
 

@@ -149,7 +149,7 @@ namespace Mediators.Handlers.Pedals
 
             for (int i = 0; i < buffer.Length; i++)
             {
-                buffer[i] = GetYValueFromUI((float)i/ (float)(buffer.Length - 1));
+                buffer[i] = GetYValueFromUI(i / (float)(buffer.Length - 1));
             }
         }
 
@@ -191,7 +191,7 @@ namespace Mediators.Handlers.Pedals
             
             for (int i = 0; i < positions.Length; i++)
             {
-                positions[i] = (float) i / (float) (positions.Length - 1);
+                positions[i] = i / (float) (positions.Length - 1);
             }
             
             float[] normalizedPositions = componentHandler.GetYValuesFromExternalEntries(positions, lineEntries);

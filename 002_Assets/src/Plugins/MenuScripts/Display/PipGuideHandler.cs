@@ -115,7 +115,7 @@ namespace Display
             pipDistance = startAlignmentPoint - endAlignmentPoint;
             if (pipDistance != 0 && amountOfPips != 0)
             {
-                distanceBetweenPips = (float)pipDistance / amountOfPips;
+                distanceBetweenPips = pipDistance / amountOfPips;
             }
         }
 

@@ -297,7 +297,7 @@ namespace Race_Hub_Scripts.Services.USBHandler
                             canPidVidHolders.RemoveAt(0);
                             RenroTorDevice renroTorDevice =
                                 GlobalDeviceManager.CreateRenroTorDevice(pair.Key, canPidVidHolder,
-                                    (DeviceUsbCommunicatorAsync)renroTorWheelbase.DeviceCommunicator,
+                                    renroTorWheelbase.DeviceCommunicator,
                                     canPidVidHolder.GetHashCode().ToString());
                             GlobalDeviceManager.InitializingMelteNo.TryAdd(renroTorDevice.GetDeviceHashId(),
                                 renroTorDevice);
@@ -330,7 +330,7 @@ namespace Race_Hub_Scripts.Services.USBHandler
                             canPidVidHolder.MaxWaitTimeMs = pidVidHolder.MaxWaitTimeMs;
                             RenroTorBootloaderDevice bootloaderDevice =
                                 GlobalDeviceManager.CreateBootloaderDevice(pair.Key, canPidVidHolder,
-                                    (DeviceUsbCommunicatorAsync)renroTorWheelbase.DeviceCommunicator);
+                                    renroTorWheelbase.DeviceCommunicator);
                             bootloaderDevice.Initialize();
                             renroTorWheelbase.ConnectedCanBootloaderDevice = bootloaderDevice;
                             break;

@@ -94,7 +94,7 @@ public class SliderGroupRulesetSideToCenterMirrored : SliderGroupRuleset
 
             if (x < valuesCount)
             {
-                var result = (int)((float)x / 2f + 0.5f);
+                var result = (int)(x / 2f + 0.5f);
                 values[result] = value;
                 values[valuesCount-result] = value;
             }

@@ -207,7 +207,7 @@ namespace Race_Hub_Scripts.Services.Helpers
 
             returnValue = new byte[TypeBytes.Length + trackBytes.Length + sessionBytes.Length + 4];
 
-            returnValue[0] = (byte)1;
+            returnValue[0] = 1;
             returnValue[1] = (byte)TypeBytes.Length;
             returnValue[2] = (byte)trackBytes.Length;
             returnValue[3] = (byte)sessionBytes.Length;
@@ -425,7 +425,7 @@ namespace Race_Hub_Scripts.Services.Helpers
             if (binBuffer.Length < header.size + 5) { return null; }
 
             int start_idx = header.size + 1;
-            int numberofSectors = (int)binBuffer[header.size];
+            int numberofSectors = binBuffer[header.size];
             if (numberofSectors < 1) { return null; }
 
             returnvalue = new PB_SectorObject();

@@ -47,7 +47,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 // populate/compare sector start index, newer values are higher resolution during skips so use them over older ones.
                 if (driversDictionary[driverID].inSector == sector && sector < sectorStartIndex.Length)
                 {
-                    int distExpected = (int)((float)driversDictionary[driverID].lapsData[0].Length * (float)driversDictionary[driverID].lapDistanceInPercent); // track length must have at least 1 value
+                    int distExpected = (int)(driversDictionary[driverID].lapsData[0].Length * (float)driversDictionary[driverID].lapDistanceInPercent); // track length must have at least 1 value
 
                     if (distExpected > 0)
                     {
@@ -91,8 +91,8 @@ namespace Race_Hub_Scripts.Services.SimData
                 sectorTime.dec = 3;
             }
 
-            KeyShort curSectorKay = (KeyShort)(KeyShort.CurSpT + sector);
-            KeyShort curSectorInvKey = (KeyShort)(KeyShort.InvalidSpTStart + sector);
+            KeyShort curSectorKay = KeyShort.CurSpT + sector;
+            KeyShort curSectorInvKey = KeyShort.InvalidSpTStart + sector;
 
             driversDictionary[driverID].infoDictionary[curSectorKay] = sectorTime;
             driversDictionary[driverID].infoDictionary[curSectorInvKey] = sectorTime.inValid;
@@ -177,7 +177,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
             for (int i = (sector - 1); i < driversDictionary[driverID].lapsColor[0].sectors.Length; i++)
             {
-                curSectorKey = (KeyShort)(KeyShort.CurSpT + i + 1);
+                curSectorKey = KeyShort.CurSpT + i + 1;
                 driversDictionary[driverID].colorDictionary[curSectorKey] = driversDictionary[driverID].lapsColor[0].sectors[i]; // To drive the sector color
             }
         }
@@ -242,7 +242,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 driversDictionary[driverID].laps[0].sectors[sectorIdx].inValid = true;
             }
 
-            KeyShort curSectorKey = (KeyShort)(KeyShort.CurSpT + sector);
+            KeyShort curSectorKey = KeyShort.CurSpT + sector;
 
             driversDictionary[driverID].infoDictionary[curSectorKey] = driversDictionary[driverID].laps[0].sectors[sectorIdx]; // idx + 1 so sector zero is curlap time
 
@@ -572,18 +572,18 @@ namespace Race_Hub_Scripts.Services.SimData
             //////////////////////
             for (int i = 0; i < driversDictionary[driverID].laps[lapNumber].sectors.Length; i++)
             {
-                KeyShort lastSectorKey = (KeyShort)(KeyShort.LastSpTS + i + 1);
+                KeyShort lastSectorKey = KeyShort.LastSpTS + i + 1;
                 driversDictionary[driverID].infoDictionary[lastSectorKey] = driversDictionary[driverID].laps[lapNumber].sectors[i];
                 driversDictionary[driverID].colorDictionary[lastSectorKey] = driversDictionary[driverID].lapsColor[lapNumber].sectors[i];
 
-                KeyShort invSectorKey = (KeyShort)(KeyShort.InvalidLastSpTS + i + 1);
+                KeyShort invSectorKey = KeyShort.InvalidLastSpTS + i + 1;
                 driversDictionary[driverID].infoDictionary[invSectorKey] = driversDictionary[driverID].laps[lapNumber].sectors[i].inValid;
 
-                KeyShort curSectorKey = (KeyShort)(KeyShort.CurSpT + i + 1);
+                KeyShort curSectorKey = KeyShort.CurSpT + i + 1;
                 driversDictionary[driverID].infoDictionary[curSectorKey] = driversDictionary[driverID].laps[0].sectors[i];
                 driversDictionary[driverID].colorDictionary[curSectorKey] = driversDictionary[driverID].lapsColor[0].sectors[i]; // used to colour the boxes in CmpCurrentLap_View
 
-                KeyShort invCurSectorKey = (KeyShort)(KeyShort.InvalidSpTStart + i + 1);
+                KeyShort invCurSectorKey = KeyShort.InvalidSpTStart + i + 1;
                 driversDictionary[driverID].infoDictionary[invCurSectorKey] = driversDictionary[driverID].laps[0].sectors[i].inValid;
             }
 
@@ -753,11 +753,11 @@ namespace Race_Hub_Scripts.Services.SimData
 
             if ((driversDictionary[driverID].laps.Count - 1) == lapNumber)
             {
-                KeyShort curSectorKey = (KeyShort)(KeyShort.LastSpTS + sectorIdx + 1);
+                KeyShort curSectorKey = KeyShort.LastSpTS + sectorIdx + 1;
                 driversDictionary[driverID].infoDictionary[curSectorKey] = driversDictionary[driverID].laps[lapNumber].sectors[sectorIdx];
                 driversDictionary[driverID].colorDictionary[curSectorKey] = driversDictionary[driverID].lapsColor[lapNumber].sectors[sectorIdx];
 
-                KeyShort invSectorKey = (KeyShort)(KeyShort.InvalidLastSpTS + sectorIdx + 1);
+                KeyShort invSectorKey = KeyShort.InvalidLastSpTS + sectorIdx + 1;
                 driversDictionary[driverID].infoDictionary[invSectorKey] = driversDictionary[driverID].laps[lapNumber].sectors[sectorIdx].inValid;
 
                 driversDictionary[driverID].infoDictionary[KeyShort.LastLpt] = driversDictionary[driverID].laps[lapNumber].time;
@@ -826,7 +826,7 @@ namespace Race_Hub_Scripts.Services.SimData
                                 if (ii == 0 && playerID.HasValue && driversDictionary.ContainsKey(playerID.Value) && (driverClass == driversDictionary[playerID.Value].carClassName)) // we are player class best sector times
                                 {
                                     sectorsToSearch.Add(i); // we need to search for subsequent bests given removal of us being best
-                                    dataDictionary[(KeyShort)(KeyShort.ClassBestSpeed1 + i + 1)] = new CustomTimes();
+                                    dataDictionary[KeyShort.ClassBestSpeed1 + i + 1] = new CustomTimes();
                                 }
                             }
                         }
@@ -869,8 +869,8 @@ namespace Race_Hub_Scripts.Services.SimData
                         if (ii == 0)
                         {
                             sectorsToSearchSession.Add(i);
-                            dataDictionary[(KeyShort)(KeyShort.SBsp1 + i + 1)] = new CustomTimes();
-                            colorDictionary[(KeyShort)(KeyShort.SBsp1 + i + 1)] = ColorStyleNamesDisplay.NORMAL_OFFWHITE;
+                            dataDictionary[KeyShort.SBsp1 + i + 1] = new CustomTimes();
+                            colorDictionary[KeyShort.SBsp1 + i + 1] = ColorStyleNamesDisplay.NORMAL_OFFWHITE;
                         }
                     }
                 }

@@ -173,7 +173,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
 
         private bool ValidationFuncCanTpMsgTransmit(CommunicationThread communicationThread)
         {
-            commandPacket = StructUtil.Deserialize<WheelbaseHiCanCommandPacket>(communicationThread.Buffer, (ushort)1);
+            commandPacket = StructUtil.Deserialize<WheelbaseHiCanCommandPacket>(communicationThread.Buffer, 1);
             if (commandPacket.reportID != (uint)CommandType.CanCommand) return false;
             if (commandPacket.command != (uint)CanCommandType.TpTransmit) return false;
             if (commandPacket.dataSize != 1)
@@ -205,7 +205,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             {
                 if (Device == null || !Device.connected) return true;
                 commandPacket = StructUtil.Deserialize<WheelbaseHiCanCommandPacket>(communicationThread.Buffer,
-                    (ushort)1);
+                    1);
                 if (commandPacket.reportID != (uint)CommandType.CanCommand) return false;
                 if (commandPacket.canCommand != (uint)CanMessagesFlags.TargetedDeviceRequiredOnSuccess) return false;
                 if (commandPacket.pid != pidVidHolder.Pid)

@@ -42,7 +42,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             var ush = new UsbCommunicationHandleSafeFileHandle(_readHandle, UBufferSize,
                 UsbCommunicationHandleType.Read);
 
-            int fullBufferSize = (int)(BufferSize + 1);
+            int fullBufferSize = BufferSize + 1;
             ReadCommunicationThread =
                 new CommunicationThread(ReadThreadWork, fullBufferSize, -1, ush);
             tempReadBuffer = new byte[fullBufferSize];
@@ -55,13 +55,13 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
                 UsbCommunicationHandleType.Write);
 
             WriteCommunicationThread =
-                new CommunicationThread(WriteThreadWork, (int)BufferSize, -1, ush);
+                new CommunicationThread(WriteThreadWork, BufferSize, -1, ush);
         }
 
         protected override void ReadWork(CommunicationThread communicationThread)
         {
             if (communicationThread.UsbCommunicationHandle.ReadData(tempReadBuffer,
-                    (int)BufferSize, ref communicationThread.ByteCount))
+                    BufferSize, ref communicationThread.ByteCount))
             {
                 if (IsDisposingOrDeviceDisconnected()) return;
                 lock (communicationThread.Buffer)
@@ -105,7 +105,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
         protected override void WriteWork(CommunicationThread communicationThread)
         {
             if (((UsbCommunicationHandleSafeFileHandle)communicationThread.UsbCommunicationHandle).WriteData(
-                    communicationThread.Buffer, (int)BufferSize, ref communicationThread.ByteCount))
+                    communicationThread.Buffer, BufferSize, ref communicationThread.ByteCount))
             {
                 if (disposePending || Device is not { connected: true }) return;
                 communicationThread.CommunicationResult = CommunicationResult.Success;
@@ -144,7 +144,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             UsbCommunicationHandleSafeFileHandle ush =
                 new UsbCommunicationHandleSafeFileHandle(safeFileHandle, UBufferSize, UsbCommunicationHandleType.Read);
             _gamepadCollectionThreadHandlerDict[gamepadId] = new GamepadThreadHandler(th,
-                new CommunicationThread(ReadThreadWork, (int)BufferSize + 1, gamepadId, ush));
+                new CommunicationThread(ReadThreadWork, BufferSize + 1, gamepadId, ush));
 
             th.Start();
         }
@@ -172,14 +172,14 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
                 Win32Native.EFileAccess.GenericWrite,
                 Win32Native.EFileShare.Write | Win32Native.EFileShare.Read,
                 IntPtr.Zero, Win32Native.ECreationDisposition.OpenExisting,
-                (uint)0,
+                0,
                 IntPtr.Zero);
 
             _readHandle = Win32Native.CreateFile(usbPath,
                 Win32Native.EFileAccess.GenericRead,
                 Win32Native.EFileShare.Read | Win32Native.EFileShare.Write,
                 IntPtr.Zero, Win32Native.ECreationDisposition.OpenExisting,
-                (uint)0,
+                0,
                 IntPtr.Zero);
 
             Thread.Sleep(50);

@@ -43,7 +43,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             ReadCommunicationThread?.Dispose();
             var ush = new UsbCommunicationHandleWinUsb(_inPipe, UsbCommunicationHandleType.Read);
 
-            int fullBufferSize = (int)BufferSize + 1;
+            int fullBufferSize = BufferSize + 1;
             ReadCommunicationThread =
                 new CommunicationThread(ReadThreadWork, fullBufferSize, -1, ush);
             tempReadBuffer = new byte[fullBufferSize];
@@ -55,7 +55,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             var ush = new UsbCommunicationHandleWinUsb(_outPipe, UsbCommunicationHandleType.Write);
 
             WriteCommunicationThread =
-                new CommunicationThread(WriteThreadWork, (int)BufferSize, -1, ush);
+                new CommunicationThread(WriteThreadWork, BufferSize, -1, ush);
         }
 
 
@@ -64,7 +64,7 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication
             try
             {
                 if (communicationThread.UsbCommunicationHandle.ReadData(tempReadBuffer,
-                        (int)BufferSize, ref communicationThread.ByteCount))
+                        BufferSize, ref communicationThread.ByteCount))
                 {
                     if (IsDisposingOrDeviceDisconnected()) return;
                     lock (communicationThread.Buffer)

@@ -95,8 +95,8 @@ namespace Race_Hub_Scripts.Services.IXNENOR
             int days = daysInSeconds / 86400;
 
             int seconds = daysInSeconds - days * 86400;
-            ret_Val = ret_Val.AddDays((double)(days - 1)); //-1 because day already covered by starting Date 1.1. of year
-            ret_Val = ret_Val.AddSeconds((double)seconds);
+            ret_Val = ret_Val.AddDays(days - 1); //-1 because day already covered by starting Date 1.1. of year
+            ret_Val = ret_Val.AddSeconds(seconds);
             ret_Val = ret_Val.ToLocalTime(); //if utc time is given
             return ret_Val;
 

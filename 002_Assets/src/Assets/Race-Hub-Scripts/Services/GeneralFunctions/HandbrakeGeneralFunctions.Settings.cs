@@ -19,7 +19,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 				usbCommand = (byte)PedalSubFunctions.PedalsGeneral,
 				subCommand = (byte)PedalGeneralFunctions.Set_Game_Profile_ID,
 			};
-			profileID.ToByteArray().CopyTo((Span<byte>)usbCommandPacketHid.data);
+			profileID.ToByteArray().CopyTo(usbCommandPacketHid.data);
 
 			byte[] returnData = deviceUsbCommunicator.SendDataWithReturn(StructUtil.Serialize(usbCommandPacketHid),
 				DeviceCollection.Pedals);
@@ -40,7 +40,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
 				usbCommand = (byte)PedalSubFunctions.PedalsGeneral,
 				subCommand = (byte)PedalGeneralFunctions.Set_HandbrakeButtonThreshold,
 			};
-			BitConverter.GetBytes(threshold).CopyTo((Span<byte>)usbCommandPacketHid.data);
+			BitConverter.GetBytes(threshold).CopyTo(usbCommandPacketHid.data);
 
 			byte[] returnData = deviceUsbCommunicator.SendDataWithReturn(StructUtil.Serialize(usbCommandPacketHid));
 			if (returnData == null || returnData[0] != (byte)CommunicationResult.Success)

@@ -85,7 +85,7 @@ namespace QuavaVex.Services.RaceLCD
         public bool SetCalibrationMin(int pinNum, ushort Value)
         {
             //create command package
-            byte[] packet = AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, (ushort)Value);
+            byte[] packet = AnalogUtilPIC.CreateSetCalibrationMinDataPackage(pinNum, Value);
 
 
             //send data
@@ -102,7 +102,7 @@ namespace QuavaVex.Services.RaceLCD
         {
             
             //create command package
-            byte[] packet = AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, (ushort)Value);
+            byte[] packet = AnalogUtilPIC.CreateSetCalibrationMaxDataPackage(pinNum, Value);
 
 
             //send data

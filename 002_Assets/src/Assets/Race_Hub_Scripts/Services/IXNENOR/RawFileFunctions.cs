@@ -66,7 +66,7 @@ namespace Assets.Race_Hub_Scripts.Services.IXNENOR
                     curFile.MaxFrame = BitConverter.ToUInt16(byteArr, idx + 18);
                     curFile.Sect_Offset = BitConverter.ToUInt32(byteArr, idx + 20);
                     curFile.Size_in_Bytes = BitConverter.ToUInt32(byteArr, idx + 24);
-                    curFile.Size_in_Sectors = (uint)curFile.Size_in_Bytes / 512;
+                    curFile.Size_in_Sectors = curFile.Size_in_Bytes / 512;
                     if (curFile.Size_in_Bytes % 512 != 0) curFile.Size_in_Sectors++;
                     if (curFile.Width == 1 && curFile.Extension != "" && curFile.Extension != "" && curFile.Extension != "gci" && curFile.Extension != "dat")
                         chain_headers.Add(Convert.ToUInt16(i));

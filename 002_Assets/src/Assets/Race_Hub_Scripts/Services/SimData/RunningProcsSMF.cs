@@ -64,7 +64,7 @@ namespace Race_Hub_Scripts.Services.SimData
             {
                 return null;
             }
-            byte ws = (byte)(1);
+            byte ws = 1;
             if (memBuffer[offsetRaceHubState] < 255)
             {
                 ws += memBuffer[offsetRaceHubState];
@@ -135,7 +135,7 @@ namespace Race_Hub_Scripts.Services.SimData
             currTaskLength = BitConverter.ToInt32(memBuffer, offsetState + 1);          //Last known number of Strings
 
             ViewStr.Position = offsetRaceHubState;
-            ViewStr.WriteByte((byte)(1));                       //Write State = 1 "Ready"
+            ViewStr.WriteByte(1);                       //Write State = 1 "Ready"
 
             isReadHeader = true;
             return true;
@@ -165,7 +165,7 @@ namespace Race_Hub_Scripts.Services.SimData
                 }
                 else if (sequenceFirst % 2 != 0 && sequenceFirst > 1)          //If Byte 1 is an odd number, files are being written, so wait
                 {
-                    System.Threading.Thread.Sleep((int)1);
+                    System.Threading.Thread.Sleep(1);
                     retryMaxCount--;
                     continue;
                 }
@@ -178,7 +178,7 @@ namespace Race_Hub_Scripts.Services.SimData
 
                 if (sequenceFirst != sequenceSecond)
                 {
-                    System.Threading.Thread.Sleep((int)1);
+                    System.Threading.Thread.Sleep(1);
                     retryMaxCount--;
                     continue;
                 }

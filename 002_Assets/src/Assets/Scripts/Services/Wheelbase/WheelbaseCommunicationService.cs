@@ -448,7 +448,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
                             continue;
                         }
 
-                        _wheelbase.Profiles[(int) profile.ProfileIndexFw] = profile;
+                        _wheelbase.Profiles[profile.ProfileIndexFw] = profile;
                         break;
                     }
                 }
@@ -489,7 +489,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
                         continue;
                     }
 
-                    _wheelbase.Profiles.Add((int) profile.ProfileIndexFw, profile);
+                    _wheelbase.Profiles.Add(profile.ProfileIndexFw, profile);
                     break;
                 }
             }
@@ -584,7 +584,7 @@ namespace Race_Hub_Scripts.Services.Wheelbase
             {
                 var currentUserProfileCount = _wheelbase.Profiles.Count(x => x.Value.ProfileIndexFw < 91);
                 profileToAdd.SetProfileIndexFw((ushort)currentUserProfileCount);
-                _wheelbase.Profiles.Add((int) profileToAdd.ProfileIndexFw, profileToAdd);
+                _wheelbase.Profiles.Add(profileToAdd.ProfileIndexFw, profileToAdd);
 
                 var numberOfProfiles = currentUserProfileCount + 1;
                 SendProfile(numberOfProfiles - 1);

@@ -307,7 +307,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 SessionID = (int)Grafic.Header.AC_SESSION_TYPE;
 
-                if ((int)Grafic.Header.AC_SESSION_TYPE == 0)
+                if (Grafic.Header.AC_SESSION_TYPE == 0)
                     Session = "Practice";
                 else if (Grafic.Header.AC_SESSION_TYPE == AC_SESSION_TYPE.AC_QUALIFY)
                     Session = "Qualy";
@@ -924,14 +924,14 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             else if (temp < (double)optimalTemperature.lowOptimal)
             {
                 double nom = temp - (double)optimalTemperature.min;
-                double denom = (double)optimalTemperature.lowOptimal - (double)optimalTemperature.min;
+                double denom = optimalTemperature.lowOptimal - (double)optimalTemperature.min;
 
                 normTemp = (nom / denom) - 2;
             }
             else if (temp < (double)optimalTemperature.highOptimal)
             {
                 double nom = temp - (double)optimalTemperature.lowOptimal;
-                double denom = (double)optimalTemperature.optimal - (double)optimalTemperature.lowOptimal;
+                double denom = optimalTemperature.optimal - (double)optimalTemperature.lowOptimal;
 
                 normTemp = (nom / denom) - 1;
 
@@ -939,7 +939,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             else if (temp < (double)optimalTemperature.max)
             {
                 double nom = temp - (double)optimalTemperature.highOptimal;
-                double denom = (double)optimalTemperature.max - (double)optimalTemperature.highOptimal;
+                double denom = optimalTemperature.max - (double)optimalTemperature.highOptimal;
 
                 normTemp = (nom / denom) + 1;
             }

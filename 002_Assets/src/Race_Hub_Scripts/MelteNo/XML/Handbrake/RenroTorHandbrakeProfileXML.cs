@@ -73,7 +73,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.Handbrake
             AnalogPin brakePin = aS.AnalogPins[0];
 
             brake = new PedalAxisXML(brakePin);
-            brakeCalibrationMax = (ushort)brakePin.CalibrationMax;
+            brakeCalibrationMax = brakePin.CalibrationMax;
 
             pedalMapToggleState = brakePin.ResponseCurveActive;
             inputMode = handbrake.InputMode;

@@ -82,7 +82,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.Pedals
             throttle = new PedalAxisXML(throttlePin);
             brake = new PedalAxisXML(brakePin);
             clutch = new PedalAxisXML(clutchPin);
-            brakeCalibrationMax = (ushort)brakePin.CalibrationMax;
+            brakeCalibrationMax = brakePin.CalibrationMax;
             brakeVariant = pedals.ActualMechLayout.BrakeVariant;
 
             pedalMapToggleState = throttlePin.ResponseCurveActive;

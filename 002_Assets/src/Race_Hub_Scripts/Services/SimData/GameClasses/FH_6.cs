@@ -118,7 +118,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             if ((lastdata.CarDash.DistanceTraveled - (measuredTrackSize * lastdata.CarDash.LapNumber) + ExtraDist + 1.5) > TrackSize)
                             {
                                 GlobalSimData.AddLap(driverIndex,
-                                    new CustomTimes(lastdata.CarDash.CurrentLap + elapsedTime, false, 3), (int)lastdata.CarDash.LapNumber + 1, Confirmed.LapAndFinalSectorConfirmed);
+                                    new CustomTimes(lastdata.CarDash.CurrentLap + elapsedTime, false, 3), lastdata.CarDash.LapNumber + 1, Confirmed.LapAndFinalSectorConfirmed);
 
                                 isFinished = true;
                                 Last_Received_Tks = Environment.TickCount;
@@ -233,7 +233,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 if (data.CarDash.LapNumber > lastdata.CarDash.LapNumber)
                 {
-                    GlobalSimData.AddLap(driverIndex, new CustomTimes(data.CarDash.LastLap, false, 3), (int)data.CarDash.LapNumber, Confirmed.LapAndFinalSectorConfirmed);
+                    GlobalSimData.AddLap(driverIndex, new CustomTimes(data.CarDash.LastLap, false, 3), data.CarDash.LapNumber, Confirmed.LapAndFinalSectorConfirmed);
                 }
                 else
                 if (data.CarDash.LapNumber < lastdata.CarDash.LapNumber)
@@ -246,7 +246,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
 
                 GlobalSimData.UpdateCurrentLapTime(driverIndex, new CustomTimes(data.CarDash.CurrentLap, false, 1), 1, (data.CarDash.DistanceTraveled - (measuredTrackSize * data.CarDash.LapNumber))/TrackSize, PitState.None, false);
-                GlobalSimData.AddorUpdate_DataDictionary(global::Race_Hub_Scripts.Services.SimData.KeyShort.Pos, new CustomInt((int)data.CarDash.RacePosition, false));
+                GlobalSimData.AddorUpdate_DataDictionary(global::Race_Hub_Scripts.Services.SimData.KeyShort.Pos, new CustomInt(data.CarDash.RacePosition, false));
                 GlobalSimData.AddorUpdate_DataDictionary(global::Race_Hub_Scripts.Services.SimData.KeyShort.Fuel_Bar, Convert.ToDouble(data.CarDash.Fuel));
             }
 

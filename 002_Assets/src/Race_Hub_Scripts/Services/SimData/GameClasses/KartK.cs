@@ -230,7 +230,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
             }
             GlobalSimData.UpdateCurrentLapTime(driverIndex, new(dashboard.CurrentLap), dashboard.SectorCount, 0, PitState.None);
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Pos, new CustomInt((int)dashboard.Pos));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Pos, new CustomInt(dashboard.Pos));
             refreshLCD = true;
         }
 

@@ -17,7 +17,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
                 usbCommand = (byte)PedalSubFunctions.FFBExtendedSetting,
                 subCommand = (byte)FFBExtendedOptions.SetCurrentAnalogIndex
             };
-            profileID.ToByteArray().CopyTo((Span<byte>)packet.data);
+            profileID.ToByteArray().CopyTo(packet.data);
 
             var result = deviceUsbCommunicator.SendDataWithReturn(StructUtil.Serialize(packet), DeviceCollection.PedalCollection);
             if (result == null || result[0] != (byte)CommunicationResult.Success)

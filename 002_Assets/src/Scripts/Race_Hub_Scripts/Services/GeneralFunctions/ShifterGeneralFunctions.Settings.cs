@@ -21,7 +21,7 @@ namespace Race_Hub_Scripts.Services.GeneralFunctions
                 usbCommand = (byte)PedalSubFunctions.Set_Analog_Options,
                 subCommand = (byte)SetAnalogOptions.Set_Game_Profile_ID
             };
-            profileID.ToByteArray().CopyTo((Span<byte>)usbCommandPacket.data);
+            profileID.ToByteArray().CopyTo(usbCommandPacket.data);
 
             var ret = deviceUsbCommunicator.SendDataWithReturn(StructUtil.Serialize(usbCommandPacket),
                 DeviceCollection.General, 5, 100);

@@ -462,12 +462,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 if (bar_widget.Orientation == Bar_Orientation.Horizontal)
                 {
                     int height = This_Bar.Filling.Height / 3;
-                    double distance = (double)This_Bar.Filling.Width / (double)bar_widget.Ticks;
+                    double distance = This_Bar.Filling.Width / (double)bar_widget.Ticks;
                     if (bar_widget.T_Style == Tick_Style.Center|| bar_widget.T_Style == Tick_Style.Center_Inv)
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y + height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y + height, 1, height));
 
                         }
                     }
@@ -476,8 +476,8 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                         height = This_Bar.Filling.Height / 5;
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y, 1, height));
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Bottom - height, 1, height));
 
                         }
                     }
@@ -485,7 +485,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Y, 1, height));
 
                         }
                     }
@@ -493,7 +493,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Filling.X + i * distance), This_Bar.Filling.Bottom - height, 1, height));
 
                         }
                     }
@@ -501,12 +501,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 else if (bar_widget.Orientation == Bar_Orientation.Vertical)
                 {
                     int width = This_Bar.Filling.Width / 3;
-                    double distance = (double)This_Bar.Filling.Height / (double)bar_widget.Ticks;
+                    double distance = This_Bar.Filling.Height / (double)bar_widget.Ticks;
                     if (bar_widget.T_Style == Tick_Style.Center|| bar_widget.T_Style == Tick_Style.Center_Inv)
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X + width, (int)Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X + width, Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -515,8 +515,8 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                         width = This_Bar.Filling.Width / 5;
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X, (int)Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.Right - width, (int)Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X, Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.Right - width, Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -524,7 +524,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X, (int)Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.X, Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -532,7 +532,7 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.Right - width, (int)Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Filling.Right - width, Convert.ToInt16(This_Bar.Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -652,17 +652,17 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 if (bar_widget.Orientation == Bar_Orientation.Horizontal)
                 {
                     int height = This_Bar.Filling.Height / 3;
-                    double distance = (double)This_Bar.Up_Left_Filling.Width / (double)bar_widget.Ticks;
+                    double distance = This_Bar.Up_Left_Filling.Width / (double)bar_widget.Ticks;
                     if (bar_widget.T_Style == Tick_Style.Center|| bar_widget.T_Style == Tick_Style.Center_Inv)
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y + height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y + height, 1, height));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y + height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y + height, 1, height));
 
                         }
                     }
@@ -671,14 +671,14 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                         height = This_Bar.Filling.Height / 5;
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y, 1, height));
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Bottom - height, 1, height));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y, 1, height));
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Bottom - height, 1, height));
 
                         }
                     }
@@ -686,12 +686,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Y, 1, height));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Y, 1, height));
 
                         }
                     }
@@ -699,12 +699,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Up_Left_Filling.X + i * distance), This_Bar.Up_Left_Filling.Bottom - height, 1, height));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle((int)Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Bottom - height, 1, height));
+                            This_Bar.Ticks.Add(new Rectangle(Convert.ToInt16(This_Bar.Down_Right_Filling.X + i * distance), This_Bar.Down_Right_Filling.Bottom - height, 1, height));
 
                         }
                     }
@@ -712,17 +712,17 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                 else if (bar_widget.Orientation == Bar_Orientation.Vertical)
                 {
                     int width = This_Bar.Filling.Width / 3;
-                    double distance = (double)This_Bar.Up_Left_Filling.Height / (double)bar_widget.Ticks;
+                    double distance = This_Bar.Up_Left_Filling.Height / (double)bar_widget.Ticks;
                     if (bar_widget.T_Style == Tick_Style.Center|| bar_widget.T_Style == Tick_Style.Center_Inv)
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X + width, (int)Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X + width, Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X + width, (int)Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X + width, Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -731,14 +731,14 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                         width = This_Bar.Filling.Width / 5;
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X, (int)Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.Right - width, (int)Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X, Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.Right - width, Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X, (int)Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.Right - width, (int)Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X, Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.Right - width, Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -746,12 +746,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X, (int)Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.X, Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X, (int)Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.X, Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
 
                         }
                     }
@@ -759,12 +759,12 @@ namespace Race_Hub_Scripts.Services.IXNENOR
                     {
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.Right - width, (int)Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Up_Left_Filling.Right - width, Convert.ToInt16(This_Bar.Up_Left_Filling.Y + i * distance), width, 1));
 
                         }
                         for (int i = 1; i < bar_widget.Ticks; i++)
                         {
-                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.Right - width, (int)Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
+                            This_Bar.Ticks.Add(new Rectangle(This_Bar.Down_Right_Filling.Right - width, Convert.ToInt16(This_Bar.Down_Right_Filling.Y + i * distance), width, 1));
 
                         }
                     }

@@ -849,7 +849,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.UpdatePressure(KeyShort.RRTyrePress, Unit_Pressure.PSI, Physic.Data.wheelsPressure_x4.RearRight);
 
 
-            GlobalSimData.WheelLockups(((double)Physic.Data.speedKmh / 3.6), Physic.Data.wheelAngularSpeed_x4.FrontLeft, Physic.Data.wheelAngularSpeed_x4.FrontRight, Physic.Data.wheelAngularSpeed_x4.RearLeft, Physic.Data.wheelAngularSpeed_x4.RearRight);
+            GlobalSimData.WheelLockups((Physic.Data.speedKmh / 3.6), Physic.Data.wheelAngularSpeed_x4.FrontLeft, Physic.Data.wheelAngularSpeed_x4.FrontRight, Physic.Data.wheelAngularSpeed_x4.RearLeft, Physic.Data.wheelAngularSpeed_x4.RearRight);
 
             Old_Pack_physic = Physic.Data.packetId;
             refreshLCD = true;

@@ -856,7 +856,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             }
                             GlobalSimData.SetDriversFinishedState(driverID, finishedState, false);
                         }
-                        absolutPosDict.Add(driverID, (int)packetLapDataNew.m_lapData[driverID].m_carPosition);
+                        absolutPosDict.Add(driverID, packetLapDataNew.m_lapData[driverID].m_carPosition);
 
                     }
                     else
@@ -1079,7 +1079,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.CarTrackSessionChange(simID.ToString(), CarID, TrackId, Session, SubFolder);
                 if (packetSessionDataNew.m_sessionType == SessionType.Race || packetSessionDataNew.m_sessionType == SessionType.Race_2 || packetSessionDataNew.m_sessionType == SessionType.Race_3)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_totalLaps));
                 }
                 else
                 {
@@ -1209,7 +1209,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                 }
 
-                absolutPosDict.Add(driver, (int)packetFinalClassificationDataNew.m_classificationData[driver].m_position);
+                absolutPosDict.Add(driver, packetFinalClassificationDataNew.m_classificationData[driver].m_position);
             }
             if (packetSessionDataNew == null) { refreshLCD = true; return; }
 

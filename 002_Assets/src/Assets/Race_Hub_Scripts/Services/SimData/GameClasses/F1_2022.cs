@@ -864,7 +864,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         }
                     }
 
-                    int currentLap = (int)(packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_currentLapNum - 1);
+                    int currentLap = packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_currentLapNum - 1;
                     absolutPosDict = null;
                     bool updatedGaps = false;
                     foreach (int id in GlobalSimData.GetDriverIDs())
@@ -926,7 +926,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     }
                                     GlobalSimData.SetDriversFinishedState(id, finished_state);
                                 }
-                                absolutPosDict.Add(id, (int)packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_carPosition);
+                                absolutPosDict.Add(id, packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_carPosition);
                                 continue;
                             }
                             #endregion
@@ -1002,23 +1002,23 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                         CustomTimes time;
                                         if (ssector == 1)
                                         {
-                                            time = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
+                                            time = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
                                         }
                                         else
                                         {
                                             if (s_check == 1)
                                             {
                                                 //driver went from pit to s2 in one update, so update s1
-                                                time = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
+                                                time = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
                                                 GlobalSimData.AddCurrentSector(id, time, 1);
                                             }
                                             else if (GlobalSimData.GetSectortime(id, 0, 1).totalTimeInMS <= 0)
                                             {
                                                 //if no s1 time, then update s1
-                                                time = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
+                                                time = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
                                                 GlobalSimData.AddCurrentSector(id, time, 1, false);
                                             }
-                                            time = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
+                                            time = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_currentLapInvalid), 3);
                                         }
                                         GlobalSimData.AddCurrentSector(id, time, ssector);
                                     }
@@ -1257,7 +1257,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     if (!existingDrivers.Contains(i))
                     {
                         GlobalSimData.AddDriver(i, packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_currentLapNum - 1, packetSessionDataNew.sessionData2021.m_trackLength);
-                        emptyLapsAdded[i] = (int)packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_currentLapNum;
+                        emptyLapsAdded[i] = packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_currentLapNum;
                         lapHistoryReceived[i] = 1;
                     }
                 }
@@ -1382,14 +1382,14 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     if (updateCurrent)
                     {
                         ValidFlag state = (ValidFlag)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapValidBitFlags;                        
-                        CustomTimes sec3 = new CustomTimes((int)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS, !state.HasFlag(ValidFlag.Sector_3), 3);
+                        CustomTimes sec3 = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS, !state.HasFlag(ValidFlag.Sector_3), 3);
                         GlobalSimData.ReplaceUnconfirmedSector(packetSessionHistoryDataNew.m_carIdx, sec3, i);
                     }
                     else
                     {
                         ValidFlag state = (ValidFlag)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapValidBitFlags;
                         CustomTimes lapTime = new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_lapTimeInMS, !state.HasFlag(ValidFlag.Lap), 3);
-                        CustomTimes[] sectors = { new CustomTimes((int)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeInMS, !state.HasFlag(ValidFlag.Sector_1), 3), new CustomTimes((int)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeInMS, !state.HasFlag(ValidFlag.Sector_2), 3), new CustomTimes((int)packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS, !state.HasFlag(ValidFlag.Sector_3), 3) };
+                        CustomTimes[] sectors = { new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector1TimeInMS, !state.HasFlag(ValidFlag.Sector_1), 3), new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector2TimeInMS, !state.HasFlag(ValidFlag.Sector_2), 3), new CustomTimes(packetSessionHistoryDataNew.m_lapHistoryData[i - 1].m_sector3TimeInMS, !state.HasFlag(ValidFlag.Sector_3), 3) };
 
                         Lap lap = new Lap(lapTime, sectors);
                         if (replace)
@@ -1457,7 +1457,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         GlobalSimData.SetDriverTimePenalty(id, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[id].m_penalties * 1000, false, 0));
                     }
                 }
-                absolutPosDict.Add(id, (int)packetFinalClassificationDataNew.m_classificationData[id].finalClassificationDataNew2021.m_position);
+                absolutPosDict.Add(id, packetFinalClassificationDataNew.m_classificationData[id].finalClassificationDataNew2021.m_position);
             }
             if (packetSessionDataNew == null)
             {

@@ -173,12 +173,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             else
                 elapsedtime = data.timeElapsed;
 
-            var lapTime = new CustomTimes((double)data.lapTimeCurrent);
+            var lapTime = new CustomTimes(data.lapTimeCurrent);
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(elapsedtime));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Throttle_Bar, (float)data.throttle);
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Brake_Bar, (float)data.brake);
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Clutch_Bar, (float)data.clutch);
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Steering_D_Bar, (float)data.steer);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Throttle_Bar, data.throttle);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Brake_Bar, data.brake);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Clutch_Bar, data.clutch);
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Steering_D_Bar, data.steer);
             GlobalSimData.UpdateRPM(data.rpm * 10d);
             GlobalSimData.UpdateSpeedMeterPerSecond(data.speed);
             GlobalSimData.UpdateGear(Convert.ToInt16(data.gear));
@@ -210,7 +210,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             driverLapCount = GlobalSimData.GetDriversLapCount(driverIndex);
             if (driverLapCount < dataLapCount)
             {
-                GlobalSimData.AddLap(driverIndex, new CustomTimes((double)data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
+                GlobalSimData.AddLap(driverIndex, new CustomTimes(data.LastLapTime, false, 3), Convert.ToInt32(data.LapsCompleted), Confirmed.LapAndFinalSectorConfirmed);
                 if (data.LapsTotal > 0 && data.LapsCompleted >= data.LapsTotal)
                     Finished = true;
             }
@@ -226,9 +226,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     GlobalSimData.ChangeSectorCount(dataSectors);
 
                 if (dataSectors == 2)
-                    GlobalSimData.AddCurrentSector(driverIndex, new CustomTimes((double)data.currS1, false, 3), 1, true);
+                    GlobalSimData.AddCurrentSector(driverIndex, new CustomTimes(data.currS1, false, 3), 1, true);
                 else if (dataSectors == 3)
-                    GlobalSimData.AddCurrentSector(driverIndex, new CustomTimes((double)data.currS2, false, 3), 2, true);
+                    GlobalSimData.AddCurrentSector(driverIndex, new CustomTimes(data.currS2, false, 3), 2, true);
             }
             else if (driverInSectorCount != dataSectors)
             {

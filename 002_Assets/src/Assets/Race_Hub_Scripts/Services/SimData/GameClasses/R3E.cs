@@ -139,7 +139,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             if (data.SessionTimeRemaining >= 0)
             {
-                GlobalSimData.UpdateTimeLeft(new CustomTimes((double)data.SessionTimeRemaining, false, 1));
+                GlobalSimData.UpdateTimeLeft(new CustomTimes(data.SessionTimeRemaining, false, 1));
             }
             GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, data.Flags.Green == 1);
             GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, data.Flags.Yellow == 1);
@@ -160,7 +160,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 completedLaps = data.CompletedLaps;
                 if (data.LapTimePreviousSelf > 0)
                 {
-                    var lapTime = new CustomTimes((double)data.LapTimePreviousSelf, lapInvalid);
+                    var lapTime = new CustomTimes(data.LapTimePreviousSelf, lapInvalid);
                     var lastSector = new CustomTimes((double)(data.LapTimePreviousSelf - data.SectorTimesPreviousSelf.Sector2), lapInvalid);
                     GlobalSimData.AddLap(playerID, lapTime, lastSector, completedLaps);
                 }

@@ -2196,10 +2196,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 sessionData_2019.m_totalLaps = sessionData.m_totalLaps;
             }
-            sessionData_2019.m_trackLength = (ushort)sessionData.m_trackLength;
+            sessionData_2019.m_trackLength = sessionData.m_trackLength;
             sessionData_2019.m_sessionType = (byte)sessionData.m_sessionType;
-            sessionData_2019.m_trackId = (sbyte)sessionData.m_trackId;
-            sessionData_2019.m_formula = (byte)sessionData.m_formula;
+            sessionData_2019.m_trackId = sessionData.m_trackId;
+            sessionData_2019.m_formula = sessionData.m_formula;
             sessionData_2019.m_sessionTimeLeft = sessionData.m_sessionTimeLeft;
             sessionData_2019.m_sessionDuration = sessionData.m_sessionDuration;
             sessionData_2019.m_pitSpeedLimit = sessionData.m_pitSpeedLimit;

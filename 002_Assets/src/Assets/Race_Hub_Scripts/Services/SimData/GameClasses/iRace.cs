@@ -3068,7 +3068,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 if (!this.isWrittenRecHeader)
                 {
-                    this.RecTickRatio = (int)((double)Header.TickRate / (double)this.FPS);
+                    this.RecTickRatio = (int)(Header.TickRate / (double)this.FPS);
 
                     if(Header.TickRate < FPS)
                     {

@@ -473,8 +473,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(Elapsedtime, false, (sbyte)0));
-            GlobalSimData.UpdateTimeLeft(new CustomTimes(TimeLeft, false, (sbyte)0));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(Elapsedtime, false, 0));
+            GlobalSimData.UpdateTimeLeft(new CustomTimes(TimeLeft, false, 0));
 
             // Only update car names when we hit the track, because the 'mCarIndex' is not known when loading the car
             if (MyCar_idx < 0)
@@ -653,11 +653,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                         sectime = -1;
 
                                     if (sectime > 0)
-                                        sectors[s] = new CustomTimes(sectime, false, (sbyte)3);
+                                        sectors[s] = new CustomTimes(sectime, false, 3);
                                     else
                                         sectors[s] = new CustomTimes();
                                 }
-                                GlobalSimData.ReplaceLap(droverSlot, new Lap(new CustomTimes(data.mFastestLapTimes[i], false, (sbyte)3), sectors), (int)data.mParticipantInfo[i].mLapsCompleted);
+                                GlobalSimData.ReplaceLap(droverSlot, new Lap(new CustomTimes(data.mFastestLapTimes[i], false, 3), sectors), (int)data.mParticipantInfo[i].mLapsCompleted);
                             }
                         }
                     }
@@ -708,7 +708,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     int lapsCompleted = (int)data.mParticipantInfo[DriverIndex].mLapsCompleted;
 
                     change = true;
-                    lastLap = new CustomTimes(data.mLastLapTimes[DriverIndex], false, (sbyte)3);
+                    lastLap = new CustomTimes(data.mLastLapTimes[DriverIndex], false, 3);
 
                     GlobalSimData.AddLap(driverID, lastLap, lapsCompleted, Confirmed.LapAndFinalSectorConfirmed, false);
                     lapCount = GlobalSimData.GetDriversLapCount(driverID);
@@ -760,24 +760,24 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             CustomTimes oldSector;
 
                             if (lastSector == 1)
-                                oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)3, false);
+                                oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 3, false);
                             // 0 = Sector 0 Time + Sector 1 Time .... / 1 = Sector0, 2 = Sector1, 3 = Sector2
                             else
                             {
                                 if (tempSector == 1)
                                 {
-                                    oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)3, false);
+                                    oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 3, false);
                                     GlobalSimData.AddCurrentSector(driverID, oldSector, 1, true);
                                 }
                                 else //if no fast forward/rewind was used
                                 {
                                     if (GlobalSimData.GetSectortime(driverID, 0, 1).totalTimeInMS <= 0)
                                     {
-                                        oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)3, false);
+                                        oldSector = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 3, false);
                                         GlobalSimData.AddCurrentSector(driverID, oldSector, 1, false);
                                     }
                                 }
-                                oldSector = new CustomTimes(data.mCurrentSector2Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)3, false); // (S1+S2)
+                                oldSector = new CustomTimes(data.mCurrentSector2Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 3, false); // (S1+S2)
                             }
 
                             GlobalSimData.AddCurrentSector(driverID, oldSector, lastSector, true);
@@ -802,11 +802,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // 0 = Sector 0 Time + Sector 1 Time .... / 1 = Sector0, 2 = Sector1, 3 = Sector2
 
                 if (data.mParticipantInfo[DriverIndex].mCurrentSector == 0)
-                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)1, false); // (S1+S2)
+                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 1, false); // (S1+S2)
                 else if (data.mParticipantInfo[DriverIndex].mCurrentSector == 1)
-                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex] + data.mCurrentSector2Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)1, false); // (S1+S2)
+                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex] + data.mCurrentSector2Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 1, false); // (S1+S2)
                 else if (data.mParticipantInfo[DriverIndex].mCurrentSector == 2)
-                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex] + data.mCurrentSector2Times[DriverIndex] + data.mCurrentSector3Times[DriverIndex], data.mLapsInvalidated[DriverIndex], (sbyte)1, false); // (S1+S2+S3)
+                    currentTime = new CustomTimes(data.mCurrentSector1Times[DriverIndex] + data.mCurrentSector2Times[DriverIndex] + data.mCurrentSector3Times[DriverIndex], data.mLapsInvalidated[DriverIndex], 1, false); // (S1+S2+S3)
                 else
                     currentTime = new CustomTimes();
 
@@ -1147,7 +1147,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 TimeLeft = data.mEventTimeRemaining;
                 TLeftAtStart = data.mEventTimeRemaining;
-                GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(data.mEventTimeRemaining, false, (sbyte)3)));
+                GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(data.mEventTimeRemaining, false, 3)));
             }
             else
                 TLeftAtStart = 0;

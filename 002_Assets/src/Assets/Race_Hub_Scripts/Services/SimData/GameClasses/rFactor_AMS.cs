@@ -604,7 +604,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                             CustomTimes[] times = new CustomTimes[3];
                             if (score.data.VehArray[i].vehicleScoringInfo.mBestSector1 > 0)
                             {
-                                times[0] = new CustomTimes((double)score.data.VehArray[i].vehicleScoringInfo.mBestSector1);
+                                times[0] = new CustomTimes(score.data.VehArray[i].vehicleScoringInfo.mBestSector1);
 
                                 if (score.data.VehArray[i].vehicleScoringInfo.mBestSector2 > score.data.VehArray[i].vehicleScoringInfo.mBestSector1)
                                 { times[1] = new CustomTimes((double)(score.data.VehArray[i].vehicleScoringInfo.mBestSector2 - score.data.VehArray[i].vehicleScoringInfo.mBestSector1)); }
@@ -622,7 +622,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     }
                                 }
 
-                                GlobalSimData.ReplaceLap(key, new Lap(new CustomTimes((double)score.data.VehArray[i].vehicleScoringInfo.mBestLapTime), times), 1);
+                                GlobalSimData.ReplaceLap(key, new Lap(new CustomTimes(score.data.VehArray[i].vehicleScoringInfo.mBestLapTime), times), 1);
                             }
                         }
                     }
@@ -788,7 +788,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                     
                 }
-                OldGamePhase = (float)score.data.mGamePhase;
+                OldGamePhase = score.data.mGamePhase;
             }
 
             if (Unlimited_Time == false)
@@ -822,7 +822,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                     lapsChanged = true;
 
-                    GlobalSimData.AddLap(driverID, currentLapTime, (int)score.data.VehArray[arrayPos].vehicleScoringInfo.mTotalLaps, Confirmed.LapAndFinalSectorConfirmed);
+                    GlobalSimData.AddLap(driverID, currentLapTime, score.data.VehArray[arrayPos].vehicleScoringInfo.mTotalLaps, Confirmed.LapAndFinalSectorConfirmed);
 
                 }
 
@@ -909,7 +909,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
             }
 
-            GlobalSimData.UpdateFuel(telemetry.data.mFuel, (int)score.data.VehArray[currentPlayerIndex].vehicleScoringInfo.mTotalLaps, (double)(score.data.VehArray[currentPlayerIndex].vehicleScoringInfo.mLapDist / score.data.scoringInfoBase.mLapDist));
+            GlobalSimData.UpdateFuel(telemetry.data.mFuel, score.data.VehArray[currentPlayerIndex].vehicleScoringInfo.mTotalLaps, (double)(score.data.VehArray[currentPlayerIndex].vehicleScoringInfo.mLapDist / score.data.scoringInfoBase.mLapDist));
 
             // Local Flags
             if (score.data.mGamePhase == 6)

@@ -438,7 +438,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         protected float GetUiTime()
         {
-            return (float)GameDataTime.totalTimeInMS;
+            return GameDataTime.totalTimeInMS;
         }
 
         protected float GetUiDouble()
@@ -453,12 +453,12 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper
 
         protected float GetCustomUiInt()
         {
-            return (float)GameDataCustomInt.val;
+            return GameDataCustomInt.val;
         }
 
         protected float GetUiInt()
         {
-            return (float)GameDataInt;
+            return GameDataInt;
         }
 
         public override void HandleNewTime(CustomTimes newTime)

@@ -313,7 +313,7 @@ namespace Optimization
                 affinity += Mathf.RoundToInt(Mathf.Pow(2, (logicalCoreCount - i - 1)));
             }
 
-            Process.GetCurrentProcess().ProcessorAffinity = (IntPtr)affinity;
+            Process.GetCurrentProcess().ProcessorAffinity = affinity;
         }
         
         /// <summary>

@@ -817,7 +817,7 @@ namespace Race_Hub_Scripts.Services.SimData
             {
                 lapsCompleted = 0;
             }
-            double distanceAndLaps = (double)lapsCompleted + lapDistanceInPercent;
+            double distanceAndLaps = lapsCompleted + lapDistanceInPercent;
 
             if (fuelCalculationStart < 0)
             {

@@ -141,7 +141,7 @@ namespace Mediators.Handlers.Pedals
 		public void EnterCalibrationMode(PedalCalibrationRangeInfo rangeInfo, bool extendedAnalogValues, PedalInputHolder pedalInputHolder)
 		{
 			_extendedAnalogValues = extendedAnalogValues;
-			var convertedValue = NormalizationUtil.GetNormalizedValue((ushort)(_extendedAnalogValues ? pedalInputHolder.filtered : pedalInputHolder.raw), 0, ushort.MaxValue);
+			var convertedValue = NormalizationUtil.GetNormalizedValue(_extendedAnalogValues ? pedalInputHolder.filtered : pedalInputHolder.raw, 0, ushort.MaxValue);
 		
 			_calibrationRangeNeeded = NormalizationUtil.GetNormalizedValue(rangeInfo.CalibrationRangeNeeded, 0, ushort.MaxValue);
 			_calibrationRangeMin = convertedValue;
@@ -232,7 +232,7 @@ namespace Mediators.Handlers.Pedals
 				CheckSensorValuesForCalibration(pedalInputHolder);
 			}
 
-			var convertedValue = NormalizationUtil.GetNormalizedValue((ushort)(_extendedAnalogValues ? pedalInputHolder.filtered : pedalInputHolder.raw), 0, ushort.MaxValue);
+			var convertedValue = NormalizationUtil.GetNormalizedValue(_extendedAnalogValues ? pedalInputHolder.filtered : pedalInputHolder.raw, 0, ushort.MaxValue);
 			if (convertedValue < _calibrationRangeMin)
 			{
 				_calibrationRangeMin = convertedValue;

@@ -174,7 +174,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 try
                 {
-                    data = (CodeMasterExtended)ByteCaster.GetStructure<CodeMasterExtended>(receiveBytes);
+                    data = receiveBytes.GetStructure<CodeMasterExtended>();
                     ProcessData();
 
                     if (refreshLCD) { GlobalSimData.OnSimDataUpdated(); }

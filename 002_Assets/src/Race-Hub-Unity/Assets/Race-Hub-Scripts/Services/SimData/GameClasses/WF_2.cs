@@ -330,7 +330,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 if (main.session.gameMode == GameMode.GAME_MODE_BANGER)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)main.session.laps));
+                    GlobalSimData.SetRaceLength(new RaceLength(main.session.laps));
                 }
                 else
                 {
@@ -538,7 +538,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     status = "Fin";
                                     if (hasLapTimes)
                                     {
-                                        lapTimesToAdd[oindex] = (int)participantsLeaderboard.participantsLeaderboard[oindex].lapCurrent;
+                                        lapTimesToAdd[oindex] = participantsLeaderboard.participantsLeaderboard[oindex].lapCurrent;
                                         if (sectorTimesToAdd.ContainsKey(oindex))
                                         {
                                             sectorTimesToAdd.Remove(oindex);

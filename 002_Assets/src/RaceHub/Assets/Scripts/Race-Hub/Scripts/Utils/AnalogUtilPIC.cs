@@ -34,7 +34,7 @@ namespace Race_Hub_Scripts.Utils
             byte[] packet = new byte[commands.Length];
             for (int i = 0; i < commands.Length; i++)
             {
-                packet[i] = (byte)commands[i];
+                packet[i] = commands[i];
             }
 
             return packet;

@@ -1514,7 +1514,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 if (packetLapDataNew.m_lapData[i].m_resultStatus >= 2 && !driversIdCarIdx.Contains(i))
                 {
-                    GlobalSimData.AddDriver(i, packetLapDataNew.m_lapData[i].m_currentLapNum - 1, (double)packetSessionDataNew.m_trackLength, PersonalBestData.Unit.meters);
+                    GlobalSimData.AddDriver(i, packetLapDataNew.m_lapData[i].m_currentLapNum - 1, packetSessionDataNew.m_trackLength, PersonalBestData.Unit.meters);
                     emptyLapsAdded[i] = packetLapDataNew.m_lapData[i].m_currentLapNum;
                     lapHistoryReceived[i] = 1;
 
@@ -1554,7 +1554,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     packetSessionDataNew.m_sessionType == SessionType23.R2 ||
                     packetSessionDataNew.m_sessionType == SessionType23.R3)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_totalLaps));
                 }
                 else
                 {

@@ -262,7 +262,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // Last Lap done.
                 if (data.CarDash.LapNumber > lastdata.CarDash.LapNumber)
                 {
-                    GlobalSimData.AddLap(driverIndex, new CustomTimes(data.CarDash.LastLap, false, 3), (int)data.CarDash.LapNumber);
+                    GlobalSimData.AddLap(driverIndex, new CustomTimes(data.CarDash.LastLap, false, 3), data.CarDash.LapNumber);
                 }
                 // Bleedover Flashback strikes!
                 else if (data.CarDash.LapNumber < lastdata.CarDash.LapNumber && flashback)

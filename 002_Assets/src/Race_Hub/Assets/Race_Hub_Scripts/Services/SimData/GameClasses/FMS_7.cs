@@ -138,7 +138,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 if (dash.LapNumber > lastDash.LapNumber)
                 {
-                    GlobalSimData.AddLap(driverIndex, new CustomTimes(dash.LastLap, false, 3), (int)dash.LapNumber);
+                    GlobalSimData.AddLap(driverIndex, new CustomTimes(dash.LastLap, false, 3), dash.LapNumber);
                 }
                 else if (dash.LapNumber < lastDash.LapNumber && flashback)
                 {

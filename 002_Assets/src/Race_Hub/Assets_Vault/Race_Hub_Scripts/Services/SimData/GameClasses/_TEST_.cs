@@ -292,8 +292,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 									}
 
 								}
-								OverHeatRate = (float)data.speed / 150;
-                                CooldownRate = (float)data.speed / 300;
+								OverHeatRate = data.speed / 150;
+                                CooldownRate = data.speed / 300;
                             }
 
 							else if (nextSwitchStamp == 2)
@@ -303,16 +303,16 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 									if (KersChopping && data.timeElapsed - 0.5 < cummulative_time)
 									{
 										EngineMode = "Lift'n'Cost";
-										data.rpm -= (float)(0.03f * (data.speed / 10));
-										OverHeatRate = (float)data.speed / 150;
-                                        CooldownRate = (float)data.speed / 300;
+										data.rpm -= 0.03f * (data.speed / 10);
+										OverHeatRate = data.speed / 150;
+                                        CooldownRate = data.speed / 300;
                                     }
                                     else
                                     {
                                         EngineMode = "Brake";
-                                        data.rpm -= (float)(3f * (data.speed / 10));
-                                        OverHeatRate = (float)data.speed / 30;
-                                        CooldownRate = (float)data.speed / 60;
+                                        data.rpm -= 3f * (data.speed / 10);
+                                        OverHeatRate = data.speed / 30;
+                                        CooldownRate = data.speed / 60;
                                     }
 								}
 								else
@@ -327,10 +327,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 							else
 							{
                                 EngineMode = "Cruise";
-                                data.rpm += (float)1 * backgroundAccum;
+                                data.rpm += 1 * backgroundAccum;
                                 data.Fuel -= (float)(0.001f * (MaxRpm / data.rpm * 10) / 500) * backgroundAccum;
-                                OverHeatRate = (float)data.speed / 150;
-                                CooldownRate = (float)data.speed / 300;
+                                OverHeatRate = data.speed / 150;
+                                CooldownRate = data.speed / 300;
                             }
 
 							if (data.speed * 3.6 >= 345) // top speed reached!
@@ -344,18 +344,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 							if (data.gear < 8)
 							{
 								data.gear++;
-                                data.rpm = (float)data.wheel_speed_fl / (float)CircumferenceRatio[(int)data.gear] * 6;
+                                data.rpm = data.wheel_speed_fl / (float)CircumferenceRatio[(int)data.gear] * 6;
                                 OldFuelValue = data.lapTimeCurrent;
                             }
                         }
 						else if (data.gear > 1 && data.wheel_speed_fl / (float)CircumferenceRatio[(int)data.gear] * 6 < 1000)
 						{
 							data.gear--;
-                            data.rpm = (float)data.wheel_speed_fl / (float)CircumferenceRatio[(int)data.gear] * 6;
+                            data.rpm = data.wheel_speed_fl / (float)CircumferenceRatio[(int)data.gear] * 6;
                         }
 
 
-                        data.wheel_speed_fl = (float)data.rpm * 10 / 60 * (float)CircumferenceRatio[(int)data.gear];
+                        data.wheel_speed_fl = data.rpm * 10 / 60 * (float)CircumferenceRatio[(int)data.gear];
 
 						data.speed = data.wheel_speed_fl * (float)CalculatedWheelCircCM;
 
@@ -475,8 +475,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         data.E_HarvestMode = 4 - nextFuel;
                         data.E_LapLeft = (int)data.KERS / 1000;
                         data.E_LapUsed = 400 - (int)data.KERS / 1000;
-                        data.E_LapUsed_Percent = (double)data.E_LapUsed /(double) 400;
-                        data.E_LapLeft_Percent = (double)data.E_LapLeft / (double)400 ;
+                        data.E_LapUsed_Percent = data.E_LapUsed / (double) 400;
+                        data.E_LapLeft_Percent = data.E_LapLeft / (double)400 ;
                         data.tireWear = (100f - data.LapsCompleted) / 100d;
                         if (data.tireWear < 0)
 						{
@@ -627,7 +627,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 for (int driver_counter = 0; driver_counter < AllCars.Length; driver_counter++)
 				{ //at the start we are going to set some thigns up.
 				  // Lots of models use these to work out lap times etc etc.
-                    GlobalSimData.AddDriver(driver_counter, 0, (double)data.Tracksize, PersonalBestData.Unit.meters, 5, null);
+                    GlobalSimData.AddDriver(driver_counter, 0, data.Tracksize, PersonalBestData.Unit.meters, 5, null);
                     GlobalSimData.AddorUpdate_Drivers_InfoDict(driver_counter, KeyShort.Name, AllCars[driver_counter].Driver);
                 }
 
@@ -700,7 +700,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.UpdateRPM(data.rpm * 10, true);
             }
             GlobalSimData.UpdateGear((int)data.gear);
-			GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes((double)(data.timeElapsed), false, 1));
+			GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(data.timeElapsed, false, 1));
 			GlobalSimData.UpdateSpeedKPH(data.speed * 3.6);
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FuelMap, new CustomInt(nextFuel));
 
@@ -781,7 +781,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     if (value < AllCars[driverIndex].LapsCompleted + 1)
                     {
                         UpdatePositions = true;
-                        GlobalSimData.AddLap(driverIndex, new CustomTimes((double)AllCars[driverIndex].LastLapTime, false, 3), AllCars[driverIndex].LapsCompleted, Confirmed.LapAndFinalSectorConfirmed, false);
+                        GlobalSimData.AddLap(driverIndex, new CustomTimes(AllCars[driverIndex].LastLapTime, false, 3), AllCars[driverIndex].LapsCompleted, Confirmed.LapAndFinalSectorConfirmed, false);
                         value = GlobalSimData.GetDriversLapCount(driverIndex);//index 1 car in player's system
                     }
 

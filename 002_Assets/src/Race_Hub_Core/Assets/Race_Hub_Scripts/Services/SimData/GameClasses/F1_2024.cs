@@ -876,7 +876,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     return;
                 }
 
-                if ((byte)packetSessionDataNew.m_sessionType == (byte)F12024UDPFormat.SessionType24.Unknown)
+                if (packetSessionDataNew.m_sessionType == (byte)F12024UDPFormat.SessionType24.Unknown)
                 {
                     return;
                 }
@@ -924,7 +924,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 return;
             }
 
-            if ((byte)packetSessionDataNew.m_sessionType == (byte)F12024UDPFormat.SessionType24.Unknown)
+            if (packetSessionDataNew.m_sessionType == (byte)F12024UDPFormat.SessionType24.Unknown)
             {
                 return;
             }
@@ -946,9 +946,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             if ((packetLapDataNew.m_header.m_frameIdentifier == packetCarTelemetryDataNew.m_header.m_frameIdentifier) && (packetLapDataNew.m_header.m_frameIdentifier == packetCarStatusDataNew.m_header.m_frameIdentifier))
             {
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes((double)packetLapDataNew.m_header.m_sessionTime));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(packetLapDataNew.m_header.m_sessionTime));
 
-                CustomTimes sc_Delta = new CustomTimes((double)packetLapDataNew.m_lapData[packetLapDataNew.m_header.m_playerCarIndex].m_safetyCarDelta, false, 3, true);
+                CustomTimes sc_Delta = new CustomTimes(packetLapDataNew.m_lapData[packetLapDataNew.m_header.m_playerCarIndex].m_safetyCarDelta, false, 3, true);
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.SC_Dlta, sc_Delta);
                 GlobalSimData.AddorUpdate_ColorDictionary(KeyShort.SC_Dlta, GlobalSimData.GetSafetyCarDeltaColor(sc_Delta));
 
@@ -1039,7 +1039,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 if (GlobalSimData.GetMaxRPM() != (double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM)
                 {
-                    GlobalSimData.SetMaxRPM((double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM);
+                    GlobalSimData.SetMaxRPM(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM);
                 }
 
                 // Until now only in Steering_Wheel_F1_2016_e
@@ -1231,7 +1231,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     }
                                     GlobalSimData.SetDriversFinishedState(driverIndex, state);
                                 }
-                                absolutPosDict.Add(driverIndex, (int)packetLapDataNew.m_lapData[driverIndex].m_carPosition);
+                                absolutPosDict.Add(driverIndex, packetLapDataNew.m_lapData[driverIndex].m_carPosition);
                             }
                             else
                             {
@@ -1530,7 +1530,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 
             GlobalSimData.WheelLockups(
-                    (double)packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_speed / 3.6,
+                    packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_speed / 3.6,
                     packetMotionExData.m_wheelSpeed[(int)Wheels24.FrontLeft],
                     packetMotionExData.m_wheelSpeed[(int)Wheels24.FrontRight],
                     packetMotionExData.m_wheelSpeed[(int)Wheels24.RearLeft],
@@ -1575,7 +1575,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
 
                         // Human driver with own name choosed to hide online name. Show teamName instead
-                        if (teamsDict.ContainsKey((int)packetParticipantDataNew.m_participants[driverIndex].m_teamId))
+                        if (teamsDict.ContainsKey(packetParticipantDataNew.m_participants[driverIndex].m_teamId))
                         {
                             temp = teamsDict[packetParticipantDataNew.m_participants[driverIndex].m_teamId];
                         }
@@ -1598,7 +1598,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
 
 
-                    if (teamsDict.ContainsKey((int)packetParticipantDataNew.m_participants[driverIndex].m_teamId)) // just if known
+                    if (teamsDict.ContainsKey(packetParticipantDataNew.m_participants[driverIndex].m_teamId)) // just if known
                     {
                         helper = teamsDict[packetParticipantDataNew.m_participants[driverIndex].m_teamId];
                         original = GlobalSimData.GetValue_Drivers_InfoDict(driverIndex, KeyShort.Car);
@@ -1707,7 +1707,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 if ((byte)packetSessionDataNew.m_sessionType >= 15 && (byte)packetSessionDataNew.m_sessionType <= 17)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_totalLaps));
                 }
                 else
                 {
@@ -1794,12 +1794,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 return;
             }
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Diff_1, new CustomInt((int)packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_onThrottle));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Diff_2, new CustomInt((int)packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_offThrottle));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Diff_1, new CustomInt(packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_onThrottle));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Diff_2, new CustomInt(packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_offThrottle));
 
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ARB_F, new CustomInt((int)packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_frontAntiRollBar));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ARB_R, new CustomInt((int)packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_rearAntiRollBar));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ARB_F, new CustomInt(packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_frontAntiRollBar));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.ARB_R, new CustomInt(packetCarSetupDataNew.m_carSetups[packetCarSetupDataNew.m_header.m_playerCarIndex].m_rearAntiRollBar));
 
         }
 
@@ -1957,7 +1957,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         }
                     }
 
-                    absolutPosDict.Add(driverIndex, (int)packetFinalClassificationDataNew.m_classificationData[driverIndex].m_position);
+                    absolutPosDict.Add(driverIndex, packetFinalClassificationDataNew.m_classificationData[driverIndex].m_position);
                 }
             }
 

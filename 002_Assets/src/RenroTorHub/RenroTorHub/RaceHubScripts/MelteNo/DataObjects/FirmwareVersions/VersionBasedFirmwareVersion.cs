@@ -114,9 +114,9 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions
         public static VersionBasedFirmwareVersion FromFirmwareVersionStruct(USB_FIRMWARE_VERSION_RESP dataStruct)
         {
             var version = new Version(
-                (int)dataStruct.Version.MAJOR,
-                (int)dataStruct.Version.MINOR,
-                (int)dataStruct.Version.BUILD);
+                dataStruct.Version.MAJOR,
+                dataStruct.Version.MINOR,
+                dataStruct.Version.BUILD);
 
             return new VersionBasedFirmwareVersion
             {

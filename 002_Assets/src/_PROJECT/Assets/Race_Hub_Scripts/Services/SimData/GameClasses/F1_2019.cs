@@ -228,7 +228,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.VSC, false);
             }
 
-            if (GlobalSimData.GetMaxRPM() != (int)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM)
+            if (GlobalSimData.GetMaxRPM() != packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM)
                 GlobalSimData.SetMaxRPM(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM);
 
             if (GlobalSimData.GetMaxGear() != packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxGears - 1)
@@ -346,8 +346,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 CoordinateSystem.GetAngleOfLineBetweenTwoPoints(
                     player.X, 
                     player.Y, 
-                    player.X + ((float)packetMotionDataNew.m_carMotionData[packetMotionDataNew.m_header.m_playerCarIndex].m_worldForwardDirX / (float)short.MaxValue), 
-                    player.Y + ((float)packetMotionDataNew.m_carMotionData[packetMotionDataNew.m_header.m_playerCarIndex].m_worldForwardDirZ / (float)short.MaxValue)) + 90;
+                    player.X + (packetMotionDataNew.m_carMotionData[packetMotionDataNew.m_header.m_playerCarIndex].m_worldForwardDirX / (float)short.MaxValue), 
+                    player.Y + (packetMotionDataNew.m_carMotionData[packetMotionDataNew.m_header.m_playerCarIndex].m_worldForwardDirZ / (float)short.MaxValue)) + 90;
 
             List<CarCoordinates> cars = new List<CarCoordinates>();
             for (int i = 0; i < packetMotionDataNew.m_carMotionData.Length; i++)
@@ -368,8 +368,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         CoordinateSystem.GetAngleOfLineBetweenTwoPoints(
                             car.X,
                             car.Y,
-                            car.X + ((float)packetMotionDataNew.m_carMotionData[i].m_worldForwardDirX / (float)short.MaxValue),
-                            car.Y + ((float)packetMotionDataNew.m_carMotionData[i].m_worldForwardDirZ / (float)short.MaxValue)) + 90;
+                            car.X + (packetMotionDataNew.m_carMotionData[i].m_worldForwardDirX / (float)short.MaxValue),
+                            car.Y + (packetMotionDataNew.m_carMotionData[i].m_worldForwardDirZ / (float)short.MaxValue)) + 90;
 
                         cars.Add(car);
                     }

@@ -25,15 +25,15 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
           break;
         case "FTLP":
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.FastestLap;
-          eventDataNew.m_eventObject = (object) ByteCaster.GetStructure<F12019UDPFormat.EventDataDetails.FastestLap>(eventData.m_eventDetails);
+          eventDataNew.m_eventObject = eventData.m_eventDetails.GetStructure<F12019UDPFormat.EventDataDetails.FastestLap>();
           break;
         case "RCWN":
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.RaceWinner;
-          eventDataNew.m_eventObject = (object) ByteCaster.GetStructure<F12019UDPFormat.EventDataDetails.RaceWinner>(eventData.m_eventDetails);
+          eventDataNew.m_eventObject = eventData.m_eventDetails.GetStructure<F12019UDPFormat.EventDataDetails.RaceWinner>();
           break;
         case "RTMT":
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.Retirement;
-          eventDataNew.m_eventObject = (object) ByteCaster.GetStructure<F12019UDPFormat.EventDataDetails.Retirement>(eventData.m_eventDetails);
+          eventDataNew.m_eventObject = eventData.m_eventDetails.GetStructure<F12019UDPFormat.EventDataDetails.Retirement>();
           break;
         case "SEND":
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.SessionEnded;
@@ -43,7 +43,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
           break;
         case "TMPT":
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.TeamMateInPits;
-          eventDataNew.m_eventObject = (object) ByteCaster.GetStructure<F12019UDPFormat.EventDataDetails.TeamMateInPits>(eventData.m_eventDetails);
+          eventDataNew.m_eventObject = eventData.m_eventDetails.GetStructure<F12019UDPFormat.EventDataDetails.TeamMateInPits>();
           break;
         default:
           eventDataNew.eventType = F12019UDPFormat.EventDataDetails.EventTypeEnum.Unknown;

@@ -318,12 +318,12 @@ namespace UI.WheelButtonSelector
             }
             else if (absoluteEncoder.Mode == (AbsoluteEncoderMode.AbsolutePulse))
             {
-                int absoluteIndex = (int)absoluteEncoder.AbsolutePosition;
+                int absoluteIndex = absoluteEncoder.AbsolutePosition;
                 selectorButton.SetIndicatorGroupGhostIndicatorState((SelectorIndicatorIdentifierInput)absoluteIndex, pulsed);
             }
             else
             {
-                int absoluteIndex = (int)absoluteEncoder.AbsolutePosition;
+                int absoluteIndex = absoluteEncoder.AbsolutePosition;
                 selectorButton.SetIndicatorGroupIndicatorState((SelectorIndicatorIdentifierInput)absoluteIndex, true);
             }
         }

@@ -232,8 +232,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             //speed
             if (speedUnit == Unit_Speed.MPH)
             {
-                fuel_range = UnitConverter.KilometersToMiles((double)sMF_Telem.data.fuel_range);
-                fuel_Avg = UnitConverter.MilesToKilometers((double)original_fuel_Avg);
+                fuel_range = UnitConverter.KilometersToMiles(sMF_Telem.data.fuel_range);
+                fuel_Avg = UnitConverter.MilesToKilometers(original_fuel_Avg);
                 navigation_distance = UnitConverter.KilometersToMiles(sMF_Telem.data.navigation_distance_in_meters / 1000d);
             }
             else
@@ -246,7 +246,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             //fuel
             if (fuelDisplayUnit == Unit_Fuel.Gallons)
             {
-                fuel_Avg = UnitConverter.Liter_to_Gallons((double)fuel_Avg);
+                fuel_Avg = UnitConverter.Liter_to_Gallons(fuel_Avg);
             }
             else if (fuelDisplayUnit == Unit_Fuel.Kilo)
             {
@@ -261,8 +261,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
             
 
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlLpsLeft, new CustomDouble(((double)fuel_range /100), false, 2));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlConsAVG, new CustomDouble(((double)fuel_Avg) *100, false, 2));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlLpsLeft, new CustomDouble((fuel_range / 100), false, 2));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlConsAVG, new CustomDouble(fuel_Avg * 100, false, 2));
 
             if (sMF_Telem.data.navigation_distance_in_meters != 0)
             {
@@ -271,11 +271,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             else
             {
-                fuelDelta = (double) fuel_range / 100;
+                fuelDelta = fuel_range / 100;
             }
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlLpsDelt, new CustomDouble(fuelDelta, true, 2));
-            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlLpsD_D_Bar, (double)((double)10*fuelDelta/100));
+            GlobalSimData.AddorUpdate_DataDictionary(KeyShort.FlLpsD_D_Bar, 10 * fuelDelta / 100);
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Laps, new CustomDouble(navigation_distance, false, 1));
 

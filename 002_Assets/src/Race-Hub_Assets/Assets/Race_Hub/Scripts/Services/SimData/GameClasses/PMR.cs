@@ -367,7 +367,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             posDictionary.Clear();
             bool sendDataToSimDataManager = false;
-            foreach (int key in (ICollection<int>)GlobalSimData.GetDriverIDs())
+            foreach (int key in GlobalSimData.GetDriverIDs())
             {
                 
                 if (pMR_DriversDict.ContainsKey(key))
@@ -979,7 +979,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 return;
             }
 
-            if ((int)packetRaceInfo.m_state == 0) // Invalid
+            if (packetRaceInfo.m_state == 0) // Invalid
             {
                 if (packetParticipantRaceState.m_sessionFinished ||
                     packetParticipantRaceState.m_dq ||

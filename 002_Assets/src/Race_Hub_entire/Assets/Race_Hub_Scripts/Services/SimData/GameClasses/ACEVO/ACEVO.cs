@@ -237,7 +237,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 					this.reset = true;
 				}
 				this.SessionID = (int)Grafic.Header.AC_SESSION_TYPE;
-				if ((int)Grafic.Header.AC_SESSION_TYPE == 0)
+				if (Grafic.Header.AC_SESSION_TYPE == 0)
 				{
 					this.Session = "Practice";
 				}
@@ -700,20 +700,20 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 			}
 			else if (temp < optimalTemperature.lowOptimal)
 			{
-				double innerValue = (double)temp - (double)optimalTemperature.min;
-				double divisor = (double)optimalTemperature.lowOptimal - (double)optimalTemperature.min;
+				double innerValue = (double)temp - optimalTemperature.min;
+				double divisor = optimalTemperature.lowOptimal - (double)optimalTemperature.min;
 				normalizedTemp = (innerValue / divisor) - 2;
 			}
 			else if (temp < optimalTemperature.highOptimal)
 			{
-				double innerValue = (double)temp - (double)optimalTemperature.lowOptimal;
-				double divisor = (double)optimalTemperature.optimal - (double)optimalTemperature.lowOptimal;
+				double innerValue = (double)temp - optimalTemperature.lowOptimal;
+				double divisor = optimalTemperature.optimal - (double)optimalTemperature.lowOptimal;
 				normalizedTemp = (innerValue / divisor) - 1;
 			}
 			else if (temp < optimalTemperature.max)
 			{
-				double innerValue = (double)temp - (double)optimalTemperature.highOptimal;
-				double divisor = (double)optimalTemperature.max - (double)optimalTemperature.highOptimal;
+				double innerValue = (double)temp - optimalTemperature.highOptimal;
+				double divisor = optimalTemperature.max - (double)optimalTemperature.highOptimal;
 				normalizedTemp = (innerValue / divisor) + 1;
 			}
 			else

@@ -80,7 +80,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheelbase
                 ledSelections[i].CopyTo(ledSelectArr, 0);
                 LedLightDataArr[i].ledSelect = (uint)ledSelectArr[0];
                 ledStripSelections[i].CopyTo(ledStripSelectArr, 0);
-                LedLightDataArr[i].ledStripSelect = (byte)ledStripSelectArr[0];
+                LedLightDataArr[i].ledStripSelect = ledStripSelectArr[0];
 
                 LedLightDataArr[i].r = colors[i].R;
                 LedLightDataArr[i].g = colors[i].G;
