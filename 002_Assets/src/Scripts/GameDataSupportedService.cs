@@ -74,9 +74,7 @@ public class GameDataSupportedService : SingletonMonoBehaviour<GameDataSupported
         var combinedIdList = new List<Dictionary<GameDataIdentifier, availableNew>>
             { dictShorts, dictFlags, dictLeds };
         var combinedDict = CombineSupportedIdentifierList(combinedIdList);
-        var usedDict = GetUsedIdentifiers(combinedDict);
-        
-        return usedDict;
+        return GetUsedIdentifiers(combinedDict);
     }
 
     private Dictionary<GameDataIdentifier, availableNew> GatherSupportedIdentifierOfT<T>(

@@ -645,8 +645,7 @@ namespace Mediators.Pedals
                 return DefaultPedalRangeInfo();
             }
 
-            var calibrationRangeInfo = new PedalCalibrationRangeInfo(calibrationValuesContainer);
-            return calibrationRangeInfo;
+            return new PedalCalibrationRangeInfo(calibrationValuesContainer);
         }
 
         private PedalCalibrationRangeInfo DefaultPedalRangeInfo()

@@ -180,8 +180,7 @@ namespace Display
                     break;
             }
 
-            var vec = Vector3.Slerp(oldPos, newPos, posTime);
-            return vec;
+            return Vector3.Slerp(oldPos, newPos, posTime);
         }
 
         private void SetTimer()

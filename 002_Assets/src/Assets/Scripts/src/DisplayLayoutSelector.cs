@@ -47,16 +47,12 @@ public class DisplayLayoutSelector
 
     public int GetCurrentIndex()
     {
-        int layoutIndex = dropdown.GetSelectedIndex();
-
-        return layoutIndex;
+        return dropdown.GetSelectedIndex();
     }
 
     public string GetCurrentName()
     {
-        string layoutName = dropdown.GetSelectedItemName();
-
-        return layoutName;
+        return dropdown.GetSelectedItemName();
     }
 
     public void SetInteractable(bool state)

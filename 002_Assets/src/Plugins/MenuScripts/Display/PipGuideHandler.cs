@@ -129,8 +129,7 @@ namespace Display
         
         private float DegreesToRadians(float degrees)
         {
-            float radians = degrees * (Mathf.PI / 180);
-            return radians;
+            return degrees * (Mathf.PI / 180);
         }
 
         public void SetMinAndMaxPipValue(float max)

@@ -532,8 +532,7 @@ namespace Mediators.LedRendering
 
         public float CalculateBrightnessValue(float normalizedSliderValue)
         {
-            float rawValue = NormalizationUtil.GetRawValue(normalizedSliderValue, rawRangeMin, rawRangeMax, false);
-            return rawValue;
+            return NormalizationUtil.GetRawValue(normalizedSliderValue, rawRangeMin, rawRangeMax, false);
         }
 
         /// <summary>

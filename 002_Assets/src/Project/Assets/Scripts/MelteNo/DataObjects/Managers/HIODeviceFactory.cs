@@ -213,9 +213,7 @@ namespace ServicesAndManagers
         {
             var HIOClone = DeepCopier.Copy(HIOList);
 
-            var ret = new HIO_Device(0, Vector3.zero, prefab.deviceSizemm, HIOClone);
-
-            return ret;
+            return new HIO_Device(0, Vector3.zero, prefab.deviceSizemm, HIOClone);
         }
 
         // ------------------------helpers-------------------------

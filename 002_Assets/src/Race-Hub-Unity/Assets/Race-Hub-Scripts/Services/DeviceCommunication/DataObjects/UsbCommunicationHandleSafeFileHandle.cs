@@ -24,17 +24,15 @@ namespace Race_Hub_Scripts.Services.DeviceCommunication.DataObjects
 		{
 			if (Handle.IsClosed || Handle.IsInvalid) return false;
 
-			var result = Win32Native.WriteFile(Handle, outBuffer, _bufferSize, ref bytesWritten, System.IntPtr.Zero);
-			return result;
+			return Win32Native.WriteFile(Handle, outBuffer, _bufferSize, ref bytesWritten, System.IntPtr.Zero);
 		}
 
 		public bool ReadData(byte[] inBuffer, int count, ref uint bytesRead)
 		{
 			if (Handle.IsClosed || Handle.IsInvalid) return false;
 
-			var result =
+			return
 				Win32Native.ReadFileManagedBuffer(Handle, inBuffer, _bufferSize, ref bytesRead, System.IntPtr.Zero);
-			return result;
 		}
 
 		public bool HandleIsValid()

@@ -15,9 +15,7 @@ namespace Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper.
             }
             
             TimeSpan timeSpan = TimeSpan.FromMilliseconds(GameDataTime.totalTimeInMS);
-            string formattedTime = timeSpan.ToString(@"hh\:mm\:ss");
-            
-            return formattedTime;
+            return timeSpan.ToString(@"hh\:mm\:ss");
         }
 
     }
