@@ -2970,6 +2970,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
 
 
                 string gameIniFile = dirPath + "Game.ini";
+                string[] udpBlock = { "[/Script/project_k.UDPManager]", "bConfigOverride=True", "OutputEndpoints=" + ip + ":" + port.ToString(), "bEnableOutputStandard=True" };
                 string[] lines;
                 if (File.Exists(gameIniFile))
                 {
@@ -2978,7 +2979,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                     {
                         if (enable)
                         {
-                            File.WriteAllLines(gameIniFile, lines.Concat(new string[] { "[/Script/project_k.UDPManager]", "bConfigOverride=True", "OutputEndpoints=" + ip + ":" + port.ToString(), "bEnableOutputStandard=True" }));
+                            File.WriteAllLines(gameIniFile, lines.Concat(udpBlock));
                         }
                         return ChangeStateResult.Success;
                     }
@@ -3003,13 +3004,7 @@ namespace Race_Hub_Scripts.Services.SimData.Tools
                 {
                     if (enable)
                     {
-
-                        List<string> newfile = new List<string>();
-                        newfile.Add("[/Script/project_k.UDPManager]");
-                        newfile.Add("bConfigOverride=True");
-                        newfile.Add("OutputEndpoints=" + ip + ":" + port.ToString());
-                        newfile.Add("bEnableOutputStandard=True");
-                        File.WriteAllLines(gameIniFile, newfile);
+                        File.WriteAllLines(gameIniFile, udpBlock);
                     }
                     return ChangeStateResult.Success;
                 }
