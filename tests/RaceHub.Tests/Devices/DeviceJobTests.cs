@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mediators.Pedals;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo;
@@ -134,6 +135,21 @@ namespace RaceHub.Tests.Devices
 
             Assert.True(DeviceFixture.RunUntil(() => wheel.LedOverallState == LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL));
             Assert.Equal(LED_OVERALL_STATE_TYPE.LED_EXTERNAL_CONTROL, _fixture.Wheel.LedOverallState);
+        }
+
+        // A wheel with the three-gamepad descriptor and a fourth gamepad report: the fourth report's buttons are buttons
+        // 97 to 128, and leave the third report's buttons (65 to 96) as they were.
+        [Fact]
+        public void FourthGamepadReportOfAWheelSetsItsOwnButtons()
+        {
+            var wheel = Wheel;
+            const BindingFlags NonPublic = BindingFlags.Instance | BindingFlags.NonPublic;
+
+            typeof(RenroTorSteeringWheel).GetMethod("ReadAndParseGamepadCollection3", NonPublic).Invoke(wheel, new object[] { new SteeringWheelGamepadHid3 { id = 4, buttons = 1 } });
+            typeof(RenroTorSteeringWheel).GetMethod("ReadAndParseGamepadCollection4", NonPublic).Invoke(wheel, new object[] { new SteeringWheelGamepadHid2 { id = 5, buttons = 2 } });
+
+            var report = (SteeringWheelGamepadHidSingleV2)typeof(RenroTorSteeringWheel).GetField("gamepadHidSingle", NonPublic).GetValue(wheel);
+            Assert.Equal((1u, 2u), (report.buttons4, report.buttons5));
         }
 
         // A queued command that throws (as one that reads a reply it did not get) is logged, and leaves the queue free:

@@ -595,7 +595,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.SteeringWheel
                 gamepadHid4 = hidData;
                 latestGamepadPackets[3] = StructUtil.Serialize(hidData, 0);
             }
-            gamepadHidSingle.buttons4 = gamepadHid4.buttons;
+            gamepadHidSingle.buttons5 = gamepadHid4.buttons;
             ParseHidDataToHIODevice();
         }
 
