@@ -41,11 +41,11 @@ public class Billboard : MonoBehaviour {
 
         if(UseLocalSpace)
         {
-            tempEuler = transform.eulerAngles;
+            tempEuler = transform.localEulerAngles;
         }
         else
         {
-            tempEuler = transform.localEulerAngles;
+            tempEuler = transform.eulerAngles;
         }
 
         transform.LookAt(cam);

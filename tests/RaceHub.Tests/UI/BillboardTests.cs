@@ -1,0 +1,34 @@
+using UnityEngine;
+using Xunit;
+
+namespace RaceHub.Tests.UI
+{
+    // A billboard turns to the camera but for the axes it locks, which keep their angles in the space it works in.
+    [Collection("Engine")]
+    public class BillboardTests
+    {
+        private static Billboard Under(Transform parent, bool useLocalSpace)
+        {
+            var billboard = new GameObject("Billboard").AddComponent<Billboard>();
+            billboard.transform.SetParent(parent, false);
+            billboard.cam = new GameObject("Camera").transform;
+            billboard.cam.position = new Vector3(0, 1, 1);
+            billboard.lockY = true;
+            billboard.UseLocalSpace = useLocalSpace;
+            return billboard;
+        }
+
+        [Fact]
+        public void ALockedAxisKeepsItsWorldAngleUnderATurnedParent()
+        {
+            var parent = new GameObject("Parent").transform;
+            parent.rotation = Quaternion.Euler(0, 90, 0);
+            var billboard = Under(parent, false);
+
+            EngineHost.Frame();
+
+            Assert.Equal(90f, billboard.transform.eulerAngles.y, 2);
+            Assert.Equal(315f, billboard.transform.eulerAngles.x, 2); // pitched up to the camera
+        }
+    }
+}
