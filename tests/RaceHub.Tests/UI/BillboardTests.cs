@@ -30,5 +30,18 @@ namespace RaceHub.Tests.UI
             Assert.Equal(90f, billboard.transform.eulerAngles.y, 2);
             Assert.Equal(315f, billboard.transform.eulerAngles.x, 2); // pitched up to the camera
         }
+
+        [Fact]
+        public void InLocalSpaceALockedAxisKeepsItsLocalAngleUnderATurnedParent()
+        {
+            var parent = new GameObject("Parent").transform;
+            parent.rotation = Quaternion.Euler(0, 90, 0);
+            var billboard = Under(parent, true);
+
+            EngineHost.Frame();
+
+            Assert.Equal(0f, billboard.transform.localEulerAngles.y, 2);
+            Assert.Equal(315f, billboard.transform.localEulerAngles.x, 2);
+        }
     }
 }

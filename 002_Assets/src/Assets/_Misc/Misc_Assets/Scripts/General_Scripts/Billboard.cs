@@ -84,6 +84,13 @@ public class Billboard : MonoBehaviour {
             tempEulerNewPosZ = tempEulerLookAt.z;
         }
         tempEulerNewPos.Set(tempEulerNewPosX, tempEulerNewPosY, tempEulerNewPosZ);
-        transform.eulerAngles = tempEulerNewPos;
+        if(UseLocalSpace)
+        {
+            transform.localEulerAngles = tempEulerNewPos;
+        }
+        else
+        {
+            transform.eulerAngles = tempEulerNewPos;
+        }
     }
 }
