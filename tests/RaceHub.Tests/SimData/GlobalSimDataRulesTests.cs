@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.IO.Compression;
 using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.Services.Helpers;
 using Race_Hub_Scripts.Services.SimData;
@@ -177,6 +180,25 @@ namespace RaceHub.Tests.SimData
             });
 
             Assert.Equal(new[] { 0, 1000, 2000 }, PersonalBestData.LoadLapData(file)?.dataObjectNoHeader.timesInMS);
+        }
+
+        // A recording played back and stopped by the user while it plays: the playback's worker ends, and its end stops the playback
+        // once more (GlobalData.StopUDPPlayBack). The test's context runs that end and fails the test on an error in it.
+        [Fact]
+        public void APlaybackStoppedWhileItPlaysStopsWithoutAnError()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "racehub-playback-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "recording"));
+            using (var bin = new BinaryWriter(File.Create(Path.Combine(folder, "recording", "frames.bin"))))
+                for (int frame = 0; frame < 600; frame++) { bin.Write(4); bin.Write(frame); }
+            ZipFile.CreateFromDirectory(Path.Combine(folder, "recording"), Path.Combine(folder, "recording.zip"));
+
+            GlobalData.StartUDPPlayBack(Sim_ID.F1_2023, Path.Combine(folder, "recording.zip"));
+            Assert.Equal(Sim_ID.F1_2023, GlobalData.playBackSim);
+            GlobalData.StopUDPPlayBack();
+
+            Assert.Equal(Sim_ID.None, GlobalData.playBackSim);
+            Directory.Delete(folder, true);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 worker.CancelAsync();
                 workerDone.WaitOne();
             }
-            stopWatch.Stop(); // Stop the stopwatch
+            stopWatch?.Stop(); // Stop the stopwatch
             stopWatch = null; // Dispose of the stopwatch object
 
             ZipFilePath = "";
