@@ -42,7 +42,7 @@ namespace Race_Hub_Scripts.Services.SoftwareUpdate
 		private const string BOOTLOADER_UPDATER_NAME_BASE = "Calvelin RenroTor Bootloader Updater";
 		private const string FIRMWARE_NAME_SEPARATOR = " - ";
 		private static readonly string DownloadServer = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_SERVER") ?? "https://download.asetekrenrotor.com/";
-		private static readonly string LcdUpdateServer = Environment.GetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER") ?? "http://upd.lorsanix.com/";
+		private static readonly string LcdUpdateServer = Environment.GetEnvironmentVariable("RACEHUB_LCD_UPDATE_SERVER") ?? "https://upd.lorsanix.com/";
 
 		public static event EventHandler EventHandlerSoftwareVersionChecked;
 
