@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Display.Profile;
 using ProfileManagement;
 using ServicesAndManagers;
@@ -94,6 +95,33 @@ namespace RaceHub.Tests.Services
                 Object.DestroyImmediate(Object.FindObjectOfType<ProfileManagerHandler>()?.gameObject);
                 Directory.Delete(saved, true);
                 Directory.Delete(saved.Replace(" Display", " LED"), true);
+            }
+        }
+
+        // The settings of the old XML form that cannot be read are not imported: the user's JSON settings stay as saved.
+        [Fact]
+        public void AnOldSettingsFileThatCannotBeReadLeavesTheSavedSettings()
+        {
+            using var scene = new ServicesScene(SWVersionType.DEVTEST, typeof(UIBuilderSerializedVars));
+            string folder = (string)typeof(SettingsManager).GetField("defaultDirectoryPath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string json = folder + "RaceHub Settings.json", xml = folder + "RaceHub Settings.xml";
+            string before = File.Exists(json) ? File.ReadAllText(json) : null;
+            var saved = new SettingsContainer { RaceHubVersion = Application.version };
+            saved.BoolSettings.Add(new(RaceHubSettingsBool.StartWithWindows, true));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(json, JsonUtility.ToJson(saved, true));
+            File.WriteAllText(xml, "<RaceHubSettings><BoolSettings>");
+            try
+            {
+                RaceHub.Tests.UI.SceneObjects.Live<SettingsManager>(s => EngineHost.SetField(s, "settingsContainer", new SettingsContainer()));
+
+                Assert.True(SettingsManager.GetBoolSetting(RaceHubSettingsBool.StartWithWindows));
+            }
+            finally
+            {
+                Object.DestroyImmediate(Object.FindObjectOfType<SettingsManager>()?.gameObject);
+                File.Delete(xml);
+                if (before == null) File.Delete(json); else File.WriteAllText(json, before);
             }
         }
     }

@@ -177,6 +177,7 @@ public class SettingsManager : SingletonMonoBehaviour<SettingsManager>, ISeriali
         {
             ErrorInformer.AddException(exception);
             DialogBoxHandler.AddToNotificationQueueError("Failed to import old settings file. The file may be corrupt");
+            return;
         }
 
         SaveSettings();
