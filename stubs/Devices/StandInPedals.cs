@@ -23,7 +23,7 @@ namespace RaceHub.Stubs.Devices
         private const byte General = (byte)DeviceCollection.General;
         private const byte SetAnalog = 0x30, GetAnalog = 0x31;
         private const byte GetPeripheralAttachmentState = 0x42, GetFactoryDefaults = 103, LedSetRgb = 18, LedGet = 19, LedColors = 0x14;
-        private const byte CalibrationMin = 0x03, CalibrationMax = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
+        private const byte CalibrationMax = 0x03, CalibrationMin = 0x04, DeadzoneMax = 0x0B, DeadzoneMin = 0x0C,
             CalibrationsAndDeadzones = 0x0D, ResponseCurveActive = 0x0E, ResponseCurve = 0x0F, AnalogInputs = 0x10, AnalogInputsExtended = 0x04;
 
         public FW_VERSION_STRUCT FirmwareVersion = new FW_VERSION_STRUCT { MAJOR = 3, MINOR = 1, BUILD = 7 };

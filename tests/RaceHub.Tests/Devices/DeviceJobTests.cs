@@ -179,6 +179,18 @@ namespace RaceHub.Tests.Devices
             Assert.Equal(25, _fixture.Pedals.Pins[1].DeadzoneMin);
         }
 
+        [Fact]
+        public void PedalCalibrationMaxSetChangesTheUpperCalibrationAndLeavesTheLower()
+        {
+            var clutch = _fixture.Pedals.Pins[2];
+            clutch.CalibrationMin = 150;
+
+            Pedals.analogService.SetCalibrationMax(2, 3800);
+
+            Assert.True(DeviceFixture.RunUntil(() => clutch.CalibrationMax == 3800));
+            Assert.Equal(150, clutch.CalibrationMin);
+        }
+
         [Theory]
         [InlineData(PedalPin.Brake, 100, 200, 0.9f)] // the stand-in's load cell brake: the load cell values
         [InlineData(PedalPin.Throttle, 65, 65, 1f)]  // its throttle variant is not in the list: the default range

@@ -191,7 +191,7 @@ namespace Race_Hub_Scripts.Utils
                 pinNum,
                 0x02,
                 0x30,
-                0x04,
+                0x03,
                 (byte)pinNum,
                 valueBytes[0],
                 valueBytes[1]);
@@ -210,7 +210,7 @@ namespace Race_Hub_Scripts.Utils
                 pinNum,
                 0x02,
                 0x30,
-                0x03,
+                0x04,
                 (byte)pinNum,
                 valueBytes[0],
                 valueBytes[1]);
