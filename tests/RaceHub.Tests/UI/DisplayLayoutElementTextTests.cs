@@ -81,5 +81,51 @@ namespace RaceHub.Tests.UI
                 EngineHost.Reset();
             }
         }
+
+        // A colour tween of the display (the red flag's blink) plays again when its layout is shown again while the flag is out.
+        [Fact]
+        public void AColourTweenHiddenWhilePlayingPlaysAgainWhenShownAgain()
+        {
+            GameDataScene();
+            SceneObjects.Holder<ColorStyleUtil>(u => u.colorStylesDisplay = new[]
+            {
+                new ColorStyleDisplay { colorStyle = ColorStyleNamesDisplay.WARNING_YELLOW, color = Color.yellow },
+                new ColorStyleDisplay { colorStyle = ColorStyleNamesDisplay.BOXBACKGROUND_DARKGREY, color = Color.black }
+            });
+            var lightObject = new GameObject("FlagLight");
+            var light = lightObject.AddComponent<UnityEngine.UI.Image>();
+            var lightElement = lightObject.AddComponent<DisplayLayoutElementImage>();
+            EngineHost.SetField(lightElement, "image", light);
+            EngineHost.SetField(lightElement, "registerSelfAuto", false);
+            var blinkObject = new GameObject("FlagBlink");
+            blinkObject.SetActive(false);
+            var blink = blinkObject.AddComponent<DisplayLayoutElementColorTween>();
+            EngineHost.SetField(blink, "data", new List<GameDataIdentifier> { GameDataIdentifier.Flag_RED });
+            EngineHost.SetField(blink, "registerSelfAuto", false);
+            EngineHost.SetField(blink, "tween", new Tween { tweenType = TweenType.LINEAR });
+            EngineHost.SetField(blink, "displayLayoutElementColorPairsList", new List<DisplayLayoutElementColorPair>
+                { new DisplayLayoutElementColorPair(lightElement, ColorStyleNamesDisplay.WARNING_YELLOW, ColorStyleNamesDisplay.BOXBACKGROUND_DARKGREY) });
+            blinkObject.SetActive(true);
+
+            GlobalData.SimRunning = Sim_ID.Test;
+            GlobalData.SetConnectionState(ConnectionState.Connected);
+            try
+            {
+                GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.RedFlag, true);
+                EngineHost.Step(3); // the tween plays
+                blinkObject.SetActive(false); // its layout is hidden, and shown again
+                blinkObject.SetActive(true);
+                light.color = Color.green;
+                EngineHost.Step(2);
+                Assert.NotEqual(Color.green, light.color);
+            }
+            finally
+            {
+                GlobalData.SetConnectionState(ConnectionState.Off);
+                GlobalData.SimRunning = Sim_ID.None;
+                SceneObjects.SetInstance<ColorStyleUtil>(null);
+                EngineHost.Reset();
+            }
+        }
     }
 }

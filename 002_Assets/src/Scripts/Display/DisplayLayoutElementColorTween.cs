@@ -74,6 +74,12 @@ namespace Display
             SetDefaultColor();
         }
 
+        //hiding the element stops the tween's coroutine, so it starts again when shown
+        private void OnDisable()
+        {
+            playing = false;
+        }
+
         //sets every element to its default color
         private void SetDefaultColor()
         {
