@@ -33,7 +33,7 @@ namespace RaceHub.Tests.SimData
             var packet = new MemoryStream();
             packet.Write(Bytes(sled));
             packet.Write(Bytes(dash));
-            packet.Write(Bytes(new FMS.FMSNewData { TrackOrdinal = 7 }));
+            packet.Write(Bytes(new FMS.FMSNewData { TireWearFrontLeft = 0.25f, TireWearRearLeft = 0.25f, TrackOrdinal = 7 }));
             return packet.ToArray();
         }
 
@@ -66,6 +66,17 @@ namespace RaceHub.Tests.SimData
             Assert.Equal(2, GlobalSimData.GetPlayerBestLapNum());
             Assert.Equal(90250, GlobalSimData.GetPlayerBestLaptime().totalTimeInMS);
             Assert.Equal(6500, ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM)).val);
+        }
+
+        [Fact]
+        public void TheRearTyreWearIsShownAsTheGameSendsItLikeTheFrontWear()
+        {
+            using var game = UdpGame.Start(Sim_ID.FMS, 20300, names => new FMS(names), sectors: 0);
+            uint ms = 0;
+            game.SendUntil(() => GlobalSimData.GetValue_DataDictionary(KeyShort.Wear_RR) is float, () => game.Send(Packet(ms += 50, 0, 0, 0.1f)), 5);
+
+            Assert.Equal(0.25f, GlobalSimData.GetValue_DataDictionary(KeyShort.Wear_FL));
+            Assert.Equal(0.25f, GlobalSimData.GetValue_DataDictionary(KeyShort.Wear_RL));
         }
 
         [Fact]
