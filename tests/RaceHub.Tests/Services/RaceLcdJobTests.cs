@@ -63,5 +63,29 @@ namespace RaceHub.Tests.Services
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
             }
         }
+
+        [Fact]
+        public void RaceLcd_WhoseCardFolderHoldsNoLayouts_IsLeftFreeToShowThePagesSent()
+        {
+            using var usb = new RaceLcdOnUsb();
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(usb.Folder, "config")).FullName); // the user's application data
+            try
+            {
+                var card = Guid.NewGuid();
+                usb.StandIn.FormatRawPartition(card, new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc));
+                // the card's folder of the application data, with no layout in it
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\LorsaNix\\SDCard\\" + card + "\\Layouts_v2\\");
+
+                new RaceLcdSelfHandlingService(usb.Device.sdCardService, RaceLCDFeatureVersion.fv2_3);
+
+                Assert.False(usb.Device.DeviceCommunicator.isSyncing);
+                Assert.True(usb.Device.sdCardService.SendDisplayData(new byte[64]));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+            }
+        }
     }
 }
