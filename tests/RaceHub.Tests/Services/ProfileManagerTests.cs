@@ -124,5 +124,21 @@ namespace RaceHub.Tests.Services
                 if (before == null) File.Delete(json); else File.WriteAllText(json, before);
             }
         }
+
+        [Fact]
+        public void KeysSetOnANewProfileAreKeptOnceWhenItIsSavedAndLoaded()
+        {
+            var profile = new ProfileManagerProfile<DisplayLayoutIdentifier, DefaultDisplaySerializables> { name = "Night" };
+            profile.AddOrUpdateBoolKey(RaceHubSettingsBool.StartWithWindows, true);
+            profile.AddOrUpdateIntKey(RaceHubSettingsBool.StartWithWindows, 3);
+            profile.AddOrUpdateStringKey(RaceHubSettingsBool.StartWithWindows, "Rally");
+
+            // as the profile manager saves a profile and reads it back
+            var loaded = JsonUtility.FromJson<ProfileManagerProfile<DisplayLayoutIdentifier, DefaultDisplaySerializables>>(profile.ToJson());
+
+            Assert.Equal((true, 3, "Rally"), (loaded.GetBoolKey(RaceHubSettingsBool.StartWithWindows), loaded.TryGetIntKey(RaceHubSettingsBool.StartWithWindows),
+                loaded.TryGetStringKey(RaceHubSettingsBool.StartWithWindows)));
+            Assert.Equal((1, 1, 1), (loaded.boolKeys.Count, loaded.intKeys.Count, loaded.stringKeys.Count));
+        }
     }
 }
