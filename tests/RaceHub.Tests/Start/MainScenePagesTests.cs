@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Mediators.LedRendering;
+using Mediators.SteeringWheel;
 using ProfileManagement;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
@@ -224,6 +227,28 @@ namespace RaceHub.Tests.Start
             Assert.Equal("Speed", Assert.Single(layouts).LayoutName);
             Assert.Equal("Speed", ProfileManagerHandler.Display.GetCurrentProfile().GetSerializablesSingle().layoutName);
             Assert.Equal("N/A", layouts[0].GetComponentInChildren<TextMeshProUGUI>().text);
+        }
+
+        // The shift lights' demo started by a move of the LED menu's shift-light brightness slider stops when the user leaves
+        // the brightness page before its five seconds are up, and runs again when the page opens again.
+        [Fact]
+        public void AShiftLightDemoCutShortByLeavingTheBrightnessPageRunsAgainWhenThePageOpens()
+        {
+            _fixture.BootToMainScene();
+            EngineHost.Step(3);
+            var brightness = (LedMediatorBrightness)typeof(LedMediatorMaster).GetField("ledMediatorBrightness", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(UnityEngine.Object.FindObjectOfType<LedMediatorMaster>());
+            var shiftLights = MediatorSteeringWheelMaster.GetShiftLightsMediator();
+            var stopAutoRpm = typeof(MediatorSteeringWheelShiftLights).GetField("stopAutoRpm", BindingFlags.Instance | BindingFlags.NonPublic);
+            brightness.OnSubPanelEnable();
+            brightness.UpdateBrightness(BrightnessZone.STEERINGWHEEL_SHIFTLIGHTS, false); // what the slider's move calls
+            EngineHost.Step(2); // the demo's timer starts
+
+            brightness.OnSubPanelDisable();
+            Assert.True((bool)stopAutoRpm.GetValue(shiftLights));
+
+            brightness.OnSubPanelEnable();
+            Assert.False((bool)stopAutoRpm.GetValue(shiftLights));
         }
     }
 }

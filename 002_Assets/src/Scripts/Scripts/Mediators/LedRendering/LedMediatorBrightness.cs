@@ -89,6 +89,11 @@ namespace Mediators.LedRendering
             greenFlagState = LedMediatorMaster.GetFlagDemoState();
             LedMediatorMaster.SetFlagDemoState(true);
             LedMediatorMaster.ChangeDesiredMediatorState(LedMediatorState.IdleNoEffects);
+
+            if (shiftlightDemo != null)
+            {
+                UpdateBrightnessSteeringwheelShiftLights(false);
+            }
         }
 
         public override void GetSavedSettings()
@@ -461,6 +466,7 @@ namespace Mediators.LedRendering
         {
             yield return new WaitForSeconds(5f);
             MediatorSteeringWheelMaster.GetShiftLightsMediator().StopAutoRpm();
+            shiftlightDemo = null;
         }
         
         private void UpdateBrightnessSteeringwheelButtons(bool isOnEnd)
