@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using AwesomeCharts;
 using Mediators.Handbrake;
 using Mediators.Handlers.Pedals;
@@ -21,8 +22,8 @@ using Object = UnityEngine.Object;
 namespace RaceHub.Tests.Start
 {
     // The start with every stand-in device: the pedal and handbrake pages opened through the main menu's buttons show their
-    // device's default profile in their maps, and a point of the brake's map moved on the page gives the stand-in pedals the
-    // curve drawn.
+    // device's default profile in their maps, a point of the brake's map moved on the page gives the stand-in pedals the
+    // curve drawn, and the handbrake's calibration ends when the user completes it.
     [Collection("Engine")]
     public class PedalAndHandbrakePagesTests : EveryStandInDevicePlugged
     {
@@ -101,6 +102,36 @@ namespace RaceHub.Tests.Start
 
             // the page shows the profile's map
             Assert.Equal(Points(profile.brakeMapData.GetLineEntries()), Points(MapPoints("HandbrakeMap").data.DataSets[0].Entries));
+        }
+
+        // The user calibrates the handbrake on its page: a click on the calibration button starts it, the handbrake pulled through
+        // its travel lets the user complete it, and a click on the complete button ends it, the cancel button hidden again.
+        [Fact]
+        public void CompletingTheHandbrakesCalibrationEndsTheCalibration()
+        {
+            Fixture.BootToMainScene();
+            var standIn = Plugged.Devices.OfType<StandInHandbrake>().Single(d => d.GetType() == typeof(StandInHandbrake));
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>().Contains(MediatorHandbrakeMaster.CurrentHandbrake), 5f));
+            Open("HandbrakePage", RaceHubFeatureType.DeviceHandbrake);
+            var calibration = typeof(MediatorHandbrakeMaster).GetField("mediatorHandbrakeCalibration", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(Object.FindObjectOfType<MediatorHandbrakeMaster>());
+            var isCalibrating = typeof(MediatorHandbrakeCalibration).GetField("_isCalibrating", BindingFlags.Instance | BindingFlags.NonPublic);
+            var bar = Object.FindObjectsOfType<CalibrationBarHandler>().Single(b => b.name == "CalibrationBarHandbrake");
+            var complete = (Button)typeof(CalibrationBarHandler).GetField("buttonCalibration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar);
+            var cancel = ((Button)typeof(CalibrationBarHandler).GetField("buttonCancel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar)).gameObject;
+            complete.gameObject.SetActive(true); // the page's calibration button, which the start's calibration bar keeps hidden
+
+            Click("buttonCalibration");
+            Assert.True(DeviceFixture.RunUntil(() => (bool)isCalibrating.GetValue(calibration), 5f));
+            Assert.True(cancel.activeSelf);
+            standIn.Raw[(int)PedalPin.Throttle] = 0;
+            EngineHost.Step(10);
+            standIn.Raw[(int)PedalPin.Throttle] = ushort.MaxValue;
+            Assert.True(DeviceFixture.RunUntil(() => complete.interactable, 6f));
+
+            Click("buttonCalibration");
+            Assert.True(DeviceFixture.RunUntil(() => !(bool)isCalibrating.GetValue(calibration), 5f));
+            Assert.False(cancel.activeSelf);
         }
     }
 }
