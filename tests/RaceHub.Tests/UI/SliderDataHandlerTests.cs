@@ -33,5 +33,17 @@ namespace RaceHub.Tests.UI
 
             Assert.Equal(900, raw);
         }
+
+        [Fact]
+        public void ASliderOfPresetsAskedForItsRawValueGivesThePresetItWouldGiveWhenLetGo()
+        {
+            var handler = new SliderDataHandlerMulti<Setting> { usePresetArray = true, presets = new[] { 180, 360, 540, 900, 1080 } };
+            int raw = -1;
+            handler.AddRawRangeReturnAction((value, _) => raw = value);
+
+            handler.OnSliderDragEndNormalizedToRaw(0.7f);
+
+            Assert.Equal(raw, handler.GetRawValue(0.7f));
+        }
     }
 }

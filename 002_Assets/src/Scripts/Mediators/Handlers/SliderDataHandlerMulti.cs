@@ -67,7 +67,7 @@ namespace Mediators.Handlers
         }
 
         /// <summary>
-        /// Converts the normalized float into a raw number, using the raw range settings of the dataHandler.
+        /// Converts the normalized float into a raw number, using the raw range settings (or the presets) of the dataHandler.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
