@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Display;
+using Mediators.Handlers;
 using Mediators.LedRendering;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services;
 using ServicesAndManagers;
+using UI.LEDConfiguration;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -110,6 +114,27 @@ namespace RaceHub.Tests.UI
             {
                 EngineHost.Reset();
             }
+        }
+
+        [Fact]
+        public void AFlagsMenuItemSortedToTheBackOfTheLedMenuTwiceIsListedThereOnce()
+        {
+            EngineHost.Reset();
+            var handler = new LedPrefabDataHandler
+            {
+                LedMenuItemsList = new List<SerializableKeyValuePair<DisplayLayoutElementType, List<LedMenuItemHandler>>>(),
+                LedMenuItemHandlerMaster = new List<SerializableKeyValuePair<DisplayLayoutElementType, LedMenuItemHandler>>()
+            };
+            handler.Init();
+            var flag = new GameObject("FlagMenuItem").AddComponent<LedMenuItemHandler>();
+            handler.LedMenuItemsList.Single(p => p.Key == DisplayLayoutElementType.LEDEFFECTFLAG).Value.Add(flag);
+            var sortFlagsTogether = typeof(LedPrefabDataHandler).GetMethod("SortFlagsTogether", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            // what each sort of the menu items and each click of a device toggle does
+            sortFlagsTogether.Invoke(handler, null);
+            sortFlagsTogether.Invoke(handler, null);
+
+            Assert.Single(handler.LedMenuItemsList[4].Value, flag);
         }
     }
 }
