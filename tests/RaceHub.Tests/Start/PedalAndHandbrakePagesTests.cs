@@ -4,6 +4,7 @@ using System.Reflection;
 using AwesomeCharts;
 using Mediators.Handbrake;
 using Mediators.Handlers.Pedals;
+using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Handbrake;
 using Race_Hub_Scripts.MelteNo.Devices.Pedals;
 using Race_Hub_Scripts.MelteNo.Manager;
@@ -23,7 +24,8 @@ namespace RaceHub.Tests.Start
 {
     // The start with every stand-in device: the pedal and handbrake pages opened through the main menu's buttons show their
     // device's default profile in their maps, a point of the brake's map moved on the page gives the stand-in pedals the
-    // curve drawn, and the handbrake's calibration ends when the user completes it.
+    // curve drawn, and the handbrake's calibration ends when the user completes it. A second handbrake plugged in
+    // leaves the handbrake page handling the events of its one handbrake once.
     [Collection("Engine")]
     public class PedalAndHandbrakePagesTests : EveryStandInDevicePlugged
     {
@@ -51,6 +53,11 @@ namespace RaceHub.Tests.Start
             Object.FindObjectsOfType<PedalMapDataHandler>().Single(m => m.name == map).GetComponentInChildren<GraphEditorComponentPoint>().GetComponent<LineChart>();
 
         private static (float, float)[] Points(System.Collections.Generic.List<LineEntry> entries) => entries.Select(e => (e.Position, e.Value)).ToArray();
+
+        /// <summary>How often the device's property events reach the given handler of a page.</summary>
+        private static int Handlers(RenroTorDevice device, string handler) =>
+            ((Delegate)typeof(RenroTorDevice).GetField(nameof(RenroTorDevice.PropertyChangedEvent), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(device))
+                ?.GetInvocationList().Count(d => d.Method.Name == handler) ?? 0;
 
         [Fact]
         public void APointOfTheBrakesMapMovedOnThePageGivesThePedalsTheCurveDrawn()
@@ -102,6 +109,21 @@ namespace RaceHub.Tests.Start
 
             // the page shows the profile's map
             Assert.Equal(Points(profile.brakeMapData.GetLineEntries()), Points(MapPoints("HandbrakeMap").data.DataSets[0].Entries));
+        }
+
+        [Fact]
+        public void AHandbrakePluggedBesideTheFirstLeavesTheHandbrakePageHandlingTheEventsOfOneHandbrakeOnce()
+        {
+            Fixture.BootToMainScene();
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>().Contains(MediatorHandbrakeMaster.CurrentHandbrake), 5f));
+
+            // a second handbrake plugged in: the page looks for its handbrake again
+            Plugged.Plug(new StandInHandbrake { Serial = "HB00024681" });
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>().Count == 2, 5f));
+            var handbrakes = GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>();
+            EngineHost.Step(10);
+
+            Assert.Equal(1, handbrakes.Sum(h => Handlers(h, "OnHandbrakePropertyChangedEvent")));
         }
 
         // The user calibrates the handbrake on its page: a click on the calibration button starts it, the handbrake pulled through
