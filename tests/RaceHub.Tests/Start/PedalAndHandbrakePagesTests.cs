@@ -24,8 +24,8 @@ namespace RaceHub.Tests.Start
 {
     // The start with every stand-in device: the pedal and handbrake pages opened through the main menu's buttons show their
     // device's default profile in their maps, a point of the brake's map moved on the page gives the stand-in pedals the
-    // curve drawn, and the handbrake's calibration ends when the user completes it. A second handbrake plugged in
-    // leaves the handbrake page handling the events of its one handbrake once.
+    // curve drawn, and the handbrake's calibration ends when the user completes it. A second set of pedals or a second
+    // handbrake plugged in leaves each page handling the events of its one device once.
     [Collection("Engine")]
     public class PedalAndHandbrakePagesTests : EveryStandInDevicePlugged
     {
@@ -109,6 +109,25 @@ namespace RaceHub.Tests.Start
 
             // the page shows the profile's map
             Assert.Equal(Points(profile.brakeMapData.GetLineEntries()), Points(MapPoints("HandbrakeMap").data.DataSets[0].Entries));
+        }
+
+        [Fact]
+        public void APedalPluggedAndUnpluggedBesideTheFirstLeavesThePedalPageHandlingItsEventsOnce()
+        {
+            Fixture.BootToMainScene();
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Contains(MediatorPedalsMaster.CurrentPedal), 5f));
+
+            // a second set of pedals plugged in, and the set the page did not take unplugged again: the page looks for its pedals twice
+            var first = Plugged.Devices.OfType<StandInPedals>().Single(d => d.GetType() == typeof(StandInPedals));
+            var second = Plugged.Plug(new StandInPedals { Serial = "PD00067891" });
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Count == 2, 5f));
+            EngineHost.Step(10);
+            Plugged.Unplug(MediatorPedalsMaster.CurrentPedal.GetDeviceUSBPath() == second.Interfaces[0].DevicePath ? first : second);
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Count == 1, 5f));
+            Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Contains(MediatorPedalsMaster.CurrentPedal), 5f));
+            EngineHost.Step(10);
+
+            Assert.Equal(1, Handlers(MediatorPedalsMaster.CurrentPedal, "OnPedalPropertyChangedEvent"));
         }
 
         [Fact]
