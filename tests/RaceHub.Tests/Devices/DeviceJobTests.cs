@@ -1,7 +1,9 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Mediators.Pedals;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo;
@@ -15,6 +17,7 @@ using Race_Hub_Scripts.MelteNo.Devices.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
 using Race_Hub_Scripts.MelteNo.DataObjects.Pedals;
 using Race_Hub_Scripts.Services.Analog;
+using Race_Hub_Scripts.Services.DirectInput;
 using Race_Hub_Scripts.Services.USBHandler;
 using Race_Hub_Scripts.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.XML;
@@ -23,13 +26,15 @@ using Race_Hub_Scripts.MelteNo.XML.Handbrake;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using RaceHub.Start;
 using RaceHub.Stubs.Devices;
+using SharpDX.DirectInput;
 using ServicesAndManagers.ProfileManagers;
 using Xunit;
 
 namespace RaceHub.Tests.Devices
 {
     // The device jobs through the program's classes as the main scene joins them: the stand-in devices found by
-    // USBDeviceService, made by GlobalDeviceManager and spoken to through their communication services and USB handles.
+    // USBDeviceService, made by GlobalDeviceManager and spoken to through their communication services and USB handles;
+    // and the DirectInput stand-in's joysticks, polled by DirectInputService.
     [Collection("Engine")]
     public class DeviceJobTests : IClassFixture<DeviceFixture>
     {
@@ -313,6 +318,40 @@ namespace RaceHub.Tests.Devices
             {
                 if (standIn.Bootloader != null) _fixture.Devices.Unplug(standIn.Bootloader);
                 _fixture.Devices.Unplug(standIn);
+            }
+        }
+
+        // Two joysticks signed up with the DirectInput service, then one signed off: a button pressed on each, again and
+        // again, reaches the update event only from the joystick still signed up.
+        [Fact]
+        public void AJoystickSignedOffSendsNoUpdatesWhileAnotherStaysSignedUp()
+        {
+            var kept = System.Guid.NewGuid();
+            var signedOff = System.Guid.NewGuid();
+            var buttons = new[] { kept, signedOff }.Select(g => DirectInput.Register(new DeviceInstance { InstanceGuid = g, InstanceName = "Joystick" }, new Capabilities { ButtonCount = 1 })).ToArray();
+            var updated = new ConcurrentQueue<System.Guid>();
+            System.EventHandler<JoystickUpdate[]> onUpdate = (sender, updates) => updated.Enqueue(((KeyValuePair<System.Guid, string>)sender).Key);
+            DirectInputService.UpdateJoystickEvent += onUpdate;
+            try
+            {
+                DirectInputService.SignUp(new List<System.Guid> { kept, signedOff });
+                DirectInputService.SignOff(new List<System.Guid> { signedOff });
+
+                for (int i = 0; i < 300 && updated.Count(g => g == kept) < 3; i++)
+                {
+                    foreach (var button in buttons) lock (button) button.Enqueue(new JoystickUpdate { Offset = JoystickOffset.Buttons0, Value = 128 });
+                    Thread.Sleep(10);
+                }
+
+                Assert.True(updated.Count(g => g == kept) >= 3);
+                Assert.DoesNotContain(signedOff, updated);
+            }
+            finally
+            {
+                DirectInputService.SignOff(new List<System.Guid> { kept });
+                DirectInputService.UpdateJoystickEvent -= onUpdate;
+                DirectInput.Unregister(kept);
+                DirectInput.Unregister(signedOff);
             }
         }
     }
