@@ -84,7 +84,7 @@ namespace DebugScripts.Shifter
             {
                 shifter.PropertyChangedEvent -= OnPropertyChanged;
             }
-            shifter = (RenroTorShifter)GlobalDeviceManager.ConnectedMelteNo[args.deviceId];
+            shifter = GlobalDeviceManager.ConnectedMelteNo.TryGetValue(args.deviceId, out var device) ? (RenroTorShifter)device : null;
             if (shifter != null)
             {
                 shifter.PropertyChangedEvent += OnPropertyChanged;
