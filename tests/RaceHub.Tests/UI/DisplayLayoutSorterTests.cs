@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Race_Hub_Scripts.MelteNo.XML;
 using ServicesAndManagers;
 using UnityEngine;
 using Xunit;
@@ -43,6 +44,30 @@ namespace RaceHub.Tests.UI
             Assert.Equal(new[] { "Idle clock" },
                 DisplayLayoutSorter._supportedLayoutsSorted[DisplayLayoutRenderer.CanvasLayoutIdle].Select(l => l.LayoutName));
             EngineHost.Reset();
+        }
+
+        // The display layout handler tells of the renderer asked about whether its current layout is an external one.
+        [Fact]
+        public void TheExternalFlagToldIsThatOfTheCurrentLayoutOfTheRendererAskedAbout()
+        {
+            EngineHost.Reset();
+            var game = Layout("Gear", DisplayLayoutRenderer.CanvasLayout, 0);
+            var buttonBox = Layout("Button box", DisplayLayoutRenderer.CanvasVirtualButtons, 0);
+            buttonBox.externalLayout = true;
+            SceneObjects.Holder<DisplayLayoutHandler>(h => EngineHost.SetField(h, "currentDisplayLayouts",
+                new List<SerializableKeyValuePair<DisplayLayoutRenderer, DisplayLayout>>
+                    { new(DisplayLayoutRenderer.CanvasLayout, game), new(DisplayLayoutRenderer.CanvasVirtualButtons, buttonBox) }));
+            try
+            {
+                bool? external = null;
+                DisplayLayoutHandler.IsCurrentLayoutExternalWithAction(DisplayLayoutRenderer.CanvasVirtualButtons, e => external = e);
+                Assert.True(external);
+            }
+            finally
+            {
+                SceneObjects.SetInstance<DisplayLayoutHandler>(null);
+                EngineHost.Reset();
+            }
         }
     }
 }
