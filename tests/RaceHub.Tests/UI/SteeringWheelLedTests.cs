@@ -160,5 +160,38 @@ namespace RaceHub.Tests.UI
                 EngineHost.Reset();
             }
         }
+
+        // The camera renderer that renders the wheel's LEDs leaves the engine's render events when it goes with its scene.
+        [Fact]
+        public void ACameraRendererGoneWithItsSceneRunsNoMoreRenderDoneActions()
+        {
+            EngineHost.Reset();
+            Holder<DeviceRenderingDirector>();
+            var camera = new GameObject("WheelCamera").AddComponent<Camera>();
+            var renderer = Live<CameraRenderer>(c =>
+            {
+                var wheelCamera = new CameraRendererCamera { renderTexture = new RenderTexture(64, 16, 0), identifier = CameraRendererCameraIdentifier.RTTWheel };
+                EngineHost.SetField(wheelCamera, "camera", camera);
+                EngineHost.SetField(c, "cameras", new List<CameraRendererCamera> { wheelCamera });
+                EngineHost.SetField(c, "renderWithDirector", false);
+            });
+            try
+            {
+                EngineHost.Frame(); // the renderer starts
+                var runs = 0;
+                CameraRenderer.AddRenderDoneActionSync(() => runs++);
+                camera.Render();
+                Assert.Equal(1, runs);
+
+                UnityEngine.Object.Destroy(renderer.gameObject);
+                EngineHost.Frame();
+                camera.Render();
+                Assert.Equal(1, runs);
+            }
+            finally
+            {
+                EngineHost.Reset();
+            }
+        }
     }
 }
