@@ -127,5 +127,37 @@ namespace RaceHub.Tests.UI
                 EngineHost.Reset();
             }
         }
+
+        // A string progression (the gears in their order) tells whether the game's string last went up it: not after a shift down.
+        [Fact]
+        public void AGearProgressionShiftedDownIsNotTakenAsGoingUp()
+        {
+            GameDataScene();
+            var progressionObject = new GameObject("GearProgression");
+            progressionObject.SetActive(false);
+            var progression = progressionObject.AddComponent<DisplayLayoutElementStringProgression>();
+            EngineHost.SetField(progression, "data", new List<GameDataIdentifier> { GameDataIdentifier.Gear });
+            EngineHost.SetField(progression, "registerSelfAuto", false);
+            EngineHost.SetField(progression, "stringProgression", new List<string> { "1", "2", "3" });
+            EngineHost.SetField(progression, "stringsAlwaysFalse", new List<string>());
+            progressionObject.SetActive(true);
+
+            GlobalData.SimRunning = Sim_ID.Test;
+            try
+            {
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "3");
+                EngineHost.Frame();
+                Assert.True(progression.GetStringProgressionState());
+
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "2");
+                EngineHost.Frame();
+                Assert.False(progression.GetStringProgressionState());
+            }
+            finally
+            {
+                GlobalData.SimRunning = Sim_ID.None;
+                EngineHost.Reset();
+            }
+        }
     }
 }
