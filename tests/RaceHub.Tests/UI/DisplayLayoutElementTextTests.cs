@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Display;
+using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.Services.SimData.Translation_Objects.GameDataWrapper;
 using ServicesAndManagers;
@@ -152,6 +153,49 @@ namespace RaceHub.Tests.UI
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "2");
                 EngineHost.Frame();
                 Assert.False(progression.GetStringProgressionState());
+            }
+            finally
+            {
+                GlobalData.SimRunning = Sim_ID.None;
+                EngineHost.Reset();
+            }
+        }
+
+        // A position element that steps through its places (the gears' places) snaps to a place it cannot step to, such as
+        // the first gear's when the game starts, and glides to the next place on the next step.
+        [Fact]
+        public void AGearMarkerSnappedToItsFirstPlaceGlidesToTheNext()
+        {
+            GameDataScene();
+            var places = new List<SerializableKeyValuePair<string, Transform>>();
+            foreach (var (gear, x) in new[] { ("1", 10f), ("2", 20f), ("3", 30f) })
+            {
+                var place = new GameObject("Gear" + gear).transform;
+                place.position = new Vector3(x, 0, 0);
+                places.Add(new SerializableKeyValuePair<string, Transform>(gear, place));
+            }
+            var markerObject = new GameObject("GearMarker");
+            markerObject.SetActive(false);
+            var marker = markerObject.AddComponent<DisplayLayoutElementPosition>();
+            EngineHost.SetField(marker, "data", new List<GameDataIdentifier> { GameDataIdentifier.Gear });
+            EngineHost.SetField(marker, "registerSelfAuto", false);
+            EngineHost.SetField(marker, "stringToTransform", places);
+            EngineHost.SetField(marker, "mustMoveLinearThroughTransforms", true);
+            EngineHost.SetField(marker, "positionChangeMethod", TweenType.LINEAR);
+            EngineHost.SetField(marker, "tweenLinear", new TweenLinear());
+            EngineHost.SetField(marker, "moveTime", 1f);
+            markerObject.SetActive(true);
+
+            GlobalData.SimRunning = Sim_ID.Test;
+            try
+            {
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "1");
+                EngineHost.Frame();
+                Assert.Equal(10f, markerObject.transform.position.x);
+
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Gear, "2");
+                EngineHost.Frame();
+                Assert.InRange(markerObject.transform.position.x, 10f, 19f);
             }
             finally
             {
