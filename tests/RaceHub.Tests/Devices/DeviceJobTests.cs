@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using MenuHandling.DialogBoxes;
 using Mediators.Pedals;
 using Race_Hub_Scripts.Events;
 using Race_Hub_Scripts.MelteNo;
@@ -28,6 +29,7 @@ using RaceHub.Start;
 using RaceHub.Stubs.Devices;
 using SharpDX.DirectInput;
 using ServicesAndManagers.ProfileManagers;
+using UnityEngine.Localization;
 using Xunit;
 
 namespace RaceHub.Tests.Devices
@@ -352,6 +354,40 @@ namespace RaceHub.Tests.Devices
                 DirectInputService.UpdateJoystickEvent -= onUpdate;
                 DirectInput.Unregister(kept);
                 DirectInput.Unregister(signedOff);
+            }
+        }
+
+        // The main menu's notifier of plugged devices, hidden and shown again, announces none of the devices plugged in before
+        // and a device plugged in afterwards once.
+        [Fact]
+        public void ADeviceNotifierShownAgainAnnouncesAPluggedDeviceOnce()
+        {
+            var queue = (System.Collections.IEnumerable)typeof(DialogBoxHandler)
+                .GetField("_notificationQueue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            int Announced() => queue.Cast<object>().Count(n => n.ToString().Contains("Forte Pedals are connected"));
+            var notifier = new UnityEngine.GameObject("IsDeviceConnected").AddComponent<IsDeviceConnected>();
+            UnityEngine.EngineHost.SetField(notifier, "connectedMessage", new LocalizedString("Notifications", " is connected"));
+            UnityEngine.EngineHost.SetField(notifier, "connectedMessagePlural", new LocalizedString("Notifications", "are connected"));
+            StandInPedals standIn = null;
+            var before = Announced();
+            try
+            {
+                UnityEngine.EngineHost.Frame(); // it starts with the devices plugged in
+                notifier.gameObject.SetActive(false);
+                notifier.gameObject.SetActive(true);
+                UnityEngine.EngineHost.Frame();
+                Assert.Equal(before, Announced());
+
+                standIn = _fixture.Devices.Plug(new StandInPedals());
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+                    .Any(p => p.GetDeviceUSBPath() == standIn.Interfaces[0].DevicePath)));
+                UnityEngine.EngineHost.Step(2);
+                Assert.Equal(before + 1, Announced());
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(notifier.gameObject);
+                if (standIn != null) _fixture.Devices.Unplug(standIn);
             }
         }
     }
