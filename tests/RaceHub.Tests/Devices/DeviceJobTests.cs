@@ -390,5 +390,29 @@ namespace RaceHub.Tests.Devices
                 if (standIn != null) _fixture.Devices.Unplug(standIn);
             }
         }
+
+        // The notifier of plugged devices gone with its page leaves the device changes: it takes none of a device plugged in afterwards.
+        [Fact]
+        public void ADeviceNotifierGoneWithItsPageTakesNoMoreDeviceChanges()
+        {
+            var notifier = new UnityEngine.GameObject("IsDeviceConnected").AddComponent<IsDeviceConnected>();
+            StandInPedals standIn = null;
+            try
+            {
+                UnityEngine.EngineHost.Frame(); // it starts with the devices plugged in
+                UnityEngine.Object.Destroy(notifier.gameObject);
+                UnityEngine.EngineHost.Frame();
+                var taken = notifier.deviceTypeActivated.Count;
+
+                standIn = _fixture.Devices.Plug(new StandInPedals());
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>()
+                    .Any(p => p.GetDeviceUSBPath() == standIn.Interfaces[0].DevicePath)));
+                Assert.Equal(taken, notifier.deviceTypeActivated.Count);
+            }
+            finally
+            {
+                if (standIn != null) _fixture.Devices.Unplug(standIn);
+            }
+        }
     }
 }
