@@ -1,3 +1,4 @@
+using UI;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +43,21 @@ namespace RaceHub.Tests.UI
 
             Assert.Equal(0f, billboard.transform.localEulerAngles.y, 2);
             Assert.Equal(315f, billboard.transform.localEulerAngles.x, 2);
+        }
+
+        // A smooth move on both axes to a destination in depth (a world-space canvas) ends there, at its depth too.
+        [Fact]
+        public void ASmoothMoveOnBothAxesEndsAtADestinationInDepth()
+        {
+            var move = new GameObject("SmoothMove").AddComponent<UISmoothMove>();
+            var destination = (RectTransform)new GameObject("Destination").transform;
+            destination.position = new Vector3(4, 2, 3);
+            var moved = (RectTransform)new GameObject("Moved").transform;
+            move.SetObjectToMove(moved);
+            move.SetDestination(destination);
+
+            Assert.True(Devices.DeviceFixture.RunUntil(() => !move.enabled, 3f));
+            Assert.Equal(new Vector3(4, 2, 3), moved.position);
         }
     }
 }
