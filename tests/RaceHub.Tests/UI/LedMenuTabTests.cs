@@ -136,5 +136,25 @@ namespace RaceHub.Tests.UI
 
             Assert.Single(handler.LedMenuItemsList[4].Value, flag);
         }
+
+        // A radio group (the LED flag modes, the wheel's button modes) set to none, as for buttons of mixed modes, has none chosen.
+        [Fact]
+        public void ARadioGroupSetToNoneAfterAChoiceHasNoButtonChosen()
+        {
+            EngineHost.Reset();
+            var group = new GameObject("FlagModes").AddComponent<RadioButtonGroup>();
+            foreach (string mode in new[] { "Flags", "NoFlags" })
+            {
+                var button = new GameObject(mode).AddComponent<RadioButtonHandler>();
+                button.button = button.gameObject.AddComponent<Button>();
+                group.radioButtons.Add(button);
+            }
+            group.RadioButtonSelectWithIndex(1);
+
+            group.RadioButtonSelectWithIndex(-1);
+
+            Assert.Equal(-1, group.GetCurrentIndex());
+            Assert.False(group.GetButtonState(1));
+        }
     }
 }
