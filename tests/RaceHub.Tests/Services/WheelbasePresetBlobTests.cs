@@ -3,10 +3,14 @@ using System.IO;
 using System.Linq;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
+using MenuHandling.DialogBoxes;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.Services.Wheelbase;
+using RaceHub.Tests.Devices;
+using RaceHub.Tests.Start;
 using SFB;
 using ServicesAndManagers;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +19,10 @@ namespace RaceHub.Tests.Services
     [Collection("Engine")]
     public class WheelbasePresetBlobTests
     {
+        private readonly StartFixture _fixture;
+
+        public WheelbasePresetBlobTests(StartFixture fixture) => _fixture = fixture;
+
         [Fact]
         public void Presets_OfTheWheelbaseType_AreListedAndDownloadedFromTheLocalBlobContainer()
         {
@@ -39,6 +47,32 @@ namespace RaceHub.Tests.Services
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        // A download that cannot write the presets (a file stands where the chosen folder would be) tells the user it failed.
+        [Fact]
+        public void ADownloadToAFolderThatCannotBeWrittenShowsThatItFailed()
+        {
+            var container = CloudStorageAccount.Parse(LocalServers.Azurite().ConnectionString).CreateCloudBlobClient().GetContainerReference("racehub");
+            bool made = container.CreateIfNotExists(); // the main scene's container, where the presets are listed
+            string file = Path.GetTempFileName();
+            try
+            {
+                _fixture.BootToMainScene();
+                StandaloneFileBrowser.NextPaths = new[] { file };
+
+                WheelbasePresetDownloadService.DownloadWheelbasePresets(WheelbaseHardwareType.Forte);
+
+                string Notifications() => string.Join("|", DialogBoxHandler.GetDialogBoxNotificationSpawnLocation().GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+                Assert.True(DeviceFixture.RunUntil(() => Notifications().Contains("Presets download failed"), 2f), Notifications());
+                Assert.DoesNotContain("successfully", Notifications());
+            }
+            finally
+            {
+                EngineHost.Reset(); // the main scene ends, as the process would
+                File.Delete(file);
+                if (made) container.Delete();
             }
         }
     }
