@@ -98,6 +98,29 @@ namespace RaceHub.Tests.Devices
             }
         }
 
+        // A bootloader found while the server names no firmware for it is let go, so that the next update dialog still opens.
+        [Fact]
+        public void ABootloaderWithNoFirmwareToOfferLeavesTheNextUpdateDialogToOpen()
+        {
+            var server = LocalServers.Download;
+            using var running = new RunningWithPedals(_fixture, () => { });
+            try
+            {
+                running.Devices.Plug(new StandInBootloader(pedalSerial: "PD00011223"));
+                Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.BootloaderDevices.Count == 1, 2f));
+                EngineHost.Step(5); // the update manager takes up the bootloader, with no firmware named for it
+                server.Files[Newest] = "Pedal=3.2.0";
+                RunningWithPedals.CheckForUpdates();
+
+                SoftwareUpdateManager.UpdateDeviceFirmware(running.Pedals);
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Pedals: firmware update") != null, 2f));
+            }
+            finally
+            {
+                server.Files.Clear();
+            }
+        }
+
         // Pedals with a firmware newer than this program supports are not updated: the dialog says so, and no firmware is
         // downloaded or written.
         [Fact]
