@@ -121,6 +121,38 @@ namespace RaceHub.Tests.Devices
             }
         }
 
+        // Pedals whose bootloader is older than the server's take its updater first: with the updater empty, no firmware is written
+        // to the old bootloader, and the update ends.
+        [Fact]
+        public void PedalsGetNoFirmwareOnTheirOldBootloaderWhenItsUpdaterIsEmpty()
+        {
+            var server = LocalServers.Download;
+            using var running = new RunningWithPedals(_fixture, () =>
+            {
+                server.Files[Newest] = "Pedal=3.2.0";
+                server.Files[PedalFirmware] = Firmware;
+                server.Files["firmware/NewestBootloaderVersions.txt"] = "Pedal=1.1.0"; // the pedals' is 1.0
+                server.Files["firmware/Calvelin RenroTor Bootloader Updater - Pedal - 1.1.0.bin"] = "";
+            });
+            try
+            {
+                SoftwareUpdateManager.UpdateDeviceFirmware(running.Pedals);
+                Assert.True(DeviceFixture.RunUntil(() => OpenDialogs.Find("Pedals: firmware update") != null, 2f));
+                OpenDialogs.Click(OpenDialogs.Find("Pedals: firmware update"), "Update");
+
+                Assert.False(DeviceFixture.RunUntil(() => running.StandIn.Bootloader?.Firmware != null, 3f));
+                Assert.NotNull(running.StandIn.Bootloader);
+                Assert.False(SoftwareUpdateService.IsUpdatingFirmware);
+            }
+            finally
+            {
+                server.Files.Clear();
+                string updater = SoftwareUpdateService.GetDownloadFolder() + @"BootloaderUpdater\Pedal\";
+                File.Delete(updater + "Calvelin RenroTor Bootloader Updater - Pedal.bin");
+                if (Directory.Exists(updater)) Directory.Delete(updater);
+            }
+        }
+
         // Pedals with a firmware newer than this program supports are not updated: the dialog says so, and no firmware is
         // downloaded or written.
         [Fact]
