@@ -55,9 +55,10 @@ namespace RaceHub.Tests.Start
         private static (float, float)[] Points(System.Collections.Generic.List<LineEntry> entries) => entries.Select(e => (e.Position, e.Value)).ToArray();
 
         /// <summary>How often the device's property events reach the given handler of a page.</summary>
-        private static int Handlers(RenroTorDevice device, string handler) =>
+        // the handlers of this boot's page: the pages of earlier boots in this process stay on the devices' events
+        private static int Handlers<TPage>(RenroTorDevice device, string handler) where TPage : Object =>
             ((Delegate)typeof(RenroTorDevice).GetField(nameof(RenroTorDevice.PropertyChangedEvent), BindingFlags.Instance | BindingFlags.NonPublic).GetValue(device))
-                ?.GetInvocationList().Count(d => d.Method.Name == handler) ?? 0;
+                ?.GetInvocationList().Count(d => d.Method.Name == handler && d.Target == (object)Object.FindObjectOfType<TPage>()) ?? 0;
 
         [Fact]
         public void APointOfTheBrakesMapMovedOnThePageGivesThePedalsTheCurveDrawn()
@@ -127,7 +128,7 @@ namespace RaceHub.Tests.Start
             Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Contains(MediatorPedalsMaster.CurrentPedal), 5f));
             EngineHost.Step(10);
 
-            Assert.Equal(1, Handlers(MediatorPedalsMaster.CurrentPedal, "OnPedalPropertyChangedEvent"));
+            Assert.Equal(1, Handlers<MediatorPedalsMaster>(MediatorPedalsMaster.CurrentPedal, "OnPedalPropertyChangedEvent"));
         }
 
         [Fact]
@@ -135,6 +136,10 @@ namespace RaceHub.Tests.Start
         {
             Fixture.BootToMainScene();
             Assert.True(DeviceFixture.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>().Contains(MediatorHandbrakeMaster.CurrentHandbrake), 5f));
+            // the pages of earlier boots in this process, which share the current handbrake, are taken off the device changes
+            var changed = typeof(GlobalDeviceManager).GetField(nameof(GlobalDeviceManager.DeviceChangedEvent), BindingFlags.Static | BindingFlags.NonPublic);
+            changed.SetValue(null, ((Delegate)changed.GetValue(null)).GetInvocationList()
+                .Where(d => d.Target is not MediatorHandbrakeMaster page || page == Object.FindObjectOfType<MediatorHandbrakeMaster>()).Aggregate((Delegate)null, (all, d) => Delegate.Combine(all, d)));
 
             // a second handbrake plugged in: the page looks for its handbrake again
             Plugged.Plug(new StandInHandbrake { Serial = "HB00024681" });
@@ -142,7 +147,7 @@ namespace RaceHub.Tests.Start
             var handbrakes = GlobalDeviceManager.GetAllDevicesOfType<RenroTorHandbrake>();
             EngineHost.Step(10);
 
-            Assert.Equal(1, handbrakes.Sum(h => Handlers(h, "OnHandbrakePropertyChangedEvent")));
+            Assert.Equal(1, handbrakes.Sum(h => Handlers<MediatorHandbrakeMaster>(h, "OnHandbrakePropertyChangedEvent")));
         }
 
         // The user calibrates the handbrake on its page: a click on the calibration button starts it, the handbrake pulled through
